@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
-using GalviVo.Core.Finance;
 using GalviVo.Core.Simulation;
 
 namespace GalviVo.Core.Accounting;
+
+using Math = System.Math;
 
 /// <summary>
 /// Members are persisted by their integer value; keep Unknown first so an unset field reads as

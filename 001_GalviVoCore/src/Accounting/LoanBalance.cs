@@ -2,6 +2,8 @@ using System;
 
 namespace GalviVo.Core.Accounting;
 
+using Math = System.Math;
+
 public static class LoanBalance
 {
     /// <summary>

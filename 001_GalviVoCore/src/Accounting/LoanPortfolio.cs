@@ -5,6 +5,8 @@ using GalviVo.Core.Presentation;
 
 namespace GalviVo.Core.Accounting
 {
+    using Math = System.Math;
+
     /// <summary>
     /// Holds the loan book for one company: credit scoring, offer pricing, monthly repayment
     /// processing, prepayment and the single emergency loan, plus save and restore.

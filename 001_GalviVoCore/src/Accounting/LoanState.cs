@@ -2,6 +2,8 @@ using System;
 
 namespace GalviVo.Core.Accounting;
 
+using Math = System.Math;
+
 /// <summary>
 /// Mutable state of a running loan; only this assembly can construct it or advance its balance,
 /// schedule and totals.

@@ -4,7 +4,6 @@ using GalviVo.Core.Campaign;
 using GalviVo.Core.Categories;
 using GalviVo.Core.Engines;
 using GalviVo.Core.Math;
-using GalviVo.Core.Pilots;
 
 namespace GalviVo.Core.Aircraft;
 

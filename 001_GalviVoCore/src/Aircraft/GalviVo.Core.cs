@@ -5,6 +5,8 @@ using GalviVo.Core.Units;
 
 namespace GalviVo.Core.Aircraft
 {
+    using Math = System.Math;
+
     /// <summary>
     /// Sealed record, so equality compares every property value; two reports that differ only in a
     /// derived figure cannot exist, because the derived figures come from stored ones.

@@ -3,6 +3,8 @@ using GalviVo.Core.Airframes;
 
 namespace GalviVo.Core.Aircraft;
 
+using Math = System.Math;
+
 public static class LandingGearCalculator
 {
     public static LandingGearReport Calculate(

@@ -1,6 +1,5 @@
 using System;
 using GalviVo.Core.Aircraft;
-using GalviVo.Core.Components;
 using GalviVo.Core.Math;
 
 namespace GalviVo.Core.Airframes;

@@ -2,6 +2,8 @@ using System;
 
 namespace GalviVo.Core.Airframes;
 
+using Math = System.Math;
+
 /// <summary>
 /// Derives wing profile coefficients by interpolating a speed table, then scaling by agility and
 /// efficiency tables sampled at a fractional row.

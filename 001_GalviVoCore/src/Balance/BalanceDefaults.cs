@@ -1,9 +1,6 @@
 namespace GalviVo.Core.Balance;
 
 using GalviVo.Core.Categories;
-using GalviVo.Core.Inventions;
-using GalviVo.Core.Orders;
-using GalviVo.Core.Regions;
 
 /// <summary>
 /// One row of category tuning limits; each Min/Max pair bounds a range for that category. Speed

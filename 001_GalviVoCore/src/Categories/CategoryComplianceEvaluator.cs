@@ -5,6 +5,8 @@ using GalviVo.Core.Aircraft;
 
 namespace GalviVo.Core.Categories;
 
+using Math = System.Math;
+
 /// <summary>
 /// Checks a designed aircraft against its category profile and collects every unmet rule as a
 /// display string instead of stopping at the first failure.

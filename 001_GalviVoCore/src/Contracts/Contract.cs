@@ -2,6 +2,8 @@ using System;
 
 namespace GalviVo.Core.Contracts;
 
+using Math = System.Math;
+
 /// <summary>
 /// A customer order for a batch of units. Status only moves once, from Open to Delivered or
 /// Canceled; the transition methods throw if it has already left Open.

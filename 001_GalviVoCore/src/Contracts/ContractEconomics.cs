@@ -8,6 +8,8 @@ using GalviVo.Core.Simulation;
 
 namespace GalviVo.Core.Contracts
 {
+    using Math = System.Math;
+
     public sealed record ContractReferenceEstimate(double AirframeMaterials, double AirframeManDays, int EngineCount, double EngineMaterialsPerEngine, double EngineManDaysPerEngine, bool UsesAviationGasoline, double FuelBurnKilogramsPerHour, double Reliability)
     {
         public double AirframeDirectCost { get => ProductionEconomyBalance.CalculateCompleteCost(AirframeMaterials, AirframeManDays); }

@@ -2,6 +2,8 @@ using System;
 
 namespace GalviVo.Core.Contracts;
 
+using Math = System.Math;
+
 public sealed record ContractDeliveryResult(
     string ContractId,
     bool IsSuccess,

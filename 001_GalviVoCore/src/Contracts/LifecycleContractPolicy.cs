@@ -6,6 +6,8 @@ using GalviVo.Core.Fleet;
 
 namespace GalviVo.Core.Contracts;
 
+using Math = System.Math;
+
 public static class LifecycleContractPolicy
 {
     public const int CurrentLifecycleModelVersion = 2;

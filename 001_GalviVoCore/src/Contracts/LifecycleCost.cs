@@ -8,6 +8,8 @@ using GalviVo.Core.Fleet;
 
 namespace GalviVo.Core.Contracts;
 
+using Math = System.Math;
+
 public sealed record LifecycleCostQuote(
     double PurchasePrice,
     double FuelCost,

@@ -9,6 +9,8 @@ using GalviVo.Core.Research;
 
 namespace GalviVo.Core.Engines
 {
+    using Math = System.Math;
+
     /// <summary>
     /// Builds engines by running the calculator, then applying research effects to reliability,
     /// cost and labour.

@@ -1,5 +1,6 @@
 using System; using System.Collections.Generic; using System.Linq;
 namespace GalviVo.Core.Factories {
+using Math = System.Math;
 public sealed class EngineManufacturingNetwork {
     public Fleet.InventoryJournal InventoryJournal { get; set; }
     public const double ConstructionCost = 40_000_000.0;

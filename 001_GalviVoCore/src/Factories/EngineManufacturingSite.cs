@@ -4,6 +4,8 @@ using GalviVo.Core.Balance;
 
 namespace GalviVo.Core.Factories
 {
+    using Math = System.Math;
+
     public sealed class EngineManufacturingSite
     {
         private int monthlyEngineTarget;

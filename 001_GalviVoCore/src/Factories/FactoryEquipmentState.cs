@@ -2,6 +2,7 @@ using System;
 using GalviVo.Core.Balance;
 
 namespace GalviVo.Core.Factories {
+    using Math = System.Math;
     /// <summary>
     /// Tracks one machine's placement, install countdown and lifetime labour-cost totals used to
     /// derive its savings.

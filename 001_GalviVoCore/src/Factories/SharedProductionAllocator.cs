@@ -4,6 +4,8 @@ using System.Linq;
 
 namespace GalviVo.Core.Factories;
 
+using Math = System.Math;
+
 public sealed record ProductionAllocationCandidate(string SiteId, int Tier,
     double CapacityManDays, double UsedManDays, double AvailableManDays, double UnitManDays, double PaidManDays = 0);
 

@@ -1,5 +1,7 @@
 namespace GalviVo.Core.Fleet;
 
+using Math = System.Math;
+
 public sealed record AircraftOperationCostQuote(
     double DepreciationPerHour,
     double SparePartsPerHour,

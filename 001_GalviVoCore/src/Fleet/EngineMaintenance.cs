@@ -6,6 +6,8 @@ using GalviVo.Core.Engines;
 
 namespace GalviVo.Core.Fleet;
 
+using Math = System.Math;
+
 /// <param name="EngineDesignId">Reusable engine design identity from engine development.</param>
 /// <param name="PartsGroupId">Reusable engine-specific parts interface.</param>
 /// <param name="Reliability">Engine reliability.</param>

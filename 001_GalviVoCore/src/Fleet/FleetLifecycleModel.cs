@@ -3,6 +3,8 @@ using GalviVo.Core.Simulation;
 
 namespace GalviVo.Core.Fleet;
 
+using Math = System.Math;
+
 public sealed record AccidentRate(
     double Rate,
     AccidentExposureUnit Unit,

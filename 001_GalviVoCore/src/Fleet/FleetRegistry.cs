@@ -6,6 +6,8 @@ using GalviVo.Core.Simulation;
 
 namespace GalviVo.Core.Fleet
 {
+    using Math = System.Math;
+
     /// <summary>Deterministic aggregate-cohort fleet used instead of one in-memory object per aircraft.</summary>
     public sealed class FleetRegistry
     {

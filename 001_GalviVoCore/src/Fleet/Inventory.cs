@@ -4,6 +4,8 @@ using System.Linq;
 
 namespace GalviVo.Core.Fleet;
 
+using Math = System.Math;
+
 /// <summary>Replayable aggregate warehouse state for already persisted immutable monthly snapshots.</summary>
 public static class WarehouseHistory
 {

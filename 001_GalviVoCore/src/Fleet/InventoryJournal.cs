@@ -5,6 +5,8 @@ using System.Linq;
 
 namespace GalviVo.Core.Fleet
 {
+    using Math = System.Math;
+
     /// <summary>
     /// Append-only stock ledger. Every item starts with one opening movement, and each later
     /// movement's Before must equal the previous After. Movements, services and decisions can never

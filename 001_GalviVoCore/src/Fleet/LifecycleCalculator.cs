@@ -3,6 +3,8 @@ using GalviVo.Core.Categories;
 
 namespace GalviVo.Core.Fleet
 {
+    using Math = System.Math;
+
     /// <summary>
     /// Lifecycle model of flight hours and maintenance.
     /// </summary>

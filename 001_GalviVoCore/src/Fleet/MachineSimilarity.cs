@@ -6,6 +6,8 @@ using GalviVo.Core.Engines;
 
 namespace GalviVo.Core.Fleet;
 
+using Math = System.Math;
+
 /// <summary>
 /// Result of comparing two designs. DifferencePercent is clamped to 0..100; any hard reason in
 /// Reasons forces it to 100 and blocks part sharing.

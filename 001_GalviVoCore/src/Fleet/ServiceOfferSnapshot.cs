@@ -1,5 +1,7 @@
 namespace GalviVo.Core.Fleet;
 
+using Math = System.Math;
+
 public sealed record ServiceOfferSnapshot(
     int ServiceIntervalHours,
     int GuaranteedSupportMonths,

@@ -4,6 +4,8 @@ using System.Linq;
 
 namespace GalviVo.Core.Headquarters
 {
+    using Math = System.Math;
+
     /// <summary>
     /// Mutable headquarters state advanced one month at a time. It allows at most one active
     /// construction and tracks research ids per test facility, compared ordinally and

@@ -3,6 +3,8 @@ using System.Globalization;
 
 namespace GalviVo.Core.Presentation
 {
+    using Math = System.Math;
+
     /// <summary>
     /// Formats financial amounts for player-facing UI with spaces as grouping separators.
     /// </summary>

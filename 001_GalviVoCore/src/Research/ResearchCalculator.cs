@@ -108,7 +108,7 @@ public sealed class ResearchCalculator
             ? Normalize(parameters.CompressionRatio, 6d, 50d)
             : Normalize(parameters.CompressionRatio, 6d, 20d);
         var featureBonus = 0d;
-        if (parameters.BoostType != EngineBoostType.None)
+        if (parameters.BoostType != BoostType.None)
         {
             featureBonus += 0.08d;
         }

@@ -1,0 +1,11 @@
+namespace GalviVo.Core.Aircraft;
+
+/// <summary>
+/// General construction standard of an aircraft family.
+/// </summary>
+public enum AircraftConstructionStandard
+{
+    Civil,
+    Ultralight,
+    ArmyGrade
+}

@@ -1,0 +1,13 @@
+namespace GalviVo.Core.Airframes;
+
+/// <summary>
+/// Propeller pitch mechanism.
+/// </summary>
+public enum PropellerPitch
+{
+    FixedShortField,
+    FixedUniversal,
+    FixedCruise,
+    TwoPosition,
+    ConstantSpeed
+}
