@@ -134,7 +134,7 @@ namespace GalviVo.Core.Accounting
             // journal side goes to OperatingExpenses rather than CostOfSales.
             GetOrCreateAccumulator(monthIndex, date).OtherOperatingExpenses += amount;
             AppendTransaction(monthIndex, date, description, -amount,
-                AccountingTransactionKind.OperatingExpense, referenceId, LedgerAccount.OperatingExpenses);
+                AccountingTransactionKind.SupplierPayment, referenceId, LedgerAccount.OperatingExpenses);
             GetOrCreateAccumulator(monthIndex, date).CashAfterTransactions = Cash;
             RefreshTaxProvision(monthIndex, date);
         }
@@ -293,7 +293,7 @@ namespace GalviVo.Core.Accounting
                 // The IncomeTaxPaid cash entry debits TaxPayable, clearing the provision posted
                 // during the year.
                 AppendTransaction(monthIndex, date, "Income tax for " + year, -payment,
-                    AccountingTransactionKind.IncomeTaxPaid, "tax-payment:" + year);
+                    AccountingTransactionKind.AccruedProfitTaxPayment, "tax-payment:" + year);
                 GetOrCreateAccumulator(monthIndex, date).CashAfterTransactions = Cash;
             }
             record.TaxPaid += payment;
@@ -395,13 +395,13 @@ namespace GalviVo.Core.Accounting
             // An explicit counterpart takes precedence. Otherwise the account is chosen by kind,
             // and operating expenses default to CostOfSales. OperatingIncome, Unknown and any
             // other kind fall through to Revenue.
-            LedgerAccount counterAccount = counterpart ?? (kind == AccountingTransactionKind.CapitalExpense ? LedgerAccount.FixedAssets :
+            LedgerAccount counterAccount = counterpart ?? (kind == AccountingTransactionKind.AssetPurchase ? LedgerAccount.FixedAssets :
                 kind == AccountingTransactionKind.AssetSale ? LedgerAccount.AssetDisposalGain :
                 kind == AccountingTransactionKind.LoanPrincipalReceived || kind == AccountingTransactionKind.LoanPrincipalRepaid ? LedgerAccount.LoanPayable :
-                kind == AccountingTransactionKind.LoanInterestPaid || kind == AccountingTransactionKind.LoanFeePaid ? LedgerAccount.InterestExpense :
-                kind == AccountingTransactionKind.IncomeTaxPaid ? LedgerAccount.TaxPayable :
+                kind == AccountingTransactionKind.LoanInterest || kind == AccountingTransactionKind.LoanFee ? LedgerAccount.InterestExpense :
+                kind == AccountingTransactionKind.AccruedProfitTaxPayment ? LedgerAccount.TaxPayable :
                 kind == AccountingTransactionKind.GovernmentDevelopmentFunding ? LedgerAccount.GovernmentFundingIncome :
-                kind == AccountingTransactionKind.OperatingExpense ? LedgerAccount.CostOfSales : LedgerAccount.Revenue);
+                kind == AccountingTransactionKind.SupplierPayment ? LedgerAccount.CostOfSales : LedgerAccount.Revenue);
             // Without a reference, the transaction's own sequence number is used.
             // AppendTransaction has already advanced the counter, hence the minus one.
             PostSigned(monthIndex, date, LedgerAccount.Cash, counterAccount, amount, description, referenceId ?? "cash:" + (_nextTransactionSequence - 1));
@@ -869,9 +869,9 @@ namespace GalviVo.Core.Accounting
                 {
                     // Reverse production and period expenses against their own accounts.
                     AppendTransaction(monthIndex, date, "Factory cost reversal (production).",
-                        accumulator.Costs.TotalCosts - accumulator.Costs.FleetServiceExpenses - accumulator.Costs.VariableResearchExpenses - accumulator.Costs.HeadquartersExpenses, AccountingTransactionKind.OperatingExpense, counterpart: LedgerAccount.CostOfSales);
+                        accumulator.Costs.TotalCosts - accumulator.Costs.FleetServiceExpenses - accumulator.Costs.VariableResearchExpenses - accumulator.Costs.HeadquartersExpenses, AccountingTransactionKind.SupplierPayment, counterpart: LedgerAccount.CostOfSales);
                     AppendTransaction(monthIndex, date, "Factory cost reversal (period expenses).",
-                        accumulator.Costs.VariableResearchExpenses + accumulator.Costs.HeadquartersExpenses, AccountingTransactionKind.OperatingExpense, counterpart: LedgerAccount.OperatingExpenses);
+                        accumulator.Costs.VariableResearchExpenses + accumulator.Costs.HeadquartersExpenses, AccountingTransactionKind.SupplierPayment, counterpart: LedgerAccount.OperatingExpenses);
                 }
                 else
                 {
@@ -930,7 +930,7 @@ namespace GalviVo.Core.Accounting
             accumulator.Income += income;
             accumulator.SetInventory(inventoryByDesign);
             AppendTransaction(monthIndex, date, description.Trim(), income,
-                AccountingTransactionKind.OperatingIncome, referenceId);
+                AccountingTransactionKind.CustomerPayment, referenceId);
             ReconcileProvidedInventory(monthIndex, date, inventoryByDesign);
             accumulator.CashAfterTransactions = Cash;
         }
@@ -967,11 +967,11 @@ namespace GalviVo.Core.Accounting
             // survives factory rebooking.
             a.Costs = a.Costs with { FleetServiceExpenses = a.Costs.FleetServiceExpenses + expense };
             AppendTransaction(monthIndex, date, "Fleet service income.", revenue,
-                AccountingTransactionKind.OperatingIncome, referenceId);
+                AccountingTransactionKind.CustomerPayment, referenceId);
             // Income and expense share the reference ID, and the expense is journaled against
             // CostOfSales.
             AppendTransaction(monthIndex, date, "Production of spare parts", -expense,
-                AccountingTransactionKind.OperatingExpense, referenceId);
+                AccountingTransactionKind.SupplierPayment, referenceId);
             a.CashAfterTransactions = Cash;
         }
 
@@ -1002,7 +1002,7 @@ namespace GalviVo.Core.Accounting
             MonthlyAccumulator accumulator = GetOrCreateAccumulator(monthIndex, date);
             // Build costs belong to constructed assets, not to an income statement period.
             AppendTransaction(monthIndex, date, description.Trim(), -expense,
-                AccountingTransactionKind.CapitalExpense, referenceId);
+                AccountingTransactionKind.AssetPurchase, referenceId);
             // Tracked only under accrual. The journal debits FixedAssets, and monthly profit does
             // not include it.
             if (AccrualEnabled) accumulator.CapitalExpenditure += expense;
@@ -1047,7 +1047,7 @@ namespace GalviVo.Core.Accounting
             {
                 accumulator.LoanInterestExpenses += interest;
                 AppendTransaction(monthIndex, date, "Loan interest payment.", -interest,
-                    AccountingTransactionKind.LoanInterestPaid, loanId.Trim());
+                    AccountingTransactionKind.LoanInterest, loanId.Trim());
             }
 
             if (principal > 0)
@@ -1070,7 +1070,7 @@ namespace GalviVo.Core.Accounting
             ValidateLoanTransaction(monthIndex, fee, loanId, description, nameof(fee));
             MonthlyAccumulator accumulator = GetOrCreateAccumulator(monthIndex, date);
             accumulator.LoanFeeExpenses += fee;
-            AppendTransaction(monthIndex, date, description.Trim(), -fee, AccountingTransactionKind.LoanFeePaid,
+            AppendTransaction(monthIndex, date, description.Trim(), -fee, AccountingTransactionKind.LoanFee,
                 loanId.Trim());
             accumulator.CashAfterTransactions = Cash;
         }
@@ -1126,7 +1126,7 @@ namespace GalviVo.Core.Accounting
                 return;
             }
 
-            AppendTransaction(monthIndex, date, description, -amount, AccountingTransactionKind.OperatingExpense, counterpart: account);
+            AppendTransaction(monthIndex, date, description, -amount, AccountingTransactionKind.SupplierPayment, counterpart: account);
         }
 
         /// <summary>

@@ -242,7 +242,7 @@ public sealed class AircraftPerformanceCalculator
         // here.
         var seaLevelThrust = GetThrustAtAltitude(engine, 0) * engineCount *
                              propulsion.AveragePowerMultiplier *
-                             (engine.Performance.OutputKind == EngineOutputKind.Power
+                             (engine.Performance.OutputKind == EngineOutputKind.PowerKilowatts
                                  ? propulsion.TakeoffEfficiency / 0.82
                                  : 1.0);
         // Reverse thrust counts as 20 % more usable runway.
@@ -492,7 +492,7 @@ public sealed class AircraftPerformanceCalculator
             EngineInstallationDrag = engineInstallation,
             CruiseRequiredThrustNewtons = cruiseRequiredThrustNewtons,
             CruiseAvailableThrustNewtons = cruiseAvailableThrustNewtons,
-            CruiseRequiredShaftPowerKilowatts = engine.Performance.OutputKind == EngineOutputKind.Power
+            CruiseRequiredShaftPowerKilowatts = engine.Performance.OutputKind == EngineOutputKind.PowerKilowatts
                 ? cruiseRequiredThrustNewtons * cruiseSpeedMetersPerSecond /
                   (1000.0 * cruisePropulsiveEfficiency)
                 : 0.0,
@@ -1042,7 +1042,7 @@ public sealed class AircraftPerformanceCalculator
         Engine engine,
         Airframe airframe)
     {
-        if (engine.Performance.OutputKind != EngineOutputKind.Power)
+        if (engine.Performance.OutputKind != EngineOutputKind.PowerKilowatts)
         {
             return 1.0;
         }

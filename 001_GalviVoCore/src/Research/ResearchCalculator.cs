@@ -230,7 +230,7 @@ public sealed class ResearchCalculator
             }
         }
 
-        return engine.Performance.OutputKind == EngineOutputKind.Horsepower
+        return engine.Performance.OutputKind == EngineOutputKind.PowerKilowatts
             ? reference.Output
             : reference.ThrustNewtons / 1000d;
     }

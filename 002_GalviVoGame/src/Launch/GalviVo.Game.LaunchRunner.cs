@@ -601,7 +601,7 @@ namespace GalviVo.Game.Launch
         private static ModifierTooltipDefinition BuildEngineAltitudeTooltip(Engine engine, EngineAltitudePerformance point, double fuelPerOutput, string fuelMetricLabel)
         {
             var parameters = engine.Parameters;
-            var isJet = engine.Performance.OutputKind == EngineOutputKind.Jet;
+            var isJet = engine.Performance.OutputKind == EngineOutputKind.ThrustNewtons;
             var outputLabel = isJet ? "thrust" : "power";
             var lines = BuildEngineParameterSummary(engine);
             // The altitude line is inserted first so it comes before the parameter summary.
@@ -632,7 +632,7 @@ namespace GalviVo.Game.Launch
         {
             var parameters = engine.Parameters;
             var lines = BuildEngineParameterSummary(engine);
-            lines.Add(engine.Performance.OutputKind == EngineOutputKind.Jet ? "Jet weight combines base mass, diameter-squared hardware, bypass fan/core hardware, compression, RPM, cooling and afterburner." : "Piston weight combines base mass, displacement, cylinders, architecture, boost, RPM, compression, output hardware and cooling.");
+            lines.Add(engine.Performance.OutputKind == EngineOutputKind.ThrustNewtons ? "Jet weight combines base mass, diameter-squared hardware, bypass fan/core hardware, compression, RPM, cooling and afterburner." : "Piston weight combines base mass, displacement, cylinders, architecture, boost, RPM, compression, output hardware and cooling.");
             lines.Add("Precision engineering level " + FormatUiInteger(parameters.PrecisionEngineeringLevel) + " applies the final weight multiplier.");
             lines.Add("Final engine weight: " + FormatUiNumber(engine.Performance.Weight.Kilograms, "0.0") + " kg.");
             return BuildTechnicalTooltip("designer.engine.weight", "Engine Weight Influences", lines);

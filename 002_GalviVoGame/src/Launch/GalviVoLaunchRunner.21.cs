@@ -67,7 +67,7 @@ namespace GalviVo.Game.Launch
             // displayed as given and is not recomputed from this clamped count.
             var engineCount = Math.Max(aircraft.Airframe.Parameters.EngineCount, 1);
             // Shaft engines report power in kW and all other output kinds report thrust in N.
-            var unit = aircraft.Engine.Performance.OutputKind == EngineOutputKind.Shaft
+            var unit = aircraft.Engine.Performance.OutputKind == EngineOutputKind.PowerKilowatts
                 ? "kW"
                 : "N";
             return BuildTechnicalTooltip(
@@ -589,7 +589,7 @@ namespace GalviVo.Game.Launch
             };
             // Thrust engines show turbine geometry, while all other engines are summarised with
             // piston parameters.
-            if (engine.Performance.OutputKind == EngineOutputKind.Thrust)
+            if (engine.Performance.OutputKind == EngineOutputKind.ThrustNewtons)
             {
                 lines.Add(
                     "Diameter " + FormatUiNumber(p.TurbineDiameterMeters * 100d, "0") +

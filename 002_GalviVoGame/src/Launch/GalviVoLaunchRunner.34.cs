@@ -361,7 +361,7 @@ namespace GalviVo.Game.Launch
             double referenceOutput = ResolveEngineOutputAtSeaLevel(referenceEngine);
             // The unit and the label come from the current engine. If the baseline measures its
             // output in the other unit, the percentage delta still compares raw numbers.
-            string outputUnit = current.OutputKind == EngineOutputKind.MechanicalPowerKilowatts
+            string outputUnit = current.OutputKind == EngineOutputKind.PowerKilowatts
                 ? "kW"
                 : "N";
             bool currentJetFamily = IsJetFamily(currentEngine.Definition.EngineType);
@@ -427,7 +427,7 @@ namespace GalviVo.Game.Launch
             DrawModernKpiGrid(
                 3,
                 new ModernKpiItem(
-                    current.OutputKind == EngineOutputKind.MechanicalPowerKilowatts
+                    current.OutputKind == EngineOutputKind.PowerKilowatts
                         ? "POWER @ 0m"
                         : "THRUST @ 0m",
                     FormatUiNumber(currentOutput, "0") + " " + outputUnit,

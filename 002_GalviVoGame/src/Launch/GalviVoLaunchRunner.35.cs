@@ -404,7 +404,7 @@ namespace GalviVo.Game.Launch
             Engine engine = CurrentPropulsionDraftEngine();
             // Blade guidance needs shaft power. Engines whose output is not shaft power, or no
             // engine at all, leave the power unknown.
-            double? selectedPower = engine == null || engine.Performance.OutputKind != EngineOutputKind.Shaft ? (double?)null : engine.Performance.GetPerformanceAtAltitude(0.0).Output;
+            double? selectedPower = engine == null || engine.Performance.OutputKind != EngineOutputKind.PowerKilowatts ? (double?)null : engine.Performance.GetPerformanceAtAltitude(0.0).Output;
             int recommendedBlades = selectedPower.HasValue ? RecommendedPropellerBlades(selectedPower.Value) : 3;
             GUILayout.Label($"Blades per propeller: {_typePropellerBladeCount}");
             GUILayout.BeginHorizontal();

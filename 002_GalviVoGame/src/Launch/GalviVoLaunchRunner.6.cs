@@ -408,7 +408,7 @@ namespace GalviVo.Game.Launch
             }
 
             var performance = _enginePreview.Performance;
-            var outputHeader = performance.OutputKind == EngineOutputKind.Power
+            var outputHeader = performance.OutputKind == EngineOutputKind.PowerKilowatts
                 ? "Power (kW)"
                 : "Thrust (N)";
             var showJetFuelPerOutputEfficiency = IsJetFamily(_enginePreview.Definition.EngineType);
@@ -427,7 +427,7 @@ namespace GalviVo.Game.Launch
             // Whether the reference is a jet is decided separately, because the reference may
             // belong to the other family and need its own units.
             var showReferenceJetFuelPerOutputEfficiency = hasReferenceComparison && IsJetFamily(referenceEngine.Definition.EngineType);
-            var referenceOutputHeader = referencePerformance.OutputKind == EngineOutputKind.Power
+            var referenceOutputHeader = referencePerformance.OutputKind == EngineOutputKind.PowerKilowatts
                 ? "Power (kW)"
                 : "Thrust (N)";
             var referenceFuelPerOutputUnit = showReferenceJetFuelPerOutputEfficiency

@@ -397,8 +397,8 @@ namespace GalviVo.Game.Launch
             // Units are chosen per side because the two engines may differ in kind. A power-rated
             // engine shows kW, any other output kind shows N, and jet-family engines use a fuel
             // metric per newton while the rest use one per kWh.
-            var originalOutputLabel = originalEngine.Performance.OutputKind == EngineOutputKind.Power ? "kW" : "N";
-            var newOutputLabel = newEngine.Performance.OutputKind == EngineOutputKind.Power ? "kW" : "N";
+            var originalOutputLabel = originalEngine.Performance.OutputKind == EngineOutputKind.PowerKilowatts ? "kW" : "N";
+            var newOutputLabel = newEngine.Performance.OutputKind == EngineOutputKind.PowerKilowatts ? "kW" : "N";
             var originalMetricLabel = originalIsJetFamily ? "L/N" : "L/kWh";
             var newMetricLabel = newIsJetFamily ? "L/N" : "L/kWh";
             // The altitude rows use the union of both engines' sample altitudes, deduplicated and

@@ -74,16 +74,16 @@ namespace GalviVo.Game.Launch
     // output in the total row instead of 0.
     int originalEngineCount = Math.Max(originalAircraft.Airframe.Parameters.EngineCount, 1);
     int newEngineCount = Math.Max(newAircraft.Airframe.Parameters.EngineCount, 1);
-    string originalUnit = originalAircraft.Engine.Performance.OutputKind == EngineOutputKind.FixedSeaLevelPowerKilowatts ? "kW" : "N";
-    string newUnit = newAircraft.Engine.Performance.OutputKind == EngineOutputKind.FixedSeaLevelPowerKilowatts ? "kW" : "N";
+    string originalUnit = originalAircraft.Engine.Performance.OutputKind == EngineOutputKind.PowerKilowatts ? "kW" : "N";
+    string newUnit = newAircraft.Engine.Performance.OutputKind == EngineOutputKind.PowerKilowatts ? "kW" : "N";
     // The row label is "Power" only when both engines are kilowatt-rated and "Thrust" only when
     // both are newton-rated. A mixed pair is labelled "Output", and each side keeps its own unit,
     // so the two numbers are not comparable directly.
-    string outputLabel = originalAircraft.Engine.Performance.OutputKind == EngineOutputKind.FixedSeaLevelPowerKilowatts
-        && newAircraft.Engine.Performance.OutputKind == EngineOutputKind.FixedSeaLevelPowerKilowatts
+    string outputLabel = originalAircraft.Engine.Performance.OutputKind == EngineOutputKind.PowerKilowatts
+        && newAircraft.Engine.Performance.OutputKind == EngineOutputKind.PowerKilowatts
         ? "Power"
-        : originalAircraft.Engine.Performance.OutputKind == EngineOutputKind.FixedSeaLevelThrustNewtons
-            && newAircraft.Engine.Performance.OutputKind == EngineOutputKind.FixedSeaLevelThrustNewtons
+        : originalAircraft.Engine.Performance.OutputKind == EngineOutputKind.ThrustNewtons
+            && newAircraft.Engine.Performance.OutputKind == EngineOutputKind.ThrustNewtons
                 ? "Thrust"
                 : "Output";
 
@@ -401,7 +401,7 @@ private AirframeParameters BuildCurrentTypeAirframeParametersForComparison()
             double totalEngineOutputAtSeaLevel = engineOutputAtSeaLevel * Math.Max(_aircraftPreview.Airframe.Parameters.EngineCount, 1);
             string engineOutputAtSeaLevelText = FormatUiCompactNumber(engineOutputAtSeaLevel, "0");
             string totalEngineOutputAtSeaLevelText = FormatUiCompactNumber(totalEngineOutputAtSeaLevel, "0");
-            if (_aircraftPreview.Engine.Performance.OutputKind == EngineOutputKind.FixedSeaLevelPowerKilowatts)
+            if (_aircraftPreview.Engine.Performance.OutputKind == EngineOutputKind.PowerKilowatts)
             {
                 DrawParameterValueRow(
                     "Engine Power @0m (kW)",

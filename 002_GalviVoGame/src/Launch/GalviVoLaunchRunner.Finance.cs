@@ -654,7 +654,7 @@ namespace GalviVo.Game.Launch
                         var engineAtReferenceDate = BuildSavedEngineAtReferenceDate(savedEngine);
                         var seaLevelOutput = ResolveEngineOutputAtSeaLevel(engineAtReferenceDate);
                         var outputCaption = engineAtReferenceDate.Performance.OutputKind
-                            == Core.Engines.EngineOutputKind.Power
+                            == Core.Engines.EngineOutputKind.PowerKilowatts
                             ? "Engine Power @0m (kW)"
                             : "Engine Thrust @0m (N)";
                         GUILayout.Label(

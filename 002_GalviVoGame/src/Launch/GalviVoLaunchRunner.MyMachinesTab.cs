@@ -207,7 +207,7 @@ namespace GalviVo.Game.Launch
                 {
                     var engine = BuildSavedEngineAtReferenceDate(savedEngine);
                     DrawParameterValueRow(
-                        engine.Performance.OutputKind == EngineOutputKind.Power
+                        engine.Performance.OutputKind == EngineOutputKind.PowerKilowatts
                             ? "Power 0/5000/10000 m (kW)"
                             : "Thrust 0/5000/10000 m (N)",
                         FormatMachineEngineOutput(engine));
