@@ -22,11 +22,11 @@ public sealed class LoanState
         int lastProcessedMonthIndex,
         double scheduledPayment,
         LoanRepaymentMode repaymentMode,
-        bool isEmergency,
-        int emergencyInterestOnlyMonthsRemaining,
-        double totalInterestPaid,
-        double totalPrincipalPaid,
-        bool isClosed)
+        bool isEmergency = false,
+        int emergencyInterestOnlyMonthsRemaining = 0,
+        double totalInterestPaid = 0d,
+        double totalPrincipalPaid = 0d,
+        bool isClosed = false)
     {
         LoanId = loanId;
         OriginalPrincipal = originalPrincipal;

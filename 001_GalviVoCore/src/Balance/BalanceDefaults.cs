@@ -34,24 +34,24 @@ public readonly record struct AircraftCategoryBalanceEntry(
     public AircraftCategoryProfile ToProfile()
     {
         return new AircraftCategoryProfile(
-            Category: Category,
-            DisplayName: DisplayName,
-            MinCrew: MinCrew,
-            MaxCrew: MaxCrew,
-            MinMaximumWeightKilograms: MinMaximumWeightKilograms,
-            MaxMaximumWeightKilograms: MaxMaximumWeightKilograms,
-            MinRequiredSpeedKilometersPerHour: MinRequiredSpeedKilometersPerHour,
-            MaxRequiredSpeedKilometersPerHour: MaxRequiredSpeedKilometersPerHour,
-            MinRequiredRangeKilometers: MinRequiredRangeKilometers,
-            MaxRequiredRangeKilometers: MaxRequiredRangeKilometers,
-            MinRequiredPayloadKilograms: MinRequiredPayloadKilograms,
-            MaxRequiredPayloadKilograms: MaxRequiredPayloadKilograms,
-            MinRequiredManeuverability: MinRequiredManeuverability,
-            MaxRequiredManeuverability: MaxRequiredManeuverability,
-            WeightModifierKilograms: WeightModifierKilograms,
-            SpeedModifierMetersPerSecond: SpeedModifierMetersPerSecond,
-            ReliabilityModifierDelta: ReliabilityModifierDelta,
-            FuelConsumptionMultiplier: FuelConsumptionMultiplier);
+            category: Category,
+            displayName: DisplayName,
+            minCrew: MinCrew,
+            maxCrew: MaxCrew,
+            minMaximumWeightKilograms: MinMaximumWeightKilograms,
+            maxMaximumWeightKilograms: MaxMaximumWeightKilograms,
+            minRequiredSpeedKilometersPerHour: MinRequiredSpeedKilometersPerHour,
+            maxRequiredSpeedKilometersPerHour: MaxRequiredSpeedKilometersPerHour,
+            minRequiredRangeKilometers: MinRequiredRangeKilometers,
+            maxRequiredRangeKilometers: MaxRequiredRangeKilometers,
+            minRequiredPayloadKilograms: MinRequiredPayloadKilograms,
+            maxRequiredPayloadKilograms: MaxRequiredPayloadKilograms,
+            minRequiredManeuverability: MinRequiredManeuverability,
+            maxRequiredManeuverability: MaxRequiredManeuverability,
+            weightModifierKilograms: WeightModifierKilograms,
+            speedModifierMetersPerSecond: SpeedModifierMetersPerSecond,
+            reliabilityModifierDelta: ReliabilityModifierDelta,
+            fuelConsumptionMultiplier: FuelConsumptionMultiplier);
     }
 }
 

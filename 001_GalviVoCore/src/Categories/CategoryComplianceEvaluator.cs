@@ -71,7 +71,7 @@ public sealed class CategoryComplianceEvaluator
         // Wood/fabric construction has a hard weight cap independent of the category limit, so
         // both messages can appear for one aircraft.
         const double WoodFabricMaxWeightKilograms = 15000.0;
-        if (aircraft.Airframe.Parameters.MaterialType == Airframes.AirframeMaterialType.WoodFabric
+        if (aircraft.Airframe.Parameters.MaterialType == Airframes.MaterialType.WoodFabric
             && weight - 1e-9 > WoodFabricMaxWeightKilograms)
         {
             unmet.Add("Wood/Fabric limit exceeded: " + FormatUiNumber(weight, "0.0") + " kg > " + FormatUiNumber(WoodFabricMaxWeightKilograms, "0.0") + " kg");

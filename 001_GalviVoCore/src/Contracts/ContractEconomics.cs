@@ -46,9 +46,9 @@ namespace GalviVo.Core.Contracts
     {
         public ContractReferenceEstimate Estimate(ContractRequirements requirements, SimulationDate date)
         {
-            // Missing category defaults to Passenger. The structural index is interpolated
+            // Missing category defaults to MediumTransportNarrowBody. The structural index is interpolated
             // linearly: with a range of 2 to 6 and ratio 0.25 it is 3.
-            var profile = AircraftCategoryCatalog.GetProfileForYear(requirements.RequiredCategory ?? AircraftCategory.Passenger, date.Year); var ratio = ContractPricingCalculator.CalculateDifficultyNormalized(requirements, profile); var structuralIndexRange = ContractBalance.ResolveReferenceStructuralIndexRange(profile.Category); var structuralIndex = structuralIndexRange.Minimum + (structuralIndexRange.Maximum - structuralIndexRange.Minimum) * ratio;
+            var profile = AircraftCategoryCatalog.GetProfileForYear(requirements.RequiredCategory ?? AircraftCategory.MediumTransportNarrowBody, date.Year); var ratio = ContractPricingCalculator.CalculateDifficultyNormalized(requirements, profile); var structuralIndexRange = ContractBalance.ResolveReferenceStructuralIndexRange(profile.Category); var structuralIndex = structuralIndexRange.Minimum + (structuralIndexRange.Maximum - structuralIndexRange.Minimum) * ratio;
             var raw = ContractPricingCalculator.CalculateReferenceEstimate(profile, structuralIndex, ratio);
             var progression = new Campaign.HistoricalCampaignTechnologyProgression().ResolveForDate(date);
             // Fuel burn is interpolated across the category range by difficulty ratio, then

@@ -123,14 +123,14 @@ namespace GalviVo.Core.Contracts
                 // stay unique across months. For month 3 and sequence 42 the ID is
                 // "ctr.0003.0042".
                 var contract = new Contract(
-                    contractId: string.Format("ctr.{0:0000}.{1:0000}", monthIndex, _sequence),
+                    id: string.Format("ctr.{0:0000}.{1:0000}", monthIndex, _sequence),
                     companyName: GenerateCompanyName(),
                     quantityUnits: quantityUnits,
                     deadlineMonths: NextInclusive(
                         _options.MinDeadlineMonths,
                         _options.MaxDeadlineMonths),
                     requirements: requirements,
-                    createdMonth: monthIndex,
+                    createdMonthIndex: monthIndex,
                     unitPrice: quote.UnitPrice,
                     estimatedMinimumUnitCost: quote.EstimatedMinimumUnitCost,
                     appliedMarkup: quote.AppliedMarkup);
@@ -148,7 +148,7 @@ namespace GalviVo.Core.Contracts
             AircraftCategoryProfile categoryProfile = AircraftCategoryCatalog.GetProfileForYear(
                 category,
                 generationYear,
-                maturity: 0);
+                playerYearOffset: 0);
 
             RequirementType[] requirementTypes = CreateRequirementTypePool(IsFuelConsumptionRequirementUnlocked());
             Shuffle(requirementTypes);
@@ -289,8 +289,8 @@ namespace GalviVo.Core.Contracts
                 UtilizationHoursPerMonth = LifecycleContractPolicy.Profile(category).UtilizationHoursPerMonth,
                 AverageFlightHours = LifecycleContractPolicy.Profile(category).AverageFlightHours,
                 ProcurementPreference = _random.NextDouble() < LifecycleContractPolicy.PurchasePriceShare
-                    ? ProcurementPreference.PurchasePriceFirst
-                    : ProcurementPreference.OperatingCostFirst,
+                    ? ProcurementPreference.PurchasePrice
+                    : ProcurementPreference.WholeLifeCost,
                 MaximumOperatingCostPerUnit = 1.0,
                 MinimumReliability = minimumReliability,
                 MaximumTotalWeightKilograms = maximumTotalWeightKilograms,

@@ -135,7 +135,7 @@ public sealed class ContractPricingCalculator
         double parts = ProductionEconomyBalance.CalculateAirframeBaseParts(structuralIndex);
         double manDays = ProductionEconomyBalance.CalculateAirframeBaseManDays(structuralIndex);
         var policy = Balance.AircraftCategoryRequirementBalance.GetPolicy(category);
-        if (category == AircraftCategory.Ultralight)
+        if (category == AircraftCategory.LightSportAndRecreational)
         {
             var ultralightStandard = Balance.AircraftConstructionStandardBalance.GetEffects(
                 Core.Aircraft.AircraftConstructionStandard.Ultralight);
@@ -148,10 +148,10 @@ public sealed class ContractPricingCalculator
         {
             var tacticalOption = policy.AllowedConstructionStandards & Balance.AircraftConstructionStandardOptions.ArmyGrade;
             var civilOption = policy.AllowedConstructionStandards & Balance.AircraftConstructionStandardOptions.Civil;
-            // AirForce is chosen only when ArmyGrade is allowed and Civil is not. Every other
+            // ArmyGrade is chosen only when ArmyGrade is allowed and Civil is not. Every other
             // combination falls back to Civil.
             var standard = tacticalOption != 0 && civilOption == 0
-                ? Core.Aircraft.AircraftConstructionStandard.AirForce
+                ? Core.Aircraft.AircraftConstructionStandard.ArmyGrade
                 : Core.Aircraft.AircraftConstructionStandard.Civil;
             var standardEffects = Balance.AircraftConstructionStandardBalance.GetEffects(standard);
             parts *= standardEffects.ProductionCostMultiplier;
@@ -330,7 +330,7 @@ public sealed class ContractPricingCalculator
         if (category == AircraftCategory.HeavyTransportWideBody ||
             category == AircraftCategory.MilitaryStrategicSupport)
             engineCount = System.Math.Max(engineCount, 2);
-        if (category == AircraftCategory.Ultralight)
+        if (category == AircraftCategory.LightSportAndRecreational)
             engineCount = 1;
 
         return (int)Numeric.Clamp(engineCount, 1, 4);

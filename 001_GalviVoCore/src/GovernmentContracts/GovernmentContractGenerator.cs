@@ -86,8 +86,8 @@ public sealed class GovernmentContractGenerator : IGovernmentContractGenerator
             UtilizationHoursPerMonth = LifecycleContractPolicy.Profile(aircraftType).UtilizationHoursPerMonth,
             AverageFlightHours = LifecycleContractPolicy.Profile(aircraftType).AverageFlightHours,
             ProcurementPreference = _random.NextDouble() < LifecycleContractPolicy.PurchasePriceShare
-                ? ProcurementPreference.Purchase
-                : ProcurementPreference.Lease,
+                ? ProcurementPreference.PurchasePrice
+                : ProcurementPreference.WholeLifeCost,
             MaximumOperatingCostPerUnit = 1d,
             SpeedAltitudeBand = speedAltitudeBand,
             MinimumMaximumSpeedMetersPerSecond = minimumSpeedMetersPerSecond,
@@ -117,8 +117,8 @@ public sealed class GovernmentContractGenerator : IGovernmentContractGenerator
         requirements = requirements.WithEconomics(_economicPricing.CreateEconomicSnapshot(
             requirements.AsCivilRequirements(),
             generatedOn,
-            yearsActive: 1,
-            costPriorityOverride: costPriority));
+            1,
+            priority: costPriority));
 
         // Builds ids like "gov.194203.0007": four-digit year, two-digit month, sequence padded to
         // four digits; sequences above 9999 just widen.

@@ -147,11 +147,11 @@ public static class GovernmentContractSubmissionCandidateFactory
                     companyQualityLevel));
         return new GovernmentContractAircraftMetrics(
             AircraftType: aircraftType,
-            V10: v10,
-            V5: v5,
-            V10K: v10k,
-            Range: certifiedRangeKilometers,
-            PayloadCapacityKilograms: aircraft.Performance.PayloadCapacity.Kilograms,
+            MaximumSpeedLowAltitudeMetersPerSecond: v10,
+            MaximumSpeedMediumAltitudeMetersPerSecond: v5,
+            MaximumSpeedHighAltitudeMetersPerSecond: v10k,
+            RangeKilometers: certifiedRangeKilometers,
+            PayloadKilograms: aircraft.Performance.PayloadCapacity.Kilograms,
             Reliability: HeadquartersBalance.ApplyCompanyReliabilityBonus(
                 aircraft.Performance.OverallReliability,
                 companyQualityLevel),
@@ -159,8 +159,8 @@ public static class GovernmentContractSubmissionCandidateFactory
             CrewSize: aircraft.Airframe.Parameters.CrewCount,
             RequiredRunwayLengthMeters: runwayLengthMeters,
             DevelopmentCost: aircraft.Development.DevelopmentCost,
-            CertifiedCategories: qualifiedCategories,
-            LifecycleHours: LifecycleCalculator.CalculateExpectedLifeHours(
+            QualifiedAircraftTypes: qualifiedCategories,
+            ExpectedLifeHours: LifecycleCalculator.CalculateExpectedLifeHours(
                 aircraft.FamilyDefinition.Category,
                 HeadquartersBalance.ApplyCompanyReliabilityBonus(
                     aircraft.Performance.OverallReliability,
@@ -169,13 +169,12 @@ public static class GovernmentContractSubmissionCandidateFactory
                 aircraft.TypeDefinition.ConstructionDurabilityLevel),
             ServiceIntervalHours: aircraft.TypeDefinition.ServiceIntervalHours,
             GuaranteedSupportMonths: aircraft.TypeDefinition.GuaranteedSupportMonths,
-            FuelBurnKilogramsPerFlightHour: aircraft.Performance.AverageCruiseFuelBurnKilogramsPerHour,
-            CompletePriceUsd: aircraft.Performance.CompleteProductionCost,
+            FuelBurnKilogramsPerHour: aircraft.Performance.AverageCruiseFuelBurnKilogramsPerHour,
+            UnitProductionCost: aircraft.Performance.CompleteProductionCost,
             FuelPricePerKilogram: fuelPricePerKilogram ??
                                   LifecycleCostCalculator.FuelPricePerKilogram(aircraft),
             ServicePricePerEvent: serviceOffer.ServicePricePerEvent,
-            ServiceEventsPerYear: 2,
-            ServiceOffer: serviceOffer);
+            CombinedServiceOffer: serviceOffer);
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ namespace GalviVo.Game.Launch
             if (version <= 0) return new[] { "- Expected life: unspecified", "- Operational costs: unspecified" };
             // Budget and price trade-offs are only actionable when a current economic snapshot exists or the
             // acquisition path genuinely optimizes operating costs. Historical life/support data stays visible.
-            bool economicRequirements = economic != null || preference == ProcurementPreference.OperationalCosts;
+            bool economicRequirements = economic != null || preference == ProcurementPreference.WholeLifeCost;
             // A null snapshot makes the priority null, which falls through to the default arm.
             string priority = economic?.Priority switch
             {
@@ -40,7 +40,7 @@ namespace GalviVo.Game.Launch
                 OperationalCostPriority.Balanced => "balanced",
                 OperationalCostPriority.OperationalCosts => "operational costs",
                 // Without a priority value, fall back to the fixed preference.
-                _ => preference == ProcurementPreference.OperationalCosts ? "operational costs" : "purchase price"
+                _ => preference == ProcurementPreference.WholeLifeCost ? "operational costs" : "purchase price"
             };
             return new[]
             {
