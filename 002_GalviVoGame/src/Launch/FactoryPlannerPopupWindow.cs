@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using GalviVo.Core.Production;
-using GalviVo.Core.Programs;
-using GalviVo.Core.Time;
 using GalviVo.Game.UI;
 
 namespace GalviVo.Game.Launch

@@ -1,9 +1,5 @@
 using GalviVo.Core.Balance;
-using GalviVo.Core.Balance.Content;
-using GalviVo.Core.Economy;
 using GalviVo.Core.Factories;
-using GalviVo.Core.Persistence;
-using GalviVo.Core.Planning;
 
 namespace GalviVo.Game.Launch;
 

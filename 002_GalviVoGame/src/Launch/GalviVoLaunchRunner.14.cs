@@ -5,10 +5,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using UnityEngine;
 using GalviVo.Core.Accounting;
-using GalviVo.Core.Advertising;
 using GalviVo.Core.Aircraft;
 using GalviVo.Core.Airframes;
-using GalviVo.Core.Airports;
 using GalviVo.Core.Balance;
 using GalviVo.Core.Campaign;
 using GalviVo.Core.Contracts;
@@ -16,16 +14,8 @@ using GalviVo.Core.Engines;
 using GalviVo.Core.Factories;
 using GalviVo.Core.Fleet;
 using GalviVo.Core.Headquarters;
-using GalviVo.Core.HumanResources;
-using GalviVo.Core.Missions;
-using GalviVo.Core.Pricing;
-using GalviVo.Core.Reputation;
 using GalviVo.Core.Research;
-using GalviVo.Core.Routes;
-using GalviVo.Core.SaveLoad;
 using GalviVo.Core.Simulation;
-using GalviVo.Core.Training;
-using GalviVo.Core.World;
 using AircraftCatalog = GalviVo.Core.Aircraft.Aircraft;
 
 namespace GalviVo.Game.Launch

@@ -10,13 +10,8 @@ using GalviVo.Core.Campaign;
 using GalviVo.Core.Categories;
 using GalviVo.Core.Company;
 using GalviVo.Core.Contracts;
-using GalviVo.Core.Financial;
 using GalviVo.Core.Headquarters;
-using GalviVo.Core.Orders;
 using GalviVo.Core.Production;
-using GalviVo.Core.Production.Defects;
-using GalviVo.Core.Production.Lines;
-using GalviVo.Core.Production.Output;
 using GalviVo.Core.Research;
 using GalviVo.Core.Simulation;
 

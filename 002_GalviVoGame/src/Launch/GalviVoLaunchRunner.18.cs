@@ -3,27 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
-using GalviVo.Game.Localization;
-using GalviVo.Game.Performance;
-using GalviVo.Game.Runtime;
 using GalviVo.Game.UI;
 using GalviVo.Core.Accounting;
-using GalviVo.Core.Aerodynamics;
 using GalviVo.Core.Airframes;
 using GalviVo.Core.Engines;
-using GalviVo.Core.Economy;
-using GalviVo.Core.Domain;
-using GalviVo.Core.Logistics;
-using GalviVo.Core.Managerial;
-using GalviVo.Core.Manufacturing;
-using GalviVo.Core.Modifiers;
-using GalviVo.Core.Market;
 using GalviVo.Core.Presentation;
-using GalviVo.Core.Strategy;
 using GalviVo.Core.Research;
-using GalviVo.Core.Persistence;
 
 namespace GalviVo.Game.Launch;
 

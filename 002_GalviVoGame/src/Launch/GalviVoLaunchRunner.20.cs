@@ -2,9 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using GalviVo.Core.Economy;
-using GalviVo.Core.World;
-using GalviVo.Core.Committees;
 using System.IO.Compression;
 using System.Linq;
 using GalviVo.Core.Aircraft;
@@ -12,15 +9,9 @@ using GalviVo.Core.Airframes;
 using GalviVo.Core.Categories;
 using GalviVo.Core.Contracts;
 using GalviVo.Core.Engines;
-using GalviVo.Core.Manufacturing;
-using GalviVo.Core.Policies;
 using GalviVo.Core.Production;
-using GalviVo.Core.Routes;
-using GalviVo.Core.Sandbox;
 using GalviVo.Core.Simulation;
-using GalviVo.Core.Startup;
 using GalviVo.Game.UI;
-using GalviVo.Game.UI.Navigation;
 namespace GalviVo.Game.Launch
 {
     public sealed partial class GalviVoLaunchRunner : MonoBehaviour

@@ -11,13 +11,8 @@ using GalviVo.Core.Balance;
 using GalviVo.Core.Factories;
 using GalviVo.Core.Accounting;
 using GalviVo.Core.Research;
-using GalviVo.Core.Sales;
-using GalviVo.Core.Bankruptcy;
 using GalviVo.Core.Fleet;
-using GalviVo.Core.Markets;
-using GalviVo.Core.Material;
 using GalviVo.Core.Simulation;
-using MaterialKind = GalviVo.Core.Material.MaterialKind;
 
 namespace GalviVo.Game.Launch
 {

@@ -7,19 +7,9 @@ using UnityEngine;
 using GalviVo.Core.Accounting;
 using GalviVo.Core.Aircraft;
 using GalviVo.Core.Balance;
-using GalviVo.Core.Catalog;
-using GalviVo.Core.Environment;
 using GalviVo.Core.Factories;
-using GalviVo.Core.GameTasks;
-using GalviVo.Core.Market;
 using GalviVo.Core.Research;
-using GalviVo.Core.Serialization;
 using GalviVo.Core.Simulation;
-using GalviVo.Core.TimeControl;
-using GalviVo.Core.Traffic;
-using GalviVo.Game.GameTasks;
-using GalviVo.Game.Integration;
-using GalviVo.Game.Loading;
 using GalviVo.Game.UI;
 
 namespace GalviVo.Game.Launch

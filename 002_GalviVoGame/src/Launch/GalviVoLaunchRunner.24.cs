@@ -1,26 +1,16 @@
 using System;
 using UnityEngine;
 using GalviVo.Core.Factories;
-using GalviVo.Core.Scenarios;
 using GalviVo.Core.Simulation;
-using GalviVo.Core.Saves;
-using GalviVo.Core.Flight;
-using GalviVo.Core.Routes;
 using GalviVo.Core.Research;
-using GalviVo.Core.World;
 using GalviVo.Core.Fleet;
-using GalviVo.Core.Personnel;
 using GalviVo.Core.Accounting;
 using GalviVo.Core.Campaign;
 using GalviVo.Core.Airframes;
-using GalviVo.Core.Airports;
 using GalviVo.Core.Balance;
-using GalviVo.Core.Social;
 using GalviVo.Core.Contracts;
-using GalviVo.Core.Finance;
 using System.Linq;
 using UnityEngine.SceneManagement;
-using GalviVo.Game.Core;
 namespace GalviVo.Game.Launch
 {
     public sealed partial class GalviVoLaunchRunner : MonoBehaviour

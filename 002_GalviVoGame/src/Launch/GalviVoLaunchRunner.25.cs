@@ -3,21 +3,12 @@ using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
-using GalviVo.Core.AI;
 using GalviVo.Core.Balance;
-using GalviVo.Core.Economy;
-using GalviVo.Core.Elections;
 using GalviVo.Core.Engines;
 using GalviVo.Core.Factories;
-using GalviVo.Core.Financial;
 using GalviVo.Core.Fleet;
-using GalviVo.Core.Military;
-using GalviVo.Core.Projects;
 using GalviVo.Core.Research;
 using GalviVo.Core.Simulation;
-using GalviVo.Core.Versioning;
-using GalviVo.Core.War;
-using GalviVo.Game.Calendar;
 using GalviVo.Game.UI;
 
 namespace GalviVo.Game.Launch

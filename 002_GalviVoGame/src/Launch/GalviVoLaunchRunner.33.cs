@@ -2,22 +2,12 @@ using System;
 using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
-using GalviVo.Core.Ai;
-using GalviVo.Core.Companies;
 using GalviVo.Core.Factories;
 using GalviVo.Core.Fleet;
-using GalviVo.Core.Manufacturers;
-using GalviVo.Core.Markets;
-using GalviVo.Core.Narrative;
-using GalviVo.Core.Abstractions;
-using GalviVo.Core.Projects;
-using GalviVo.Core.Reputation;
 using GalviVo.Core.Research;
 using GalviVo.Core.Simulation;
-using GalviVo.Game.Build;
 using GalviVo.Game.Save;
 using GalviVo.Game.UI;
-using GalviVo.Game.WorldMap;
 
 namespace GalviVo.Game.Launch
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.Rendering;
 using GalviVo.Core.Accounting;
 using GalviVo.Core.Aircraft;
 using GalviVo.Core.Airframes;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Newtonsoft.Json;
-using GalviVo.Core.GameState;
 using GalviVo.Core.Aircraft;
 using GalviVo.Core.Airframes;
 using GalviVo.Core.Categories;

@@ -4,26 +4,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using GalviVo.Core.Abstractions;
 using GalviVo.Core.Aircraft;
 using GalviVo.Core.Airframes;
 using GalviVo.Core.Balance;
 using GalviVo.Core.Categories;
 using GalviVo.Core.Contracts;
-using GalviVo.Core.Companies;
-using GalviVo.Core.Catalogs;
-using GalviVo.Core.Economy;
 using GalviVo.Core.Engines;
 using GalviVo.Core.Factories;
-using GalviVo.Core.Geography;
-using GalviVo.Core.Market;
-using GalviVo.Core.Materials;
-using GalviVo.Core.Parts;
 using GalviVo.Core.Production;
 using GalviVo.Core.Research;
-using GalviVo.Core.Resources;
-using GalviVo.Core.Time;
-using GalviVo.Core.Tradables;
 
 namespace GalviVo.Game.Launch
 {

@@ -2,14 +2,9 @@ using System;
 using System.Linq;
 using UnityEngine;
 using GalviVo.Core.Accounting;
-using GalviVo.Core.Aeronautics;
-using GalviVo.Core.Catalog;
 using GalviVo.Core.Factories;
 using GalviVo.Core.Fleet;
-using GalviVo.Core.Garage;
 using GalviVo.Core.Simulation;
-using GalviVo.Game.Catalog;
-using CatalogModule = GalviVo.Core.Catalog.Catalog;
 
 namespace GalviVo.Game.Launch
 {

@@ -4,20 +4,10 @@ using System.Linq;
 using UnityEngine;
 using GalviVo.Core.Accounting;
 using GalviVo.Core.Aircraft;
-using GalviVo.Core.Aircraft.AircraftType;
-using GalviVo.Core.Airlines;
 using GalviVo.Core.Balance;
-using GalviVo.Core.ContentGeneration;
 using GalviVo.Core.Factories;
-using GalviVo.Core.Financial;
 using GalviVo.Core.Fleet;
-using GalviVo.Core.Introductions;
-using GalviVo.Core.Market;
-using GalviVo.Core.Orders;
-using GalviVo.Core.Routes;
-using GalviVo.Core.Sales;
 using GalviVo.Core.Simulation;
-using GalviVo.Core.Tenders;
 
 namespace GalviVo.Game.Launch
 {

@@ -2,18 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using GalviVo.Core.Time;
 using GalviVo.Core.Aircraft;
 using GalviVo.Core.Accounting;
 using GalviVo.Core.Engines;
-using GalviVo.Core.Factory;
-using GalviVo.Core.Markets;
-using GalviVo.Core.Persistence;
 using GalviVo.Core.Production;
-using GalviVo.Core.Airports;
-using GalviVo.Core.Regulations;
-using GalviVo.Core.Policies;
-using GalviVo.Core.Policies.Model;
 using GalviVo.Core.Research;
 
 namespace GalviVo.Game.Launch

@@ -2,20 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using GalviVo.Core.Assumptions;
 using GalviVo.Core.Categories;
-using GalviVo.Core.Certification;
 using GalviVo.Core.Contracts;
-using GalviVo.Core.EngineProfiles;
-using GalviVo.Core.Financial;
 using GalviVo.Core.GovernmentContracts;
-using GalviVo.Core.Inventory;
-using GalviVo.Core.Personnel;
-using GalviVo.Core.Procurement;
-using GalviVo.Core.Publics;
 using GalviVo.Core.Simulation;
 using GalviVo.Game.GovernmentContracts;
-using GalviVo.Game.Publics;
 using GalviVo.Game.UI;
 
 namespace GalviVo.Game.Launch

@@ -20,7 +20,6 @@ using GalviVo.Core.Simulation;
 using GalviVo.Game.Audio;
 using GalviVo.Game.GovernmentContracts;
 using GalviVo.Game.Save;
-using GalviVo.Game.Simulation;
 
 namespace GalviVo.Game.Launch
 {
