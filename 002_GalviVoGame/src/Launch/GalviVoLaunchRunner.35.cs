@@ -8,23 +8,12 @@ using GalviVo.Core;
 using GalviVo.Core.Accounting;
 using GalviVo.Core.Airframes;
 using GalviVo.Core.Aircraft;
-using GalviVo.Core.Configuration;
-using GalviVo.Core.Development;
-using GalviVo.Core.Economy;
 using GalviVo.Core.Engines;
 using GalviVo.Core.Factories;
 using GalviVo.Core.Fleet;
 using GalviVo.Core.GovernmentContracts;
 using GalviVo.Core.Headquarters;
-using GalviVo.Core.Inventory;
-using GalviVo.Core.MonthlyCycle;
-using GalviVo.Core.Records;
-using GalviVo.Core.Reputation;
 using GalviVo.Core.Research;
-using GalviVo.Core.Routes;
-using GalviVo.Core.Tax;
-using GalviVo.Game.Development;
-using GalviVo.Game.DesignStudy;
 using GalviVo.Game.Launch;
 using GalviVo.Game.Save;
 using GalviVo.Game.UI;
@@ -404,7 +393,7 @@ namespace GalviVo.Game.Launch
             Engine engine = CurrentPropulsionDraftEngine();
             // Blade guidance needs shaft power. Engines whose output is not shaft power, or no
             // engine at all, leave the power unknown.
-            double? selectedPower = engine == null || engine.Performance.OutputKind != EngineOutputKind.Shaft ? (double?)null : engine.Performance.GetPerformanceAtAltitude(0.0).Output;
+            double? selectedPower = engine == null || engine.Performance.OutputKind != EngineOutputKind.PowerKilowatts ? (double?)null : engine.Performance.GetPerformanceAtAltitude(0.0).Output;
             int recommendedBlades = selectedPower.HasValue ? RecommendedPropellerBlades(selectedPower.Value) : 3;
             GUILayout.Label($"Blades per propeller: {_typePropellerBladeCount}");
             GUILayout.BeginHorizontal();

@@ -2,19 +2,12 @@ using UnityEngine;
 using System.Linq;
 using GalviVo.Core.Aircraft;
 using GalviVo.Core.Airframes;
-using GalviVo.Core.Ai;
-using GalviVo.Core.Catalog;
 using GalviVo.Core.Categories;
 using GalviVo.Core.Company;
-using GalviVo.Core.Companies;
 using GalviVo.Core.Contracts;
 using GalviVo.Core.Engines;
-using GalviVo.Core.Manufacturing;
-using GalviVo.Core.Market;
 using GalviVo.Core.Production;
-using GalviVo.Core.Reputation;
 using GalviVo.Core.Research;
-using GalviVo.Core.SalesAircraft;
 using GalviVo.Core.Simulation;
 using GalviVo.Game.Save;
 using Newtonsoft.Json;
@@ -397,8 +390,8 @@ namespace GalviVo.Game.Launch
             // Units are chosen per side because the two engines may differ in kind. A power-rated
             // engine shows kW, any other output kind shows N, and jet-family engines use a fuel
             // metric per newton while the rest use one per kWh.
-            var originalOutputLabel = originalEngine.Performance.OutputKind == EngineOutputKind.Power ? "kW" : "N";
-            var newOutputLabel = newEngine.Performance.OutputKind == EngineOutputKind.Power ? "kW" : "N";
+            var originalOutputLabel = originalEngine.Performance.OutputKind == EngineOutputKind.PowerKilowatts ? "kW" : "N";
+            var newOutputLabel = newEngine.Performance.OutputKind == EngineOutputKind.PowerKilowatts ? "kW" : "N";
             var originalMetricLabel = originalIsJetFamily ? "L/N" : "L/kWh";
             var newMetricLabel = newIsJetFamily ? "L/N" : "L/kWh";
             // The altitude rows use the union of both engines' sample altitudes, deduplicated and
