@@ -45,8 +45,8 @@ public sealed class GovernmentContractBoard
     public GovernmentContractBoard(
         IGovernmentContractGenerator generator,
         IGovernmentContractRandomProvider random,
-        GovernmentContractComplianceEvaluator? complianceEvaluator = null,
-        IGovernmentContractPricingService? pricingService = null)
+        GovernmentContractComplianceEvaluator complianceEvaluator = null,
+        IGovernmentContractPricingService pricingService = null)
     {
         _generator = generator ?? throw new ArgumentNullException(nameof(generator));
         _random = random ?? throw new ArgumentNullException(nameof(random));
@@ -59,7 +59,7 @@ public sealed class GovernmentContractBoard
     /// <summary>
     /// The tender that is open or awaiting evaluation; null between tenders.
     /// </summary>
-    public GovernmentContract? ActiveContract { get; private set; }
+    public GovernmentContract ActiveContract { get; private set; }
 
     public IReadOnlyList<GovernmentContract> ExpiredContracts => _expiredContracts;
 
@@ -72,7 +72,7 @@ public sealed class GovernmentContractBoard
     /// <summary>
     /// The oldest open delivery, the one the workflow header and the automatic delivery work on.
     /// </summary>
-    public GovernmentDeliveryContract? ActiveDeliveryContract =>
+    public GovernmentDeliveryContract ActiveDeliveryContract =>
         _activeDeliveryContracts.Count == 0 ? null : _activeDeliveryContracts[0];
 
     /// <summary>
@@ -82,11 +82,11 @@ public sealed class GovernmentContractBoard
     public GovernmentContractMonthlyUpdate ProcessMonth(SimulationDate currentDate)
     {
         var events = new List<string>();
-        GovernmentContract? expiredContract = null;
-        GovernmentContract? evaluatedContract = null;
-        GovernmentContractEvaluationResult? evaluationResult = null;
-        GovernmentDeliveryContract? createdDeliveryContract = null;
-        GovernmentContract? generatedContract = null;
+        GovernmentContract expiredContract = null;
+        GovernmentContract evaluatedContract = null;
+        GovernmentContractEvaluationResult evaluationResult = null;
+        GovernmentDeliveryContract createdDeliveryContract = null;
+        GovernmentContract generatedContract = null;
 
         foreach (var delivery in _activeDeliveryContracts.ToArray())
         {
@@ -225,7 +225,7 @@ public sealed class GovernmentContractBoard
             compliance);
     }
 
-    public bool TryGetActiveDeliveryContract(string deliveryId, out GovernmentDeliveryContract? delivery)
+    public bool TryGetActiveDeliveryContract(string deliveryId, out GovernmentDeliveryContract delivery)
     {
         delivery = _activeDeliveryContracts.FirstOrDefault(item =>
             string.Equals(item.DeliveryId, deliveryId, StringComparison.Ordinal));
