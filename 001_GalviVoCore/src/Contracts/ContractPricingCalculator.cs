@@ -70,7 +70,7 @@ public sealed class ContractPricingCalculator
                 requirements.RequiredCategory ?? default, referenceUnitProductionCost,
                 requirements.MinimumExpectedLifeHours,
                 requirements.MaximumServiceIntervalHours, requirements.MinimumSupportMonths, 0,
-                requirements.MaximumFuelConsumptionKilogramsPerHour ?? fuelRange.HighKilogramsPerHour);
+                requirements.MaximumFuelConsumptionKilogramsPerHour ?? fuelRange.Maximum);
             offeredUnitPrice = System.Math.Min(offeredUnitPrice,
                 System.Math.Max(0,
                     requirements.MaximumOperatingCostPerUnit - referenceLife.OperationCosts));
@@ -115,8 +115,8 @@ public sealed class ContractPricingCalculator
         var structuralRange = ContractBalance.ResolveReferenceStructuralIndexRange(profile.Category);
         // Difficulty 0..1 interpolates linearly across the category's structural index range. For
         // example, a range of 100 to 300 at difficulty 0.5 gives 200.
-        double structuralIndex = structuralRange.LowStructuralIndex +
-            (structuralRange.HighStructuralIndex - structuralRange.LowStructuralIndex) * difficulty;
+        double structuralIndex = structuralRange.Minimum +
+            (structuralRange.Maximum - structuralRange.Minimum) * difficulty;
         double referenceCompleteCost = CalculateReferenceCompleteProductionCost(profile, structuralIndex, difficulty);
         // 25000 is a floor on every per-profile estimate.
         return System.Math.Max(25000D, referenceCompleteCost);
@@ -401,7 +401,7 @@ public sealed class ContractPricingCalculator
                 profile.Category);
             AddMetric(ref sum, ref count,
                 Normalize(requirements.MaximumFuelConsumptionKilogramsPerHour.Value,
-                    fuelRange.LowKilogramsPerHour, fuelRange.HighKilogramsPerHour, invert: true));
+                    fuelRange.Minimum, fuelRange.Maximum, invert: true));
         }
 
         if (count == 0) return 0.5D;
