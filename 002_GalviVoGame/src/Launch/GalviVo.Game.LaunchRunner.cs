@@ -480,7 +480,7 @@ namespace GalviVo.Game.Launch
             };
         }
 
-        private static string BuildFamilyDisplayName(string baseName, int engineCount, MaterialType materialType, StructureType structureType, AircraftAllowedEngineFamily allowedEngineFamily = AircraftAllowedEngineFamily.Mixed)
+        private static string BuildFamilyDisplayName(string baseName, int engineCount, MaterialType materialType, StructureType structureType, AircraftAllowedEngineFamily allowedEngineFamily = AircraftAllowedEngineFamily.Any)
         {
             return $"{SanitizeName(baseName, "Player Family")} | {GetAllowedEngineFamilyLabel(allowedEngineFamily)} | {FormatUiInteger(engineCount)} engines | {GetMaterialDisplayName(materialType)} | {structureType}";
         }

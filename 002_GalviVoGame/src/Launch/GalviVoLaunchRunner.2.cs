@@ -23,37 +23,7 @@ namespace GalviVo.Game.Launch;
 /// </summary>
 public sealed partial class GalviVoLaunchRunner : MonoBehaviour
 {
-    private bool _showEngineSimilarity;
-    private bool _contractUiCacheActive;
-    private AircraftFactory? _aircraftFactory;
-    private ContractBoard? _contractBoard;
-    private AircraftProductionFactory? _productionFactory;
-    private ResearchBoard? _researchBoard;
-    private GovernmentContractNotebookWindow? _governmentContractNotebookWindow;
-    private Texture2D? _modifierTooltipCircleTexture;
-    private MusicPlaylistPlayer? _musicPlaylistPlayer;
-    private int _calculationScopeDepth;
-    private Dictionary<string, EngineManufacturingCatalogItem>? _scopeEngineCatalog;
-    private SparePartsGroupRegistry? _enginePartsGroups;
-    private SparePartsGroupRegistry? _airframePartsGroups;
-    private object?[] _contractUiInputs = [];
-    private readonly Dictionary<Contract, ContractAvailabilitySnapshot> _contractUiAvailability = [];
-    private readonly Dictionary<Contract, IReadOnlyList<ContractDeliveryCandidate>> _contractUiCandidates = [];
-    private readonly Dictionary<(Contract Contract, Aircraft Aircraft), ContractEvaluationReport> _contractUiEvaluations = [];
-    private readonly Dictionary<SavedAircraftDesign, double> _contractUiAirframePartPrices = [];
     private readonly Dictionary<SavedEngineDesign, (double PartPrice, double ReplacementPrice)> _contractUiEnginePrices = [];
-    private readonly List<SavedEngineDesign> _savedEngines;
-    private readonly List<SavedAircraftDesign> _savedAircraftDesigns;
-    private readonly Dictionary<string, TypeResearchModifierPoints> _researchModifiersByResearchId;
-    private readonly HistoricalCampaignImageLoader _historicalCampaignImageLoader;
-    private HeadquartersState _headquarters;
-    private ContractUIState _governmentContractNotebookState;
-    private SimulationDate _currentDate;
-    private EngineManufacturingNetwork _engineManufacturing;
-    private CompanyReputation _reputation;
-    private readonly MonthlyAviationFuelMarket _aviationFuelMarket = new();
-    private readonly Dictionary<SavedEngineDesign, Engine> _scopeReferenceEngines = [];
-    private readonly Dictionary<SavedAircraftDesign, Aircraft> _scopeReferenceAircraft = [];
 
 
     /// <summary>

@@ -40,7 +40,6 @@ namespace GalviVo.Game.Launch
         /// </summary>
         private readonly Dictionary<(Contract Contract, Aircraft Aircraft), ContractEvaluationReport> _contractUiEvaluations = new Dictionary<(Contract Contract, Aircraft Aircraft), ContractEvaluationReport>();
         private readonly Dictionary<SavedAircraftDesign, double> _contractUiAirframePartPrices = new Dictionary<SavedAircraftDesign, double>();
-        private readonly Dictionary<SavedEngineDesign, (double PriceUsd, double TbosUsd)> _contractUiEnginePrices = new Dictionary<SavedEngineDesign, (double PriceUsd, double TbosUsd)>();
 
         /// <summary>
         /// Serialized fields: values set on the scene or prefab in the Inspector replace these

@@ -28,8 +28,6 @@ namespace GalviVo.Game.Launch
         /// runner. An empty string means no field is set.
         /// </summary>
         static string s_dragSelectTextFieldControlName = string.Empty;
-        static readonly string[] DisplayModeLabels = { "Windowed", "Full Screen" };
-        static readonly ResolutionOption[] CommonResolutionOptions = { new ResolutionOption(1280, 720), new ResolutionOption(1280, 800), new ResolutionOption(1366, 768), new ResolutionOption(1440, 900), new ResolutionOption(1600, 900), new ResolutionOption(1680, 1050), new ResolutionOption(1920, 1080), new ResolutionOption(1920, 1200), new ResolutionOption(2560, 1440), new ResolutionOption(2560, 1600), new ResolutionOption(2880, 1800), new ResolutionOption(3200, 1800), new ResolutionOption(3840, 2160) };
         static readonly ModifierTooltipDefinition BoostNoneTooltip = new ModifierTooltipDefinition("modifier.engine.boost", "Boost: None", new[] { "Simple, reliable" }, new[] { "Less power at altitude" }, null);
         static readonly ModifierTooltipDefinition BoostSuperchargerTooltip = new ModifierTooltipDefinition("modifier.engine.boost", "Boost: Supercharger", new[] { "More power, good mid-altitude" }, new[] { "8% higher specific fuel consumption", "Higher weight, reliability penalty" }, null);
         static readonly ModifierTooltipDefinition BoostTurboTooltip = new ModifierTooltipDefinition("modifier.engine.boost", "Boost: Turbo", new[] { "Strong all-altitude power", "2% lower specific fuel consumption" }, new[] { "Higher frontal area, weight, reliability penalty" }, null);

@@ -15,7 +15,7 @@ namespace GalviVo.Game.Launch
 {
     public sealed partial class GalviVoLaunchRunner : MonoBehaviour
     {
-        private sealed class UnifiedMachineReportScope : IDisposable
+        private sealed partial class UnifiedMachineReportScope : IDisposable
         {
             private bool disposed;
 

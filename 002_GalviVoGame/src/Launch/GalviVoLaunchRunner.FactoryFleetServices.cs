@@ -199,7 +199,6 @@ namespace GalviVo.Game.Launch
         }
         private sealed partial class UnifiedMachineReportScope : IDisposable
         {
-            private bool disposed;
         }
     }
 }
