@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace GalviVo.Core.Factories
 {
@@ -14,5 +15,18 @@ namespace GalviVo.Core.Factories
         public FactorySupportInventorySnapshot[] SupportInventory { get; set; } = Array.Empty<FactorySupportInventorySnapshot>();
         public FactorySupportWorkOrderSnapshot[] SupportWorkOrders { get; set; } = Array.Empty<FactorySupportWorkOrderSnapshot>();
         public bool UsesExternalEngineSupply { get; set; }
+        /// <summary>
+        /// Cost basis of the aircraft in the warehouse, keyed by design id.
+        /// </summary>
+        public Dictionary<string, double> WarehouseCostBasis { get; set; }
+        public Dictionary<string, int> AircraftStockTargets { get; set; }
+        public FactoryMonthlyBudgetSnapshot[] MonthlyBudgets { get; set; } = Array.Empty<FactoryMonthlyBudgetSnapshot>();
+        /// <summary>
+        /// Month the budgets belong to; -1 means none has been opened.
+        /// </summary>
+        public int ProductionBudgetMonth { get; set; } = -1;
+        public int NextFactorySequence { get; set; } = 1;
+        public int NextEquipmentSequence { get; set; } = 1;
+        public bool AutomaticStockReplenishment { get; set; }
     }
 }
