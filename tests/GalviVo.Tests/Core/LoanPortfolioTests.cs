@@ -1,0 +1,57 @@
+using System;
+using GalviVo.Core.Accounting;
+using Xunit;
+
+namespace GalviVo.Tests.Core
+{
+    public sealed class LoanPortfolioTests
+    {
+        /// <summary>
+        /// A new company as the finance screen sees it: starting cash and no history.
+        /// </summary>
+        private static LoanCreditAssessment Assess(LoanPortfolio loans) =>
+            loans.CalculateCreditAssessment(new LoanFinancialContext(
+                750000000.0, 0.0, 0.0, 0.0, Array.Empty<MonthlyAccountingSnapshot>(), 0));
+
+        [Fact]
+        public void AmortizedLoanRepaysItsPrincipalOverItsTermAndCloses()
+        {
+            var loans = new LoanPortfolio();
+            Assert.True(loans.TryBuildStandardOffer(12000000.0, 24, LoanRepaymentMode.Amortized, Assess(loans), out var offer, out var message), message);
+            var loan = loans.AcceptStandardOffer(offer, 0);
+
+            var principalRepaid = 0.0;
+            var interestPaid = 0.0;
+            for (var month = 1; month <= 24; month++)
+            {
+                Assert.False(loan.IsClosed);
+                var payment = Assert.Single(loans.ProcessMonth(month));
+                // Every month but the last pays the level instalment.
+                if (month < 24)
+                {
+                    Assert.Equal(offer.ScheduledMonthlyPayment, payment.Interest + payment.Principal, 2);
+                }
+
+                principalRepaid += payment.Principal;
+                interestPaid += payment.Interest;
+            }
+
+            Assert.True(loan.IsClosed);
+            Assert.Equal(0.0, loan.OutstandingPrincipal);
+            Assert.Equal(0.0, loans.OutstandingPrincipal);
+            Assert.Equal(12000000.0, principalRepaid, 2);
+            Assert.Equal(offer.EstimatedTotalInterest, interestPaid, 1.0);
+            Assert.Empty(loans.ProcessMonth(25));
+        }
+
+        [Fact]
+        public void OfferWithUnknownRepaymentModeIsRefused()
+        {
+            var loans = new LoanPortfolio();
+
+            Assert.False(loans.TryBuildStandardOffer(12000000.0, 24, (LoanRepaymentMode)7, Assess(loans), out var offer, out var message));
+            Assert.Null(offer);
+            Assert.Equal("Unsupported repayment mode.", message);
+        }
+    }
+}
