@@ -2,6 +2,8 @@ using System;
 
 namespace GalviVo.Core.Accounting;
 
+using Math = System.Math;
+
 /// <summary>
 /// Mutable state of a running loan; only this assembly can construct it or advance its balance,
 /// schedule and totals.
@@ -20,11 +22,11 @@ public sealed class LoanState
         int lastProcessedMonthIndex,
         double scheduledPayment,
         LoanRepaymentMode repaymentMode,
-        bool isEmergency,
-        int emergencyInterestOnlyMonthsRemaining,
-        double totalInterestPaid,
-        double totalPrincipalPaid,
-        bool isClosed)
+        bool isEmergency = false,
+        int emergencyInterestOnlyMonthsRemaining = 0,
+        double totalInterestPaid = 0d,
+        double totalPrincipalPaid = 0d,
+        bool isClosed = false)
     {
         LoanId = loanId;
         OriginalPrincipal = originalPrincipal;

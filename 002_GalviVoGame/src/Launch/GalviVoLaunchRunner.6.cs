@@ -1,23 +1,11 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using GalviVo.Core.Board;
 using GalviVo.Core.Aircraft;
 using GalviVo.Core.Balance;
-using GalviVo.Core.Characters;
-using GalviVo.Core.Configuration;
-using GalviVo.Core.Engineering;
 using GalviVo.Core.Engines;
-using GalviVo.Core.Market;
-using GalviVo.Core.MonthlyAccounting;
-using GalviVo.Core.Finance;
-using GalviVo.Core.Projects;
-using GalviVo.Core.Reports;
 using GalviVo.Core.Research;
-using GalviVo.Core.Save;
-using GalviVo.Core.Serialization;
 using GalviVo.Core.Simulation;
-using GalviVo.Game.Integration;
 using GalviVo.Game.UI;
 using Newtonsoft.Json;
 using CoreEngine = GalviVo.Core.Engines.Engine;
@@ -408,7 +396,7 @@ namespace GalviVo.Game.Launch
             }
 
             var performance = _enginePreview.Performance;
-            var outputHeader = performance.OutputKind == EngineOutputKind.Power
+            var outputHeader = performance.OutputKind == EngineOutputKind.PowerKilowatts
                 ? "Power (kW)"
                 : "Thrust (N)";
             var showJetFuelPerOutputEfficiency = IsJetFamily(_enginePreview.Definition.EngineType);
@@ -427,7 +415,7 @@ namespace GalviVo.Game.Launch
             // Whether the reference is a jet is decided separately, because the reference may
             // belong to the other family and need its own units.
             var showReferenceJetFuelPerOutputEfficiency = hasReferenceComparison && IsJetFamily(referenceEngine.Definition.EngineType);
-            var referenceOutputHeader = referencePerformance.OutputKind == EngineOutputKind.Power
+            var referenceOutputHeader = referencePerformance.OutputKind == EngineOutputKind.PowerKilowatts
                 ? "Power (kW)"
                 : "Thrust (N)";
             var referenceFuelPerOutputUnit = showReferenceJetFuelPerOutputEfficiency

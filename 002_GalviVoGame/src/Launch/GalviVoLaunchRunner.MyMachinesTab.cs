@@ -2,18 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using GalviVo.Core.Time;
 using GalviVo.Core.Aircraft;
 using GalviVo.Core.Accounting;
 using GalviVo.Core.Engines;
-using GalviVo.Core.Factory;
-using GalviVo.Core.Markets;
-using GalviVo.Core.Persistence;
 using GalviVo.Core.Production;
-using GalviVo.Core.Airports;
-using GalviVo.Core.Regulations;
-using GalviVo.Core.Policies;
-using GalviVo.Core.Policies.Model;
 using GalviVo.Core.Research;
 
 namespace GalviVo.Game.Launch
@@ -207,7 +199,7 @@ namespace GalviVo.Game.Launch
                 {
                     var engine = BuildSavedEngineAtReferenceDate(savedEngine);
                     DrawParameterValueRow(
-                        engine.Performance.OutputKind == EngineOutputKind.Power
+                        engine.Performance.OutputKind == EngineOutputKind.PowerKilowatts
                             ? "Power 0/5000/10000 m (kW)"
                             : "Thrust 0/5000/10000 m (N)",
                         FormatMachineEngineOutput(engine));
