@@ -238,12 +238,12 @@ namespace GalviVo.Game.UI
 
             Color skinColor = materialType switch
             {
-                MaterialType.WoodCanvas => new Color(0.72f, 0.53f, 0.32f, 1f),
-                MaterialType.AluminumAlloy => new Color(0.74f, 0.81f, 0.9f, 1f),
-                MaterialType.Steel => new Color(0.63f, 0.61f, 0.76f, 1f),
+                MaterialType.WoodFabric => new Color(0.72f, 0.53f, 0.32f, 1f),
+                MaterialType.Aluminum => new Color(0.74f, 0.81f, 0.9f, 1f),
+                MaterialType.Composite => new Color(0.63f, 0.61f, 0.76f, 1f),
                 _ => new Color(0.74f, 0.81f, 0.9f, 1f),
             };
-            Color wingColor = materialType == MaterialType.WoodCanvas
+            Color wingColor = materialType == MaterialType.WoodFabric
                 ? new Color(0.58f, 0.39f, 0.23f, 1f)
                 : new Color(0.62f, 0.72f, 0.84f, 1f);
 

@@ -71,8 +71,8 @@ namespace GalviVo.Game.UI
         {
             return wingShape switch
             {
-                WingShape.Trapezoid => 0.7f,
-                WingShape.Bell => 0.42f,
+                WingShape.Straight => 0.7f,
+                WingShape.Swept => 0.42f,
                 WingShape.Delta => 0.035f,
                 _ => 0.7f,
             };

@@ -144,7 +144,7 @@ namespace GalviVo.Game.UI
             }
 
             if ((engineType == GalviVo.Core.Engines.EngineType.Inline
-                || engineType == GalviVo.Core.Engines.EngineType.Rotary
+                || engineType == GalviVo.Core.Engines.EngineType.Piston
                 || engineType == GalviVo.Core.Engines.EngineType.V
                 || engineType == GalviVo.Core.Engines.EngineType.Radial)
                 && parameters.EngineCount <= 2)
@@ -200,8 +200,8 @@ namespace GalviVo.Game.UI
         }
 
         /// <summary>
-        /// Rocket maps to the Turbojet module. Turbofans switch to the high-bypass module at a
-        /// bypass ratio of 10 or more. Any unlisted engine type, including Rotary, falls back to
+        /// Turbojet maps to the Turbojet module. Turbofans switch to the high-bypass module at a
+        /// bypass ratio of 10 or more. Any unlisted engine type, including Piston, falls back to
         /// Inline.
         /// </summary>
         internal static string ResolveEngineModuleName(GalviVo.Core.Engines.EngineType engineType, double bypassRatio)
@@ -211,7 +211,7 @@ namespace GalviVo.Game.UI
                 GalviVo.Core.Engines.EngineType.Radial => "Radial",
                 GalviVo.Core.Engines.EngineType.V => "V",
                 GalviVo.Core.Engines.EngineType.Inline => "Inline",
-                GalviVo.Core.Engines.EngineType.Rocket => "Turbojet",
+                GalviVo.Core.Engines.EngineType.Turbojet => "Turbojet",
                 GalviVo.Core.Engines.EngineType.Turbofan when bypassRatio >= 10d => "HighBypassTurbofan",
                 GalviVo.Core.Engines.EngineType.Turbofan => "LowBypassTurbofan",
                 _ => "Inline"
@@ -318,7 +318,7 @@ namespace GalviVo.Game.UI
 
         private void BuildSingleSeatFuselage(AircraftPreviewLayout layout, GalviVo.Core.Engines.EngineType engineType)
         {
-            if (engineType == GalviVo.Core.Engines.EngineType.Rocket
+            if (engineType == GalviVo.Core.Engines.EngineType.Turbojet
                 || engineType == GalviVo.Core.Engines.EngineType.Turbofan)
             {
                 BuildSingleSeatJetFuselage(layout);
@@ -524,7 +524,7 @@ namespace GalviVo.Game.UI
 
         private void BuildSingleSeatCanopy(AircraftPreviewLayout layout, GalviVo.Core.Engines.EngineType engineType)
         {
-            var isJetForm = engineType == GalviVo.Core.Engines.EngineType.Rocket
+            var isJetForm = engineType == GalviVo.Core.Engines.EngineType.Turbojet
                 || engineType == GalviVo.Core.Engines.EngineType.Turbofan;
             var fuselageLength = layout.FuselageLength;
             var fuselageRadius = layout.FuselageRadius;
@@ -745,14 +745,14 @@ namespace GalviVo.Game.UI
             {
                 GalviVo.Core.Airframes.WingPosition.High => layout.FuselageRadius * 0.54f,
                 GalviVo.Core.Airframes.WingPosition.Low => -layout.FuselageRadius * 0.50f,
-                GalviVo.Core.Airframes.WingPosition.Parasol => -layout.FuselageRadius * 0.16f,
+                GalviVo.Core.Airframes.WingPosition.Biplane => -layout.FuselageRadius * 0.16f,
                 _ => 0f
             };
             var tipChordRatio = AircraftPreviewLayout.ResolveTipChordRatio(parameters.WingShape);
             var sweepRatio = parameters.WingShape switch
             {
-                GalviVo.Core.Airframes.WingShape.SwingWing => 0.23f,
-                GalviVo.Core.Airframes.WingShape.VariableSweep => 0.40f,
+                GalviVo.Core.Airframes.WingShape.Swept => 0.23f,
+                GalviVo.Core.Airframes.WingShape.Delta => 0.40f,
                 _ => 0.035f
             };
             var rootChord = ResolveMainWingChord(parameters, layout);
@@ -779,7 +779,7 @@ namespace GalviVo.Game.UI
                 _wingMaterial);
             BuildWingRootFairing("MainWingRootFairing", chordCenterX, rootX, rootChord, thickness, layout.FuselageRadius);
 
-            if (parameters.WingPosition == GalviVo.Core.Airframes.WingPosition.Parasol)
+            if (parameters.WingPosition == GalviVo.Core.Airframes.WingPosition.Biplane)
             {
                 BuildWingPair(
                     "UpperWing",
@@ -818,7 +818,7 @@ namespace GalviVo.Game.UI
             GalviVo.Core.Airframes.AirframeParameters parameters,
             AircraftPreviewLayout layout)
         {
-            if (parameters.WingPosition != GalviVo.Core.Airframes.WingPosition.Parasol)
+            if (parameters.WingPosition != GalviVo.Core.Airframes.WingPosition.Biplane)
             {
                 return layout.WingChord;
             }
@@ -833,14 +833,14 @@ namespace GalviVo.Game.UI
         }
 
         /// <summary>
-        /// VariableSweep gets a near-pointed upper tip. Every other shape gets at least 0.46, or
+        /// Delta gets a near-pointed upper tip. Every other shape gets at least 0.46, or
         /// the main wing's ratio if that is larger.
         /// </summary>
         private static float ResolveUpperWingTipChordRatio(GalviVo.Core.Airframes.WingShape wingShape)
         {
             const float UpperWingTipChordRatio = 0.46f;
             const float SmallSwingWingTipChordRatio = 0.035f;
-            return wingShape == GalviVo.Core.Airframes.WingShape.VariableSweep
+            return wingShape == GalviVo.Core.Airframes.WingShape.Delta
                 ? SmallSwingWingTipChordRatio
                 : UnityEngine.Mathf.Max(UpperWingTipChordRatio, AircraftPreviewLayout.ResolveTipChordRatio(wingShape));
         }
@@ -1072,7 +1072,7 @@ namespace GalviVo.Game.UI
                     BuildVTail(tailX, layout.FuselageRadius * 0.12f, halfSpan * 0.62f, chord);
                     break;
 
-                case GalviVo.Core.Airframes.TailType.TwinTail:
+                case GalviVo.Core.Airframes.TailType.Twin:
                     BuildHorizontalTail(tailX, layout.FuselageRadius * 0.14f, halfSpan, chord);
                     BuildVerticalFin("TwinFinLeft", tailX, layout.FuselageRadius * 0.14f, -halfSpan * 0.38f, fin * 0.82f, chord * 0.75f);
                     BuildVerticalFin("TwinFinRight", tailX, layout.FuselageRadius * 0.14f, halfSpan * 0.38f, fin * 0.82f, chord * 0.75f);
@@ -1157,7 +1157,7 @@ namespace GalviVo.Game.UI
         {
             var engineCount = UnityEngine.Mathf.Clamp(parameters.EngineCount, 1, 6);
             var moduleName = ResolveEngineModuleName(engineType, bypassRatio);
-            var isJetModule = engineType == GalviVo.Core.Engines.EngineType.Rocket
+            var isJetModule = engineType == GalviVo.Core.Engines.EngineType.Turbojet
                 || engineType == GalviVo.Core.Engines.EngineType.Turbofan;
             // Single-engine designs skip the wing stations entirely and build an integrated nose
             // or centreline engine.
@@ -1608,7 +1608,7 @@ namespace GalviVo.Game.UI
             {
                 GalviVo.Core.Airframes.WingPosition.High => layout.FuselageRadius * 0.54f,
                 GalviVo.Core.Airframes.WingPosition.Low => -layout.FuselageRadius * 0.50f,
-                GalviVo.Core.Airframes.WingPosition.Parasol => -layout.FuselageRadius * 0.16f,
+                GalviVo.Core.Airframes.WingPosition.Biplane => -layout.FuselageRadius * 0.16f,
                 _ => 0f
             };
             var span = UnityEngine.Mathf.Abs(normalizedStation) * layout.Span * 0.5f;
@@ -1975,9 +1975,9 @@ namespace GalviVo.Game.UI
             // even on very slim fuselages; for example, radius 0.3 gives max(0.435, 0.58) = 0.58.
             var attachY = -layout.FuselageRadius * 0.82f;
             var wheelBaseZ = UnityEngine.Mathf.Max(layout.FuselageRadius * 1.45f, 0.58f);
-            // Skis produce only two flat door panels and no legs or wheels, so nothing else is
+            // Retractable gear shows only two flat door panels and no legs or wheels, so nothing else is
             // built for this gear type.
-            if (gearType == GalviVo.Core.Airframes.LandingGearType.Skis)
+            if (gearType == GalviVo.Core.Airframes.LandingGearType.Retractable)
             {
                 CreateRoundedPanel(
                     "GearDoorLeft",
@@ -2000,9 +2000,9 @@ namespace GalviVo.Game.UI
                 return;
             }
 
-            // Conventional gear uses a larger wheel (0.58) than the other gear types (0.38). The
+            // Fixed gear uses a larger wheel (0.58) than the other gear types (0.38). The
             // same value is also passed on as the fairing flag below.
-            var wheelRadius = gearType == GalviVo.Core.Airframes.LandingGearType.Conventional
+            var wheelRadius = gearType == GalviVo.Core.Airframes.LandingGearType.Fixed
                 ? 0.58f
                 : 0.38f;
             var wheelWidth = UnityEngine.Mathf.Clamp(layout.FuselageRadius * 0.28f, 0.13f, 0.23f);
@@ -2013,14 +2013,14 @@ namespace GalviVo.Game.UI
                 new UnityEngine.Vector3(mainX, attachY, -wheelBaseZ * 0.48f),
                 new UnityEngine.Vector3(mainX + 0.08f, wheelY, -wheelBaseZ),
                 wheelWidth,
-                gearType == GalviVo.Core.Airframes.LandingGearType.Conventional,
+                gearType == GalviVo.Core.Airframes.LandingGearType.Fixed,
                 archetype);
             BuildGearLeg(
                 "MainGearRight",
                 new UnityEngine.Vector3(mainX, attachY, wheelBaseZ * 0.48f),
                 new UnityEngine.Vector3(mainX + 0.08f, wheelY, wheelBaseZ),
                 wheelWidth,
-                gearType == GalviVo.Core.Airframes.LandingGearType.Conventional,
+                gearType == GalviVo.Core.Airframes.LandingGearType.Fixed,
                 archetype);
             var noseX = layout.FuselageLength * 0.34f;
             // The nose leg is given 0.72 of the main wheel width as its wheelRadius argument. Its

@@ -40,9 +40,9 @@ namespace GalviVo.Game.UI
 
             var materialColor = parameters.MaterialType switch
             {
-                MaterialType.Wood => new Color(0.86f, 0.73f, 0.54f, 1f),
-                MaterialType.Aluminium => new Color(0.77f, 0.83f, 0.89f, 1f),
-                MaterialType.CompositeAlloy => new Color(0.66f, 0.74f, 0.80f, 1f),
+                MaterialType.WoodFabric => new Color(0.86f, 0.73f, 0.54f, 1f),
+                MaterialType.Aluminum => new Color(0.77f, 0.83f, 0.89f, 1f),
+                MaterialType.Composite => new Color(0.66f, 0.74f, 0.80f, 1f),
                 _ => new Color(0.78f, 0.80f, 0.84f, 1f),
             };
             var wingColor = new Color(0.28f, 0.54f, 0.76f, 1f);
@@ -66,7 +66,7 @@ namespace GalviVo.Game.UI
 
             // The accent strip is drawn just above a wing when either flag marks leading-edge
             // flaps.
-            bool hasLeadingEdgeFlap = parameters.HasLeadingEdgeFlaps || parameters.FlapType == FlapType.SlottedLeadingEdge;
+            bool hasLeadingEdgeFlap = parameters.HasLeadingEdgeFlaps || parameters.FlapType == FlapType.LeadingEdge;
 
             // Drawing order sets layering: later calls paint over earlier ones. The wing therefore
             // covers the fuselage, and the tail, engines, gear and nose are drawn over both.
@@ -99,16 +99,16 @@ namespace GalviVo.Game.UI
         {
             switch (wingShape)
             {
-                case WingShape.Rectangular:
+                case WingShape.Straight:
                     DrawRect(new Rect(centerX - wingSpan * 0.5f, centerY - wingThickness * 0.5f, wingSpan, wingThickness), wingColor, pixel);
                     break;
-                case WingShape.Trapezoidal:
+                case WingShape.Swept:
                     // Each half is slightly longer than half the span, and the halves overlap near
                     // the centre so no gap shows once they are rotated in opposite directions.
                     DrawRotatedRect(new Rect(centerX - wingSpan * 0.52f, centerY - wingThickness * 0.5f, wingSpan * 0.54f, wingThickness), -12f, wingColor, pixel);
                     DrawRotatedRect(new Rect(centerX - wingSpan * 0.02f, centerY - wingThickness * 0.5f, wingSpan * 0.54f, wingThickness), 12f, wingColor, pixel);
                     break;
-                case WingShape.Tapered:
+                case WingShape.Delta:
                     DrawRotatedRect(new Rect(centerX - wingSpan * 0.58f, centerY - wingThickness * 0.5f, wingSpan * 0.60f, wingThickness * 1.05f), -20f, wingColor, pixel);
                     DrawRotatedRect(new Rect(centerX - wingSpan * 0.02f, centerY - wingThickness * 0.5f, wingSpan * 0.60f, wingThickness * 1.05f), 20f, wingColor, pixel);
                     break;
@@ -129,11 +129,11 @@ namespace GalviVo.Game.UI
             float tailY = fuselage.yMin + 3f;
             switch (tailType)
             {
-                case TailType.Conventional:
+                case TailType.Classic:
                     DrawRect(new Rect(tailX - 14f, tailY + 7f, 24f, 5f), accent, pixel);
                     DrawRect(new Rect(tailX + 4f, tailY - 8f, 4f, 15f), accent, pixel);
                     break;
-                case TailType.TType:
+                case TailType.TTail:
                     DrawRect(new Rect(tailX + 4f, tailY - 12f, 4f, 20f), accent, pixel);
                     DrawRect(new Rect(tailX - 9f, tailY - 12f, 28f, 5f), accent, pixel);
                     break;
@@ -141,7 +141,7 @@ namespace GalviVo.Game.UI
                     DrawRotatedRect(new Rect(tailX - 2f, tailY - 10f, 4f, 16f), -27f, accent, pixel);
                     DrawRotatedRect(new Rect(tailX + 9f, tailY - 10f, 4f, 16f), 27f, accent, pixel);
                     break;
-                case TailType.TShape:
+                case TailType.Twin:
                     DrawRect(new Rect(tailX - 10f, tailY + 7f, 26f, 4f), accent, pixel);
                     DrawRect(new Rect(tailX - 8f, tailY - 9f, 4f, 15f), accent, pixel);
                     DrawRect(new Rect(tailX + 10f, tailY - 9f, 4f, 15f), accent, pixel);
@@ -217,10 +217,10 @@ namespace GalviVo.Game.UI
 
         private static void DrawSingleEngine(Vector2 center, EngineType engineType, double bypassRatio, Color outline, Texture2D pixel, Texture2D circle)
         {
-            bool isJet = engineType == EngineType.Turbojet || engineType == EngineType.HighBypassTurbofan;
+            bool isJet = engineType == EngineType.Turbojet || engineType == EngineType.Turbofan;
             // A high-bypass fan with a bypass ratio over 10 is drawn larger and given an extra
             // marker bar below it.
-            bool isGeared = engineType == EngineType.HighBypassTurbofan && bypassRatio > 10.0;
+            bool isGeared = engineType == EngineType.Turbofan && bypassRatio > 10.0;
 
             // Any engine type other than the two jet types is drawn as a piston engine with a
             // propeller cross.
@@ -274,20 +274,20 @@ namespace GalviVo.Game.UI
 
             switch (gearType)
             {
-                case LandingGearType.Tailwheel:
+                case LandingGearType.Fixed:
                     DrawRect(new Rect(leftX, fuselage.yMax, 2f, 12f), outline, pixel);
                     DrawRect(new Rect(rightX, fuselage.yMax, 2f, 12f), outline, pixel);
                     DrawCircle(new Vector2(leftX + 1f, gearY), 5f, new Color(0.08f, 0.08f, 0.1f, 1f), circle);
                     DrawCircle(new Vector2(rightX + 1f, gearY), 5f, new Color(0.08f, 0.08f, 0.1f, 1f), circle);
                     DrawCircle(new Vector2(noseX, gearY - 1f), 3.8f, new Color(0.08f, 0.08f, 0.1f, 1f), circle);
                     break;
-                case LandingGearType.Skid:
+                case LandingGearType.SemiRetractable:
                     DrawRect(new Rect(leftX + 2f, fuselage.yMax + 2f, 2f, 7f), outline, pixel);
                     DrawRect(new Rect(rightX - 2f, fuselage.yMax + 2f, 2f, 7f), outline, pixel);
                     DrawCircle(new Vector2(leftX + 3f, gearY - 2f), 4.5f, new Color(0.10f, 0.10f, 0.12f, 1f), circle);
                     DrawCircle(new Vector2(rightX - 1f, gearY - 2f), 4.5f, new Color(0.10f, 0.10f, 0.12f, 1f), circle);
                     break;
-                case LandingGearType.Tricycle:
+                case LandingGearType.Retractable:
                     DrawRect(new Rect(leftX - 3f, fuselage.yMax + 3f, 11f, 2f), new Color(0.2f, 0.24f, 0.30f, 1f), pixel);
                     DrawRect(new Rect(rightX - 5f, fuselage.yMax + 3f, 11f, 2f), new Color(0.2f, 0.24f, 0.30f, 1f), pixel);
                     break;

@@ -1,0 +1,152 @@
+// Stand-in for Unity's player (not Unity): starts the game as Unity would, then reads one command a
+// line and prints the screen as text after each.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using StbImageWriteSharp;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace UnityPlayer
+{
+    internal static class Program
+    {
+        private static void Main()
+        {
+            Assembly game = Assembly.Load("GalviVo.Game");
+            SceneManager.SetStartScene("GalviVoLaunch", "Assets/GalviVo/Scenes/GalviVoLaunch.unity");
+            RunInitializers(game, RuntimeInitializeLoadType.BeforeSceneLoad);
+            RunInitializers(game, RuntimeInitializeLoadType.AfterSceneLoad);
+            Host.RunFrame();
+            PrintScreen();
+
+            string line;
+            while (!Application.QuitRequested && (line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0)
+                    continue;
+                string rest = words.Length > 1 ? words[1] : string.Empty;
+                string problem = words[0] switch
+                {
+                    "show" => null,
+                    "click" => Click(rest),
+                    "type" => Type(rest),
+                    "key" => Enum.TryParse(rest, true, out KeyCode key) ? Run(() => Host.Key(key)) : $"Unknown key '{rest}'.",
+                    "frames" => int.TryParse(rest, out int n) && n > 0 ? Frames(n) : "frames needs a positive count.",
+                    "image" => Image(rest),
+                    "quit" => "quit",
+                    _ => $"Unknown command '{words[0]}'. Commands: show, click TEXT [#N], type NAME TEXT, key KEYCODE, frames N, image N FILE.png, quit.",
+                };
+                if (problem == "quit")
+                    break;
+                if (problem != null)
+                    Console.WriteLine(problem);
+                else
+                    PrintScreen();
+            }
+        }
+
+        private static void RunInitializers(Assembly game, RuntimeInitializeLoadType loadType)
+        {
+            Type[] types;
+            try
+            {
+                types = game.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                types = ex.Types.Where(t => t != null).ToArray();
+            }
+
+            foreach (MethodInfo method in types.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
+            {
+                if (method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.LoadType != loadType)
+                    continue;
+                try
+                {
+                    method.Invoke(null, null);
+                }
+                catch (TargetInvocationException ex)
+                {
+                    UnityEngine.Debug.LogException(ex.InnerException);
+                }
+            }
+        }
+
+        private static void PrintScreen()
+        {
+            if (UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None).Length == 0)
+                Console.WriteLine("(no game object exists yet)");
+            foreach (ScreenItem item in Host.Screen)
+                Console.WriteLine(item);
+            Console.WriteLine("----");
+        }
+
+        private static string Frames(int count)
+        {
+            for (int i = 0; i < count && !Application.QuitRequested; i++)
+                Host.RunFrame();
+            return null;
+        }
+
+        /// <summary>Queues the input, then runs the frames that deliver it (at least one).</summary>
+        private static string Run(Action queue)
+        {
+            queue();
+            return Frames(Math.Max(1, Host.PendingFrames));
+        }
+
+        private static string Click(string rest)
+        {
+            int n = 1;
+            int hash = rest.LastIndexOf(" #", StringComparison.Ordinal);
+            if (hash >= 0 && int.TryParse(rest.Substring(hash + 2), out int parsed))
+            {
+                n = parsed;
+                rest = rest.Substring(0, hash);
+            }
+
+            return Host.Click(rest, n) ? Frames(Host.PendingFrames) : $"Nothing enabled on the screen reads '{rest}'" + (n > 1 ? $" #{n}." : ".");
+        }
+
+        private static string Type(string rest)
+        {
+            string[] parts = rest.Split(' ', 2);
+            string text = parts.Length > 1 ? parts[1] : string.Empty;
+            return parts[0].Length > 0 && Host.Type(parts[0], text) ? Frames(Host.PendingFrames) : $"No text field on the screen is named '{parts[0]}'.";
+        }
+
+        /// <summary>Writes the Nth texture drawn on the last screen; a texture without pixels here (a render target) is written blank.</summary>
+        private static string Image(string rest)
+        {
+            string[] parts = rest.Split(' ', 2);
+            Texture[] textures = Host.Screen.Where(i => i.Texture != null).Select(i => i.Texture).ToArray();
+            if (parts.Length < 2 || !int.TryParse(parts[0], out int n) || n < 1 || n > textures.Length)
+                return $"image needs N between 1 and {textures.Length} and a file name.";
+            Texture texture = textures[n - 1];
+            int w = texture.width, h = texture.height;
+            var data = new byte[w * h * 4];
+            if (texture is Texture2D t2)
+            {
+                for (int y = 0; y < h; y++)
+                {
+                    for (int x = 0; x < w; x++)
+                    {
+                        Color c = t2.GetPixel(x, h - 1 - y);
+                        int i = (y * w + x) * 4;
+                        data[i] = (byte)(Mathf.Clamp01(c.r) * 255f);
+                        data[i + 1] = (byte)(Mathf.Clamp01(c.g) * 255f);
+                        data[i + 2] = (byte)(Mathf.Clamp01(c.b) * 255f);
+                        data[i + 3] = (byte)(Mathf.Clamp01(c.a) * 255f);
+                    }
+                }
+            }
+
+            using (FileStream file = File.Create(parts[1]))
+                new ImageWriter().WritePng(data, w, h, ColorComponents.RedGreenBlueAlpha, file);
+            return $"Wrote {w}x{h} to {parts[1]}.";
+        }
+    }
+}
