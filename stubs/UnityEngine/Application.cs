@@ -55,9 +55,8 @@ namespace UnityEngine
             {
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
-                    string candidate = Path.Combine(dir.FullName, "002_GalviVoGame", "Assets");
-                    if (Directory.Exists(candidate))
-                        return candidate;
+                    if (Directory.Exists(Path.Combine(dir.FullName, "002_GalviVoGame")))
+                        return Path.Combine(dir.FullName, "002_GalviVoGame", "Assets");
                 }
             }
 
