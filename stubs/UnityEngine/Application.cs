@@ -36,7 +36,8 @@ namespace UnityEngine
 
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
 
-        public static string version => "1.0";
+        /// <summary>There are no Unity project settings to take a version from; the game falls back to its manifest.</summary>
+        public static string version => string.Empty;
 
         public static bool isEditor => true;
 

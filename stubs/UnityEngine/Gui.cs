@@ -20,6 +20,8 @@ namespace UnityEngine
         public Rect Rect { get; internal set; }
         public string Container { get; internal set; }
         public Texture Texture { get; internal set; }
+        public int Selected { get; internal set; }
+        public string Name { get; internal set; }
 
         public override string ToString()
         {
@@ -35,10 +37,6 @@ namespace UnityEngine
             };
             return Enabled ? line : line + " (disabled)";
         }
-
-        public int Selected { get; internal set; }
-
-        public string Name { get; internal set; }
     }
 
     public static class GUILayoutUtility
@@ -52,6 +50,7 @@ namespace UnityEngine
             public float Cursor;
             public float Extent;
             public bool FixedWidth;
+            public GUILayoutOption[] Options;
         }
 
         private sealed class Container
@@ -177,12 +176,13 @@ namespace UnityEngine
             float width = fixedWidth
                 ? Option(options, GUILayoutOption.Kind.Width, 0f)
                 : Math.Min(Option(options, GUILayoutOption.Kind.MaxWidth, float.MaxValue), Math.Max(0f, parent.Rect.width - (parent.Horizontal ? parent.Cursor : 0f)));
-            s_groups.Push(new Group { Rect = new Rect(x, y, width, 0f), Horizontal = horizontal, FixedWidth = fixedWidth });
+            s_groups.Push(new Group { Rect = new Rect(x, y, width, 0f), Horizontal = horizontal, FixedWidth = fixedWidth, Options = options });
         }
 
-        internal static Rect EndGroup(GUILayoutOption[] options = null)
+        internal static Rect EndGroup()
         {
             Group g = s_groups.Pop();
+            GUILayoutOption[] options = g.Options;
             float used = Math.Max(0f, g.Cursor - Spacing);
             float width = g.FixedWidth ? g.Rect.width : g.Horizontal ? used : g.Extent;
             float height = g.Horizontal ? g.Extent : used;
@@ -193,13 +193,9 @@ namespace UnityEngine
         /// <summary>Reserves the rect of a scroll view and opens its content as a new container.</summary>
         internal static void BeginScroll(Vector2 scrollPosition, GUILayoutOption[] options)
         {
-            float width = ResolveWidth(0f, null, (options ?? Array.Empty<GUILayoutOption>()).Append(GUILayout.ExpandWidth(true)).Reverse().ToArray());
-            float height = ResolveHeight(RemainingHeight, null, options);
-            Rect view = Place(width, height);
-            string path = NextChildPath("scroll");
-            PushContainer(path, ContainerOffset + view.position - scrollPosition, Math.Max(0f, width - 16f), float.MaxValue / 4f);
-            s_containers.Peek().Height = 100000f;
-            s_groups.Peek().Rect.height = 100000f;
+            float width = ResolveWidth(0f, null, options.Prepend(GUILayout.ExpandWidth(true)).ToArray());
+            Rect view = Place(width, ResolveHeight(RemainingHeight, null, options));
+            PushContainer(NextChildPath("scroll"), ContainerOffset + view.position - scrollPosition, Math.Max(0f, width - 16f), 100000f);
             s_lastRect = view;
         }
 

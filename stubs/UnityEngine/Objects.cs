@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -46,7 +45,7 @@ namespace UnityEngine
     public class Object
     {
         private static int s_nextId;
-        private readonly int _id = ++s_nextId;
+        private int _id = ++s_nextId;
 
         public string name { get; set; } = string.Empty;
 
@@ -79,7 +78,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object
         {
             var copy = (T)original.CloneObject();
-            typeof(Object).GetField(nameof(_id), BindingFlags.Instance | BindingFlags.NonPublic).SetValue(copy, ++s_nextId);
+            copy._id = ++s_nextId;
             copy.name = original.name + "(Clone)";
             return copy;
         }
