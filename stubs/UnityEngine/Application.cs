@@ -94,8 +94,6 @@ namespace UnityEngine
         public static float realtimeSinceStartup { get; internal set; }
 
         public static float unscaledTime => realtimeSinceStartup;
-
-        public static int frameCount { get; internal set; }
     }
 
     /// <summary>Kept in one JSON file beside the game's Player Info folder.</summary>

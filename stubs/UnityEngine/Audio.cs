@@ -56,7 +56,5 @@ namespace UnityEngine
             _playing = clip != null;
             _endTime = Time.realtimeSinceStartup + (clip?.length ?? 0f);
         }
-
-        public void Stop() => _playing = false;
     }
 }

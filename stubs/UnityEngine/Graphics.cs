@@ -67,8 +67,6 @@ namespace UnityEngine
         public Color GetPixel(int x, int y)
             => _pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
 
-        public Color[] GetPixels() => (Color[])_pixels.Clone();
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < width && y < height)
@@ -122,10 +120,6 @@ namespace UnityEngine
         public int antiAliasing { get; set; } = 1;
 
         public bool Create() => true;
-
-        public void Release()
-        {
-        }
     }
 
     /// <summary>Rendering is not rebuilt: Render leaves the target texture blank.</summary>
@@ -163,7 +157,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
-        private readonly HashSet<string> _keywords = new HashSet<string>();
 
         public Material(Shader shader)
         {
@@ -176,7 +169,6 @@ namespace UnityEngine
             renderQueue = source.renderQueue;
             foreach (KeyValuePair<string, object> p in source._properties)
                 _properties[p.Key] = p.Value;
-            _keywords.UnionWith(source._keywords);
         }
 
         public Shader shader { get; set; }
@@ -197,9 +189,10 @@ namespace UnityEngine
 
         public Color GetColor(string name) => _properties.TryGetValue(name, out object v) && v is Color c ? c : Color.black;
 
-        public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-
-        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
+        /// <summary>No shader keyword is ever on in the stand-in, so there is nothing to turn off.</summary>
+        public void DisableKeyword(string keyword)
+        {
+        }
 
         protected override Object CloneObject() => new Material(this);
     }

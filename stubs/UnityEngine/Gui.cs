@@ -127,16 +127,14 @@ namespace UnityEngine
             float width = HasOption(options, GUILayoutOption.Kind.Width) ? Option(options, GUILayoutOption.Kind.Width, 0f)
                 : style != null && style.fixedWidth > 0f ? style.fixedWidth
                 : expand ? Math.Max(contentWidth, remaining) : contentWidth;
-            width = Math.Max(width, Option(options, GUILayoutOption.Kind.MinWidth, 0f));
-            return Math.Min(width, Option(options, GUILayoutOption.Kind.MaxWidth, float.MaxValue));
+            return Math.Max(width, Option(options, GUILayoutOption.Kind.MinWidth, 0f));
         }
 
         private static float ResolveHeight(float contentHeight, GUIStyle style, GUILayoutOption[] options)
         {
             float height = HasOption(options, GUILayoutOption.Kind.Height) ? Option(options, GUILayoutOption.Kind.Height, 0f)
                 : style != null && style.fixedHeight > 0f ? style.fixedHeight : contentHeight;
-            height = Math.Max(height, Option(options, GUILayoutOption.Kind.MinHeight, 0f));
-            return Math.Min(height, Option(options, GUILayoutOption.Kind.MaxHeight, float.MaxValue));
+            return Math.Max(height, Option(options, GUILayoutOption.Kind.MinHeight, 0f));
         }
 
         /// <summary>Places a rect of the given size at the group's cursor and moves the cursor past it.</summary>
@@ -175,7 +173,7 @@ namespace UnityEngine
             bool fixedWidth = HasOption(options, GUILayoutOption.Kind.Width);
             float width = fixedWidth
                 ? Option(options, GUILayoutOption.Kind.Width, 0f)
-                : Math.Min(Option(options, GUILayoutOption.Kind.MaxWidth, float.MaxValue), Math.Max(0f, parent.Rect.width - (parent.Horizontal ? parent.Cursor : 0f)));
+                : Math.Max(0f, parent.Rect.width - (parent.Horizontal ? parent.Cursor : 0f));
             s_groups.Push(new Group { Rect = new Rect(x, y, width, 0f), Horizontal = horizontal, FixedWidth = fixedWidth, Options = options });
         }
 
@@ -227,8 +225,6 @@ namespace UnityEngine
         public static GUILayoutOption Height(float height) => new GUILayoutOption(GUILayoutOption.Kind.Height, height);
         public static GUILayoutOption MinWidth(float minWidth) => new GUILayoutOption(GUILayoutOption.Kind.MinWidth, minWidth);
         public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption(GUILayoutOption.Kind.MinHeight, minHeight);
-        public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption(GUILayoutOption.Kind.MaxWidth, maxWidth);
-        public static GUILayoutOption MaxHeight(float maxHeight) => new GUILayoutOption(GUILayoutOption.Kind.MaxHeight, maxHeight);
         public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(GUILayoutOption.Kind.ExpandWidth, expand ? 1f : 0f);
         public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption(GUILayoutOption.Kind.ExpandHeight, expand ? 1f : 0f);
 
@@ -336,10 +332,7 @@ namespace UnityEngine
         public static bool changed { get; set; }
         public static Color color { get; set; } = Color.white;
         public static Color contentColor { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        public static int depth { get; set; }
-        public static string tooltip { get; set; } = string.Empty;
 
         /// <summary>The state every OnGUI call starts from, as in Unity.</summary>
         internal static void ResetState()
@@ -347,7 +340,7 @@ namespace UnityEngine
             s_skin = null;
             enabled = true;
             changed = false;
-            color = contentColor = backgroundColor = Color.white;
+            color = contentColor = Color.white;
             matrix = Matrix4x4.identity;
             s_lastLabel = string.Empty;
         }

@@ -83,7 +83,6 @@ namespace UnityEngine
             border = Copy(other.border);
             margin = Copy(other.margin);
             padding = Copy(other.padding);
-            overflow = Copy(other.overflow);
             font = other.font;
             fontSize = other.fontSize;
             fontStyle = other.fontStyle;
@@ -94,9 +93,6 @@ namespace UnityEngine
             fixedWidth = other.fixedWidth;
             fixedHeight = other.fixedHeight;
             stretchWidth = other.stretchWidth;
-            stretchHeight = other.stretchHeight;
-            imagePosition = other.imagePosition;
-            contentOffset = other.contentOffset;
         }
 
         private static RectOffset Copy(RectOffset o) => new RectOffset(o.left, o.right, o.top, o.bottom);
@@ -115,7 +111,6 @@ namespace UnityEngine
         public RectOffset border { get; set; } = new RectOffset();
         public RectOffset margin { get; set; } = new RectOffset();
         public RectOffset padding { get; set; } = new RectOffset();
-        public RectOffset overflow { get; set; } = new RectOffset();
         public Font font { get; set; }
         public int fontSize { get; set; }
         public FontStyle fontStyle { get; set; }
@@ -126,10 +121,6 @@ namespace UnityEngine
         public float fixedWidth { get; set; }
         public float fixedHeight { get; set; }
         public bool stretchWidth { get; set; } = true;
-        public bool stretchHeight { get; set; }
-        public ImagePosition imagePosition { get; set; }
-        public Vector2 contentOffset { get; set; }
-        public float lineHeight => LineHeight;
 
         public Vector2 CalcSize(GUIContent content)
         {
@@ -152,12 +143,6 @@ namespace UnityEngine
             return lines * LineHeight + padding.vertical;
         }
 
-        public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth)
-        {
-            maxWidth = CalcSize(content).x;
-            minWidth = wordWrap ? Math.Min(maxWidth, 4 * CharWidth) : maxWidth;
-        }
-
         /// <summary>Drawing records the content's text on the screen, as a label does.</summary>
         public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus)
             => GUI.Record(ScreenItemKind.Label, position, content);
@@ -167,8 +152,6 @@ namespace UnityEngine
 
         public static implicit operator GUIStyle(string styleName) => GUI.skin.GetStyle(styleName);
     }
-
-    public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
 
     public class GUISkin : Object
     {
@@ -233,7 +216,7 @@ namespace UnityEngine
 
     public sealed class GUILayoutOption
     {
-        internal enum Kind { Width, Height, MinWidth, MinHeight, MaxWidth, MaxHeight, ExpandWidth, ExpandHeight }
+        internal enum Kind { Width, Height, MinWidth, MinHeight, ExpandWidth, ExpandHeight }
 
         internal GUILayoutOption(Kind kind, float value)
         {
@@ -260,8 +243,6 @@ namespace UnityEngine
         public int button { get; set; }
 
         public KeyCode keyCode { get; set; }
-
-        public char character { get; set; }
 
         public bool shift { get; set; }
 

@@ -98,7 +98,6 @@ namespace UnityEngine
             GuiPass(new Event { type = EventType.Repaint });
             Screen = Drawn;
             s_typed = null;
-            Time.frameCount++;
             Time.realtimeSinceStartup += Time.FrameStep;
         }
 

@@ -97,11 +97,11 @@ namespace UnityEngine
         {
         }
 
+        /// <summary>Nothing is ever inactive in the stand-in, so both FindObjectsInactive choices find the same objects.</summary>
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
         {
             return GameObject.s_all.SelectMany(g => g.Components)
                 .OfType<T>()
-                .Where(c => findObjectsInactive == FindObjectsInactive.Include || ((Component)(Object)c).gameObject.activeSelf)
                 .ToArray();
         }
     }
@@ -121,8 +121,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public bool activeSelf { get; private set; } = true;
-
         public int layer { get; set; }
 
         /// <summary>A part with a mesh named after the primitive, a renderer and a collider; no geometry is built.</summary>
@@ -134,8 +132,6 @@ namespace UnityEngine
             go.AddComponent<Collider>();
             return go;
         }
-
-        public void SetActive(bool value) => activeSelf = value;
 
         public T AddComponent<T>() where T : Component, new()
         {
@@ -171,7 +167,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
 
-        public bool isActiveAndEnabled => enabled && gameObject.activeSelf && !IsDestroyed;
+        public bool isActiveAndEnabled => enabled && !IsDestroyed;
     }
 
     /// <summary>Unity's messages (Awake, Start, Update, OnGUI, OnDestroy) are private methods found by name.</summary>

@@ -123,6 +123,8 @@ namespace UnityPlayer
         {
             string[] parts = rest.Split(' ', 2);
             Texture[] textures = Host.Screen.Where(i => i.Texture != null).Select(i => i.Texture).ToArray();
+            if (textures.Length == 0)
+                return "No texture is drawn on the last screen.";
             if (parts.Length < 2 || !int.TryParse(parts[0], out int n) || n < 1 || n > textures.Length)
                 return $"image needs N between 1 and {textures.Length} and a file name.";
             Texture texture = textures[n - 1];
