@@ -122,7 +122,7 @@ public sealed class GovernmentContractBoardTests
             date = date.NextMonth();
             update = board.ProcessMonth(date);
         }
-        while (update.EvaluationResult is null);
+        while (update.EvaluationResult is null && date.Month < 12);
 
         return update;
     }
