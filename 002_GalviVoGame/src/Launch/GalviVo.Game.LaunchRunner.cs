@@ -117,9 +117,9 @@ namespace GalviVo.Game.Launch
 
             var boostOptions = new[]
             {
-                BoostType.Aspirated,
+                BoostType.None,
                 BoostType.Supercharger,
-                BoostType.Turbocharger
+                BoostType.Turbo
             };
             var boostLabels = new[] { "Atmospheric", "Supercharger", "Turbocharger" };
             var selectedIndex = Array.IndexOf(boostOptions, currentBoost);
@@ -274,8 +274,8 @@ namespace GalviVo.Game.Launch
                 EngineType.Inline => EnginePreviewKind.InlinePiston,
                 EngineType.V => EnginePreviewKind.VPiston,
                 EngineType.Radial => EnginePreviewKind.RadialPiston,
-                EngineType.Diesel => EnginePreviewKind.InlinePiston,
-                EngineType.Turbofan => bypassRatio > 10d ? EnginePreviewKind.Turbofan : EnginePreviewKind.TurbofanLowBypass,
+                EngineType.Piston => EnginePreviewKind.InlinePiston,
+                EngineType.Turbofan => bypassRatio > 10d ? EnginePreviewKind.HighBypassTurbofan : EnginePreviewKind.LowBypassTurbofan,
                 EngineType.Turbojet => EnginePreviewKind.Turbojet,
                 _ => EnginePreviewKind.InlinePiston
             };
@@ -292,13 +292,13 @@ namespace GalviVo.Game.Launch
             _baseAirframeParameters.WingProfile = NormalizeFamilyWingProfile(_baseAirframeParameters.WingProfile);
             _typeWingProfile = _baseAirframeParameters.WingProfile;
             _typeWingAreaSquareMeters = _baseAirframeParameters.WingAreaSquareMeters;
-            // A DoubleSlottedLeadingEdge base flap is split for the type: the flap type falls back
+            // A LeadingEdge base flap is split for the type: the flap type falls back
             // to Plain and the leading-edge part moves into the separate leading-edge flag on the
             // next assignment, so both values are needed to rebuild the base setting.
-            _typeFlapType = _baseAirframeParameters.FlapType == FlapType.DoubleSlottedLeadingEdge
+            _typeFlapType = _baseAirframeParameters.FlapType == FlapType.LeadingEdge
                 ? FlapType.Plain
                 : _baseAirframeParameters.FlapType;
-            _typeHasLeadingEdgeFlaps = _baseAirframeParameters.HasLeadingEdgeFlaps || _baseAirframeParameters.FlapType == FlapType.DoubleSlottedLeadingEdge;
+            _typeHasLeadingEdgeFlaps = _baseAirframeParameters.HasLeadingEdgeFlaps || _baseAirframeParameters.FlapType == FlapType.LeadingEdge;
             _typeHasBackupSystems = _baseAirframeParameters.HasBackupSystems;
             _typeLandingGearType = _baseAirframeParameters.LandingGearType;
             _typeRunwayType = _baseAirframeParameters.RunwayType;
@@ -331,7 +331,7 @@ namespace GalviVo.Game.Launch
                 DisplacementLiters = isJet ? 6.0 : isLightSport ? 2.4 : 17.0,
                 CylinderCount = isJet ? 12 : isLightSport ? 4 : 12,
                 CompressionRatio = isJet ? 16.0 : isLightSport ? 7.2 : 8.6,
-                BoostType = BoostType.Aspirated,
+                BoostType = BoostType.None,
                 PistonInjectionType = isLightSport ? PistonInjectionType.Carburetor : PistonInjectionType.DirectInjection,
                 OptimizationAltitudeMeters = isJet ? 3600.0 : isLightSport ? 1200.0 : 1800.0,
                 TurbineDiameterMeters = isJet ? 1.35 : 1.0,
@@ -350,20 +350,20 @@ namespace GalviVo.Game.Launch
             {
                 EngineCount = engineCount,
                 StructureType = StructureType.Monocoque,
-                MaterialType = MaterialType.Wood,
-                WingPosition = WingPosition.Middle,
-                WingShape = WingShape.Rectangular,
-                WingProfile = WingProfileType.Normal,
+                MaterialType = MaterialType.WoodFabric,
+                WingPosition = WingPosition.Low,
+                WingShape = WingShape.Straight,
+                WingProfile = WingProfileType.Naca4DigitLight,
                 UseModularWingProfile = true,
                 WingDesignSpeedKph = 350.0,
                 WingPayloadAgility = 0.0,
                 WingProfileEfficiency = 50.0,
                 WingAreaSquareMeters = 9.8,
-                TailType = TailType.ConventionalTail,
+                TailType = TailType.Classic,
                 FlapType = FlapType.Plain,
                 HasLeadingEdgeFlaps = false,
                 HasBackupSystems = false,
-                LandingGearType = LandingGearType.FixedTailwheel,
+                LandingGearType = LandingGearType.Fixed,
                 RunwayType = RunwayType.Short,
                 EngineCowling = 0.9,
                 AerodynamicCleanlinessPercent = 20.0,
@@ -501,8 +501,8 @@ namespace GalviVo.Game.Launch
         {
             return materialType switch
             {
-                MaterialType.Wood => "Wood",
-                MaterialType.Aluminium => "Aluminum",
+                MaterialType.WoodFabric => "Wood",
+                MaterialType.Aluminum => "Aluminum",
                 MaterialType.Composite => "Composite",
                 _ => materialType.ToString()
             };

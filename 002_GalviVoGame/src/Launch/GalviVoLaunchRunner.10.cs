@@ -104,7 +104,7 @@ namespace GalviVo.Game.Launch
                 _contractDeliverabilityFilter = ContractDeliverabilityFilter.All;
                 _contractDeliveryStatusFilter = ContractDeliveryStatusFilter.All;
                 _contractRequestedCategoryFilterEnabled = false;
-                _contractRequestedCategoryFilter = AircraftCategory.Business;
+                _contractRequestedCategoryFilter = AircraftCategory.BusinessVipJet;
                 _contractQuantityFilterMin = 5;
                 _contractQuantityFilterMax = 500;
             }

@@ -66,7 +66,7 @@ namespace GalviVo.Game.Launch
                 DrawGovernmentRequirements(contract.Requirements);
                 GUILayout.EndVertical();
 
-                if (contract.Status == GovernmentContractStatus.Issued)
+                if (contract.Status == GovernmentContractStatus.Available)
                 {
                     DrawModernSectionHeader("Submission Candidates", "Only eligible designs can be selected; final submission also verifies design approval.");
                     IReadOnlyList<GovernmentContractSubmissionAssessment> submissionAssessments = BuildGovernmentSubmissionAssessments();
@@ -94,7 +94,7 @@ namespace GalviVo.Game.Launch
                             GUILayout.BeginHorizontal();
                             GUILayout.Label(candidate.DisplayName, ModernStyle("WT Card Header"));
                             GUILayout.FlexibleSpace();
-                            DrawModernBadge(compliance.IsSelectableInUi ? "ELIGIBLE" : "REQUIREMENTS NOT MET", compliance.IsSelectableInUi ? ModernUiTone.Good : ModernUiTone.Bad);
+                            DrawModernBadge(compliance.IsSelectableInUi ? "ELIGIBLE" : "REQUIREMENTS NOT MET", compliance.IsSelectableInUi ? ModernUiTone.Success : ModernUiTone.Danger);
                             GUILayout.EndHorizontal(); 
 
                             TryDrawAircraftPictureByDesignId(candidate.DesignId, 220f, 130f);
@@ -234,7 +234,7 @@ namespace GalviVo.Game.Launch
                 GovernmentContractParameterBonus parameterBonus = evaluation.ParameterBonuses[bonusIndex];
                 // OperationalCosts is labelled per flight hour from lifecycle model version 2 on;
                 // earlier versions compare a total cost per aircraft.
-                string parameterName = parameterBonus.Parameter == GovernmentContractParameter.OperationalCosts
+                string parameterName = parameterBonus.Parameter == GovernmentContractParameter.WholeLifeCost
                     ? contract.Requirements.LifecycleModelVersion >= 2
                         ? "Operational Costs ($/flight hour)"
                         : "Legacy Total Cost ($/aircraft)"
@@ -406,8 +406,8 @@ namespace GalviVo.Game.Launch
                 // Designs not ready for production are assessed as prototypes, which the lifecycle
                 // comparison treats differently.
                 AircraftLifecycleStage stage = IsAircraftDesignReadyForProduction(savedDesign)
-                    ? AircraftLifecycleStage.Production
-                    : AircraftLifecycleStage.Prototype;
+                    ? AircraftLifecycleStage.Completed
+                    : AircraftLifecycleStage.InDevelopment;
 
                 try
                 {
@@ -443,7 +443,7 @@ namespace GalviVo.Game.Launch
             // decommissioned designs are never approved.
             return savedDesign != null &&
                    !savedDesign.IsDecommissioned &&
-                   _researchBoard.IsApprovedForDevelopment(ResearchSubjectType.Type, savedDesign.TypeResearchId);
+                   _researchBoard.IsApprovedForDevelopment(ResearchSubjectType.AircraftType, savedDesign.TypeResearchId);
         }
 
         private void ShowFirstDesignApprovalDialog()
@@ -483,8 +483,8 @@ namespace GalviVo.Game.Launch
             }
 
             double enginePrice = ResolveGovernmentResearchPrice(ResearchSubjectType.Engine, savedDesign.EngineResearchId);
-            double familyPrice = ResolveGovernmentResearchPrice(ResearchSubjectType.Family, savedDesign.FamilyResearchId);
-            double typePrice = ResolveGovernmentResearchPrice(ResearchSubjectType.Type, savedDesign.TypeResearchId);
+            double familyPrice = ResolveGovernmentResearchPrice(ResearchSubjectType.AircraftFamily, savedDesign.FamilyResearchId);
+            double typePrice = ResolveGovernmentResearchPrice(ResearchSubjectType.AircraftType, savedDesign.TypeResearchId);
             GovernmentContractDevelopmentPriceBreakdown breakdown = new GovernmentContractDevelopmentPriceBreakdown(enginePrice, familyPrice, typePrice);
             // When no research cost is known, the design's own development cost is used as a
             // single total, clamped to zero or above.
@@ -515,7 +515,7 @@ namespace GalviVo.Game.Launch
 
         private double ResolveAllocatedAircraftResearchCost(SavedAircraftDesign savedDesign)
         {
-            double typePrice = ResolveGovernmentResearchPrice(ResearchSubjectType.Type, savedDesign.TypeResearchId);
+            double typePrice = ResolveGovernmentResearchPrice(ResearchSubjectType.AircraftType, savedDesign.TypeResearchId);
             // Family and engine research costs are shared across every saved design with the same
             // id, including decommissioned ones; the type cost is charged in full.
             int familyTypeCount = _savedAircraftDesigns
@@ -523,7 +523,7 @@ namespace GalviVo.Game.Launch
             int engineTypeCount = _savedAircraftDesigns
                 .Count(design => string.Equals(design.EngineResearchId, savedDesign.EngineResearchId, StringComparison.Ordinal));
             double familyShare = MachineEconomicsCalculator.AllocateSharedResearchCost(
-                ResolveGovernmentResearchPrice(ResearchSubjectType.Family, savedDesign.FamilyResearchId),
+                ResolveGovernmentResearchPrice(ResearchSubjectType.AircraftFamily, savedDesign.FamilyResearchId),
                 familyTypeCount);
             double engineShare = MachineEconomicsCalculator.AllocateSharedResearchCost(
                 ResolveGovernmentResearchPrice(ResearchSubjectType.Engine, savedDesign.EngineResearchId),

@@ -329,7 +329,7 @@ namespace GalviVo.Game.Launch
                 return false;
             }
 
-            if (project.SubjectType == ResearchSubjectType.Family)
+            if (project.SubjectType == ResearchSubjectType.AircraftFamily)
             {
                 for (var i = 0; i < _savedAircraftDesigns.Count; i++)
                 {
@@ -344,7 +344,7 @@ namespace GalviVo.Game.Launch
                     // modifiers count only once, in the quote.
                     var aircraft = BuildResearchAircraft(candidate, new TypeResearchModifierPoints(), null);
                     quote = _researchCalculator.CalculateFamilyQuote(aircraft, modifierPoints);
-                    quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.Family, developmentFacility, quote);
+                    quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.AircraftFamily, developmentFacility, quote);
                     quote = ApplyEarlyResearchDiscountToResearchQuote(quote);
                     return true;
                 }
@@ -365,12 +365,12 @@ namespace GalviVo.Game.Launch
                 displayName = savedFamily.Name;
                 var builtFamilyAircraft = BuildStandaloneFamilyResearchAircraft(savedFamily);
                 quote = _researchCalculator.CalculateFamilyQuote(builtFamilyAircraft, modifierPoints);
-                quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.Family, developmentFacility, quote);
+                quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.AircraftFamily, developmentFacility, quote);
                 quote = ApplyEarlyResearchDiscountToResearchQuote(quote);
                 return true;
             }
 
-            if (project.SubjectType == ResearchSubjectType.Type)
+            if (project.SubjectType == ResearchSubjectType.AircraftType)
             {
                 for (var i = 0; i < _savedAircraftDesigns.Count; i++)
                 {
@@ -385,8 +385,8 @@ namespace GalviVo.Game.Launch
                     // the family case.
                     var aircraft = BuildResearchAircraft(candidate, null, new TypeResearchModifierPoints());
                     quote = _researchCalculator.CalculateTypeQuote(aircraft, modifierPoints);
-                    quote = ApplyVersionDevelopmentAdjustmentsIfNeeded(ResearchSubjectType.Type, project.SubjectId, quote);
-                    quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.Type, developmentFacility, quote);
+                    quote = ApplyVersionDevelopmentAdjustmentsIfNeeded(ResearchSubjectType.AircraftType, project.SubjectId, quote);
+                    quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.AircraftType, developmentFacility, quote);
                     quote = ApplyEarlyResearchDiscountToResearchQuote(quote);
                     return true;
                 }
@@ -458,7 +458,7 @@ namespace GalviVo.Game.Launch
             for (var i = 0; i < _savedFamilies.Count; i++)
             {
                 var savedFamily = _savedFamilies[i];
-                var familyId = BuildResearchModifierId(ResearchSubjectType.Family, savedFamily.FamilyId);
+                var familyId = BuildResearchModifierId(ResearchSubjectType.AircraftFamily, savedFamily.FamilyId);
                 if (!_researchModifiersByResearchId.ContainsKey(familyId))
                 {
                     _researchModifiersByResearchId[familyId] = new TypeResearchModifierPoints();
@@ -469,13 +469,13 @@ namespace GalviVo.Game.Launch
             {
                 var savedDesign = _savedAircraftDesigns[i];
 
-                var familyId = BuildResearchModifierId(ResearchSubjectType.Family, savedDesign.FamilyResearchId);
+                var familyId = BuildResearchModifierId(ResearchSubjectType.AircraftFamily, savedDesign.FamilyResearchId);
                 if (!_researchModifiersByResearchId.ContainsKey(familyId))
                 {
                     _researchModifiersByResearchId[familyId] = new TypeResearchModifierPoints();
                 }
 
-                var typeId = BuildResearchModifierId(ResearchSubjectType.Type, savedDesign.TypeResearchId);
+                var typeId = BuildResearchModifierId(ResearchSubjectType.AircraftType, savedDesign.TypeResearchId);
                 if (!_researchModifiersByResearchId.ContainsKey(typeId))
                 {
                     // A new type entry starts from a copy of the modifiers saved on the design, so
@@ -516,7 +516,7 @@ namespace GalviVo.Game.Launch
                     }
                 }
             }
-            else if (project.SubjectType == ResearchSubjectType.Family)
+            else if (project.SubjectType == ResearchSubjectType.AircraftFamily)
             {
                 for (var i = 0; i < _savedFamilies.Count; i++)
                 {
@@ -536,7 +536,7 @@ namespace GalviVo.Game.Launch
                     }
                 }
             }
-            else if (project.SubjectType == ResearchSubjectType.Type)
+            else if (project.SubjectType == ResearchSubjectType.AircraftType)
             {
                 for (var i = 0; i < _savedAircraftDesigns.Count; i++)
                 {
@@ -558,9 +558,9 @@ namespace GalviVo.Game.Launch
             {
                 case ResearchSubjectType.Engine:
                     return "Engine Name";
-                case ResearchSubjectType.Family:
+                case ResearchSubjectType.AircraftFamily:
                     return "Family Name";
-                case ResearchSubjectType.Type:
+                case ResearchSubjectType.AircraftType:
                     return "Type Name";
                 default:
                     return "Name";
@@ -573,9 +573,9 @@ namespace GalviVo.Game.Launch
             {
                 case ResearchSubjectType.Engine:
                     return "Engine";
-                case ResearchSubjectType.Family:
+                case ResearchSubjectType.AircraftFamily:
                     return "Family";
-                case ResearchSubjectType.Type:
+                case ResearchSubjectType.AircraftType:
                     return "Type";
                 default:
                     // Unhandled subject types show their enum name.
@@ -725,7 +725,7 @@ namespace GalviVo.Game.Launch
                     FormatHeadquartersFacility(facility),
                     upgrade.TargetLevel),
                 upgrade.CapitalCost,
-                FixedAssetKind.Building,
+                FixedAssetKind.Plant,
                 _elapsedMonths + upgrade.ConstructionMonths);
             // On success the same status field reports the message from the headquarters.
             _researchActionMessage = message;

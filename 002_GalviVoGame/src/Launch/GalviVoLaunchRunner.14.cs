@@ -29,19 +29,19 @@ namespace GalviVo.Game.Launch
         /// </summary>
         private static bool TryGetDevelopmentFacilityForSubject(ResearchSubjectType subjectType, out DevelopmentFacility facility)
         {
-            if (subjectType == ResearchSubjectType.Engines)
+            if (subjectType == ResearchSubjectType.Engine)
             {
-                facility = DevelopmentFacility.EngineDevelopment;
+                facility = DevelopmentFacility.EngineTestCell;
                 return true;
             }
 
-            if (subjectType == ResearchSubjectType.AirframeFamily || subjectType == ResearchSubjectType.AircraftTypeVersion)
+            if (subjectType == ResearchSubjectType.AircraftFamily || subjectType == ResearchSubjectType.AircraftType)
             {
-                facility = DevelopmentFacility.AircraftDevelopment;
+                facility = DevelopmentFacility.WindTunnel;
                 return true;
             }
 
-            facility = DevelopmentFacility.AircraftDevelopment;
+            facility = DevelopmentFacility.WindTunnel;
             return false;
         }
 
@@ -143,7 +143,7 @@ namespace GalviVo.Game.Launch
             _familyConstructionStandard = family.ConstructionStandard;
             // An undefined allowed engine family is derived from the locked engine type, which
             // gives the designer a usable family.
-            _familyAllowedEngineFamily = family.AllowedEngineFamily == AircraftAllowedEngineFamily.Undefined
+            _familyAllowedEngineFamily = family.AllowedEngineFamily == AircraftAllowedEngineFamily.NotSelected
                 ? AircraftEngineFamilyCompatibility.GetFamilyForEngineType(family.LockedEngineType)
                 : family.AllowedEngineFamily;
             _selectedAircraftCategory = family.Category;
@@ -466,7 +466,7 @@ namespace GalviVo.Game.Launch
                 return false;
             }
 
-            if (subjectType == ResearchSubjectType.Engines)
+            if (subjectType == ResearchSubjectType.Engine)
             {
                 for (int index = 0; index < _savedEngines.Count; index++)
                 {
@@ -489,7 +489,7 @@ namespace GalviVo.Game.Launch
                 return false;
             }
 
-            if (subjectType == ResearchSubjectType.AircraftTypeVersion)
+            if (subjectType == ResearchSubjectType.AircraftType)
             {
                 for (int index = 0; index < _savedAircraftDesigns.Count; index++)
                 {
@@ -540,7 +540,7 @@ namespace GalviVo.Game.Launch
         private bool IsTypeResearchCompleted(string typeResearchId)
         {
             return _researchBoard != null
-                && _researchBoard.IsCompleted(ResearchSubjectType.AircraftTypeVersion, typeResearchId);
+                && _researchBoard.IsCompleted(ResearchSubjectType.AircraftType, typeResearchId);
         }
 
         private double CalculateTechnologyProgressSinceYear(int baselineYear)

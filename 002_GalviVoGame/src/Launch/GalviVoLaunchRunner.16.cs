@@ -27,7 +27,7 @@ namespace GalviVo.Game.Launch
             List<int> compatibleIndices = new();
             // With no type-version development in progress, the classification is Unspecified and
             // acts as the classification filter.
-            AircraftEngineClassification familyEngineClassification = _typeVersionDevelopment?.SourceFamilyDefinition.EngineClassification ?? AircraftEngineClassification.Unspecified;
+            AircraftEngineClassification familyEngineClassification = _typeVersionDevelopment?.SourceFamilyDefinition.EngineClassification ?? AircraftEngineClassification.Any;
             for (int savedIndex = 0; savedIndex < _savedEngines.Count; savedIndex++)
             {
                 SavedEngineDesign saved = _savedEngines[savedIndex];
@@ -411,11 +411,11 @@ namespace GalviVo.Game.Launch
         {
             return category switch
             {
-                AircraftCategory.PreciseIndustrialApparatus => AircraftConstructionStandard.Civil,
-                AircraftCategory.Seaplane => AircraftConstructionStandard.Military,
-                AircraftCategory.AmphibiousFlyingBoat => AircraftConstructionStandard.Military,
-                AircraftCategory.BomberHydroplane => AircraftConstructionStandard.Military,
-                _ => AircraftConstructionStandard.Commercial
+                AircraftCategory.SpecialCivil => AircraftConstructionStandard.Civil,
+                AircraftCategory.MilitaryTactical => AircraftConstructionStandard.ArmyGrade,
+                AircraftCategory.MilitaryStrategicSupport => AircraftConstructionStandard.ArmyGrade,
+                AircraftCategory.Bomber => AircraftConstructionStandard.ArmyGrade,
+                _ => AircraftConstructionStandard.Civil
             };
         }
 
@@ -427,8 +427,8 @@ namespace GalviVo.Game.Launch
                 profile.HasPassengerCapacityRequirement,
                 IsCargoCategory(category),
                 ResolveDefaultWeaponPayloadKilograms(profile),
-                category == AircraftCategory.TrainingAircraft,
-                category == AircraftCategory.Seaplane || category == AircraftCategory.BomberHydroplane);
+                category == AircraftCategory.SpecialCivil,
+                category == AircraftCategory.MilitaryTactical || category == AircraftCategory.Bomber);
         }
 
         private static AircraftNavigationEquipment ResolveDefaultNavigationEquipment(AircraftCategoryProfile profile)
@@ -437,12 +437,12 @@ namespace GalviVo.Game.Launch
             // gets none.
             if (profile.MaxRequiredRangeKilometers > 4000d)
             {
-                return AircraftNavigationEquipment.ExtendedNavigationAndNight;
+                return AircraftNavigationEquipment.AdvancedNavigationSuite;
             }
 
             if (profile.MaxRequiredRangeKilometers > 1500d)
             {
-                return AircraftNavigationEquipment.BasicNavigation;
+                return AircraftNavigationEquipment.BasicNavigationSuite;
             }
 
             return AircraftNavigationEquipment.None;
@@ -450,23 +450,23 @@ namespace GalviVo.Game.Launch
 
         private static double ResolveDefaultWeaponPayloadKilograms(AircraftCategoryProfile profile)
         {
-            // Only seaplane and bomber hydroplane categories start with a weapon payload, equal to
+            // Only military tactical and bomber categories start with a weapon payload, equal to
             // the category's minimum required payload.
             return profile.Category switch
             {
-                AircraftCategory.Seaplane => profile.MinRequiredPayloadKilograms,
-                AircraftCategory.BomberHydroplane => profile.MinRequiredPayloadKilograms,
+                AircraftCategory.MilitaryTactical => profile.MinRequiredPayloadKilograms,
+                AircraftCategory.Bomber => profile.MinRequiredPayloadKilograms,
                 _ => 0d
             };
         }
 
         private static bool IsCargoCategory(AircraftCategory category)
         {
-            return category == AircraftCategory.SmallCargo ||
+            return category == AircraftCategory.LightCargo ||
                    category == AircraftCategory.MediumCargo ||
                    category == AircraftCategory.HeavyCargo ||
-                   category == AircraftCategory.AirfreightC119 ||
-                   category == AircraftCategory.AmphibiousFlyingBoat;
+                   category == AircraftCategory.LongRangeCargo ||
+                   category == AircraftCategory.MilitaryStrategicSupport;
         }
 
         private AirframeParameterDelta BuildAirframeDeltaFromType(double? wingAreaSquareMetersOverride = null)

@@ -94,7 +94,7 @@ namespace GalviVo.Game.Launch
         {
             return injectionType switch
             {
-                PistonInjectionType.Direct => InjectionDirectTooltip,
+                PistonInjectionType.DirectInjection => InjectionDirectTooltip,
                 _ => InjectionCarburetorTooltip
             };
         }
@@ -475,9 +475,9 @@ namespace GalviVo.Game.Launch
             {
                 AircraftConstructionStandard.Ultralight,
                 AircraftConstructionStandard.Civil,
-                AircraftConstructionStandard.MilitaryGrade
+                AircraftConstructionStandard.ArmyGrade
             };
-            // The shown name "Army-grade" stands for MilitaryGrade. Values and names are paired by
+            // The shown name "Army-grade" stands for ArmyGrade. Values and names are paired by
             // position, so both arrays must stay in the same order.
             var names = new[] { "Ultralight", "Civil", "Army-grade" };
             int index = Array.IndexOf(values, constructionStandard);
@@ -500,8 +500,8 @@ namespace GalviVo.Game.Launch
             var values = new[]
             {
                 AircraftNavigationEquipment.None,
-                AircraftNavigationEquipment.Basic,
-                AircraftNavigationEquipment.Advanced
+                AircraftNavigationEquipment.BasicNavigationSuite,
+                AircraftNavigationEquipment.AdvancedNavigationSuite
             };
             // Names and values are paired by position. The ranges in the labels are display text
             // only.
@@ -612,16 +612,16 @@ namespace GalviVo.Game.Launch
 
         private static WingProfileType NormalizeFamilyWingProfile(WingProfileType wingProfile)
         {
-            // Symmetric is folded into Eppler. Every other profile passes through unchanged.
-            return wingProfile == WingProfileType.Symmetric
-                ? WingProfileType.Eppler
+            // SymmetricalAcrobatic is folded into Laminar6SeriesAerodynamic. Every other profile passes through unchanged.
+            return wingProfile == WingProfileType.SymmetricalAcrobatic
+                ? WingProfileType.Laminar6SeriesAerodynamic
                 : wingProfile;
         }
 
         private static TailType DrawTailSelector(string label, TailType tailType)
         {
             GUILayout.Label(label);
-            var values = new[] { TailType.Classic, TailType.T, TailType.V, TailType.Twin };
+            var values = new[] { TailType.Classic, TailType.TTail, TailType.VTail, TailType.Twin };
             var names = new[] { "Classic", "T tail", "V tail", "Twin" };
             int index = Array.IndexOf(values, tailType);
             if (index < 0)

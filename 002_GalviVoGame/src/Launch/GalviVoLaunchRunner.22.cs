@@ -23,7 +23,7 @@ namespace GalviVo.Game.Launch
             switch(runwayType)
             {
                 case RunwayType.Short: return 500;
-                case RunwayType.Main: return 1000;
+                case RunwayType.Medium: return 1000;
                 case RunwayType.Long: return 2000;
                 default: return 1000;
             }
@@ -416,7 +416,7 @@ namespace GalviVo.Game.Launch
                 : row.Status=="No workforce" ? "WAITING — NO WORKFORCE"
                 : row.Status=="No equipment" ? "WAITING — NO EQUIPMENT"
                 : "READY — REPLENISHING";
-            ModernUiTone tone=row.IsReady && row.Status!="Idle" ? ModernUiTone.Positive : ModernUiTone.Neutral;
+            ModernUiTone tone=row.IsReady && row.Status!="Idle" ? ModernUiTone.Success : ModernUiTone.Neutral;
             DrawModernBadge(phase,tone);
             // Looked up through TryGetValue, so an empty plant or an engine missing from the
             // catalog just skips the capacity line.

@@ -109,7 +109,7 @@ namespace GalviVo.Game.Launch
             DrawModernSectionHeader(_factoryPlannerTab == 0 ? "Aircraft Factories" : "Engine Factories","1 Select a factory below   ·   2 Assign its product and targets   ·   3 Review stock in Warehouses");
             GUILayout.BeginHorizontal(); _factoryPlannerStatus = DrawPlannerTabs("filter", _factoryPlannerStatus, new[] { "All","Needs attention","Building" }, 145f); GUILayout.FlexibleSpace(); GUILayout.Label("Current targets / last completed work",ModernStyle("WT Muted Label"),GUILayout.ExpandWidth(false)); GUILayout.EndHorizontal();
             RefreshFactoryPlannerRows();
-            var status = _factoryPlannerStatus == 1 ? FactoryPlannerStatusFilter.NeedsAttention : _factoryPlannerStatus == 2 ? FactoryPlannerStatusFilter.Building : FactoryPlannerStatusFilter.All;
+            var status = _factoryPlannerStatus == 1 ? FactoryPlannerStatusFilter.Attention : _factoryPlannerStatus == 2 ? FactoryPlannerStatusFilter.Building : FactoryPlannerStatusFilter.All;
             var rows = FactoryPlannerProjection.FilterAndSort(_factoryPlannerRows,(FactoryPlannerTypeFilter)_factoryPlannerType,status,_factoryPlannerSort,_factoryPlannerDescending);
             // If the selected plant is no longer visible after filtering, selection falls back to
             // the first row, or to empty when nothing matches.
@@ -235,6 +235,6 @@ namespace GalviVo.Game.Launch
         /// <summary>
         /// Any tier not listed is shown as "Sophisticated".
         /// </summary>
-        private static string PlannerAutomationName(FactoryAutomationTier tier)=>tier switch{FactoryAutomationTier.HandBuilt=>"Hand-built",FactoryAutomationTier.Jigs=>"Jigs",FactoryAutomationTier.Mechanized=>"Mechanized",FactoryAutomationTier.Automated=>"Automated",_=>"Sophisticated"};
+        private static string PlannerAutomationName(FactoryAutomationTier tier)=>tier switch{FactoryAutomationTier.HandBuilt=>"Hand-built",FactoryAutomationTier.JigsAndFixtures=>"Jigs",FactoryAutomationTier.MechanizedCells=>"Mechanized",FactoryAutomationTier.AutomatedLine=>"Automated",_=>"Sophisticated"};
     }
 }

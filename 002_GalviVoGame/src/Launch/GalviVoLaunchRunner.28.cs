@@ -42,7 +42,7 @@ namespace GalviVo.Game.Launch
             FinanceRow("tax.pretax","Profit before tax, after depreciation",y.ProfitBeforeTax,from:first,through:last);FinanceRow("tax.opening-loss","Loss brought forward",y.OpeningLossCarryforward,from:first,through:last);FinanceRow("tax.loss-used","Prior losses used",-y.LossUsed,from:first,through:last);FinanceRow("tax.base","Taxable profit",y.TaxableProfit,from:first,through:last,strong:true);
             // Payments are searched through the latest elapsed month because January settlement
             // falls in the following year.
-            DrawModernInfoRow("Tax rate","20%",210f);FinanceRow("tax.assessed","Income tax assessed",y.TaxAssessed,LedgerAccount.IncomeTaxPayable,true,first,last);FinanceRow("tax.paid","Already paid",y.TaxPaid,LedgerAccount.CashBank,false,first,_elapsedMonths,"Payments may occur in January of the following year, outside the assessment year.");
+            DrawModernInfoRow("Tax rate","20%",210f);FinanceRow("tax.assessed","Income tax assessed",y.TaxAssessed,LedgerAccount.TaxPayable,true,first,last);FinanceRow("tax.paid","Already paid",y.TaxPaid,LedgerAccount.Cash,false,first,_elapsedMonths,"Payments may occur in January of the following year, outside the assessment year.");
             // Outstanding tax also reaches to the latest month so a later settlement is reflected.
             FinanceRow("tax.outstanding","Outstanding tax",y.OutstandingTax,from:first,through:_elapsedMonths,strong:true);FinanceRow("tax.closing-loss","Loss available for future years",y.ClosingLossCarryforward,from:first,through:last);
             EndModernCard();GUILayout.EndVertical();

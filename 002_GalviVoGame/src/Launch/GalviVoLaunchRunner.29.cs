@@ -81,11 +81,11 @@ namespace GalviVo.Game.Launch
             GUILayout.BeginVertical(GUILayout.ExpandWidth(true));
             BeginModernCard(false); DrawModernSectionHeader("What earns revenue");
             var serviceRevenue = FinanceServiceRevenue(start, end);
-            FinanceRow("overview.service", "Fleet service and replacement motors", serviceRevenue, LedgerAccount.SalesRevenue, false, null, null, "Revenue postings share one account. Fleet service sources use fleet-month references.");
+            FinanceRow("overview.service", "Fleet service and replacement motors", serviceRevenue, LedgerAccount.Revenue, false, null, null, "Revenue postings share one account. Fleet service sources use fleet-month references.");
             // Derived as total minus service revenue. For example, revenue of 900,000 with 120,000
             // service revenue shows 780,000 here.
-            FinanceRow("overview.deliveries", "Deliveries and other sales", total.Revenue - serviceRevenue, LedgerAccount.SalesRevenue, false, null, null, "Total sales revenue less separately identified fleet-service revenue; source references distinguish individual deliveries.");
-            FinanceRow("overview.revenue", "Total sales and service", total.Revenue, LedgerAccount.SalesRevenue, true);
+            FinanceRow("overview.deliveries", "Deliveries and other sales", total.Revenue - serviceRevenue, LedgerAccount.Revenue, false, null, null, "Total sales revenue less separately identified fleet-service revenue; source references distinguish individual deliveries.");
+            FinanceRow("overview.revenue", "Total sales and service", total.Revenue, LedgerAccount.Revenue, true);
             if (FinanceButton("finance.overview.income", "Open income statement →", GUILayout.Height(30f))) { _financeSubTab = 1; ClearFinanceDetail(); }
             EndModernCard(); GUILayout.EndVertical();
             GUILayout.BeginVertical(GUILayout.Width(Math.Max(300f, _financeWorkspaceWidth * 0.35f)));
@@ -121,7 +121,7 @@ namespace GalviVo.Game.Launch
                 // ProcessFleetMonth attaches. A credit to SalesRevenue adds the amount and a debit
                 // subtracts it, so reversals net out. If that prefix changes, this figure drops to
                 // zero and the whole amount moves into "Deliveries and other sales".
-                _financeServiceRevenue = _accountingSystem.GetJournal().Where(e => e.MonthIndex >= start && e.MonthIndex <= end && e.ReferenceId.StartsWith("fleet-month:", StringComparison.Ordinal)).Sum(e => e.CreditAccount == LedgerAccount.SalesRevenue ? e.Amount : e.DebitAccount == LedgerAccount.SalesRevenue ? -e.Amount : 0.0);
+                _financeServiceRevenue = _accountingSystem.GetJournal().Where(e => e.MonthIndex >= start && e.MonthIndex <= end && e.ReferenceId.StartsWith("fleet-month:", StringComparison.Ordinal)).Sum(e => e.CreditAccount == LedgerAccount.Revenue ? e.Amount : e.DebitAccount == LedgerAccount.Revenue ? -e.Amount : 0.0);
                 _financeServiceRevenueSystem = _accountingSystem; _financeServiceRevenueRevision = _accountingSystem.Revision; _financeServiceRevenueStart = start; _financeServiceRevenueEnd = end;
             }
             return _financeServiceRevenue;

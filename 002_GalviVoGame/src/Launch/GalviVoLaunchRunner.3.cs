@@ -38,13 +38,13 @@ namespace GalviVo.Game.Launch
             _monthlyCompletions.RestoreSnapshot(null);
             _monthlyCompletionsRect = default;
             _monthlyCompletionsScroll = Vector2.zero;
-            _selectedAircraftCategory = AircraftCategory.AirshipAircraft;
+            _selectedAircraftCategory = AircraftCategory.LightSportAndRecreational;
             _selectedEngineDefinitionIndex = FindIndexById(_engineDefinitions.Select(d => d.Id).ToArray(), _engineDefinitionId);
             _selectedAirframeDefinitionIndex = FindIndexById(_airframeDefinitions.Select(d => d.Id).ToArray(), _airframeDefinitionId);
             _lockedEngineCount = NormalizeEngineCount(_defaultEngineCount);
-            _lockedStructure = StructureType.Strutted;
-            _lockedMaterial = MaterialType.Wood;
-            _familyAllowedEngineFamily = AircraftAllowedEngineFamily.FourStrokeRecip;
+            _lockedStructure = StructureType.Truss;
+            _lockedMaterial = MaterialType.WoodFabric;
+            _familyAllowedEngineFamily = AircraftAllowedEngineFamily.Propeller;
             // Engine selectors, default engine parameters and the preview all index
             // _engineDefinitions with the resolved index, so FindIndexById must return a valid
             // position for the configured id.
@@ -187,7 +187,7 @@ namespace GalviVo.Game.Launch
             _contractDeliverabilityFilter = ContractDeliverabilityFilter.All;
             _contractDeliveryStatusFilter = ContractDeliveryStatusFilter.All;
             _contractRequestedCategoryFilterEnabled = false;
-            _contractRequestedCategoryFilter = AircraftCategory.AirshipAircraft;
+            _contractRequestedCategoryFilter = AircraftCategory.LightSportAndRecreational;
             _contractQuantityFilterMin = 5;
             _contractQuantityFilterMax = 500;
             _engineVersionDevelopment = null;

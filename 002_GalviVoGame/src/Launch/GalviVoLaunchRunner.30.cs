@@ -156,7 +156,7 @@ namespace GalviVo.Game.Launch
             if (engineMode) GUILayout.Label("Replacement engines (units)", GUILayout.MinWidth(140f));
             GUILayout.EndHorizontal();
             var horizons = new[] { MaintenancePlanningHorizon.Next12Months,
-                MaintenancePlanningHorizon.RemainingGuarantee, MaintenancePlanningHorizon.RemainingServiceLife };
+                MaintenancePlanningHorizon.RemainingGuarantee, MaintenancePlanningHorizon.RemainingLifetime };
             var labels = new[] { "Next 12 months", "Remaining warranty", "Remaining service life" };
             for (int i = 0; i < horizons.Length; i++) {
                 // Demand is requested per horizon each draw, without caching. Exactly one of

@@ -120,13 +120,13 @@ public sealed partial class GalviVoLaunchRunner
         var publicId = itemId.Substring(separator + 1);
         int? publicDevelopmentYear = WarehouseHistory.GetKind(itemId) switch
         {
-            WarehouseItemKind.AircraftDesign => _savedAircraftDesigns
+            WarehouseItemKind.Aircraft => _savedAircraftDesigns
                 .FirstOrDefault(design => design.CatalogItem.DesignId == publicId)
                 ?.VariantDevelopmentStartedYear,
             WarehouseItemKind.Engine => _savedEngines
                 .FirstOrDefault(engine => engine.ResearchId == publicId)
                 ?.VariantDevelopmentStartedYear,
-            WarehouseItemKind.MotorPart => itemId.StartsWith("motor-part:", StringComparison.Ordinal)
+            WarehouseItemKind.SpareParts => itemId.StartsWith("motor-part:", StringComparison.Ordinal)
                 ? _savedEngines
                     .Where(engine =>
                         (_enginePartsGroups.GetGroupId(engine.ResearchId) ?? engine.ResearchId) == publicId)

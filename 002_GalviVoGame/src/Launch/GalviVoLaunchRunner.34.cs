@@ -723,14 +723,14 @@ namespace GalviVo.Game.Launch
                     ? ModernUiTone.Warning
                     : ModernUiTone.Success;
             }
-            else if (activeContract != null && activeContract.Status == GovernmentContractStatus.Submitted)
+            else if (activeContract != null && activeContract.Status == GovernmentContractStatus.Accepted)
             {
                 activeStep = 2;
                 completedThroughStep = 1;
                 statusText = "AWAITING EVALUATION";
                 statusTone = ModernUiTone.Warning;
             }
-            else if (activeContract != null && activeContract.Status == GovernmentContractStatus.Open)
+            else if (activeContract != null && activeContract.Status == GovernmentContractStatus.Available)
             {
                 activeStep = 0;
                 statusText = "OFFER AVAILABLE";
@@ -796,13 +796,13 @@ namespace GalviVo.Game.Launch
                        " ready aircraft from the warehouse.";
             }
 
-            if (activeContract != null && activeContract.Status == GovernmentContractStatus.Open)
+            if (activeContract != null && activeContract.Status == GovernmentContractStatus.Available)
             {
                 return "Select an approved design and submit it before " +
                        FormatSimulationDate(activeContract.AvailabilityExpiresOn) + ".";
             }
 
-            if (activeContract != null && activeContract.Status == GovernmentContractStatus.Submitted)
+            if (activeContract != null && activeContract.Status == GovernmentContractStatus.Accepted)
             {
                 // A submitted contract may have no evaluation date yet, so a generic waiting
                 // message is used.

@@ -291,7 +291,7 @@ namespace GalviVo.Game.Launch
         private void ResetPropulsionDesignerState()
         {
             _modernAirframeDesignerStage = 0;
-            _typePropellerPitch = PropellerPitch.Constant;
+            _typePropellerPitch = PropellerPitch.FixedUniversal;
             _typePropellerBladeCount = 3;
             _propulsionLayoutInputsKnown = false;
             _propulsionControlRects.Clear();
@@ -316,7 +316,7 @@ namespace GalviVo.Game.Launch
             // With no engine selected, the draft is treated as piston, so propeller controls are
             // shown.
             EngineType type = engine?.Definition.EngineType ?? EngineType.Piston;
-            return type == EngineType.Jet || type == EngineType.Turbofan;
+            return type == EngineType.Turbojet || type == EngineType.Turbofan;
         }
 
         private void NormalizeFamilyPropulsionLayout(bool jet, int count)
@@ -385,8 +385,8 @@ namespace GalviVo.Game.Launch
                 if (GUI.Button(rect, (_typePropellerPitch == pitch ? "● " : "") + PropulsionInstallationCalculator.DisplayName(pitch))) _typePropellerPitch = pitch;
                 if (Event.current.type == EventType.Repaint) _propulsionControlRects["propulsion.pitch:" + pitch] = rect;
             }
-            PropellerPitch[] leftColumn = { PropellerPitch.FlatPitch, PropellerPitch.Constant, PropellerPitch.CruisePitch };
-            PropellerPitch[] rightColumn = { PropellerPitch.ReversePitch, PropellerPitch.Feathering };
+            PropellerPitch[] leftColumn = { PropellerPitch.FixedShortField, PropellerPitch.FixedUniversal, PropellerPitch.FixedCruise };
+            PropellerPitch[] rightColumn = { PropellerPitch.TwoPosition, PropellerPitch.ConstantSpeed };
             for (int i = 0; i < leftColumn.Length; i++) PitchButton(leftColumn[i], 0, i);
             for (int i = 0; i < rightColumn.Length; i++) PitchButton(rightColumn[i], 1, i);
 
@@ -509,7 +509,7 @@ namespace GalviVo.Game.Launch
             }
 
             DrawParameterValueRow("Engine installation", PropulsionInstallationCalculator.DisplayName(report.Layout));
-            if (aircraft.Engine.Definition.EngineType != EngineType.Jet && aircraft.Engine.Definition.EngineType != EngineType.Turbofan)
+            if (aircraft.Engine.Definition.EngineType != EngineType.Turbojet && aircraft.Engine.Definition.EngineType != EngineType.Turbofan)
             {
                 DrawParameterValueRow("Propeller", PropulsionInstallationCalculator.DisplayName(aircraft.TypeDefinition.PropellerPitch) + " · " + aircraft.TypeDefinition.PropellerBladeCount + " blades");
                 DrawParameterValueRow("Takeoff / cruise propulsive efficiency", FormatUiNumber(report.TakeoffEfficiency * 100.0, "0.0") + "% / " + FormatUiNumber(report.CruiseEfficiency * 100.0, "0.0") + "%");

@@ -148,7 +148,7 @@ namespace GalviVo.Game.Launch
             for (int i = 0; i < _savedAircraftDesigns.Count; i++)
             {
                 SavedAircraftDesign saved = _savedAircraftDesigns[i];
-                bool affects = (subject == ResearchSubjectType.AircraftEngine && saved.EngineResearchId == id)
+                bool affects = (subject == ResearchSubjectType.Engine && saved.EngineResearchId == id)
                     || (subject == ResearchSubjectType.AircraftFamily && saved.FamilyResearchId == id)
                     || (subject == ResearchSubjectType.AircraftType && saved.TypeResearchId == id);
                 if (!affects)
@@ -179,7 +179,7 @@ namespace GalviVo.Game.Launch
             {
                 // Draft quotes are refreshed because their prices depend on the catalogs just
                 // rebuilt.
-                foreach (ResearchProject draftProject in _researchBoard.GetProjectsByStatus(ResearchStatus.Draft))
+                foreach (ResearchProject draftProject in _researchBoard.GetProjectsByStatus(ResearchStatus.Proposed))
                 {
                     TryRefreshResearchProposalQuote(draftProject, null);
                 }
@@ -211,7 +211,7 @@ namespace GalviVo.Game.Launch
             if (family == null || (_researchBoard != null && _researchBoard.GetAllProjects().Any(
                 project => project.SubjectType == ResearchSubjectType.AircraftFamily
                     && project.SubjectId == familyId
-                    && project.Status == ResearchStatus.Draft)))
+                    && project.Status == ResearchStatus.Proposed)))
             {
                 return CreateTechnologySnapshot(_currentDate.NextMonth(), "preview");
             }

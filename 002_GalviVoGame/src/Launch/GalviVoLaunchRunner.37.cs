@@ -95,7 +95,7 @@ namespace GalviVo.Game.Launch
             GUILayout.BeginHorizontal();
             _warehouseHistoryProduced = GUILayout.Toggle(_warehouseHistoryProduced, "Produced");
             string inventoryAction = report.Kind == WarehouseItemKind.Aircraft ? "Sold" : "Installed in new aircraft";
-            if (report.Kind != WarehouseItemKind.Service)
+            if (report.Kind != WarehouseItemKind.SpareParts)
                 _warehouseHistoryIssued = GUILayout.Toggle(_warehouseHistoryIssued, inventoryAction);
             if (report.Kind != WarehouseItemKind.Aircraft)
                 _warehouseHistoryService = GUILayout.Toggle(_warehouseHistoryService, "Issued for service");
@@ -188,7 +188,7 @@ namespace GalviVo.Game.Launch
             foreach (var point in points.Where(p => p.HasEvidence))
             {
                 if (_warehouseHistoryProduced) max = Math.Max(max, point.Produced);
-                if (_warehouseHistoryIssued && report.Kind != WarehouseItemKind.Service)
+                if (_warehouseHistoryIssued && report.Kind != WarehouseItemKind.SpareParts)
                     max = Math.Max(max, report.Kind == WarehouseItemKind.Aircraft ? point.Sold : point.AssemblyConsumed);
                 if (_warehouseHistoryService && report.Kind != WarehouseItemKind.Aircraft)
                     max = Math.Max(max, point.ServiceConsumed);
@@ -228,7 +228,7 @@ namespace GalviVo.Game.Launch
                 }
                 if (_warehouseHistoryProduced) DrawSeries(p => p.Produced, new Color(.4f,.75f,1f));
                 // Aircraft issue means sale; engine issue means installation in a new aircraft.
-                if (_warehouseHistoryIssued && report.Kind != WarehouseItemKind.Service) DrawSeries(p => report.Kind == WarehouseItemKind.Aircraft ? p.Sold : p.AssemblyConsumed, new Color(1f,.7f,.3f));
+                if (_warehouseHistoryIssued && report.Kind != WarehouseItemKind.SpareParts) DrawSeries(p => report.Kind == WarehouseItemKind.Aircraft ? p.Sold : p.AssemblyConsumed, new Color(1f,.7f,.3f));
                 if (_warehouseHistoryService && report.Kind != WarehouseItemKind.Aircraft) DrawSeries(p => p.ServiceConsumed, new Color(.55f,.9f,.5f));
             }
             GUI.Label(new Rect(_warehouseChartRect.x, outer.yMax - 25f, 200f, 22f), InventoryMonthLabel(report.StartMonth));

@@ -173,9 +173,9 @@ namespace GalviVo.Game.Launch
         private int _engineCompareReferenceIndex = -1;
         private int _typeCompareReferenceIndex = -1;
         private int _lockedEngineCount = 1;
-        private AircraftAllowedEngineFamily _familyAllowedEngineFamily = AircraftAllowedEngineFamily.PistonOnly;
-        private EngineType _selectedPistonArrangement = EngineType.FlatSix;
-        private EngineType _selectedJetTurbineType = EngineType.TurbofanTwoSpool;
+        private AircraftAllowedEngineFamily _familyAllowedEngineFamily = AircraftAllowedEngineFamily.Propeller;
+        private EngineType _selectedPistonArrangement = EngineType.Inline;
+        private EngineType _selectedJetTurbineType = EngineType.Turbofan;
         private StructureType _lockedStructure = StructureType.Monocoque;
         private MaterialType _lockedMaterial = MaterialType.Aluminum;
 
@@ -186,12 +186,12 @@ namespace GalviVo.Game.Launch
         private string _selectedAircraftPictureId =
             string.Empty;
         private int _typeCrewCount = 2;
-        private WingProfileType _typeWingProfile = WingProfileType.Rectangular;
+        private WingProfileType _typeWingProfile = WingProfileType.Naca4DigitLight;
         private double _typeWingAreaSquareMeters = 36.0;
         private double _typePayloadLimitKilograms = 1000.0;
-        private FlapType _typeFlapType = FlapType.Single;
-        private LandingGearType _typeLandingGearType = LandingGearType.FixedTailwheel;
-        private RunwayType _typeRunwayType = RunwayType.GravelOrField;
+        private FlapType _typeFlapType = FlapType.Plain;
+        private LandingGearType _typeLandingGearType = LandingGearType.Fixed;
+        private RunwayType _typeRunwayType = RunwayType.Short;
         private double _typeCowling = 0.55;
         private double _typeFuelLiters = 1500.0;
 

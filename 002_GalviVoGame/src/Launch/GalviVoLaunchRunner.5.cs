@@ -91,7 +91,7 @@ namespace GalviVo.Game.Launch
             // NotSelected from a save is replaced with ReciprocatingOnly, so the designer always
             // has a concrete engine family.
             _familyAllowedEngineFamily = data.FamilyAllowedEngineFamily == AircraftAllowedEngineFamily.NotSelected
-                ? AircraftAllowedEngineFamily.ReciprocatingOnly
+                ? AircraftAllowedEngineFamily.Propeller
                 : data.FamilyAllowedEngineFamily;
             _selectedPistonArrangement = data.SelectedPistonArrangement;
             _selectedJetTurbineType = data.SelectedJetTurbineType;
@@ -208,7 +208,7 @@ namespace GalviVo.Game.Launch
                 typeof(AircraftCategory),
                 data.ContractRequestedCategoryFilter)
                     ? data.ContractRequestedCategoryFilter
-                    : AircraftCategory.CivilAirliner;
+                    : AircraftCategory.MediumTransportNarrowBody;
             // Min and max are clamped on their own to 5..500, and nothing here enforces min <=
             // max.
             _contractQuantityFilterMin = Mathf.Clamp(
@@ -353,9 +353,9 @@ namespace GalviVo.Game.Launch
                         ResolveSavedFamilyWingAspectRatio(state),
                         state.WingPosition,
                         Enum.IsDefined(typeof(WingShape), state.WingShape) ? (WingShape)state.WingShape : WingShape.Straight,
-                        Enum.IsDefined(typeof(WingProfileType), state.WingProfile) ? NormalizeFamilyWingProfile(state.WingProfile) : WingProfileType.MediumSpeed,
+                        Enum.IsDefined(typeof(WingProfileType), state.WingProfile) ? NormalizeFamilyWingProfile(state.WingProfile) : WingProfileType.Naca4DigitLight,
                         state.AllowedEngineFamily == AircraftAllowedEngineFamily.NotSelected
-                            ? AircraftAllowedEngineFamily.ReciprocatingOnly
+                            ? AircraftAllowedEngineFamily.Propeller
                             : state.AllowedEngineFamily,
                         Enum.IsDefined(typeof(AircraftConstructionStandard), state.ConstructionStandard)
                             ? state.ConstructionStandard
@@ -678,7 +678,7 @@ namespace GalviVo.Game.Launch
             {
                 // Submitted proposals get new quotes, since the costs saved with them may no
                 // longer match the loaded state.
-                foreach (var pendingProject in _researchBoard.GetProjectsByStatus(ResearchStatus.Submitted))
+                foreach (var pendingProject in _researchBoard.GetProjectsByStatus(ResearchStatus.Proposed))
                 {
                     TryRefreshResearchProposalQuote(pendingProject, null);
                 }

@@ -26,7 +26,7 @@ namespace GalviVo.Game.Launch
                     isEditingSavedType ? editingSavedType.CatalogItem.Aircraft.FamilyDefinition :
                     null;
                 var sourceFamilyLocked = resolvedSourceFamily != null;
-                DrawModernPageHeader("Airframe + Type Designer", "Define the shared family architecture first, then configure and save a market-ready aircraft type.", _modernAirframeDesignerStage == 0 ? "FAMILY STAGE" : "TYPE STAGE", _modernAirframeDesignerStage == 0 ? ModernUiTone.Primary : ModernUiTone.Attention);
+                DrawModernPageHeader("Airframe + Type Designer", "Define the shared family architecture first, then configure and save a market-ready aircraft type.", _modernAirframeDesignerStage == 0 ? "FAMILY STAGE" : "TYPE STAGE", _modernAirframeDesignerStage == 0 ? ModernUiTone.Accent : ModernUiTone.Warning);
                 // A type cannot be designed without an engine, so the tab stops here and offers a
                 // jump to the engine tab.
                 if (_savedEngines.Count == 0) {
@@ -38,10 +38,10 @@ namespace GalviVo.Game.Launch
                 }
                 var compositeMaterialUnlocked = IsCompositeMaterialUnlockedForCurrentState();
                 // A Composite choice made before the unlock condition was lost (or loaded from
-                // elsewhere) is downgraded to Mixed and also written back to the base parameters,
+                // elsewhere) is downgraded to Aluminum and also written back to the base parameters,
                 // so the preview never uses a locked material.
                 if (!compositeMaterialUnlocked && _lockedMaterial == MaterialType.Composite) {
-                    _lockedMaterial = MaterialType.Mixed;
+                    _lockedMaterial = MaterialType.Aluminum;
                     _baseAirframeParameters.MaterialType = _lockedMaterial;
                 }
 

@@ -66,10 +66,10 @@ namespace GalviVo.Game.Launch
                 monthlyGrossSaving -
                 (scheduledUnits > 0 ? monthlyEquipmentUpkeep : 0);
             double hybridPremium = FactoryBalance.GetEquipmentPurchaseCost(
-                FactoryAutomationTier.Hybrid,
+                FactoryAutomationTier.HandBuilt,
                 equipment.BuildingSize);
-            // Only spending above the Hybrid set price of the same building size counts as premium
-            // to recover. A set costing no more than Hybrid has nothing to pay back.
+            // Only spending above the HandBuilt set price of the same building size counts as premium
+            // to recover. A set costing no more than HandBuilt has nothing to pay back.
             double automationPremium = Math.Max(
                 0,
                 equipment.PurchaseCost - hybridPremium);

@@ -29,7 +29,7 @@ namespace GalviVo.Game.Launch
                 LedgerAccount.Revenue, emphasize: true);
             FinanceRow(
                 "income.cost-of-sales", "Cost of goods sold / consumed",
-                -total.CostOfGoodsSold, LedgerAccount.CostOfGoodsSold);
+                -total.CostOfGoodsSold, LedgerAccount.CostOfSales);
             FinanceRow(
                 "income.gross-profit", "Gross profit", total.GrossProfit,
                 emphasize: true,
@@ -61,16 +61,16 @@ namespace GalviVo.Game.Launch
             {
                 FinanceRow(
                     "income.research", "    Research and development",
-                    -total.Research, LedgerAccount.OperatingExpense,
+                    -total.Research, LedgerAccount.OperatingExpenses,
                     description: "Research payments. The operating-expense account also contains headquarters and other operating costs; identify sources by their description/reference.");
                 FinanceRow(
                     "income.headquarters", "    Headquarters",
-                    -total.Headquarters, LedgerAccount.OperatingExpense,
+                    -total.Headquarters, LedgerAccount.OperatingExpenses,
                     description: "Headquarters running costs; shared operating-expense account.");
                 FinanceRow(
                     "income.other-operating", "    Other operating expenses",
                     -total.OtherOperating,
-                    LedgerAccount.OperatingExpense,
+                    LedgerAccount.OperatingExpenses,
                     description: "Operating expenses recorded outside factory/research/headquarters spending; shared operating-expense account.");
                 FinanceRow(
                     "income.depreciation", "    Depreciation",
@@ -84,7 +84,7 @@ namespace GalviVo.Game.Launch
             GUILayout.Space(7f);
             FinanceRow(
                 "income.funding", "Earned government development funding",
-                total.DevelopmentFunding, LedgerAccount.GovernmentGrantRevenue);
+                total.DevelopmentFunding, LedgerAccount.GovernmentFundingIncome);
 
             // Disposal gain or loss is derived as proceeds minus the book value removed in each
             // month of the range. Example: proceeds 12,000 against book value 15,000 show a loss
@@ -98,7 +98,7 @@ namespace GalviVo.Game.Launch
             {
                 FinanceRow(
                     "income.asset-disposal", "Asset disposal gain / loss",
-                    saleGainLoss, LedgerAccount.ImpairmentOrOtherGainLoss);
+                    saleGainLoss, LedgerAccount.AssetDisposalGain);
             }
             FinanceRow(
                 "income.interest", "Loan interest", -total.Interest,
@@ -280,20 +280,20 @@ namespace GalviVo.Game.Launch
                 LedgerAccount.Cash);
             FinanceRow(
                 "cash.funding", "Government development funding", total.DevelopmentFunding,
-                LedgerAccount.GovernmentGrantRevenue);
+                LedgerAccount.GovernmentFundingIncome);
             FinanceRow(
                 "cash.production", "Production and support payments",
                 -total.ProductionCash, LedgerAccount.Cash,
                 description: "Actual production/fleet-support cash spending. It is not the historical cost of this period's goods sold.");
             FinanceRow(
                 "cash.research", "Research and development", -total.Research,
-                LedgerAccount.OperatingExpense);
+                LedgerAccount.OperatingExpenses);
             FinanceRow(
                 "cash.headquarters", "Headquarters", -total.Headquarters,
-                LedgerAccount.OperatingExpense);
+                LedgerAccount.OperatingExpenses);
             FinanceRow(
                 "cash.other", "Other operating payments", -total.OtherOperating,
-                LedgerAccount.OperatingExpense);
+                LedgerAccount.OperatingExpenses);
             FinanceRow(
                 "cash.interest", "Interest and financing fees",
                 -(total.Interest + total.Fees), LedgerAccount.InterestExpense);
@@ -314,7 +314,7 @@ namespace GalviVo.Game.Launch
             DrawModernSectionHeader("Investment");
             FinanceRow(
                 "cash.asset-purchases", "Buildings and equipment purchased",
-                -total.CapitalExpenditure, LedgerAccount.FixedAsset);
+                -total.CapitalExpenditure, LedgerAccount.FixedAssets);
             FinanceRow(
                 "cash.asset-proceeds", "Asset sale proceeds", total.AssetSaleProceeds,
                 LedgerAccount.Cash);
@@ -382,11 +382,11 @@ namespace GalviVo.Game.Launch
                 point: 0, pointB: end);
             FinanceRow(
                 "balance.inventory", "Inventory and work in progress",
-                report.Inventory, LedgerAccount.RawInventory,
+                report.Inventory, LedgerAccount.Inventory,
                 point: 0, pointB: end);
             FinanceRow(
                 "balance.asset-cost", "Buildings / equipment at cost",
-                report.FixedAssetsCost, LedgerAccount.FixedAsset,
+                report.FixedAssetsCost, LedgerAccount.FixedAssets,
                 point: 0, pointB: end);
             FinanceRow(
                 "balance.accumulated-depreciation", "Accumulated depreciation",
@@ -544,7 +544,7 @@ namespace GalviVo.Game.Launch
                 if (wide) { GUILayout.BeginHorizontal(); GUILayout.BeginVertical(GUILayout.ExpandWidth(true)); }
                 FinanceRow(
                     "asset:" + asset.AssetId, asset.Name,
-                    asset.BookValue, LedgerAccount.FixedAsset,
+                    asset.BookValue, LedgerAccount.FixedAssets,
                     point: 0, pointB: end,
                     description: asset.Name + " · asset " + asset.AssetId +
                         " · paid cost " + FormatCurrency(asset.OriginalCost) +

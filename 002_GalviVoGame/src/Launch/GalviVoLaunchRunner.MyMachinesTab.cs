@@ -752,13 +752,13 @@ namespace GalviVo.Game.Launch
 
         /// <summary>
         /// Unlike types and engines, a family becomes locked as soon as its research project has
-        /// any status other than NotStarted. A family with no project counts as editable as far as
+        /// any status other than Proposed. A family with no project counts as editable as far as
         /// this check goes.
         /// </summary>
         private bool CanEditSavedFamily(SavedFamilyDesign savedFamily)
         {
-            if (TryGetResearchStatus(ResearchSubjectType.Family, savedFamily.FamilyId, out var status)
-                && status != ResearchStatus.NotStarted)
+            if (TryGetResearchStatus(ResearchSubjectType.AircraftFamily, savedFamily.FamilyId, out var status)
+                && status != ResearchStatus.Proposed)
             {
                 return false;
             }
@@ -785,12 +785,12 @@ namespace GalviVo.Game.Launch
 
         /// <summary>
         /// Returns the status of the first matching project and ignores any later ones. False is
-        /// returned with NotStarted for a missing board, a blank id, or no match; callers turn that
+        /// returned with Proposed for a missing board, a blank id, or no match; callers turn that
         /// into a null status.
         /// </summary>
         private bool TryGetResearchStatus(ResearchSubjectType subjectType, string subjectId, out ResearchStatus status)
         {
-            status = ResearchStatus.NotStarted;
+            status = ResearchStatus.Proposed;
             if (_researchBoard is null || string.IsNullOrWhiteSpace(subjectId))
             {
                 return false;

@@ -266,14 +266,14 @@ namespace GalviVo.Game.Launch
             // The asset id is "motor-building:" or "aircraft-building:" plus the site id.
             // BookBuildingDisposal finds buildings by this same prefix, so the two formats must
             // stay the same.
-            _accountingSystem.RegisterAssetPurchase(_elapsedMonths, _currentDate, (engine ? "motor-building:" : "aircraft-building:") + siteId, siteId + " construction", cost, FixedAssetKind.Building, _elapsedMonths + months);
+            _accountingSystem.RegisterAssetPurchase(_elapsedMonths, _currentDate, (engine ? "motor-building:" : "aircraft-building:") + siteId, siteId + " construction", cost, FixedAssetKind.Plant, _elapsedMonths + months);
         }
         private void BookBuildingExpansion(bool engine, string siteId, double cost, int months)
         {
             // The expansion id adds the current month to the id. Each expansion in a different
             // month becomes a separate asset under the building prefix, and all of them are
             // disposed together when the factory is sold.
-            _accountingSystem.RegisterAssetPurchase(_elapsedMonths, _currentDate, (engine ? "motor-building:" : "aircraft-building:") + siteId + ":expansion:" + _elapsedMonths, siteId + " expansion", cost, FixedAssetKind.Building, _elapsedMonths + months);
+            _accountingSystem.RegisterAssetPurchase(_elapsedMonths, _currentDate, (engine ? "motor-building:" : "aircraft-building:") + siteId + ":expansion:" + _elapsedMonths, siteId + " expansion", cost, FixedAssetKind.Plant, _elapsedMonths + months);
         }
         private void BookEquipmentPurchase(bool engine, string siteId, double cost)
         {
@@ -418,7 +418,7 @@ namespace GalviVo.Game.Launch
             if (_calculationScopeDepth > 0 && _scopePartsGroupsRefreshed) return;
             // Only engines that are approved, or whose motor research is complete, are given a
             // parts group.
-            foreach (var design in _savedEngines.Where(e => e.ApprovedYear.HasValue || _researchBoard?.IsCompleted(ResearchSubjectType.Motor, e.ResearchId) == true))
+            foreach (var design in _savedEngines.Where(e => e.ApprovedYear.HasValue || _researchBoard?.IsCompleted(ResearchSubjectType.Engine, e.ResearchId) == true))
             {
                 // A design that already has a group keeps it, so a later refresh never moves it to
                 // a different group.
