@@ -220,7 +220,7 @@ namespace GalviVo.Game.Launch
             var color=segment.IsTotal?new Color(.27f,.72f,.98f):segment.Value>=0d?new Color(.36f,.83f,.53f):new Color(.94f,.34f,.4f);
             DrawRect(new Rect(x,y1,bar,Math.Max(2f,y2-y1)),color);
             // The connector carries each bar's end balance over to where the next bar starts.
-            if(i+1<segments.Length)DrawLine(new Vector2(x+bar,Y(segment.End)),new Vector2(plot.x+slot*(i+1)+(slot-bar)*.5f,Y(segment.End)),new Color(.62f,.73f,.8f,.6f));
+            if(i+1<segments.Length)DrawLine(new Vector2(x+bar,Y(segment.End)),new Vector2(plot.x+slot*(i+1)+(slot-bar)*.5f,Y(segment.End)),new Color(.62f,.73f,.8f,.6f),1f);
             // The hit area reaches 58 px below the plot so clicking a category label also selects
             // its bar.
             var slotRect=new Rect(plot.x+slot*i,plot.y,slot,plot.height+58f);
@@ -264,7 +264,7 @@ namespace GalviVo.Game.Launch
         int end = _financeEnd;
         var buckets = GetAccrualFinanceBuckets(start, end);
         var monthlySnapshots = _financeReportHistory.Where(m => m.MonthIndex >= start && m.MonthIndex <= end).ToArray();
-        var current = AggregateFinanceBucket(new ReportingPeriodGroup(start, end, "Selected period"), monthlySnapshots);
+        var current = AggregateFinanceBucket(new ReportingPeriodGroup(start, end, "Selected period", false), monthlySnapshots);
         switch (_financeSubTab)
         {
             case 0: DrawFinanceOverviewPage(buckets, current, start, end); break;

@@ -46,7 +46,7 @@ namespace GalviVo.Game.Launch
             // Period months with no snapshot are left out, so a partly simulated period sums only
             // the months that exist.
             _financeReportBuckets = groups.Select(period => AggregateFinanceBucket(period,
-                period.Keys.Where(byMonth.ContainsKey).Select(k => byMonth[k])
+                Enumerable.Range(period.StartMonth, period.EndMonth - period.StartMonth + 1).Where(byMonth.ContainsKey).Select(k => byMonth[k])
                     .ToArray())).ToArray();
             return _financeReportBuckets;
         }

@@ -187,8 +187,8 @@ namespace GalviVo.Game.Launch
                 // The empty `with { }` makes a copy, so setting interval and support months below
                 // leaves the built offer untouched.
                 baseline = BuildCombinedMaintenanceOffer(_savedAircraftDesigns.FirstOrDefault(d => d.CatalogItem.DesignId == item.DesignId) ?? throw new System.InvalidOperationException("Delivered aircraft identity is unavailable for engine maintenance."), specification.Reliability) with { };
-                baseline.ServiceIntervalHours = specification.ServiceIntervalHours;
-                baseline.GuaranteedSupportMonths = specification.GuaranteedSupportMonths;
+                baseline = baseline with { ServiceIntervalHours = specification.ServiceIntervalHours };
+                baseline = baseline with { GuaranteedSupportMonths = specification.GuaranteedSupportMonths };
             }
             var initialOffer = baseline;
             initialOffer = RepriceMaintenanceOffer(initialOffer);

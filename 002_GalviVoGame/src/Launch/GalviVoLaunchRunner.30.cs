@@ -107,7 +107,7 @@ namespace GalviVo.Game.Launch
                     DrawFleetInfoRow("Engine spare parts in stock · " + part, FormatFleetQuantity(_engineManufacturing.GetPartUnits(part)));
                 GUILayout.Label("Aircraft using this engine: " + string.Join(", ", selected.Select(c => c.DesignName).Distinct()));
             } else {
-                foreach (var designId in live.Select(c => c.Offer.StockPartsDesignId).Distinct())
+                foreach (var designId in live.Select(c => c.DesignId).Distinct())
                     DrawFleetInfoRow("Aircraft spare parts in stock · " + ResolveAircraftDesignName(designId), FormatFleetQuantity(_productionFactory?.GetAirframeSparePartUnits(designId) ?? 0));
                 GUILayout.Label("Engine parts and replacements are listed separately under Engines.");
                 var maintenanceTotals = _maintenanceFinance.GetTotals(_selectedFleetDesignId!);
@@ -129,7 +129,7 @@ namespace GalviVo.Game.Launch
             // revision, so the forecast array is rebuilt only when one of these changes. Selection
             // changes and support changes clear the key directly, because a rename-free switch
             // between two versions with equal names would otherwise reuse stale points.
-            if (_forecastCacheKey != cacheKey) { _supportForecast = Enumerable.Range(0, count).Select(i => _fleet.GetSupportForecast(_currentDate.AddMonths(i), engineMode ? null : _selectedFleetDesignId, engineMode ? _selectedFleetEngineId : null)).ToArray(); _forecastCacheKey = cacheKey; }
+            if (_forecastCacheKey != cacheKey) { _supportForecast = (engineMode ? selected.Select(c => c.DesignId).Distinct() : new[] { _selectedFleetDesignId! }).SelectMany(designId => _fleet.GetSupportForecast(designId, _currentDate, count)).GroupBy(p => p.MonthIndex).Select(g => new SupportForecastPoint(g.Key, g.Sum(p => p.GuaranteedUnits), g.Sum(p => p.ActiveUnits), g.Sum(p => p.AirframeSpareParts))).ToArray(); _forecastCacheKey = cacheKey; }
             var rect = GUILayoutUtility.GetRect(100f, 160f, GUILayout.ExpandWidth(true));
             DrawRect(rect, new Color(0.035f, 0.070f, 0.105f));
             // Scale every requested month together. A rolling 12-month window hides long service tails.
@@ -180,7 +180,7 @@ namespace GalviVo.Game.Launch
         private void EndFleetSupport() {
             // Ending support does not pause ownership. Each aircraft remains in its current
             // manufacturer warranty-reputation period; missed maintenance is recorded against it.
-            if (_fleet.TryEndSupport(_selectedFleetDesignId!, _currentDate, markReputationMissed: true, out int expiring)) { _fleetActionMessage = string.Format("Maintenance supply stopped. {0} aircraft remain in their warranty reputation period; missed maintenance will affect reputation.", expiring); _forecastCacheKey = string.Empty; }
+            if (_fleet.TryEndSupport(_selectedFleetDesignId!, _currentDate, allowBreach: true, out int expiring)) { _fleetActionMessage = string.Format("Maintenance supply stopped. {0} aircraft remain in their warranty reputation period; missed maintenance will affect reputation.", expiring); _forecastCacheKey = string.Empty; }
         }
 
         private void DrawInstalledFuelBreakdown(Aircraft aircraft, bool showInstallationDetails = true) {

@@ -20,32 +20,29 @@ public sealed partial class GalviVoLaunchRunner
         _inventoryJournal.MonthIndex = _elapsedMonths;
         _engineManufacturing.InventoryJournal = _inventoryJournal;
         if (_productionFactory != null) _productionFactory.InventoryJournal = _inventoryJournal;
-        // recordMovement: false records the stock as an opening balance and creates no movement
-        // rows. A missing cost basis seeds a value of 0.
+        // Each stock is seeded as an opening balance with its one opening movement row. A missing
+        // cost basis seeds a value of 0.
         foreach (var stock in _engineManufacturing.EngineStock)
             _inventoryJournal.SeedOpening(
                 "motor-engine:" + stock.Key,
                 stock.Value,
                 _engineManufacturing.EngineStockCostBasis.TryGetValue(stock.Key, out var engineValue)
                     ? engineValue
-                    : 0.0,
-                recordMovement: false);
+                    : 0.0);
         foreach (var stock in _engineManufacturing.PartStock)
             _inventoryJournal.SeedOpening(
                 "motor-part:" + stock.Key,
                 stock.Value,
                 _engineManufacturing.PartStockCostBasis.TryGetValue(stock.Key, out var partValue)
                     ? partValue
-                    : 0.0,
-                recordMovement: false);
+                    : 0.0);
         if (_productionFactory != null)
         {
             foreach (var stock in _productionFactory.GetSupportInventorySnapshot())
                 _inventoryJournal.SeedOpening(
                     "airframe-spare-part:" + stock.DesignId,
                     stock.AirframeSpareParts,
-                    stock.TotalCostBasis.GetValueOrDefault(),
-                    recordMovement: false);
+                    stock.TotalCostBasis.GetValueOrDefault());
             // Work-in-progress entries ("aircraft-wip:") are skipped, so only finished aircraft
             // are seeded.
             var catalog = BuildProductionCatalog(includeInvalid: false, sourcedOnly: true);
@@ -54,8 +51,7 @@ public sealed partial class GalviVoLaunchRunner
                 _inventoryJournal.SeedOpening(
                     "aircraft:" + value.Key,
                     value.Value.Units,
-                    value.Value.TotalValue,
-                    recordMovement: false);
+                    value.Value.TotalValue);
         }
         // Runs the check right after seeding, so a mismatch between seeded and observed counts
         // surfaces at attach time.
@@ -320,17 +316,16 @@ public sealed partial class GalviVoLaunchRunner
 
         if (_inventoryTab == 0)
         {
-            // The source filter matches either the movement's SourceId or its production line. The
-            // context may be null, which is passed through as null.
+            // The source filter matches the context's SourceId. The context may be null, which is
+            // passed through as null.
             var filtered = _inventoryJournal.Movements
                 .Where(movement =>
                     movement.ItemId == _inventorySelectedItem
                     && movement.MonthIndex >= fromMonth
                     && movement.MonthIndex <= toMonth
-                    && InventoryFilterMatches(_inventoryDesignFilter, movement.Context?.AircraftDesign)
-                    && InventoryFilterMatches(_inventoryContractFilter, movement.Context?.Contract)
-                    && (InventoryFilterMatches(_inventorySourceFilter, movement.SourceId)
-                        || InventoryFilterMatches(_inventorySourceFilter, movement.Context?.ProductionLine))
+                    && InventoryFilterMatches(_inventoryDesignFilter, movement.Context?.DesignId)
+                    && InventoryFilterMatches(_inventoryContractFilter, movement.Context?.ContractId)
+                    && InventoryFilterMatches(_inventorySourceFilter, movement.Context?.SourceId)
                     && InventoryFilterMatches(_inventoryReasonFilter, movement.Reason))
                 .OrderBy(movement => movement.Sequence)
                 .ToArray();
@@ -362,19 +357,17 @@ public sealed partial class GalviVoLaunchRunner
         }
         else if (_inventoryTab == 1)
         {
-            // For service events, the source filter matches the production line or the part id in
-            // the context.
+            // For service events, the source filter matches the source id in the context.
             var filtered = _inventoryJournal.Services
                 .Where(service =>
                     service.ItemId == _inventorySelectedItem
                     && service.MonthIndex >= fromMonth
                     && service.MonthIndex <= toMonth
                     && InventoryFilterMatches(
-                        _inventoryDesignFilter, service.Context?.AircraftDesign)
+                        _inventoryDesignFilter, service.Context?.DesignId)
                     && InventoryFilterMatches(
-                        _inventoryContractFilter, service.Context?.Contract)
-                    && (InventoryFilterMatches(_inventorySourceFilter, service.Context?.ProductionLine)
-                        || InventoryFilterMatches(_inventorySourceFilter, service.Context?.PartId))
+                        _inventoryContractFilter, service.Context?.ContractId)
+                    && InventoryFilterMatches(_inventorySourceFilter, service.Context?.SourceId)
                     && InventoryFilterMatches(_inventoryReasonFilter, service.Reason))
                 .OrderBy(service => service.Sequence)
                 .ToArray();
@@ -422,15 +415,14 @@ public sealed partial class GalviVoLaunchRunner
             GUILayout.Label(
                 "Production decisions use factory/source and reason filters. "
                 + "Aircraft design and contract filters apply to movements and service events.");
-            // Decisions carry no design or contract, so only the source (site or line) and reason
-            // filters apply here.
+            // Decisions carry no design or contract, so only the source (site) and reason filters
+            // apply here.
             var decisions = _inventoryJournal.Decisions
                 .Where(decision =>
                     decision.ItemId == _inventorySelectedItem
                     && decision.MonthIndex >= fromMonth
                     && decision.MonthIndex <= toMonth
-                    && (InventoryFilterMatches(_inventorySourceFilter, decision.SiteId)
-                        || InventoryFilterMatches(_inventorySourceFilter, decision.ProductionLine))
+                    && InventoryFilterMatches(_inventorySourceFilter, decision.SiteId)
                     && InventoryFilterMatches(_inventoryReasonFilter, decision.Reason))
                 .OrderBy(decision => decision.Sequence)
                 .ToArray();

@@ -34,7 +34,7 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
             _inventoryScroll = Vector2.zero;
         }
 
-        _ = GUILayout.Label($"{count:N0} records · page {_inventoryPage + 1}/{pageCount}");
+        GUILayout.Label($"{count:N0} records · page {_inventoryPage + 1}/{pageCount}");
         if (GUILayout.Button("Next page", GUILayout.Width(100)))
         {
             _inventoryPage = Math.Min(pageCount - 1, _inventoryPage + 1);
@@ -47,7 +47,7 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
     private static string InventoryFilter(string label, string value)
     {
         GUILayout.BeginHorizontal();
-        _ = GUILayout.Label(label, GUILayout.Width(160));
+        GUILayout.Label(label, GUILayout.Width(160));
         value = GUILayout.TextField(value);
         GUILayout.EndHorizontal();
         return value;
@@ -119,26 +119,26 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
     {
         if (context == null)
         {
-            _ = GUILayout.Label("No aircraft or production context for this balance entry.");
+            GUILayout.Label("No aircraft or production context for this balance entry.");
             return;
         }
 
         if (!string.IsNullOrEmpty(context.DesignId) ||
             !string.IsNullOrEmpty(context.DesignName))
         {
-            _ = GUILayout.Label(
+            GUILayout.Label(
                 $"Aircraft: {context.DesignName} ({context.DesignId})");
         }
 
         if (!string.IsNullOrEmpty(context.ContractId))
-            _ = GUILayout.Label($"Contract: {context.ContractId}");
+            GUILayout.Label($"Contract: {context.ContractId}");
         if (!string.IsNullOrEmpty(context.CohortId))
-            _ = GUILayout.Label($"Delivery cohort: {context.CohortId}");
+            GUILayout.Label($"Delivery cohort: {context.CohortId}");
         if (!string.IsNullOrEmpty(context.EngineGroupId))
-            _ = GUILayout.Label(
+            GUILayout.Label(
                 $"Installed engine group: {context.EngineGroupId} · service labour ×{context.ServiceLaborMultiplier:0.000}");
         if (!string.IsNullOrEmpty(context.SourceId))
-            _ = GUILayout.Label(
+            GUILayout.Label(
                 $"{(string.IsNullOrEmpty(context.CohortId) ? "Factory / source" : "Delivery source")}: {context.SourceId}");
         if (!string.IsNullOrEmpty(context.ServiceKind))
         {
@@ -147,11 +147,11 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
             if (context.ServiceKind is "Aircraft assembly" or "Aircraft sale" or
                     "Aircraft scrap")
             {
-                _ = GUILayout.Label($"Purpose: {context.ServiceKind}");
+                GUILayout.Label($"Purpose: {context.ServiceKind}");
             }
             else
             {
-                _ = GUILayout.Label(
+                GUILayout.Label(
                     $"Service: {context.ServiceKind} · requested {context.RequestedAircraft:N0} aircraft · fulfilled {context.FulfilledAircraft:N0} aircraft");
                 // A positive engine count means per-engine parts. Otherwise, with parts set, the
                 // entry is airframe parts per aircraft.
@@ -159,15 +159,15 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
                 {
                     // Cast to long before multiplying, so the unit total does not overflow int for
                     // large fleets.
-                    _ = GUILayout.Label(
+                    GUILayout.Label(
                         $"Actual issue: {context.FulfilledAircraft:N0} aircraft × {context.EngineCount} engines / aircraft × {context.PartsPerEngine} {(context.ServiceKind == "Engine replacement" ? "complete engine" : "parts")} / engine = {(long)context.FulfilledAircraft * context.EngineCount * context.PartsPerEngine:N0} units");
                 }
                 else if (context.PartsPerEngine > 0)
                 {
-                    _ = GUILayout.Label(
+                    GUILayout.Label(
                         $"Actual issue: {context.FulfilledAircraft:N0} aircraft × {context.PartsPerEngine} airframe parts / aircraft = {(long)context.FulfilledAircraft * context.PartsPerEngine:N0} parts");
                 }
-                _ = GUILayout.Label(
+                GUILayout.Label(
                     $"Aircraft hours {context.FlightHours:N1} · engine hours {context.EngineHours:N1} · interval {context.ServiceIntervalHours:N0} h");
             }
         }
@@ -327,8 +327,8 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
             new ModifierTooltipDefinition(
                 "aircraft.expected-life",
                 "Expected Life",
-                Mode: null,
-                ReferenceMass: null,
+                null,
+                null,
                 new[]
                 {
                     "Base: 30,000 flight hours at 80% reliability, 1,000 h service and durability 0, independent of market classification.",
@@ -354,8 +354,8 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
             new ModifierTooltipDefinition(
                 "aircraft.operation-costs",
                 "Operation Costs",
-                Mode: null,
-                ReferenceMass: null,
+                null,
+                null,
                 operationBreakdown.Split('\n')));
     }
 
@@ -430,7 +430,7 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
         var unitPrice = contract.LockedUnitPrice ??
             new GovernmentContractPricingService(
                     () => _reputation.PriceMultiplier)
-                .CalculateQuote(contract.Requirements).UnitPrice;
+                .CalculateQuote(contract.Requirements, 1).UnitPrice;
         var quote = customerLifecycleQuote ??
             candidate.Metrics.QuoteForContract(
                 contract.Requirements,
@@ -626,8 +626,8 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
             new ModifierTooltipDefinition(
                 "engine.maintenance-cost",
                 "Maintenance + Replacement",
-                Mode: null,
-                ReferenceMass: null,
+                null,
+                null,
                 new[]
                 {
                     "Per engine hour: routine parts and recurring whole-engine replacement; excludes fuel and the original engine purchase.",

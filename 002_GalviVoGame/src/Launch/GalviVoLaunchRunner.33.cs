@@ -23,7 +23,7 @@ namespace GalviVo.Game.Launch
             // Engine view keeps cohorts whose engine research id matches exactly; design view
             // keeps cohorts whose design id is in designIds, and a null designIds matches nothing.
             FleetCohortSnapshot[] cohorts = _fleet.Cohorts.Where(c => engineView
-                ? string.Equals(c.EngineResearchId, engineResearchId, StringComparison.Ordinal)
+                ? string.Equals(c.Offer.EngineMaintenance.EngineDesignId, engineResearchId, StringComparison.Ordinal)
                 : designIds?.Any(id => string.Equals(id, c.DesignId, StringComparison.Ordinal)) == true).ToArray();
             // designIds is narrowed to designs that actually have cohorts, so forecasts below are
             // requested only for delivered designs.
@@ -53,25 +53,25 @@ namespace GalviVo.Game.Launch
                 return;
             }
             var intervals = summary.ServiceIntervalsHours.Select(h => (double)h).ToArray();
-            DrawModernInfoRow("Agreed Main Service Interval", $"{Range(intervals, "0")} h");
+            DrawModernInfoRow("Agreed Main Service Interval", $"{FormatValueRange(intervals, "0")} h");
             if (cohorts.Length > 0)
             {
                 if (!engineView)
                 {
-                    DrawModernInfoRow("Agreed Airframe Part Price", $"{Range(cohorts.Select(c => (double)c.AirframePartPrice).ToArray(), "0")} $ / part");
-                    DrawModernInfoRow("Airframe Parts Cost / Cycle", $"{Range(cohorts.Select(c => (double)c.TotalAirframePartPrice).ToArray(), "0")} $ / aircraft");
+                    DrawModernInfoRow("Agreed Airframe Part Price", $"{FormatValueRange(cohorts.Select(c => c.Offer.SparePartUnitPrice).ToArray(), "0")} $ / part");
+                    DrawModernInfoRow("Airframe Parts Cost / Cycle", $"{FormatValueRange(cohorts.Select(c => c.Offer.ServicePricePerEvent).ToArray(), "0")} $ / aircraft");
                     // Airframe spares are pooled per design, so each design id is counted once.
                     if (_productionFactory != null) DrawModernInfoRow("Shared Airframe Parts in Stock", FormatUiInteger(cohorts.Select(c => c.DesignId).Distinct(StringComparer.Ordinal).Sum(_productionFactory.GetAirframeSparePartUnits)));
                 }
-                var engines = cohorts.SelectMany(c => c.EngineMaintenance).ToArray();
-                DrawModernInfoRow("Engine Service Interval", $"{Range(engines.Select(e => (double)e.ServiceIntervalHours).ToArray(), "0")} h");
-                DrawModernInfoRow("Engine Replacement Life", $"{Range(engines.Select(e => (double)e.ReplacementIntervalHours).ToArray(), "0")} h");
-                DrawModernInfoRow("Agreed Engine Part Price", $"{Range(engines.Select(e => (double)e.AgreedPartPrice).ToArray(), "0")} $ / part");
-                DrawModernInfoRow("Agreed Replacement Engine Price", $"{Range(engines.Select(e => (double)e.AgreedReplacementEnginePrice).ToArray(), "0")} $ / engine");
+                var engines = cohorts.Select(c => c.Offer.EngineMaintenance).ToArray();
+                DrawModernInfoRow("Engine Service Interval", $"{FormatValueRange(engines.Select(e => (double)e.ServiceIntervalHours).ToArray(), "0")} h");
+                DrawModernInfoRow("Engine Replacement Life", $"{FormatValueRange(engines.Select(e => (double)e.ReplacementLifeHours).ToArray(), "0")} h");
+                DrawModernInfoRow("Agreed Engine Part Price", $"{FormatValueRange(engines.Select(e => e.PartUnitPrice).ToArray(), "0")} $ / part");
+                DrawModernInfoRow("Agreed Replacement Engine Price", $"{FormatValueRange(engines.Select(e => e.ReplacementUnitPrice).ToArray(), "0")} $ / engine");
                 // Parts are pooled per engine variant, so variants are deduplicated before summing
                 // to avoid counting shared stock once per cohort.
-                DrawModernInfoRow("Shared Engine Parts in Stock", FormatUiInteger(engines.Select(e => e.EngineVariantId).Distinct(StringComparer.Ordinal).Sum(_engineManufacturing.GetPartUnits)));
-                DrawModernInfoRow("Exact-version Replacement Engines", FormatUiInteger(engines.Select(e => e.EngineVariantId).Distinct(StringComparer.Ordinal).Sum(_engineManufacturing.GetEngineUnits)));
+                DrawModernInfoRow("Shared Engine Parts in Stock", FormatUiInteger(engines.Select(e => e.PartsGroupId).Distinct(StringComparer.Ordinal).Sum(_engineManufacturing.GetPartUnits)));
+                DrawModernInfoRow("Exact-version Replacement Engines", FormatUiInteger(engines.Select(e => e.EngineDesignId).Distinct(StringComparer.Ordinal).Sum(_engineManufacturing.GetEngineUnits)));
             }
             if (s_unifiedMachineReportDepth == 0)
                 GUILayout.Label("Ranges cover surviving delivery batches, including grounded aircraft. Frozen engine and airframe terms remain attached to each delivery.");
@@ -95,9 +95,9 @@ namespace GalviVo.Game.Launch
             // Example: current 500, expiry 547 gives 48 months.
             int months = System.Math.Min(2400, System.Math.Max(12, expiry - current + 1));
             // Cache key covers the summary key, current month, span and each cohort's id, quantity
-            // and grounded count, so the forecast is rebuilt only when one of these changes, not
+            // and grounded flag, so the forecast is rebuilt only when one of these changes, not
             // on every IMGUI event.
-            string chartKey = key + ":" + current + ":" + months + ":" + string.Join(";", cohorts.Select(c => c.CohortId.Value + "=" + c.Quantity + "/" + c.GroundedQuantity));
+            string chartKey = key + ":" + current + ":" + months + ":" + string.Join(";", cohorts.Select(c => c.CohortId + "=" + c.ActiveCount + "/" + c.Grounded));
             if (_maintenanceChartCacheKey != chartKey)
             {
                 _maintenanceGuaranteedUnits = new int[months];
@@ -427,7 +427,7 @@ namespace GalviVo.Game.Launch
                 GUI.Box(tile, GUIContent.none, cardStyle);
                 float labelWidth = Mathf.Max(1f, tile.width - 18f);
                 float textX = tile.x + 9f;
-                if (item.Icon != ModernKpiIconKind.None)
+                if (item.Icon != ModernKpiIcon.None)
                 {
                     DrawModernKpiIcon(new Rect(tile.x + 9f, tile.y + 16f, 26f, 26f), item.Icon, ResolveModernKpiIconColor(item.Icon));
                     // An icon takes 26 px plus an 8 px gap, so text shifts right 34 px and loses

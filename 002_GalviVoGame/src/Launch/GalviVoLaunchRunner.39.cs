@@ -154,7 +154,10 @@ namespace GalviVo.Game.Launch
         /// Null id and display name become empty strings. Texture is kept as given and may be null.
         /// </summary>
         private readonly struct AircraftPictureOption { public AircraftPictureOption(string id, string displayName, Texture2D texture) { Id = id ?? string.Empty; DisplayName = displayName ?? string.Empty; Texture = texture; } public string Id { get; } public string DisplayName { get; } public Texture2D Texture { get; } }
-        private readonly partial struct ModifierTooltipDefinition { public string Id { get; } public string Title { get; } public IReadOnlyList<string> PositiveLines { get; } public IReadOnlyList<string> NegativeLines { get; } public IReadOnlyList<string> NeutralLines { get; } }
+        /// <summary>
+        /// Null line lists become empty ones, so the tooltip body can count and read every list.
+        /// </summary>
+        private readonly partial struct ModifierTooltipDefinition { public ModifierTooltipDefinition(string id, string title, IReadOnlyList<string> positiveLines, IReadOnlyList<string> negativeLines, IReadOnlyList<string> neutralLines) { Id = id; Title = title; PositiveLines = positiveLines ?? Array.Empty<string>(); NegativeLines = negativeLines ?? Array.Empty<string>(); NeutralLines = neutralLines ?? Array.Empty<string>(); } public string Id { get; } public string Title { get; } public IReadOnlyList<string> PositiveLines { get; } public IReadOnlyList<string> NegativeLines { get; } public IReadOnlyList<string> NeutralLines { get; } }
         private readonly struct ModifierTooltipFrameEntry { public ModifierTooltipFrameEntry(ModifierTooltipDefinition definition, Vector2 anchorScreen) { Definition = definition; AnchorScreen = anchorScreen; } public ModifierTooltipDefinition Definition { get; } public Vector2 AnchorScreen { get; } }
         /// <summary>
         /// The source parameters are cloned, so later edits to the caller's object do not reach

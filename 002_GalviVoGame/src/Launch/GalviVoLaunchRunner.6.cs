@@ -27,7 +27,7 @@ namespace GalviVo.Game.Launch
             DrawModernPageHeader(
                 "Engine Designer",
                 "Choose an engine family, tune its architecture and performance, then review every tradeoff live.",
-                accent: ModernUiTone.Accent);
+                badgeTone: ModernUiTone.Accent);
 
             // The field is copied into a local so the rest of the frame uses one consistent value,
             // even if the cancel button below clears the field.
@@ -163,8 +163,7 @@ namespace GalviVo.Game.Launch
                     0,
                     30,
                     "0.0",
-                    null,
-                    allowSmallFractions: true);
+                    null);
                 // Piston engines never carry an afterburner, so the flag is forced off here in
                 // case it was left on by a jet design.
                 _engineParameters.HasAfterburner = false;
@@ -234,14 +233,13 @@ namespace GalviVo.Game.Launch
             }
 
             DrawModernSectionHeader("5 — Advanced Settings", "Cooling and precision improve the design at additional engineering and production cost.");
-            _engineParameters.CoolingEfficiency = DrawSlider("Cooling Efficiency", _engineParameters.CoolingEfficiency, 0, 1, "0.00", allowSmallFractions: true);
+            _engineParameters.CoolingEfficiency = DrawSlider("Cooling Efficiency", _engineParameters.CoolingEfficiency, 0, 1, "0.00");
             _engineParameters.PrecisionEngineeringLevel = DrawIntSlider(
                 "Precision Engineering",
                 _engineParameters.PrecisionEngineeringLevel,
                 0,
                 10,
-                EnginePrecisionEngineeringTooltip,
-                allowSmallFractions: true);
+                EnginePrecisionEngineeringTooltip);
             DrawPrecisionEngineeringEffects(_engineParameters.PrecisionEngineeringLevel, true);
             DrawEngineMaintenanceDesignControls();
             DrawEngineReverseControl();
@@ -439,7 +437,7 @@ namespace GalviVo.Game.Launch
                     showReferenceJetFuelPerOutputEfficiency
                         ? FormatUiNumber(referenceEngine.Parameters.TurbineDiameterMeters * 100, "0")
                         : "N/A",
-                    tooltip: BuildEngineDesignInputTooltip(_enginePreview, "turbine-diameter"));
+                    metricTooltip: BuildEngineDesignInputTooltip(_enginePreview, "turbine-diameter"));
 
             foreach (var altitude in performance.AltitudePerformance)
             {
@@ -479,13 +477,13 @@ namespace GalviVo.Game.Launch
                 FormatUiNumber(performance.Reliability, "0.000"),
                 hasReferenceComparison,
                 FormatUiNumber(referencePerformance.Reliability, "0.000"),
-                tooltip: BuildEngineReliabilityTooltip(_enginePreview));
+                metricTooltip: BuildEngineReliabilityTooltip(_enginePreview));
             DrawInlineComparisonRow(
                 "Weight (kg)",
                 FormatUiNumber(performance.Weight.Kilograms, "0.0"),
                 hasReferenceComparison,
                 FormatUiNumber(referencePerformance.Weight.Kilograms, "0.0"),
-                tooltip: BuildEngineWeightTooltip(_enginePreview));
+                metricTooltip: BuildEngineWeightTooltip(_enginePreview));
             DrawInlineComparisonRow(
                 "Cost",
                 FormatUiNumber(performance.Cost, "0"),
@@ -497,7 +495,7 @@ namespace GalviVo.Game.Launch
                 FormatUiNumber(performance.CompleteProductionCost, "0"),
                 hasReferenceComparison,
                 FormatUiNumber(referencePerformance.CompleteProductionCost, "0"),
-                tooltip: BuildEngineCompleteCostTooltip(_enginePreview));
+                metricTooltip: BuildEngineCompleteCostTooltip(_enginePreview));
             DrawInlineComparisonRow(
                 "Production MD",
                 FormatUiNumber(performance.ProductionManDays, "0.0"),
@@ -517,7 +515,7 @@ namespace GalviVo.Game.Launch
                 FormatUiInteger(engineResearchTimeMonths),
                 hasReferenceComparison,
                 FormatUiInteger(referenceEngineResearchTimeMonths),
-                tooltip: BuildEngineEngineeringTimeTooltip(
+                metricTooltip: BuildEngineEngineeringTimeTooltip(
                     _enginePreview,
                     engineResearchTimeMonths));
 

@@ -557,7 +557,7 @@ private AirframeParameters BuildCurrentTypeAirframeParametersForComparison()
                 BuildAircraftEngineeringTimeTooltip(_aircraftPreview, designerEngineeringTimeMonths));
             // Wood/fabric airframes get a warning above 15000 kg total weight. It is only drawn as
             // a message here and does not stop the preview from showing.
-            if (_aircraftPreview.Airframe.Parameters.MaterialType == FuselageMaterialType.WoodFabric)
+            if (_aircraftPreview.Airframe.Parameters.MaterialType == MaterialType.WoodFabric)
             {
                 if (performance.TotalWeight.Kilograms > 15000d)
                 {

@@ -26,14 +26,14 @@ namespace GalviVo.Game.Launch
             BeginModernCard();
             FinanceRow(
                 "income.revenue", "Sales and service revenue", total.Revenue,
-                LedgerAccount.Revenue, emphasize: true);
+                LedgerAccount.Revenue, strong: true);
             FinanceRow(
                 "income.cost-of-sales", "Cost of goods sold / consumed",
                 -total.CostOfGoodsSold, LedgerAccount.CostOfSales);
             FinanceRow(
                 "income.gross-profit", "Gross profit", total.GrossProfit,
-                emphasize: true,
-                description: "Sales and service revenue less historical cost of goods sold or consumed.");
+                strong: true,
+                note: "Sales and service revenue less historical cost of goods sold or consumed.");
             // Both margins divide by revenue, so they are skipped when revenue is zero or negative
             // instead of showing infinity, NaN or a sign-flipped percentage.
             if (total.Revenue > 0d)
@@ -47,8 +47,8 @@ namespace GalviVo.Game.Launch
                 total.OtherOperating + total.Depreciation;
             FinanceRow(
                 "income.operating-costs", "Operating expenses", -operatingCosts,
-                emphasize: true,
-                description: "Research, headquarters, other operating expenses and depreciation. Production and fleet support stock costs are already included in cost of sales.");
+                strong: true,
+                note: "Research, headquarters, other operating expenses and depreciation. Production and fleet support stock costs are already included in cost of sales.");
             if (FinanceButton(
                     "income.costs.expand",
                     _financeIncomeCostsExpanded ?
@@ -62,25 +62,25 @@ namespace GalviVo.Game.Launch
                 FinanceRow(
                     "income.research", "    Research and development",
                     -total.Research, LedgerAccount.OperatingExpenses,
-                    description: "Research payments. The operating-expense account also contains headquarters and other operating costs; identify sources by their description/reference.");
+                    note: "Research payments. The operating-expense account also contains headquarters and other operating costs; identify sources by their description/reference.");
                 FinanceRow(
                     "income.headquarters", "    Headquarters",
                     -total.Headquarters, LedgerAccount.OperatingExpenses,
-                    description: "Headquarters running costs; shared operating-expense account.");
+                    note: "Headquarters running costs; shared operating-expense account.");
                 FinanceRow(
                     "income.other-operating", "    Other operating expenses",
                     -total.OtherOperating,
                     LedgerAccount.OperatingExpenses,
-                    description: "Operating expenses recorded outside factory/research/headquarters spending; shared operating-expense account.");
+                    note: "Operating expenses recorded outside factory/research/headquarters spending; shared operating-expense account.");
                 FinanceRow(
                     "income.depreciation", "    Depreciation",
                     -total.Depreciation, LedgerAccount.DepreciationExpense,
-                    description: "Reduces profit as the asset is used. It is not a new cash payment.");
+                    note: "Reduces profit as the asset is used. It is not a new cash payment.");
             }
 
             FinanceRow(
                 "income.operating-profit", "Operating profit", total.OperatingProfit,
-                emphasize: true);
+                strong: true);
             GUILayout.Space(7f);
             FinanceRow(
                 "income.funding", "Earned government development funding",
@@ -106,17 +106,17 @@ namespace GalviVo.Game.Launch
             FinanceRow(
                 "income.fees", "Financing fees", -total.Fees,
                 LedgerAccount.InterestExpense,
-                description: "Financing fees share the interest-expense account. The source description identifies fees and interest separately.");
+                note: "Financing fees share the interest-expense account. The source description identifies fees and interest separately.");
             FinanceRow(
                 "income.pretax", "Profit before income tax", total.PretaxProfit,
-                emphasize: true);
+                strong: true);
             FinanceRow(
                 "income.tax", "Income tax expense / reversal", -total.TaxExpense,
                 LedgerAccount.IncomeTaxExpense,
-                description: "The period's tax expense may include a reversal. January tax payments settle the liability and do not create a second expense.");
+                note: "The period's tax expense may include a reversal. January tax payments settle the liability and do not create a second expense.");
             FinanceRow(
                 "income.net-profit", "Net profit after tax", total.NetProfit,
-                emphasize: true);
+                strong: true);
             if (total.Revenue > 0d)
             {
                 GUILayout.Label(string.Format(
@@ -233,7 +233,7 @@ namespace GalviVo.Game.Launch
                 {
                     FinanceRow(
                         "cash.opening", "Opening cash", total.OpeningCash.Value,
-                        emphasize: true);
+                        strong: true);
                 }
                 FinanceRow("cash.operating", "Operations", total.OperatingCash);
                 FinanceRow("cash.investing", "Investment", total.InvestingCash);
@@ -242,7 +242,7 @@ namespace GalviVo.Game.Launch
                 {
                     FinanceRow(
                         "cash.closing", "Closing cash", total.ClosingCash.Value,
-                        emphasize: true);
+                        strong: true);
                 }
                 EndModernCard();
             }
@@ -284,7 +284,7 @@ namespace GalviVo.Game.Launch
             FinanceRow(
                 "cash.production", "Production and support payments",
                 -total.ProductionCash, LedgerAccount.Cash,
-                description: "Actual production/fleet-support cash spending. It is not the historical cost of this period's goods sold.");
+                note: "Actual production/fleet-support cash spending. It is not the historical cost of this period's goods sold.");
             FinanceRow(
                 "cash.research", "Research and development", -total.Research,
                 LedgerAccount.OperatingExpenses);
@@ -302,10 +302,10 @@ namespace GalviVo.Game.Launch
             FinanceRow(
                 "cash.tax-paid", "Income tax paid", -total.TaxPaid,
                 LedgerAccount.TaxPayable,
-                description: "Included in operating cash flow above. This payment settles tax already recognized as an expense.");
+                note: "Included in operating cash flow above. This payment settles tax already recognized as an expense.");
             FinanceRow(
                 "cash.operating-total", "Operating cash flow", total.OperatingCash,
-                emphasize: true);
+                strong: true);
             EndModernCard();
             GUILayout.EndVertical();
 
@@ -320,7 +320,7 @@ namespace GalviVo.Game.Launch
                 LedgerAccount.Cash);
             FinanceRow(
                 "cash.investing-total", "Investing cash flow", total.InvestingCash,
-                emphasize: true);
+                strong: true);
             GUILayout.Label(
                 "Asset purchases reduce cash immediately. Depreciation affects profit over the asset's service life.");
             // Both links land on the balance page (sub-tab 3) and pick the inner tab: 0 is the
@@ -344,7 +344,7 @@ namespace GalviVo.Game.Launch
                 LedgerAccount.LoanPayable);
             FinanceRow(
                 "cash.financing-total", "Financing cash flow", total.FinancingCash,
-                emphasize: true);
+                strong: true);
             if (FinanceButton(
                     "cash.open-loans",
                     "Open loans and repayment schedule →",
@@ -379,25 +379,25 @@ namespace GalviVo.Game.Launch
             DrawModernSectionHeader("Assets");
             FinanceRow(
                 "balance.cash", "Cash", report.Cash, LedgerAccount.Cash,
-                point: 0, pointB: end);
+                from: 0, through: end);
             FinanceRow(
                 "balance.inventory", "Inventory and work in progress",
                 report.Inventory, LedgerAccount.Inventory,
-                point: 0, pointB: end);
+                from: 0, through: end);
             FinanceRow(
                 "balance.asset-cost", "Buildings / equipment at cost",
                 report.FixedAssetsCost, LedgerAccount.FixedAssets,
-                point: 0, pointB: end);
+                from: 0, through: end);
             FinanceRow(
                 "balance.accumulated-depreciation", "Accumulated depreciation",
                 -report.AccumulatedDepreciation, LedgerAccount.AccumulatedDepreciation,
-                point: 0, pointB: end);
+                from: 0, through: end);
             FinanceRow(
                 "balance.net-assets", "Fixed assets after depreciation",
-                report.FixedAssetsNet, emphasize: true, point: 0, pointB: end);
+                report.FixedAssetsNet, strong: true, from: 0, through: end);
             FinanceRow(
                 "balance.total-assets", "Total assets", report.TotalAssets,
-                emphasize: true, point: 0, pointB: end);
+                strong: true, from: 0, through: end);
             EndModernCard();
             GUILayout.EndVertical();
 
@@ -406,42 +406,42 @@ namespace GalviVo.Game.Launch
             DrawModernSectionHeader("Liabilities and equity");
             FinanceRow(
                 "balance.loans", "Loan principal outstanding", report.LoanPayable,
-                LedgerAccount.LoanPayable, point: 0, pointB: end);
+                LedgerAccount.LoanPayable, from: 0, through: end);
             FinanceRow(
                 "balance.tax", "Income tax payable", report.TaxPayable,
-                LedgerAccount.TaxPayable, point: 0, pointB: end);
+                LedgerAccount.TaxPayable, from: 0, through: end);
             // Customer advances and warranty rows appear only when non-zero. They still count in
             // total liabilities either way.
             if (report.CustomerAdvances != 0d)
             {
                 FinanceRow(
                     "balance.advances", "Customer advances", report.CustomerAdvances,
-                    LedgerAccount.CustomerAdvances, point: 0, pointB: end);
+                    LedgerAccount.CustomerAdvances, from: 0, through: end);
             }
             if (report.WarrantyReserve != 0d)
             {
                 FinanceRow(
                     "balance.warranty", "Warranty obligations", report.WarrantyReserve,
-                    LedgerAccount.WarrantyReserve, point: 0, pointB: end);
+                    LedgerAccount.WarrantyReserve, from: 0, through: end);
             }
             FinanceRow(
                 "balance.total-liabilities", "Total liabilities", report.TotalLiabilities,
-                emphasize: true, point: 0, pointB: end);
+                strong: true, from: 0, through: end);
             FinanceRow(
                 "balance.opening-equity", "Opening capital", report.OpeningEquity,
-                LedgerAccount.OpeningEquity, point: 0, pointB: end);
+                LedgerAccount.OpeningEquity, from: 0, through: end);
             FinanceRow(
                 "balance.retained", "Retained earnings, including current result",
-                report.RetainedEarnings, point: 0, pointB: end);
+                report.RetainedEarnings, from: 0, through: end);
             FinanceRow(
                 "balance.total-equity", "Total equity", report.TotalEquity,
-                emphasize: true, point: 0, pointB: end);
+                strong: true, from: 0, through: end);
             // This sum is shown beside total assets so the two sides can be compared by eye. The
             // check below uses the report's own BalanceDifference, not this figure.
             FinanceRow(
                 "balance.total-funding", "Liabilities + equity",
-                report.TotalLiabilities + report.TotalEquity, emphasize: true,
-                point: 0, pointB: end);
+                report.TotalLiabilities + report.TotalEquity, strong: true,
+                from: 0, through: end);
             EndModernCard();
             GUILayout.EndVertical();
 
@@ -545,8 +545,8 @@ namespace GalviVo.Game.Launch
                 FinanceRow(
                     "asset:" + asset.AssetId, asset.Name,
                     asset.BookValue, LedgerAccount.FixedAssets,
-                    point: 0, pointB: end,
-                    description: asset.Name + " · asset " + asset.AssetId +
+                    from: 0, through: end,
+                    note: asset.Name + " · asset " + asset.AssetId +
                         " · paid cost " + FormatCurrency(asset.OriginalCost) +
                         " · accumulated depreciation " + FormatCurrency(asset.AccumulatedDepreciation));
                 if (wide)

@@ -56,7 +56,7 @@ namespace GalviVo.Game.Launch
             {
                 var familyId = sortedFamilyIds[f];
                 var familyName = ResolveFamilyDisplayNameForMyMachines(familyId);
-                BeginModernCard(compact: false);
+                BeginModernCard();
                 var familyCollapsed = _collapsedMyMachinesFamilyIds.Contains(familyId);
                 GUILayout.BeginHorizontal();
                 if (GUILayout.Button(familyCollapsed ? "▶" : "▼", GUILayout.Width(ModifierTooltipHoverRadiusPixels), GUILayout.Height(22f)))

@@ -94,6 +94,11 @@ namespace GalviVo.Game.Launch
         private int _factoryEquipmentDesignIndex;
         private int _factoryAutomationTierSelection;
         private int _factoryViewTab;
+        /// <summary>
+        /// The retired inventory view of the factory tab tree; drawing the factory redirects it to
+        /// the Equipment Depot planner tab.
+        /// </summary>
+        private const int FactoryViewInventory = 1;
         private int _selectedFactoryIndex;
         private int _factoryDepotInstallTargetIndex;
         private bool _typeCompareEnabled;
