@@ -375,7 +375,7 @@ public sealed partial class GalviVoLaunchRunner
             GUILayout.Label(
                 $"Filtered demand {filtered.Sum(service => (long)service.RequestedAircraft):N0} units · "
                 + $"issued {filtered.Sum(service => (long)service.FulfilledAircraft):N0} units · "
-                + $"unfulfilled {filtered.Sum(service => (long)service.UnfulfilledAircraft):N0} units");
+                + $"unfulfilled {filtered.Sum(service => ((long)service.RequestedAircraft - service.FulfilledAircraft)):N0} units");
             GUILayout.Label(
                 "Demand totals count service attempts, including repeated attempts in later months; "
                 + "they are not unique aircraft or outstanding needs.");
@@ -424,7 +424,7 @@ public sealed partial class GalviVoLaunchRunner
                     && decision.MonthIndex <= toMonth
                     && InventoryFilterMatches(_inventorySourceFilter, decision.SiteId)
                     && InventoryFilterMatches(_inventoryReasonFilter, decision.Reason))
-                .OrderBy(decision => decision.Sequence)
+                .OrderBy(decision => decision.MonthIndex)
                 .ToArray();
             DrawInventoryPagination(decisions.Length);
             _inventoryScroll = GUILayout.BeginScrollView(
