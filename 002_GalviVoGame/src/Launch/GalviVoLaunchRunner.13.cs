@@ -276,6 +276,31 @@ namespace GalviVo.Game.Launch
             return true;
         }
 
+        private void RegisterEngineResearchProposal(SavedEngineDesign savedEngine, Engine engine)
+        {
+            UpsertResearchProposal(ResearchSubjectType.Engine, savedEngine.ResearchId, savedEngine.Name, _researchCalculator.CalculateEngineQuote(engine));
+        }
+
+        private void RegisterTypeResearchProposal(string typeResearchId, string displayName, Aircraft aircraft)
+        {
+            UpsertResearchProposal(ResearchSubjectType.AircraftType, typeResearchId, displayName, _researchCalculator.CalculateTypeQuote(aircraft));
+        }
+
+        /// <summary>
+        /// The design's own quote opens or updates the proposal; the refresh then reprices it the
+        /// way every later refresh does (stored points, version and early research discounts), so
+        /// the board never shows two prices for one design. Approved projects keep their booking.
+        /// </summary>
+        private void UpsertResearchProposal(ResearchSubjectType subjectType, string subjectId, string displayName, ResearchQuote quote)
+        {
+            if (_researchBoard == null)
+            {
+                return;
+            }
+
+            TryRefreshResearchProposalQuote(_researchBoard.UpsertProposal(subjectType, subjectId, displayName, quote));
+        }
+
         private bool TryBuildResearchQuote(
             ResearchProject project,
             TypeResearchModifierPoints modifierPoints,

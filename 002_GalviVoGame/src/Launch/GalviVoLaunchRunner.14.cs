@@ -543,6 +543,35 @@ namespace GalviVo.Game.Launch
                 && _researchBoard.IsCompleted(ResearchSubjectType.AircraftTypeVersion, typeResearchId);
         }
 
+        /// <summary>
+        /// A type is ready once its engineering is completed. Approval metadata counts only where
+        /// the board holds no project for the type, as for edit locks.
+        /// </summary>
+        private bool IsAircraftDesignReadyForProduction(SavedAircraftDesign design)
+        {
+            return IsTypeResearchCompleted(design.TypeResearchId)
+                || (design.ApprovedYear.HasValue && !TryGetResearchStatus(ResearchSubjectType.AircraftType, design.TypeResearchId, out _));
+        }
+
+        /// <summary>
+        /// Worded for ResolveModernStatusTone: ready reads as success, in progress and pending as
+        /// waiting.
+        /// </summary>
+        private string GetAircraftDesignResearchStatus(SavedAircraftDesign design)
+        {
+            if (IsAircraftDesignReadyForProduction(design))
+            {
+                return "Ready for production";
+            }
+
+            if (!TryGetResearchStatus(ResearchSubjectType.AircraftType, design.TypeResearchId, out ResearchStatus status))
+            {
+                return "No engineering proposal";
+            }
+
+            return status == ResearchStatus.Ongoing ? "Engineering in progress" : "Pending approval";
+        }
+
         private double CalculateTechnologyProgressSinceYear(int baselineYear)
         {
             // A baseline year below 1 is raised to 1 before the lookup.

@@ -745,6 +745,217 @@ namespace GalviVo.Game.Launch
             }
         }
 
+        /// <summary>
+        /// Every saved field is carried over except the catalog item, the engine id and, when one
+        /// is given, the picture; null keeps the saved picture.
+        /// </summary>
+        private static SavedAircraftDesign CopySavedAircraftDesign(
+            SavedAircraftDesign saved,
+            FactoryAircraftTypeCatalogItem catalogItem,
+            string engineResearchId,
+            string aircraftPictureId = null)
+        {
+            return new SavedAircraftDesign(
+                saved.Name,
+                catalogItem,
+                engineResearchId,
+                saved.FamilyResearchId,
+                saved.TypeResearchId,
+                aircraftPictureId ?? saved.AircraftPictureId,
+                saved.DevelopmentStartedYear,
+                saved.VariantDevelopmentStartedYear,
+                saved.TypeVersionDevelopmentBaselineYear,
+                saved.SourceTypeResearchId,
+                saved.ApprovedYear,
+                saved.FrozenYear,
+                saved.FrozenMonth,
+                saved.IsDecommissioned);
+        }
+
+        /// <summary>
+        /// Saves the designer's type from the last built preview, as SaveCurrentEngine does. An
+        /// edit replaces the unapproved type and keeps its ids; anything else becomes a new type
+        /// whose research id is the preview's type id, so two types never share a project. The
+        /// family and type proposals go to the board afterwards.
+        /// </summary>
+        private void SaveCurrentAircraftDesign()
+        {
+            if (_aircraftPreview == null)
+            {
+                _aircraftPreviewError = "Current aircraft values are invalid.";
+                return;
+            }
+
+            var versionDevelopment = _typeVersionDevelopment;
+            var editing = TryGetEditingSavedType(out var existingDesign, out var editingIndex);
+            if (editing && !CanEditSavedType(existingDesign))
+            {
+                _aircraftPreviewError = "This type has already been approved and can no longer be edited.";
+                _editingTypeResearchId = string.Empty;
+                return;
+            }
+
+            var typeResearchId = editing ? existingDesign.TypeResearchId : _aircraftPreview.TypeDefinition.Id;
+            if (!editing && FindSavedAircraftDesignIndexByTypeResearchId(typeResearchId) >= 0)
+            {
+                _aircraftPreviewError = "A saved type already uses the id '" + typeResearchId + "'. Rename the aircraft before saving.";
+                return;
+            }
+
+            // RebuildAircraftPreview built the preview around this selection, so it is valid here.
+            var engineResearchId = _savedEngines[_selectedSavedEngineIndex].ResearchId;
+            var familyResearchId = _aircraftPreview.FamilyDefinition.Id;
+            var name = _aircraftPreview.TypeDefinition.DisplayName;
+            var savedDesign = editing
+                ? CopySavedAircraftDesign(
+                    existingDesign,
+                    new FactoryAircraftTypeCatalogItem(existingDesign.CatalogItem.DesignId, existingDesign.CatalogItem.DisplayName, _aircraftPreview),
+                    engineResearchId,
+                    _selectedAircraftPictureId)
+                : new SavedAircraftDesign(
+                    name,
+                    new FactoryAircraftTypeCatalogItem(typeResearchId, name, _aircraftPreview),
+                    engineResearchId,
+                    familyResearchId,
+                    typeResearchId,
+                    _selectedAircraftPictureId,
+                    versionDevelopment?.SourceDevelopmentStartedYear ?? _currentDate.Year,
+                    versionDevelopment?.VariantDevelopmentStartedYear ?? _currentDate.Year,
+                    versionDevelopment?.SourceDevelopmentStartedYear,
+                    versionDevelopment?.SourceTypeResearchId ?? string.Empty);
+            if (editing)
+            {
+                _savedAircraftDesigns[editingIndex] = savedDesign;
+                _selectedSavedAircraftDesignIndex = editingIndex;
+            }
+            else
+            {
+                _savedAircraftDesigns.Add(savedDesign);
+                _selectedSavedAircraftDesignIndex = _savedAircraftDesigns.Count - 1;
+            }
+
+            _editingTypeResearchId = string.Empty;
+            _typeVersionDevelopment = null;
+            UpsertResearchProposal(
+                ResearchSubjectType.AircraftFamily,
+                familyResearchId,
+                _aircraftPreview.FamilyDefinition.DisplayName,
+                _researchCalculator.CalculateFamilyQuote(_aircraftPreview));
+            RegisterTypeResearchProposal(typeResearchId, savedDesign.Name, _aircraftPreview);
+            _factoryActionMessage = "Saved aircraft type '" + savedDesign.Name + "'. Approve its engineering in the Research tab.";
+        }
+
+        /// <summary>
+        /// Saves the family stage as a library family. The current preview is kept as its
+        /// research reference, so the family can be quoted before any type uses it. An approved
+        /// family is not replaced.
+        /// </summary>
+        private void SaveCurrentFamily()
+        {
+            if (_aircraftPreview == null)
+            {
+                _aircraftPreviewError = "Current family values are invalid.";
+                return;
+            }
+
+            var familyId = BuildFamilyId();
+            if (!TryGetEditingSavedFamily(out _, out var index))
+            {
+                index = _savedFamilies.FindIndex(item => string.Equals(item.FamilyId, familyId, StringComparison.Ordinal));
+            }
+
+            if (index >= 0 && !CanEditSavedFamily(_savedFamilies[index]))
+            {
+                _factoryActionMessage = "Family '" + _savedFamilies[index].Name + "' is already approved and can no longer be edited.";
+                return;
+            }
+
+            var family = new SavedFamilyDesign(
+                SanitizeName(_familyName, "Player Family"),
+                familyId,
+                _lockedEngineCount,
+                _lockedStructure,
+                _lockedMaterial,
+                _baseAirframeParameters.WingAreaSquareMeters,
+                _baseAirframeParameters.WingAspectRatio,
+                _baseAirframeParameters.WingPosition,
+                _baseAirframeParameters.WingShape,
+                _baseAirframeParameters.WingProfile,
+                _familyAllowedEngineFamily,
+                _familyConstructionStandard,
+                _baseAirframeParameters.UseModularWingProfile,
+                _baseAirframeParameters.WingDesignSpeedKph,
+                _baseAirframeParameters.WingPayloadAgility,
+                _baseAirframeParameters.WingProfileEfficiency)
+            {
+                EngineLayout = _baseAirframeParameters.EngineLayout
+            };
+            family.SetResearchReference(_aircraftPreview);
+            if (index >= 0)
+            {
+                _savedFamilies[index] = family;
+            }
+            else
+            {
+                _savedFamilies.Add(family);
+                index = _savedFamilies.Count - 1;
+            }
+
+            _selectedSavedFamilyIndex = index;
+            _editingFamilyResearchId = string.Empty;
+            UpsertResearchProposal(ResearchSubjectType.AircraftFamily, familyId, family.Name, _researchCalculator.CalculateFamilyQuote(_aircraftPreview));
+            _factoryActionMessage = "Saved family '" + family.Name + "'.";
+        }
+
+        /// <summary>
+        /// Puts a saved family's locked values into the family stage and resyncs the type from
+        /// them; other airframe values stay as the designer holds them.
+        /// </summary>
+        private void LoadSavedFamily(int index)
+        {
+            if (index < 0 || index >= _savedFamilies.Count)
+            {
+                return;
+            }
+
+            var saved = _savedFamilies[index];
+            _familyName = saved.Name;
+            _lockedEngineCount = saved.LockedEngineCount;
+            _lockedStructure = saved.LockedStructureType;
+            _lockedMaterial = saved.LockedMaterialType;
+            _familyAllowedEngineFamily = saved.AllowedEngineFamily;
+            _familyConstructionStandard = saved.ConstructionStandard;
+            _baseAirframeParameters.EngineCount = saved.LockedEngineCount;
+            _baseAirframeParameters.EngineLayout = saved.EngineLayout;
+            _baseAirframeParameters.StructureType = saved.LockedStructureType;
+            _baseAirframeParameters.MaterialType = saved.LockedMaterialType;
+            _baseAirframeParameters.WingAreaSquareMeters = saved.WingAreaSquareMeters;
+            _baseAirframeParameters.WingAspectRatio = saved.WingAspectRatio;
+            _baseAirframeParameters.WingPosition = saved.WingPosition;
+            _baseAirframeParameters.WingShape = saved.WingShape;
+            _baseAirframeParameters.WingProfile = saved.WingProfile;
+            _baseAirframeParameters.UseModularWingProfile = saved.UseModularWingProfile;
+            _baseAirframeParameters.WingDesignSpeedKph = saved.WingDesignSpeedKph;
+            _baseAirframeParameters.WingPayloadAgility = saved.WingPayloadAgility;
+            _baseAirframeParameters.WingProfileEfficiency = saved.WingProfileEfficiency;
+            _selectedSavedFamilyIndex = index;
+            SyncTypeAirframeFromBase();
+        }
+
+        /// <summary>
+        /// Returns the family stage to the default airframe for the default engine count; the
+        /// family name and any edit in progress are kept.
+        /// </summary>
+        private void ResetFamilyConfig()
+        {
+            _lockedEngineCount = NormalizeEngineCount(_defaultEngineCount);
+            _baseAirframeParameters = CreateDefaultAirframeParameters(_lockedEngineCount);
+            _lockedStructure = _baseAirframeParameters.StructureType;
+            _lockedMaterial = _baseAirframeParameters.MaterialType;
+            _familyAllowedEngineFamily = AircraftAllowedEngineFamily.Propeller;
+            _familyConstructionStandard = ResolveDefaultConstructionStandard(_selectedAircraftCategory);
+        }
+
         private void LoadSavedEngine(int index)
         {
             if (index < 0 || index >= _savedEngines.Count)

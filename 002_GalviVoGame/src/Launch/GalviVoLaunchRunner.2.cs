@@ -56,6 +56,68 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
     }
 
     /// <summary>
+    /// Builds the engine with its own research points at its reference date: the frozen approval
+    /// date when it has one, otherwise today. Inside a calculation scope the result is reused per
+    /// saved design.
+    /// </summary>
+    private Engine BuildSavedEngineAtReferenceDate(SavedEngineDesign saved)
+    {
+        if (_calculationScopeDepth > 0 && _scopeSavedEngines.TryGetValue(saved, out Engine cached)) return cached;
+        Engine engine = BuildSavedEngineWithResearch(saved, GetResearchModifierPoints(ResearchSubjectType.Engine, saved.ResearchId));
+        if (_calculationScopeDepth > 0) _scopeSavedEngines[saved] = engine;
+        return engine;
+    }
+
+    /// <summary>
+    /// A frozen engine is built with the technology of its frozen date, so later technology no
+    /// longer changes an approved engine; an unfrozen one follows the current date.
+    /// </summary>
+    private Engine BuildSavedEngineWithResearch(SavedEngineDesign saved, TypeResearchModifierPoints researchModifiers)
+    {
+        return saved.TryGetFrozenDate(out SimulationDate frozenDate)
+            ? _engineBuilder.Build(saved.Definition, saved.Parameters, _historicalCampaignTechnologyProgression.ResolveForDate(frozenDate), researchModifiers)
+            : _engineBuilder.Build(saved.Definition, saved.Parameters, researchModifiers);
+    }
+
+    /// <summary>
+    /// False when no saved engine has the research id or it cannot be built, so callers fall back
+    /// instead of failing.
+    /// </summary>
+    private bool TryBuildSavedEngineSnapshot(string researchId, out Engine engine)
+    {
+        engine = null;
+        if (!TryGetSavedEngineDesignByResearchId(researchId, out SavedEngineDesign saved)) return false;
+        try
+        {
+            engine = BuildSavedEngineAtReferenceDate(saved);
+            return true;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Builds "engine.name" from the name and appends ".2", ".3", ... while a saved engine or a
+    /// research project already holds the id, so a new engine never inherits another's research.
+    /// </summary>
+    private string CreateUniqueEngineResearchId(string name)
+    {
+        string baseId = BuildNamedId("engine", name, "player");
+        string researchId = baseId;
+        for (int suffix = 2;
+             _savedEngines.Any(e => e.ResearchId == researchId)
+             || (_researchBoard?.TryGetResearchCost(ResearchSubjectType.Engine, researchId, out _) ?? false);
+             suffix++)
+        {
+            researchId = baseId + "." + suffix;
+        }
+
+        return researchId;
+    }
+
+    /// <summary>
     /// Builds the design with all member research modifiers set to zero points. Prices then depend
     /// on the design itself and not on research applied to this member. Inside a calculation scope
     /// the result is reused per saved design.

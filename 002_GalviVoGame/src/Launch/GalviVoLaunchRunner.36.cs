@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using GalviVo.Core.Aircraft;
@@ -280,6 +281,73 @@ namespace GalviVo.Game.Launch
         }
 
         /// <summary>
+        /// The approval date is the month the board booked the project in, counted from the
+        /// campaign start; a project never approved, or no project, gives false.
+        /// </summary>
+        bool TryResolveApprovedDateFromResearchBoard(
+            ResearchSubjectType subjectType,
+            string subjectId,
+            out SimulationDate approvalDate)
+        {
+            approvalDate = default;
+            string researchId = ResearchBoard.BuildResearchId(subjectType, subjectId);
+            ResearchProject project = _researchBoard?.GetAllProjects().FirstOrDefault(item => item.ResearchId == researchId);
+            if (project?.StartedMonthIndex is not int startedMonthIndex)
+            {
+                return false;
+            }
+
+            approvalDate = ResolveCampaignStartDate().AddMonths(startedMonthIndex);
+            return true;
+        }
+
+        /// <summary>
+        /// Engines and types whose approval the board records but whose saved record has no
+        /// approved year get the board's year; existing years are never replaced. Families get
+        /// their snapshot the same way.
+        /// </summary>
+        void BackfillApprovedYearsFromResearchBoard()
+        {
+            foreach (SavedEngineDesign engine in _savedEngines.Where(item => !item.ApprovedYear.HasValue))
+            {
+                if (TryResolveApprovedDateFromResearchBoard(ResearchSubjectType.Engine, engine.ResearchId, out SimulationDate date))
+                {
+                    engine.SetApprovedYear(date.Year);
+                }
+            }
+
+            foreach (SavedAircraftDesign design in _savedAircraftDesigns.Where(item => !item.ApprovedYear.HasValue))
+            {
+                if (TryResolveApprovedDateFromResearchBoard(ResearchSubjectType.AircraftType, design.TypeResearchId, out SimulationDate date))
+                {
+                    design.SetApprovedYear(date.Year);
+                }
+            }
+
+            BackfillFamilyTechnologySnapshots();
+        }
+
+        /// <summary>
+        /// Projects whose engine, family or type is no longer saved stay on the board but are
+        /// hidden, since nothing is left to approve or build from them.
+        /// </summary>
+        IReadOnlyList<ResearchProject> GetVisibleResearchProjectsByStatus(ResearchStatus status)
+        {
+            if (_researchBoard == null)
+            {
+                return Array.Empty<ResearchProject>();
+            }
+
+            return _researchBoard.GetProjectsByStatus(status).Where(project => project.SubjectType switch
+            {
+                ResearchSubjectType.Engine => _savedEngines.Any(item => item.ResearchId == project.SubjectId),
+                ResearchSubjectType.AircraftFamily => _savedFamilies.Any(item => item.FamilyId == project.SubjectId)
+                    || _savedAircraftDesigns.Any(item => item.FamilyResearchId == project.SubjectId),
+                _ => _savedAircraftDesigns.Any(item => item.TypeResearchId == project.SubjectId)
+            }).ToArray();
+        }
+
+        /// <summary>
         /// The source's research modifiers are cloned so the new definition does not share them
         /// with the source.
         /// </summary>
@@ -471,8 +539,8 @@ namespace GalviVo.Game.Launch
 
             AirframeTechnologySnapshot family = _aircraftPreview.FamilyDefinition.TechnologySnapshot;
             AircraftTypeDefinition type = _aircraftPreview.TypeDefinition;
-            string summary = "Family technology: " + FormatTechnologySnapshot(family)
-                + " | Type technology: " + FormatTechnologySnapshot(type.TechnologySnapshot);
+            string summary = "Family technology: " + FormatFrozenTechnologyDate(family)
+                + " | Type technology: " + FormatFrozenTechnologyDate(type.TechnologySnapshot);
             // Anything but a complete model-2 pair is shown as legacy, with no weighted breakdown.
             if (type.TechnologyModelVersion != 2 || family == null || type.TechnologySnapshot == null)
             {
@@ -500,14 +568,14 @@ namespace GalviVo.Game.Launch
             // The constant is the weight shown next to each effect; mass, material and work lines
             // use the airframe indices, drag and lift the aerodynamics indices, and only lift is
             // flagged differently by the last argument.
-            AppendTechnologyEffect(tooltip, "Fuselage mass", 0.7, f0, t0, effects.FuselageMass, false);
-            AppendTechnologyEffect(tooltip, "Wing mass", 0.6, f0, t0, effects.WingMass, false);
-            AppendTechnologyEffect(tooltip, "Systems mass", 0.2, f0, t0, effects.SystemsMass, false);
-            AppendTechnologyEffect(tooltip, "Body drag", 0.5, f1, t1, effects.BodyDrag, false);
-            AppendTechnologyEffect(tooltip, "Profile drag", 0.75, f1, t1, effects.ProfileDrag, false);
-            AppendTechnologyEffect(tooltip, "Lift", 0.6, f1, t1, effects.Lift, true);
-            AppendTechnologyEffect(tooltip, "Materials", 0.6, f0, t0, effects.Materials, false);
-            AppendTechnologyEffect(tooltip, "Work", 0.5, f0, t0, effects.Work, false);
+            AppendModifierIndexLine(tooltip, "Fuselage mass", 0.7, f0, t0, effects.FuselageMass, false);
+            AppendModifierIndexLine(tooltip, "Wing mass", 0.6, f0, t0, effects.WingMass, false);
+            AppendModifierIndexLine(tooltip, "Systems mass", 0.2, f0, t0, effects.SystemsMass, false);
+            AppendModifierIndexLine(tooltip, "Body drag", 0.5, f1, t1, effects.BodyDrag, false);
+            AppendModifierIndexLine(tooltip, "Profile drag", 0.75, f1, t1, effects.ProfileDrag, false);
+            AppendModifierIndexLine(tooltip, "Lift", 0.6, f1, t1, effects.Lift, true);
+            AppendModifierIndexLine(tooltip, "Materials", 0.6, f0, t0, effects.Materials, false);
+            AppendModifierIndexLine(tooltip, "Work", 0.5, f0, t0, effects.Work, false);
             DrawModifierLabelWithTooltip(summary, new ModifierTooltipDefinition(
                 "technology.freeze",
                 "Frozen family / type technology",

@@ -578,5 +578,74 @@ private AirframeParameters BuildCurrentTypeAirframeParametersForComparison()
             DrawTypeComparisonOnRightPanel();
         }
 
+        /// <summary>
+        /// Pictures are the numbered textures aircraft_01, aircraft_02, ... under
+        /// AircraftPicturesResourcePath, loaded until the first missing number. Once loaded the list
+        /// is kept.
+        /// </summary>
+        private void EnsureAircraftPictureOptionsLoaded()
+        {
+            if (_aircraftPictureOptions.Count > 0)
+            {
+                return;
+            }
+
+            for (int number = 1; ; number++)
+            {
+                string id = "aircraft_" + number.ToString("00");
+                Texture2D texture = Resources.Load<Texture2D>(AircraftPicturesResourcePath + "/" + id);
+                if (texture == null)
+                {
+                    return;
+                }
+
+                _aircraftPictureOptions.Add(new AircraftPictureOption(id, id, texture));
+            }
+        }
+
+        /// <summary>
+        /// An unknown id gives the first option, so the picture selector always has a position.
+        /// </summary>
+        private int ResolveAircraftPictureOptionIndex(string pictureId)
+        {
+            return Math.Max(0, _aircraftPictureOptions.FindIndex(option => option.Id == pictureId));
+        }
+
+        /// <summary>
+        /// Keeps a known id; anything else becomes the first picture, or empty when none is loaded.
+        /// </summary>
+        private string ResolveValidAircraftPictureId(string pictureId)
+        {
+            EnsureAircraftPictureOptionsLoaded();
+            if (_aircraftPictureOptions.Any(option => option.Id == pictureId))
+            {
+                return pictureId;
+            }
+
+            return _aircraftPictureOptions.Count > 0 ? _aircraftPictureOptions[0].Id : string.Empty;
+        }
+
+        /// <summary>
+        /// Draws the picture scaled into the given box; an unknown id or a missing texture draws
+        /// nothing and returns false.
+        /// </summary>
+        private bool TryDrawAircraftPictureById(string pictureId, float width, float height)
+        {
+            Texture2D texture = _aircraftPictureOptions.FirstOrDefault(option => option.Id == pictureId).Texture;
+            if (texture == null)
+            {
+                return false;
+            }
+
+            Rect rect = GUILayoutUtility.GetRect(width, height, GUILayout.Width(width), GUILayout.Height(height));
+            GUI.DrawTexture(rect, texture, ScaleMode.ScaleToFit, true);
+            return true;
+        }
+
+        private bool TryDrawAircraftPictureByDesignId(string designId, float width, float height)
+        {
+            SavedAircraftDesign design = _savedAircraftDesigns.FirstOrDefault(item => item.CatalogItem.DesignId == designId);
+            return design != null && TryDrawAircraftPictureById(design.AircraftPictureId, width, height);
+        }
     }
 }
