@@ -17,6 +17,11 @@ namespace GalviVo.Game.Launch
     {
         private void DrawQualifiedCategorySummary(Aircraft aircraft)
         {
+            GUILayout.Label("Qualified Categories: " + FormatQualifiedCategorySummary(aircraft));
+        }
+
+        private string FormatQualifiedCategorySummary(Aircraft aircraft)
+        {
             // Qualification is evaluated against the current in-game year.
             AircraftCategoryQualificationEvaluator evaluator = new AircraftCategoryQualificationEvaluator(_categoryComplianceEvaluator);
             IReadOnlyList<AircraftCategoryQualificationResult> results = evaluator.EvaluateAll(
@@ -28,8 +33,25 @@ namespace GalviVo.Game.Launch
                 .Select(result => result.DisplayName)
                 .ToArray();
             // An empty result reads "none" rather than an empty label.
-            string value = qualifiedNames.Length == 0 ? "none" : string.Join(", ", qualifiedNames);
-            GUILayout.Label("Qualified Categories: " + value);
+            return qualifiedNames.Length == 0 ? "none" : string.Join(", ", qualifiedNames);
+        }
+
+        /// <summary>
+        /// A design id that no saved design carries any more (e.g. deleted while stock or history
+        /// still names it) is shown as the raw id.
+        /// </summary>
+        private string ResolveAircraftDesignName(string designId)
+        {
+            return _savedAircraftDesigns.FirstOrDefault(design => design.CatalogItem.DesignId == designId)?.Name ?? designId;
+        }
+
+        /// <summary>
+        /// The categories the saved design qualifies for in the current year.
+        /// </summary>
+        private string ResolveAircraftCategoryName(string designId)
+        {
+            SavedAircraftDesign design = _savedAircraftDesigns.FirstOrDefault(item => item.CatalogItem.DesignId == designId);
+            return design == null ? "unknown design" : FormatQualifiedCategorySummary(design.CatalogItem.Aircraft);
         }
 
         private static string FormatBool(bool value)
@@ -177,9 +199,9 @@ namespace GalviVo.Game.Launch
                 // Two catalogs are built: delivery availability snapshots use approved non-draft
                 // designs, while candidate matching and pruning also include drafts.
                 IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> deliveryCatalogByDesignId =
-                    BuildProductionCatalog(includeUnapproved: false, includeDrafts: false);
+                    BuildProductionCatalog(activeDevelopedOnly: false, includeDrafts: false);
                 IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> catalogByDesignId =
-                    BuildProductionCatalog(includeUnapproved: false, includeDrafts: true);
+                    BuildProductionCatalog(activeDevelopedOnly: false, includeDrafts: true);
                 // Remembered delivery choices that no longer match an open contract or a catalog
                 // design are pruned before drawing.
                 PruneContractDeliverySelections(_contractBoard.OpenContracts, catalogByDesignId);
@@ -590,5 +612,177 @@ namespace GalviVo.Game.Launch
             }
         }
 
+        /// <summary>
+        /// Sorts the contract into one delivery status. Specification matching runs over the full
+        /// catalog (drafts too); stock that can be delivered counts only approved designs of the
+        /// delivery catalog. Expected profit uses the cheapest plan when stock covers the order,
+        /// else the cheapest matching type's production cost for the whole quantity. Cached per
+        /// contract while the contract UI cache is active.
+        /// </summary>
+        private ContractAvailabilitySnapshot BuildContractAvailabilitySnapshot(
+            Contract contract,
+            ContractBoard board,
+            IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> deliveryCatalogByDesignId,
+            IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> catalogByDesignId,
+            IReadOnlyDictionary<string, int> warehouseByDesign)
+        {
+            if (_contractUiCacheActive && _contractUiAvailability.TryGetValue(contract, out ContractAvailabilitySnapshot cached))
+            {
+                return cached;
+            }
+
+            var reports = catalogByDesignId.Values
+                .Select(item => (Item: item, Report: EvaluateContractForUi(contract, board, item.Aircraft)))
+                .ToList();
+            List<FactoryAircraftTypeCatalogItem> matching = reports.Where(entry => entry.Report.CanDeliver).Select(entry => entry.Item).ToList();
+            List<ContractDeliveryCandidate> stock = BuildContractDeliveryCandidates(contract, board, catalogByDesignId, warehouseByDesign)
+                .Where(candidate => deliveryCatalogByDesignId.ContainsKey(candidate.DesignId))
+                .ToList();
+            IReadOnlyList<ContractDeliveryAllocation> plan = BuildCheapestContractDeliveryPlan(contract.QuantityUnits, stock);
+            // Without a required category every saved type counts as eligible, so only the
+            // specifications can fail.
+            AircraftCategory? category = contract.Requirements.RequiredCategory;
+            var eligible = reports
+                .Where(entry => !category.HasValue || entry.Item.GetQualifiedCategoriesForYear(_currentDate.Year).Contains(category.Value))
+                .OrderBy(entry => entry.Report.UnmetRequirements.Count)
+                .ToList();
+            ContractDeliveryStatus status = plan.Count > 0 ? ContractDeliveryStatus.Ready
+                : matching.Count > 0 ? ContractDeliveryStatus.ProductionRequired
+                : eligible.Count > 0 ? ContractDeliveryStatus.SpecificationsInsufficient
+                : ContractDeliveryStatus.NoEligibleType;
+            double cost = plan.Count > 0
+                ? plan.Sum(allocation => allocation.Candidate.UnitFulfillmentCost * allocation.UnitsToDeliver)
+                : contract.QuantityUnits * matching.Select(item => CalculateAircraftUnitCostWithManDayLabor(item.Aircraft)).DefaultIfEmpty().Min();
+            var snapshot = new ContractAvailabilitySnapshot(
+                contract,
+                plan.Count > 0,
+                matching.Count > 0,
+                matching.Count > 0 ? GetContractTotalPrice(contract) - cost : 0d,
+                status,
+                stock.Sum(candidate => candidate.StockUnits),
+                matching.Select(item => item.DisplayName).ToArray(),
+                eligible.Count > 0 ? eligible[0].Item.DisplayName : string.Empty,
+                status == ContractDeliveryStatus.SpecificationsInsufficient ? eligible[0].Report.UnmetRequirements : Array.Empty<string>(),
+                catalogByDesignId.Count);
+            if (_contractUiCacheActive)
+            {
+                _contractUiAvailability[contract] = snapshot;
+            }
+
+            return snapshot;
+        }
+
+        /// <summary>
+        /// Every stocked catalog design that meets the contract, cheapest unit cost first (ties by
+        /// design id, so rows keep their order between frames). Cached per contract while the
+        /// contract UI cache is active.
+        /// </summary>
+        private IReadOnlyList<ContractDeliveryCandidate> BuildContractDeliveryCandidates(
+            Contract contract,
+            ContractBoard board,
+            IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> catalogByDesignId,
+            IReadOnlyDictionary<string, int> warehouseByDesign)
+        {
+            if (_contractUiCacheActive && _contractUiCandidates.TryGetValue(contract, out IReadOnlyList<ContractDeliveryCandidate> cached))
+            {
+                return cached;
+            }
+
+            ContractDeliveryCandidate[] candidates = warehouseByDesign
+                .Where(entry => entry.Value > 0
+                    && catalogByDesignId.TryGetValue(entry.Key, out FactoryAircraftTypeCatalogItem item)
+                    && EvaluateContractForUi(contract, board, item.Aircraft).CanDeliver)
+                .Select(entry => new ContractDeliveryCandidate(
+                    entry.Key,
+                    catalogByDesignId[entry.Key],
+                    entry.Value,
+                    CalculateAircraftUnitCostWithManDayLabor(catalogByDesignId[entry.Key].Aircraft)))
+                .OrderBy(candidate => candidate.UnitFulfillmentCost)
+                .ThenBy(candidate => candidate.DesignId, StringComparer.Ordinal)
+                .ToArray();
+            if (_contractUiCacheActive)
+            {
+                _contractUiCandidates[contract] = candidates;
+            }
+
+            return candidates;
+        }
+
+        /// <summary>
+        /// Takes units from the cheapest sources first until the quantity is covered. The plan is
+        /// empty when the sources together hold fewer units than the quantity.
+        /// </summary>
+        private static IReadOnlyList<ContractDeliveryAllocation> BuildCheapestContractDeliveryPlan(
+            int quantityUnits,
+            IReadOnlyList<ContractDeliveryCandidate> candidates)
+        {
+            var plan = new List<ContractDeliveryAllocation>();
+            int remaining = quantityUnits;
+            foreach (ContractDeliveryCandidate candidate in candidates
+                .OrderBy(item => item.UnitFulfillmentCost)
+                .ThenBy(item => item.DesignId, StringComparer.Ordinal))
+            {
+                int units = Math.Min(remaining, candidate.StockUnits);
+                if (units > 0)
+                {
+                    plan.Add(new ContractDeliveryAllocation(candidate, units));
+                    remaining -= units;
+                }
+            }
+
+            return remaining > 0 ? Array.Empty<ContractDeliveryAllocation>() : plan;
+        }
+
+        /// <summary>
+        /// Reads like "3x Alpha, 2x Beta" in the delivery message.
+        /// </summary>
+        private static string BuildContractDeliveryPlanSummary(IReadOnlyList<ContractDeliveryAllocation> plan)
+        {
+            return string.Join(", ", plan.Select(allocation =>
+                FormatUiInteger(allocation.UnitsToDeliver) + "x " + allocation.Candidate.CatalogItem.DisplayName));
+        }
+
+        /// <summary>
+        /// Applies the four contract filters of the Contracts tab. The status filter names the
+        /// delivery statuses one to one after its All entry.
+        /// </summary>
+        private bool MatchesContractFilters(ContractAvailabilitySnapshot snapshot)
+        {
+            Contract contract = snapshot.Contract;
+            return (_contractDeliverabilityFilter != ContractDeliverabilityFilter.CanBeDeliveredOnly || snapshot.CanBeDeliveredNow)
+                && (_contractDeliverabilityFilter != ContractDeliverabilityFilter.CanProfitOnly || snapshot.CanProfit)
+                && (_contractDeliveryStatusFilter == ContractDeliveryStatusFilter.All
+                    || _contractDeliveryStatusFilter.ToString() == snapshot.DeliveryStatus.ToString())
+                && (!_contractRequestedCategoryFilterEnabled || contract.Requirements.RequiredCategory == _contractRequestedCategoryFilter)
+                && contract.QuantityUnits >= _contractQuantityFilterMin
+                && contract.QuantityUnits <= _contractQuantityFilterMax;
+        }
+
+        /// <summary>
+        /// Drops remembered source choices and exclusions of contracts that are no longer open and
+        /// of designs missing from the catalog; an exclusion set left empty is removed.
+        /// </summary>
+        private void PruneContractDeliverySelections(
+            IReadOnlyList<Contract> openContracts,
+            IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> catalogByDesignId)
+        {
+            var openIds = new HashSet<string>(openContracts.Select(contract => contract.Id), StringComparer.Ordinal);
+            foreach (KeyValuePair<string, string> selection in _selectedWarehouseDesignByContractId.ToArray())
+            {
+                if (!openIds.Contains(selection.Key) || !catalogByDesignId.ContainsKey(selection.Value))
+                {
+                    _selectedWarehouseDesignByContractId.Remove(selection.Key);
+                }
+            }
+
+            foreach (KeyValuePair<string, HashSet<string>> exclusion in _excludedWarehouseDesignByContractId.ToArray())
+            {
+                exclusion.Value.RemoveWhere(designId => !catalogByDesignId.ContainsKey(designId));
+                if (!openIds.Contains(exclusion.Key) || exclusion.Value.Count == 0)
+                {
+                    _excludedWarehouseDesignByContractId.Remove(exclusion.Key);
+                }
+            }
+        }
     }
 }

@@ -170,6 +170,94 @@ namespace GalviVo.Game.Launch
             return entries;
         }
 
+        /// <summary>
+        /// Reads the live demand notebook back into _demandNotebookState, so a save or a rebuilt
+        /// window keeps where the player dragged, sized, opened or closed it.
+        /// </summary>
+        private void CaptureDemandNotebookStates()
+        {
+            if (_demandNotebookWindow != null)
+            {
+                _demandNotebookState = CloneDemandNotebookState(_demandNotebookWindow.CaptureState());
+            }
+        }
+
+        /// <summary>
+        /// Each saved entry pins one category. All entries carry the same shared window state, so
+        /// the first one is read; the first pinned category becomes the selected notebook tab.
+        /// </summary>
+        private void RestoreDemandNotebookStates(List<DemandNotebookStateEntry> entries)
+        {
+            _pinnedDemandCategories.Clear();
+            _demandNotebookState = CreateDefaultDemandNotebookState();
+            foreach (var entry in entries ?? new List<DemandNotebookStateEntry>())
+            {
+                if (entry == null || !Enum.IsDefined(typeof(AircraftCategory), entry.Category) || _pinnedDemandCategories.Contains(entry.Category))
+                {
+                    continue;
+                }
+
+                if (_pinnedDemandCategories.Count == 0)
+                {
+                    _demandNotebookState = ReadDemandNotebookWindowSaveState(entry.State);
+                }
+
+                _pinnedDemandCategories.Add(entry.Category);
+            }
+
+            _selectedDemandNotebookCategory = _pinnedDemandCategories.Count > 0 ? _pinnedDemandCategories[0] : null;
+        }
+
+        /// <summary>
+        /// Pushes the stored state into a live window. A window not yet built takes the state when
+        /// RefreshDemandNotebookWindows builds it.
+        /// </summary>
+        private void ApplyDemandNotebookStates()
+        {
+            _demandNotebookWindow?.ApplyState(CloneDemandNotebookState(_demandNotebookState));
+        }
+
+        /// <summary>
+        /// One notebook window holds a tab per pinned category and shows the selected one (the
+        /// first when the selection is not pinned). It is built when the first category is pinned
+        /// and closed once none is.
+        /// </summary>
+        private void RefreshDemandNotebookWindows()
+        {
+            if (_pinnedDemandCategories.Count == 0)
+            {
+                _demandNotebookWindow?.Close();
+                return;
+            }
+
+            if (_demandNotebookWindow == null)
+            {
+                _demandNotebookWindow = GovernmentContractNotebookWindow.CreateRuntimeUi(
+                    transform,
+                    CloneDemandNotebookState(_demandNotebookState),
+                    140);
+            }
+
+            int selectedIndex = _selectedDemandNotebookCategory.HasValue
+                ? Math.Max(0, _pinnedDemandCategories.IndexOf(_selectedDemandNotebookCategory.Value))
+                : 0;
+            AircraftCategory category = _pinnedDemandCategories[selectedIndex];
+            _demandNotebookWindow.SetTabs(
+                _pinnedDemandCategories.Select(item => AircraftCategoryCatalog.GetProfile(item).DisplayName).ToArray(),
+                selectedIndex,
+                index => _selectedDemandNotebookCategory = _pinnedDemandCategories[index]);
+            var lines = new List<string> { DemandLifecycleText.Availability(category, _currentDate.Year, Math.Min(ModernCampaignStartYear, _currentDate.Year + 3)) };
+            lines.AddRange(BuildDemandRequirementRows(category).Select(row => row.Label + ": " + row.Current + " | +3y: " + row.Forecast));
+            lines.AddRange(DemandLifecycleText.ForCategory(category));
+            var openDemand = (_contractBoard?.OpenContracts ?? Array.Empty<GalviVo.Core.Contracts.Contract>())
+                .Where(contract => contract.Requirements.RequiredCategory == category)
+                .ToArray();
+            lines.Add("Open civil contracts: " + FormatUiInteger(openDemand.Length) + " | " + FormatUiInteger(openDemand.Sum(contract => contract.QuantityUnits)) + " aircraft");
+            _demandNotebookWindow.SetContent(
+                "Demand Notebook | " + AircraftCategoryCatalog.GetProfile(category).DisplayName,
+                string.Join(Environment.NewLine, lines));
+        }
+
         private void EnsureGovernmentContractNotebookWindow()
         {
             // The window is built only once. After that, calls only change its state.

@@ -156,8 +156,8 @@ namespace GalviVo.Game.Launch
                                     // This catalog and inventory valuation are computed but not
                                     // passed to RegisterGovernmentDevelopmentFunding below.
                                     IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> catalog = BuildProductionCatalog(
-                                        includeRestrictedDesigns: false,
-                                        includeApprovedCustomTypesOnly: true);
+                                        activeDevelopedOnly: false,
+                                        includeDrafts: true);
                                     IReadOnlyDictionary<string, InventoryValueEntry> inventoryAfterAcceptance = CalculateInventoryWithSupport(
                                         _productionFactory.WarehouseUnitsByDesign,
                                         catalog);
@@ -305,8 +305,8 @@ namespace GalviVo.Game.Launch
             if (_accountingSystem != null && totalRevenue > 0.0)
             {
                 IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> catalog = BuildProductionCatalog(
-                    includeRestrictedDesigns: false,
-                    includeApprovedCustomTypesOnly: true);
+                    activeDevelopedOnly: false,
+                    includeDrafts: true);
                 // Inventory is valued after DeliverFromInventory has removed the delivered units,
                 // so income entries see the reduced stock.
                 IReadOnlyDictionary<string, InventoryValueEntry> inventoryAfterDelivery = CalculateInventoryWithSupport(
@@ -568,6 +568,116 @@ namespace GalviVo.Game.Launch
             DrawWrappedFactoryStatus("Operational costs = purchase-price depreciation + fuel + airframe/engine parts + replacement engines. Reference budgets below are category estimates, not quotations for a specific design.");
             GUILayout.Space(6f);
             GUILayout.Label("Detailed type list is shown on the right panel."); 
+        }
+
+        /// <summary>
+        /// The detailed type list of the Demand tab: every category with its open civil contracts.
+        /// Clicking a category selects it and shows its current and +3-year requirement ranges and
+        /// its open contracts; pinning it adds a tab to the floating demand notebook.
+        /// </summary>
+        private void DrawDemandReport()
+        {
+            int currentYear = _currentDate.Year;
+            int futureYear = Math.Min(ModernCampaignStartYear, currentYear + 3);
+            var openContracts = _contractBoard?.OpenContracts ?? Array.Empty<GalviVo.Core.Contracts.Contract>();
+            DrawModernPageHeader(
+                "Category Demand",
+                "Select a category for its requirements and open contracts; pin it to follow it in the demand notebook.",
+                FormatUiInteger(_pinnedDemandCategories.Count) + " pinned",
+                ModernUiTone.Neutral);
+            foreach (AircraftCategoryProfile profile in AircraftCategoryCatalog.GetAllProfiles())
+            {
+                AircraftCategory category = profile.Category;
+                var demand = openContracts.Where(contract => contract.Requirements.RequiredCategory == category).ToArray();
+                bool selected = _selectedDemandNotebookCategory == category;
+                bool pinned = _pinnedDemandCategories.Contains(category);
+                BeginModernCard(selected);
+                GUILayout.BeginHorizontal();
+                if (GUILayout.Button(profile.DisplayName, ModernStyle("WT Card Header")))
+                {
+                    _selectedDemandNotebookCategory = selected ? null : category;
+                }
+
+                GUILayout.FlexibleSpace();
+                bool available = GalviVo.Core.Balance.ContractBalance.IsCategoryAvailableForYear(category, currentYear);
+                DrawModernBadge(available ? "Available" : "Not yet available", available ? ModernUiTone.Success : ModernUiTone.Warning);
+                DrawModernBadge(FormatUiInteger(demand.Length) + " open contracts", demand.Length > 0 ? ModernUiTone.Accent : ModernUiTone.Neutral);
+                if (DrawModernSecondaryButton(pinned ? "Unpin" : "Pin", GUILayout.Width(80f)))
+                {
+                    if (pinned)
+                    {
+                        _pinnedDemandCategories.Remove(category);
+                    }
+                    else
+                    {
+                        // Pinning opens the notebook on this category's tab.
+                        _pinnedDemandCategories.Add(category);
+                        _selectedDemandNotebookCategory = category;
+                        _demandNotebookState.IsOpen = true;
+                        ApplyDemandNotebookStates();
+                    }
+                }
+
+                GUILayout.EndHorizontal();
+                if (selected)
+                {
+                    DrawModernInfoRow("Availability", DemandLifecycleText.Availability(category, currentYear, futureYear));
+                    foreach (var row in BuildDemandRequirementRows(category))
+                    {
+                        DrawReferenceComparisonRow(row.Label, FormatUiInteger(currentYear), row.Current, FormatUiInteger(futureYear), row.Forecast);
+                    }
+
+                    foreach (string line in DemandLifecycleText.ForCategory(category))
+                    {
+                        GUILayout.Label(line);
+                    }
+
+                    DrawSection("Open Civil Demand");
+                    DrawMetric("Open Contracts", demand.Length, "0");
+                    DrawMetric("Aircraft Requested", demand.Sum(contract => contract.QuantityUnits), "0");
+                    foreach (var contract in demand)
+                    {
+                        DrawModernInfoRow(
+                            contract.Id + " | " + contract.CompanyName,
+                            FormatUiInteger(contract.QuantityUnits) + " units | " + FormatUiInteger(contract.RemainingMonths) + " months left | " + FormatCurrency(GetContractTotalPrice(contract)));
+                    }
+                }
+
+                EndModernCard();
+            }
+        }
+
+        /// <summary>
+        /// A category's requirement ranges for the current year and the +3-year forecast (capped
+        /// like the Demand tab's), shared by the demand report and the demand notebook.
+        /// </summary>
+        private List<(string Label, string Current, string Forecast)> BuildDemandRequirementRows(AircraftCategory category)
+        {
+            AircraftCategoryProfile current = AircraftCategoryCatalog.GetProfileForYear(category, _currentDate.Year);
+            AircraftCategoryProfile forecast = AircraftCategoryCatalog.GetProfileForYear(category, Math.Min(ModernCampaignStartYear, _currentDate.Year + 3));
+            (string, string, string) Row(string label, Func<AircraftCategoryProfile, double> minimum, Func<AircraftCategoryProfile, double> maximum, string format) =>
+                (label, FormatComparisonRange(minimum(current), maximum(current), format), FormatComparisonRange(minimum(forecast), maximum(forecast), format));
+            return new List<(string Label, string Current, string Forecast)>
+            {
+                Row("Crew Members", profile => profile.MinCrew, profile => profile.MaxCrew, "0"),
+                Row("Maximum Weight (kg)", profile => profile.MinMaximumWeightKilograms, profile => profile.MaxMaximumWeightKilograms, "0.0"),
+                Row("Max Speed (km/h)", profile => profile.MinRequiredSpeedKilometersPerHour, profile => profile.MaxRequiredSpeedKilometersPerHour, "0.0"),
+                Row("Certified Range (km)", profile => profile.MinRequiredRangeKilometers, profile => profile.MaxRequiredRangeKilometers, "0.0"),
+                Row("Useful Weight (kg)", profile => profile.MinRequiredPayloadKilograms, profile => profile.MaxRequiredPayloadKilograms, "0.0"),
+                Row("Maneuverability", profile => profile.MinRequiredManeuverability, profile => profile.MaxRequiredManeuverability, "0.0")
+            };
+        }
+
+        /// <summary>
+        /// Typed delivery quantities are kept only for delivery contracts that are still active.
+        /// </summary>
+        private void PruneGovernmentDeliveryQuantityInputs(IReadOnlyList<GovernmentDeliveryContract> activeDeliveryContracts)
+        {
+            var activeIds = new HashSet<string>(activeDeliveryContracts.Select(delivery => delivery.DeliveryId), StringComparer.Ordinal);
+            foreach (string deliveryId in _governmentDeliveryQuantityInputById.Keys.Where(id => !activeIds.Contains(id)).ToArray())
+            {
+                _governmentDeliveryQuantityInputById.Remove(deliveryId);
+            }
         }
     }
 }

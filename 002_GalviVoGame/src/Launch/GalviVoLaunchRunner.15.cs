@@ -175,7 +175,7 @@ namespace GalviVo.Game.Launch
                         BuildProductionCatalog(activeDevelopedOnly: true);
                     IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> supportProductionCatalog =
                         BuildProductionCatalog(activeDevelopedOnly: false,
-                            proposalApprovedOnly: true);
+                            includeDrafts: true);
                     ConfigureAircraftEngineSupply();
                     // The inventory journal is stamped with the new month index before any
                     // production runs, so every stock movement below is tagged to this month.

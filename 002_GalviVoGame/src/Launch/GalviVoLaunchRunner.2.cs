@@ -183,6 +183,30 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
     }
 
     /// <summary>
+    /// Maps design id to catalogue item. Active-developed-only keeps the designs in service and
+    /// ready for production (what the factories may build); otherwise decommissioned designs stay
+    /// in, since their stock, fleet and spare parts still need valuing and supplying, and designs
+    /// not yet ready for production (drafts) join only when asked. Within a calculation scope each
+    /// of the catalogues is built once.
+    /// </summary>
+    private IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> BuildProductionCatalog(
+        bool activeDevelopedOnly = false, bool includeDrafts = false)
+    {
+        (bool Full, bool IncludeReference) key = (!activeDevelopedOnly, includeDrafts && !activeDevelopedOnly);
+        if (_calculationScopeDepth > 0 && _scopeAircraftCatalogs.TryGetValue(key, out var cached)) return cached;
+        Dictionary<string, FactoryAircraftTypeCatalogItem> result = new(StringComparer.Ordinal);
+        foreach (SavedAircraftDesign saved in _savedAircraftDesigns)
+        {
+            bool ready = IsAircraftDesignReadyForProduction(saved);
+            if (key.Full ? ready || key.IncludeReference : ready && !saved.IsDecommissioned)
+                result[saved.CatalogItem.DesignId] = saved.CatalogItem;
+        }
+
+        if (_calculationScopeDepth > 0) _scopeAircraftCatalogs[key] = result;
+        return result;
+    }
+
+    /// <summary>
     /// An id counts as in use if it still resolves to a group, or if stock, a site or a work order
     /// refers to it. Airframe ids only check groups and spare-part units. When no production
     /// factory exists, the units count as zero.

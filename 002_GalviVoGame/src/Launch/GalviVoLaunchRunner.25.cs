@@ -473,6 +473,18 @@ namespace GalviVo.Game.Launch
             if (visibleRows.Length == 0)
                 GUILayout.Label("No stock or approved products in this section yet.");
             GUILayout.Label("Production and reserve targets are configured at the factory. Compatible versions display the same shared parts quantity; do not add their rows together.", ModernStyle("WT Muted Label"));
+
+            // Columns take a share of the panel width, less the 5 px gap the planner table uses.
+            void ColumnCell(string text, float share) => GUILayout.Label(text, GUILayout.Width(width * share - 5f));
+
+            // A name or quantity cell opens the warehouse history of its stock item.
+            void NameCell(string text, float share, string itemId, string title)
+            {
+                if (GUILayout.Button(text, GUILayout.Width(width * share - 5f)))
+                {
+                    OpenWarehouseHistory(itemId, title);
+                }
+            }
         }
 
     }

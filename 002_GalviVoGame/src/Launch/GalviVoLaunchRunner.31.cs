@@ -48,7 +48,7 @@ public sealed partial class GalviVoLaunchRunner
                     recordMovement: false);
             // Work-in-progress entries ("aircraft-wip:") are skipped, so only finished aircraft
             // are seeded.
-            var catalog = BuildProductionCatalog(includeInvalid: false, sourcedOnly: true);
+            var catalog = BuildProductionCatalog(activeDevelopedOnly: false, includeDrafts: true);
             foreach (var value in _productionFactory.GetAircraftInventoryValueEntries(catalog)
                 .Where(entry => !entry.Key.StartsWith("aircraft-wip:", StringComparison.Ordinal)))
                 _inventoryJournal.SeedOpening(

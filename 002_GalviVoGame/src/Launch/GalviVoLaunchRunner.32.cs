@@ -77,6 +77,11 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
             StringComparison.OrdinalIgnoreCase) >= 0;
 
     /// <summary>
+    /// The journal tabs' filter test, filter first: the same match as InventoryContains.
+    /// </summary>
+    private static bool InventoryFilterMatches(string filter, string? value) => InventoryContains(value, filter);
+
+    /// <summary>
     /// Searches the raw reason code, its readable label and the service kind, so typing either the
     /// code or the text finds an entry.
     /// </summary>

@@ -715,7 +715,7 @@ namespace GalviVo.Game.Launch
                 // designs, so choices for scrapped designs are kept.
                 PruneContractDeliverySelections(
                     _contractBoard.OpenContracts,
-                    BuildProductionCatalog(includeOwnedEnginesOnly: false, includeScrapped: true));
+                    BuildProductionCatalog(activeDevelopedOnly: false, includeDrafts: true));
             }
 
             if (_governmentContractBoard is not null)
