@@ -138,6 +138,10 @@ namespace GalviVo.Game.Launch
         static IEnumerable<InstallationMotorGlyph> InstallationMotorPositions(
             EngineLayout layout, IReadOnlyList<InstalledEngineGroup> groups)
         {
+            // The glyph placement below is for side-mounted layouts (pressure pods, torque pushers; MountSide, TailSide,
+            // PanelCount), which Core's EngineLayout and InstalledEngineGroup do not model: no group has a
+            // side or slot; the sketch shows only the airframe for every layout Core offers.
+#if GALVIVO_SIDE_MOUNTED_LAYOUTS
             // Returns how many motors in earlier groups pass the filter before this group, so
             // groups on the same side are spaced outward in order; a group not found yields 0.
             int AngularIndex(InstalledEngineGroup group, Func<InstalledEngineGroup, bool> filter)
@@ -226,6 +230,9 @@ namespace GalviVo.Game.Launch
                         break;
                 }
             }
+#else
+            yield break;
+#endif
         }
 
         static void DrawInstallationAircraft(Rect rect, EngineLayout layout, IReadOnlyList<InstalledEngineGroup> groups, bool jet)
