@@ -22,6 +22,7 @@ namespace UnityEngine
         public Texture Texture { get; internal set; }
         public int Selected { get; internal set; }
         public string Name { get; internal set; }
+        public string Label { get; internal set; }
 
         public override string ToString()
         {
@@ -473,6 +474,7 @@ namespace UnityEngine
 
             ScreenItem item = Record(ScreenItemKind.TextField, position, new GUIContent(text ?? string.Empty));
             item.Name = controlName ?? label;
+            item.Label = label;
             Event e = Event.current;
             if (e.type == EventType.MouseDown && enabled && position.Contains(e.mousePosition))
             {

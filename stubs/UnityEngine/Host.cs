@@ -160,7 +160,7 @@ namespace UnityEngine
         /// </summary>
         public static bool Type(string name, string text)
         {
-            if (!Screen.Any(i => i.Kind == ScreenItemKind.TextField && Matches(i.Name, i.Name, name)))
+            if (!Screen.Any(i => i.Kind == ScreenItemKind.TextField && Matches(i.Name, i.Label, name)))
                 return false;
             s_steps.Enqueue(new Step { Before = () => s_typed = new TypedText { Name = name, Text = text } });
             s_steps.Enqueue(new Step { Input = new Event { type = EventType.KeyDown, keyCode = KeyCode.Return } });
