@@ -101,7 +101,7 @@ public static class ContractBalance
 
     /// <summary>
     /// Military contracts are the categories that accept army-grade construction only, the same
-    /// rule the pricing uses to pick air-force construction.
+    /// rule the pricing uses to pick army-grade construction.
     /// </summary>
     public static bool IsMilitaryContractCategory(AircraftCategory category)
         => AircraftCategoryRequirementBalance.GetPolicy(category).AllowedConstructionStandards
