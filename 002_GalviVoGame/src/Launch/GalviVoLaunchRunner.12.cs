@@ -66,7 +66,7 @@ namespace GalviVo.Game.Launch
                 DrawGovernmentRequirements(contract.Requirements);
                 GUILayout.EndVertical();
 
-                if (contract.Status == GovernmentContractStatus.Issued)
+                if (contract.Status == GovernmentContractStatus.Available)
                 {
                     DrawModernSectionHeader("Submission Candidates", "Only eligible designs can be selected; final submission also verifies design approval.");
                     IReadOnlyList<GovernmentContractSubmissionAssessment> submissionAssessments = BuildGovernmentSubmissionAssessments();
@@ -94,7 +94,7 @@ namespace GalviVo.Game.Launch
                             GUILayout.BeginHorizontal();
                             GUILayout.Label(candidate.DisplayName, ModernStyle("WT Card Header"));
                             GUILayout.FlexibleSpace();
-                            DrawModernBadge(compliance.IsSelectableInUi ? "ELIGIBLE" : "REQUIREMENTS NOT MET", compliance.IsSelectableInUi ? ModernUiTone.Good : ModernUiTone.Bad);
+                            DrawModernBadge(compliance.IsSelectableInUi ? "ELIGIBLE" : "REQUIREMENTS NOT MET", compliance.IsSelectableInUi ? ModernUiTone.Success : ModernUiTone.Danger);
                             GUILayout.EndHorizontal(); 
 
                             TryDrawAircraftPictureByDesignId(candidate.DesignId, 220f, 130f);
@@ -156,8 +156,8 @@ namespace GalviVo.Game.Launch
                                     // This catalog and inventory valuation are computed but not
                                     // passed to RegisterGovernmentDevelopmentFunding below.
                                     IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> catalog = BuildProductionCatalog(
-                                        includeRestrictedDesigns: false,
-                                        includeApprovedCustomTypesOnly: true);
+                                        activeDevelopedOnly: false,
+                                        includeDrafts: true);
                                     IReadOnlyDictionary<string, InventoryValueEntry> inventoryAfterAcceptance = CalculateInventoryWithSupport(
                                         _productionFactory.WarehouseUnitsByDesign,
                                         catalog);
@@ -234,7 +234,7 @@ namespace GalviVo.Game.Launch
                 GovernmentContractParameterBonus parameterBonus = evaluation.ParameterBonuses[bonusIndex];
                 // OperationalCosts is labelled per flight hour from lifecycle model version 2 on;
                 // earlier versions compare a total cost per aircraft.
-                string parameterName = parameterBonus.Parameter == GovernmentContractParameter.OperationalCosts
+                string parameterName = parameterBonus.Parameter == GovernmentContractParameter.WholeLifeCost
                     ? contract.Requirements.LifecycleModelVersion >= 2
                         ? "Operational Costs ($/flight hour)"
                         : "Legacy Total Cost ($/aircraft)"
@@ -305,8 +305,8 @@ namespace GalviVo.Game.Launch
             if (_accountingSystem != null && totalRevenue > 0.0)
             {
                 IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> catalog = BuildProductionCatalog(
-                    includeRestrictedDesigns: false,
-                    includeApprovedCustomTypesOnly: true);
+                    activeDevelopedOnly: false,
+                    includeDrafts: true);
                 // Inventory is valued after DeliverFromInventory has removed the delivered units,
                 // so income entries see the reduced stock.
                 IReadOnlyDictionary<string, InventoryValueEntry> inventoryAfterDelivery = CalculateInventoryWithSupport(
@@ -406,8 +406,8 @@ namespace GalviVo.Game.Launch
                 // Designs not ready for production are assessed as prototypes, which the lifecycle
                 // comparison treats differently.
                 AircraftLifecycleStage stage = IsAircraftDesignReadyForProduction(savedDesign)
-                    ? AircraftLifecycleStage.Production
-                    : AircraftLifecycleStage.Prototype;
+                    ? AircraftLifecycleStage.Completed
+                    : AircraftLifecycleStage.InDevelopment;
 
                 try
                 {
@@ -443,7 +443,7 @@ namespace GalviVo.Game.Launch
             // decommissioned designs are never approved.
             return savedDesign != null &&
                    !savedDesign.IsDecommissioned &&
-                   _researchBoard.IsApprovedForDevelopment(ResearchSubjectType.Type, savedDesign.TypeResearchId);
+                   _researchBoard.IsApprovedForDevelopment(ResearchSubjectType.AircraftType, savedDesign.TypeResearchId);
         }
 
         private void ShowFirstDesignApprovalDialog()
@@ -483,8 +483,8 @@ namespace GalviVo.Game.Launch
             }
 
             double enginePrice = ResolveGovernmentResearchPrice(ResearchSubjectType.Engine, savedDesign.EngineResearchId);
-            double familyPrice = ResolveGovernmentResearchPrice(ResearchSubjectType.Family, savedDesign.FamilyResearchId);
-            double typePrice = ResolveGovernmentResearchPrice(ResearchSubjectType.Type, savedDesign.TypeResearchId);
+            double familyPrice = ResolveGovernmentResearchPrice(ResearchSubjectType.AircraftFamily, savedDesign.FamilyResearchId);
+            double typePrice = ResolveGovernmentResearchPrice(ResearchSubjectType.AircraftType, savedDesign.TypeResearchId);
             GovernmentContractDevelopmentPriceBreakdown breakdown = new GovernmentContractDevelopmentPriceBreakdown(enginePrice, familyPrice, typePrice);
             // When no research cost is known, the design's own development cost is used as a
             // single total, clamped to zero or above.
@@ -515,7 +515,7 @@ namespace GalviVo.Game.Launch
 
         private double ResolveAllocatedAircraftResearchCost(SavedAircraftDesign savedDesign)
         {
-            double typePrice = ResolveGovernmentResearchPrice(ResearchSubjectType.Type, savedDesign.TypeResearchId);
+            double typePrice = ResolveGovernmentResearchPrice(ResearchSubjectType.AircraftType, savedDesign.TypeResearchId);
             // Family and engine research costs are shared across every saved design with the same
             // id, including decommissioned ones; the type cost is charged in full.
             int familyTypeCount = _savedAircraftDesigns
@@ -523,7 +523,7 @@ namespace GalviVo.Game.Launch
             int engineTypeCount = _savedAircraftDesigns
                 .Count(design => string.Equals(design.EngineResearchId, savedDesign.EngineResearchId, StringComparison.Ordinal));
             double familyShare = MachineEconomicsCalculator.AllocateSharedResearchCost(
-                ResolveGovernmentResearchPrice(ResearchSubjectType.Family, savedDesign.FamilyResearchId),
+                ResolveGovernmentResearchPrice(ResearchSubjectType.AircraftFamily, savedDesign.FamilyResearchId),
                 familyTypeCount);
             double engineShare = MachineEconomicsCalculator.AllocateSharedResearchCost(
                 ResolveGovernmentResearchPrice(ResearchSubjectType.Engine, savedDesign.EngineResearchId),
@@ -568,6 +568,116 @@ namespace GalviVo.Game.Launch
             DrawWrappedFactoryStatus("Operational costs = purchase-price depreciation + fuel + airframe/engine parts + replacement engines. Reference budgets below are category estimates, not quotations for a specific design.");
             GUILayout.Space(6f);
             GUILayout.Label("Detailed type list is shown on the right panel."); 
+        }
+
+        /// <summary>
+        /// The detailed type list of the Demand tab: every category with its open civil contracts.
+        /// Clicking a category selects it and shows its current and +3-year requirement ranges and
+        /// its open contracts; pinning it adds a tab to the floating demand notebook.
+        /// </summary>
+        private void DrawDemandReport()
+        {
+            int currentYear = _currentDate.Year;
+            int futureYear = Math.Min(ModernCampaignStartYear, currentYear + 3);
+            var openContracts = _contractBoard?.OpenContracts ?? Array.Empty<GalviVo.Core.Contracts.Contract>();
+            DrawModernPageHeader(
+                "Category Demand",
+                "Select a category for its requirements and open contracts; pin it to follow it in the demand notebook.",
+                FormatUiInteger(_pinnedDemandCategories.Count) + " pinned",
+                ModernUiTone.Neutral);
+            foreach (AircraftCategoryProfile profile in AircraftCategoryCatalog.GetAllProfiles())
+            {
+                AircraftCategory category = profile.Category;
+                var demand = openContracts.Where(contract => contract.Requirements.RequiredCategory == category).ToArray();
+                bool selected = _selectedDemandNotebookCategory == category;
+                bool pinned = _pinnedDemandCategories.Contains(category);
+                BeginModernCard(selected);
+                GUILayout.BeginHorizontal();
+                if (GUILayout.Button(profile.DisplayName, ModernStyle("WT Card Header")))
+                {
+                    _selectedDemandNotebookCategory = selected ? null : category;
+                }
+
+                GUILayout.FlexibleSpace();
+                bool available = GalviVo.Core.Balance.ContractBalance.IsCategoryAvailableForYear(category, currentYear);
+                DrawModernBadge(available ? "Available" : "Not yet available", available ? ModernUiTone.Success : ModernUiTone.Warning);
+                DrawModernBadge(FormatUiInteger(demand.Length) + " open contracts", demand.Length > 0 ? ModernUiTone.Accent : ModernUiTone.Neutral);
+                if (DrawModernSecondaryButton(pinned ? "Unpin" : "Pin", GUILayout.Width(80f)))
+                {
+                    if (pinned)
+                    {
+                        _pinnedDemandCategories.Remove(category);
+                    }
+                    else
+                    {
+                        // Pinning opens the notebook on this category's tab.
+                        _pinnedDemandCategories.Add(category);
+                        _selectedDemandNotebookCategory = category;
+                        _demandNotebookState.IsOpen = true;
+                        ApplyDemandNotebookStates();
+                    }
+                }
+
+                GUILayout.EndHorizontal();
+                if (selected)
+                {
+                    DrawModernInfoRow("Availability", DemandLifecycleText.Availability(category, currentYear, futureYear));
+                    foreach (var row in BuildDemandRequirementRows(category))
+                    {
+                        DrawReferenceComparisonRow(row.Label, FormatUiInteger(currentYear), row.Current, FormatUiInteger(futureYear), row.Forecast);
+                    }
+
+                    foreach (string line in DemandLifecycleText.ForCategory(category))
+                    {
+                        GUILayout.Label(line);
+                    }
+
+                    DrawSection("Open Civil Demand");
+                    DrawMetric("Open Contracts", demand.Length, "0");
+                    DrawMetric("Aircraft Requested", demand.Sum(contract => contract.QuantityUnits), "0");
+                    foreach (var contract in demand)
+                    {
+                        DrawModernInfoRow(
+                            contract.Id + " | " + contract.CompanyName,
+                            FormatUiInteger(contract.QuantityUnits) + " units | " + FormatUiInteger(contract.RemainingMonths) + " months left | " + FormatCurrency(GetContractTotalPrice(contract)));
+                    }
+                }
+
+                EndModernCard();
+            }
+        }
+
+        /// <summary>
+        /// A category's requirement ranges for the current year and the +3-year forecast (capped
+        /// like the Demand tab's), shared by the demand report and the demand notebook.
+        /// </summary>
+        private List<(string Label, string Current, string Forecast)> BuildDemandRequirementRows(AircraftCategory category)
+        {
+            AircraftCategoryProfile current = AircraftCategoryCatalog.GetProfileForYear(category, _currentDate.Year);
+            AircraftCategoryProfile forecast = AircraftCategoryCatalog.GetProfileForYear(category, Math.Min(ModernCampaignStartYear, _currentDate.Year + 3));
+            (string, string, string) Row(string label, Func<AircraftCategoryProfile, double> minimum, Func<AircraftCategoryProfile, double> maximum, string format) =>
+                (label, FormatComparisonRange(minimum(current), maximum(current), format), FormatComparisonRange(minimum(forecast), maximum(forecast), format));
+            return new List<(string Label, string Current, string Forecast)>
+            {
+                Row("Crew Members", profile => profile.MinCrew, profile => profile.MaxCrew, "0"),
+                Row("Maximum Weight (kg)", profile => profile.MinMaximumWeightKilograms, profile => profile.MaxMaximumWeightKilograms, "0.0"),
+                Row("Max Speed (km/h)", profile => profile.MinRequiredSpeedKilometersPerHour, profile => profile.MaxRequiredSpeedKilometersPerHour, "0.0"),
+                Row("Certified Range (km)", profile => profile.MinRequiredRangeKilometers, profile => profile.MaxRequiredRangeKilometers, "0.0"),
+                Row("Useful Weight (kg)", profile => profile.MinRequiredPayloadKilograms, profile => profile.MaxRequiredPayloadKilograms, "0.0"),
+                Row("Maneuverability", profile => profile.MinRequiredManeuverability, profile => profile.MaxRequiredManeuverability, "0.0")
+            };
+        }
+
+        /// <summary>
+        /// Typed delivery quantities are kept only for delivery contracts that are still active.
+        /// </summary>
+        private void PruneGovernmentDeliveryQuantityInputs(IReadOnlyList<GovernmentDeliveryContract> activeDeliveryContracts)
+        {
+            var activeIds = new HashSet<string>(activeDeliveryContracts.Select(delivery => delivery.DeliveryId), StringComparer.Ordinal);
+            foreach (string deliveryId in _governmentDeliveryQuantityInputById.Keys.Where(id => !activeIds.Contains(id)).ToArray())
+            {
+                _governmentDeliveryQuantityInputById.Remove(deliveryId);
+            }
         }
     }
 }

@@ -276,6 +276,31 @@ namespace GalviVo.Game.Launch
             return true;
         }
 
+        private void RegisterEngineResearchProposal(SavedEngineDesign savedEngine, Engine engine)
+        {
+            UpsertResearchProposal(ResearchSubjectType.Engine, savedEngine.ResearchId, savedEngine.Name, _researchCalculator.CalculateEngineQuote(engine));
+        }
+
+        private void RegisterTypeResearchProposal(string typeResearchId, string displayName, Aircraft aircraft)
+        {
+            UpsertResearchProposal(ResearchSubjectType.AircraftType, typeResearchId, displayName, _researchCalculator.CalculateTypeQuote(aircraft));
+        }
+
+        /// <summary>
+        /// The design's own quote opens or updates the proposal; the refresh then reprices it the
+        /// way every later refresh does (stored points, version and early research discounts), so
+        /// the board never shows two prices for one design. Approved projects keep their booking.
+        /// </summary>
+        private void UpsertResearchProposal(ResearchSubjectType subjectType, string subjectId, string displayName, ResearchQuote quote)
+        {
+            if (_researchBoard == null)
+            {
+                return;
+            }
+
+            TryRefreshResearchProposalQuote(_researchBoard.UpsertProposal(subjectType, subjectId, displayName, quote));
+        }
+
         private bool TryBuildResearchQuote(
             ResearchProject project,
             TypeResearchModifierPoints modifierPoints,
@@ -329,7 +354,7 @@ namespace GalviVo.Game.Launch
                 return false;
             }
 
-            if (project.SubjectType == ResearchSubjectType.Family)
+            if (project.SubjectType == ResearchSubjectType.AircraftFamily)
             {
                 for (var i = 0; i < _savedAircraftDesigns.Count; i++)
                 {
@@ -344,7 +369,7 @@ namespace GalviVo.Game.Launch
                     // modifiers count only once, in the quote.
                     var aircraft = BuildResearchAircraft(candidate, new TypeResearchModifierPoints(), null);
                     quote = _researchCalculator.CalculateFamilyQuote(aircraft, modifierPoints);
-                    quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.Family, developmentFacility, quote);
+                    quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.AircraftFamily, developmentFacility, quote);
                     quote = ApplyEarlyResearchDiscountToResearchQuote(quote);
                     return true;
                 }
@@ -365,12 +390,12 @@ namespace GalviVo.Game.Launch
                 displayName = savedFamily.Name;
                 var builtFamilyAircraft = BuildStandaloneFamilyResearchAircraft(savedFamily);
                 quote = _researchCalculator.CalculateFamilyQuote(builtFamilyAircraft, modifierPoints);
-                quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.Family, developmentFacility, quote);
+                quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.AircraftFamily, developmentFacility, quote);
                 quote = ApplyEarlyResearchDiscountToResearchQuote(quote);
                 return true;
             }
 
-            if (project.SubjectType == ResearchSubjectType.Type)
+            if (project.SubjectType == ResearchSubjectType.AircraftType)
             {
                 for (var i = 0; i < _savedAircraftDesigns.Count; i++)
                 {
@@ -385,8 +410,8 @@ namespace GalviVo.Game.Launch
                     // the family case.
                     var aircraft = BuildResearchAircraft(candidate, null, new TypeResearchModifierPoints());
                     quote = _researchCalculator.CalculateTypeQuote(aircraft, modifierPoints);
-                    quote = ApplyVersionDevelopmentAdjustmentsIfNeeded(ResearchSubjectType.Type, project.SubjectId, quote);
-                    quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.Type, developmentFacility, quote);
+                    quote = ApplyVersionDevelopmentAdjustmentsIfNeeded(ResearchSubjectType.AircraftType, project.SubjectId, quote);
+                    quote = ApplyDevelopmentFacilityEffects(ResearchSubjectType.AircraftType, developmentFacility, quote);
                     quote = ApplyEarlyResearchDiscountToResearchQuote(quote);
                     return true;
                 }
@@ -458,7 +483,7 @@ namespace GalviVo.Game.Launch
             for (var i = 0; i < _savedFamilies.Count; i++)
             {
                 var savedFamily = _savedFamilies[i];
-                var familyId = BuildResearchModifierId(ResearchSubjectType.Family, savedFamily.FamilyId);
+                var familyId = BuildResearchModifierId(ResearchSubjectType.AircraftFamily, savedFamily.FamilyId);
                 if (!_researchModifiersByResearchId.ContainsKey(familyId))
                 {
                     _researchModifiersByResearchId[familyId] = new TypeResearchModifierPoints();
@@ -469,13 +494,13 @@ namespace GalviVo.Game.Launch
             {
                 var savedDesign = _savedAircraftDesigns[i];
 
-                var familyId = BuildResearchModifierId(ResearchSubjectType.Family, savedDesign.FamilyResearchId);
+                var familyId = BuildResearchModifierId(ResearchSubjectType.AircraftFamily, savedDesign.FamilyResearchId);
                 if (!_researchModifiersByResearchId.ContainsKey(familyId))
                 {
                     _researchModifiersByResearchId[familyId] = new TypeResearchModifierPoints();
                 }
 
-                var typeId = BuildResearchModifierId(ResearchSubjectType.Type, savedDesign.TypeResearchId);
+                var typeId = BuildResearchModifierId(ResearchSubjectType.AircraftType, savedDesign.TypeResearchId);
                 if (!_researchModifiersByResearchId.ContainsKey(typeId))
                 {
                     // A new type entry starts from a copy of the modifiers saved on the design, so
@@ -516,7 +541,7 @@ namespace GalviVo.Game.Launch
                     }
                 }
             }
-            else if (project.SubjectType == ResearchSubjectType.Family)
+            else if (project.SubjectType == ResearchSubjectType.AircraftFamily)
             {
                 for (var i = 0; i < _savedFamilies.Count; i++)
                 {
@@ -536,7 +561,7 @@ namespace GalviVo.Game.Launch
                     }
                 }
             }
-            else if (project.SubjectType == ResearchSubjectType.Type)
+            else if (project.SubjectType == ResearchSubjectType.AircraftType)
             {
                 for (var i = 0; i < _savedAircraftDesigns.Count; i++)
                 {
@@ -558,9 +583,9 @@ namespace GalviVo.Game.Launch
             {
                 case ResearchSubjectType.Engine:
                     return "Engine Name";
-                case ResearchSubjectType.Family:
+                case ResearchSubjectType.AircraftFamily:
                     return "Family Name";
-                case ResearchSubjectType.Type:
+                case ResearchSubjectType.AircraftType:
                     return "Type Name";
                 default:
                     return "Name";
@@ -573,9 +598,9 @@ namespace GalviVo.Game.Launch
             {
                 case ResearchSubjectType.Engine:
                     return "Engine";
-                case ResearchSubjectType.Family:
+                case ResearchSubjectType.AircraftFamily:
                     return "Family";
-                case ResearchSubjectType.Type:
+                case ResearchSubjectType.AircraftType:
                     return "Type";
                 default:
                     // Unhandled subject types show their enum name.
@@ -725,7 +750,7 @@ namespace GalviVo.Game.Launch
                     FormatHeadquartersFacility(facility),
                     upgrade.TargetLevel),
                 upgrade.CapitalCost,
-                FixedAssetKind.Building,
+                FixedAssetKind.Plant,
                 _elapsedMonths + upgrade.ConstructionMonths);
             // On success the same status field reports the message from the headquarters.
             _researchActionMessage = message;

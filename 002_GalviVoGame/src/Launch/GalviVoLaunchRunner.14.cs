@@ -29,19 +29,19 @@ namespace GalviVo.Game.Launch
         /// </summary>
         private static bool TryGetDevelopmentFacilityForSubject(ResearchSubjectType subjectType, out DevelopmentFacility facility)
         {
-            if (subjectType == ResearchSubjectType.Engines)
+            if (subjectType == ResearchSubjectType.Engine)
             {
-                facility = DevelopmentFacility.EngineDevelopment;
+                facility = DevelopmentFacility.EngineTestCell;
                 return true;
             }
 
-            if (subjectType == ResearchSubjectType.AirframeFamily || subjectType == ResearchSubjectType.AircraftTypeVersion)
+            if (subjectType == ResearchSubjectType.AircraftFamily || subjectType == ResearchSubjectType.AircraftType)
             {
-                facility = DevelopmentFacility.AircraftDevelopment;
+                facility = DevelopmentFacility.WindTunnel;
                 return true;
             }
 
-            facility = DevelopmentFacility.AircraftDevelopment;
+            facility = DevelopmentFacility.WindTunnel;
             return false;
         }
 
@@ -143,7 +143,7 @@ namespace GalviVo.Game.Launch
             _familyConstructionStandard = family.ConstructionStandard;
             // An undefined allowed engine family is derived from the locked engine type, which
             // gives the designer a usable family.
-            _familyAllowedEngineFamily = family.AllowedEngineFamily == AircraftAllowedEngineFamily.Undefined
+            _familyAllowedEngineFamily = family.AllowedEngineFamily == AircraftAllowedEngineFamily.NotSelected
                 ? AircraftEngineFamilyCompatibility.GetFamilyForEngineType(family.LockedEngineType)
                 : family.AllowedEngineFamily;
             _selectedAircraftCategory = family.Category;
@@ -466,7 +466,7 @@ namespace GalviVo.Game.Launch
                 return false;
             }
 
-            if (subjectType == ResearchSubjectType.Engines)
+            if (subjectType == ResearchSubjectType.Engine)
             {
                 for (int index = 0; index < _savedEngines.Count; index++)
                 {
@@ -489,7 +489,7 @@ namespace GalviVo.Game.Launch
                 return false;
             }
 
-            if (subjectType == ResearchSubjectType.AircraftTypeVersion)
+            if (subjectType == ResearchSubjectType.AircraftType)
             {
                 for (int index = 0; index < _savedAircraftDesigns.Count; index++)
                 {
@@ -540,7 +540,36 @@ namespace GalviVo.Game.Launch
         private bool IsTypeResearchCompleted(string typeResearchId)
         {
             return _researchBoard != null
-                && _researchBoard.IsCompleted(ResearchSubjectType.AircraftTypeVersion, typeResearchId);
+                && _researchBoard.IsCompleted(ResearchSubjectType.AircraftType, typeResearchId);
+        }
+
+        /// <summary>
+        /// A type is ready once its engineering is completed. Approval metadata counts only where
+        /// the board holds no project for the type, as for edit locks.
+        /// </summary>
+        private bool IsAircraftDesignReadyForProduction(SavedAircraftDesign design)
+        {
+            return IsTypeResearchCompleted(design.TypeResearchId)
+                || (design.ApprovedYear.HasValue && !TryGetResearchStatus(ResearchSubjectType.AircraftType, design.TypeResearchId, out _));
+        }
+
+        /// <summary>
+        /// Worded for ResolveModernStatusTone: ready reads as success, in progress and pending as
+        /// waiting.
+        /// </summary>
+        private string GetAircraftDesignResearchStatus(SavedAircraftDesign design)
+        {
+            if (IsAircraftDesignReadyForProduction(design))
+            {
+                return "Ready for production";
+            }
+
+            if (!TryGetResearchStatus(ResearchSubjectType.AircraftType, design.TypeResearchId, out ResearchStatus status))
+            {
+                return "No engineering proposal";
+            }
+
+            return status == ResearchStatus.Ongoing ? "Engineering in progress" : "Pending approval";
         }
 
         private double CalculateTechnologyProgressSinceYear(int baselineYear)

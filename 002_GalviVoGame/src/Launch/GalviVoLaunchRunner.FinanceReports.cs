@@ -26,14 +26,14 @@ namespace GalviVo.Game.Launch
             BeginModernCard();
             FinanceRow(
                 "income.revenue", "Sales and service revenue", total.Revenue,
-                LedgerAccount.Revenue, emphasize: true);
+                LedgerAccount.Revenue, strong: true);
             FinanceRow(
                 "income.cost-of-sales", "Cost of goods sold / consumed",
-                -total.CostOfGoodsSold, LedgerAccount.CostOfGoodsSold);
+                -total.CostOfGoodsSold, LedgerAccount.CostOfSales);
             FinanceRow(
                 "income.gross-profit", "Gross profit", total.GrossProfit,
-                emphasize: true,
-                description: "Sales and service revenue less historical cost of goods sold or consumed.");
+                strong: true,
+                note: "Sales and service revenue less historical cost of goods sold or consumed.");
             // Both margins divide by revenue, so they are skipped when revenue is zero or negative
             // instead of showing infinity, NaN or a sign-flipped percentage.
             if (total.Revenue > 0d)
@@ -47,8 +47,8 @@ namespace GalviVo.Game.Launch
                 total.OtherOperating + total.Depreciation;
             FinanceRow(
                 "income.operating-costs", "Operating expenses", -operatingCosts,
-                emphasize: true,
-                description: "Research, headquarters, other operating expenses and depreciation. Production and fleet support stock costs are already included in cost of sales.");
+                strong: true,
+                note: "Research, headquarters, other operating expenses and depreciation. Production and fleet support stock costs are already included in cost of sales.");
             if (FinanceButton(
                     "income.costs.expand",
                     _financeIncomeCostsExpanded ?
@@ -61,30 +61,30 @@ namespace GalviVo.Game.Launch
             {
                 FinanceRow(
                     "income.research", "    Research and development",
-                    -total.Research, LedgerAccount.OperatingExpense,
-                    description: "Research payments. The operating-expense account also contains headquarters and other operating costs; identify sources by their description/reference.");
+                    -total.Research, LedgerAccount.OperatingExpenses,
+                    note: "Research payments. The operating-expense account also contains headquarters and other operating costs; identify sources by their description/reference.");
                 FinanceRow(
                     "income.headquarters", "    Headquarters",
-                    -total.Headquarters, LedgerAccount.OperatingExpense,
-                    description: "Headquarters running costs; shared operating-expense account.");
+                    -total.Headquarters, LedgerAccount.OperatingExpenses,
+                    note: "Headquarters running costs; shared operating-expense account.");
                 FinanceRow(
                     "income.other-operating", "    Other operating expenses",
                     -total.OtherOperating,
-                    LedgerAccount.OperatingExpense,
-                    description: "Operating expenses recorded outside factory/research/headquarters spending; shared operating-expense account.");
+                    LedgerAccount.OperatingExpenses,
+                    note: "Operating expenses recorded outside factory/research/headquarters spending; shared operating-expense account.");
                 FinanceRow(
                     "income.depreciation", "    Depreciation",
                     -total.Depreciation, LedgerAccount.DepreciationExpense,
-                    description: "Reduces profit as the asset is used. It is not a new cash payment.");
+                    note: "Reduces profit as the asset is used. It is not a new cash payment.");
             }
 
             FinanceRow(
                 "income.operating-profit", "Operating profit", total.OperatingProfit,
-                emphasize: true);
+                strong: true);
             GUILayout.Space(7f);
             FinanceRow(
                 "income.funding", "Earned government development funding",
-                total.DevelopmentFunding, LedgerAccount.GovernmentGrantRevenue);
+                total.DevelopmentFunding, LedgerAccount.GovernmentFundingIncome);
 
             // Disposal gain or loss is derived as proceeds minus the book value removed in each
             // month of the range. Example: proceeds 12,000 against book value 15,000 show a loss
@@ -98,7 +98,7 @@ namespace GalviVo.Game.Launch
             {
                 FinanceRow(
                     "income.asset-disposal", "Asset disposal gain / loss",
-                    saleGainLoss, LedgerAccount.ImpairmentOrOtherGainLoss);
+                    saleGainLoss, LedgerAccount.AssetDisposalGain);
             }
             FinanceRow(
                 "income.interest", "Loan interest", -total.Interest,
@@ -106,17 +106,17 @@ namespace GalviVo.Game.Launch
             FinanceRow(
                 "income.fees", "Financing fees", -total.Fees,
                 LedgerAccount.InterestExpense,
-                description: "Financing fees share the interest-expense account. The source description identifies fees and interest separately.");
+                note: "Financing fees share the interest-expense account. The source description identifies fees and interest separately.");
             FinanceRow(
                 "income.pretax", "Profit before income tax", total.PretaxProfit,
-                emphasize: true);
+                strong: true);
             FinanceRow(
                 "income.tax", "Income tax expense / reversal", -total.TaxExpense,
                 LedgerAccount.IncomeTaxExpense,
-                description: "The period's tax expense may include a reversal. January tax payments settle the liability and do not create a second expense.");
+                note: "The period's tax expense may include a reversal. January tax payments settle the liability and do not create a second expense.");
             FinanceRow(
                 "income.net-profit", "Net profit after tax", total.NetProfit,
-                emphasize: true);
+                strong: true);
             if (total.Revenue > 0d)
             {
                 GUILayout.Label(string.Format(
@@ -233,7 +233,7 @@ namespace GalviVo.Game.Launch
                 {
                     FinanceRow(
                         "cash.opening", "Opening cash", total.OpeningCash.Value,
-                        emphasize: true);
+                        strong: true);
                 }
                 FinanceRow("cash.operating", "Operations", total.OperatingCash);
                 FinanceRow("cash.investing", "Investment", total.InvestingCash);
@@ -242,7 +242,7 @@ namespace GalviVo.Game.Launch
                 {
                     FinanceRow(
                         "cash.closing", "Closing cash", total.ClosingCash.Value,
-                        emphasize: true);
+                        strong: true);
                 }
                 EndModernCard();
             }
@@ -280,20 +280,20 @@ namespace GalviVo.Game.Launch
                 LedgerAccount.Cash);
             FinanceRow(
                 "cash.funding", "Government development funding", total.DevelopmentFunding,
-                LedgerAccount.GovernmentGrantRevenue);
+                LedgerAccount.GovernmentFundingIncome);
             FinanceRow(
                 "cash.production", "Production and support payments",
                 -total.ProductionCash, LedgerAccount.Cash,
-                description: "Actual production/fleet-support cash spending. It is not the historical cost of this period's goods sold.");
+                note: "Actual production/fleet-support cash spending. It is not the historical cost of this period's goods sold.");
             FinanceRow(
                 "cash.research", "Research and development", -total.Research,
-                LedgerAccount.OperatingExpense);
+                LedgerAccount.OperatingExpenses);
             FinanceRow(
                 "cash.headquarters", "Headquarters", -total.Headquarters,
-                LedgerAccount.OperatingExpense);
+                LedgerAccount.OperatingExpenses);
             FinanceRow(
                 "cash.other", "Other operating payments", -total.OtherOperating,
-                LedgerAccount.OperatingExpense);
+                LedgerAccount.OperatingExpenses);
             FinanceRow(
                 "cash.interest", "Interest and financing fees",
                 -(total.Interest + total.Fees), LedgerAccount.InterestExpense);
@@ -302,10 +302,10 @@ namespace GalviVo.Game.Launch
             FinanceRow(
                 "cash.tax-paid", "Income tax paid", -total.TaxPaid,
                 LedgerAccount.TaxPayable,
-                description: "Included in operating cash flow above. This payment settles tax already recognized as an expense.");
+                note: "Included in operating cash flow above. This payment settles tax already recognized as an expense.");
             FinanceRow(
                 "cash.operating-total", "Operating cash flow", total.OperatingCash,
-                emphasize: true);
+                strong: true);
             EndModernCard();
             GUILayout.EndVertical();
 
@@ -314,13 +314,13 @@ namespace GalviVo.Game.Launch
             DrawModernSectionHeader("Investment");
             FinanceRow(
                 "cash.asset-purchases", "Buildings and equipment purchased",
-                -total.CapitalExpenditure, LedgerAccount.FixedAsset);
+                -total.CapitalExpenditure, LedgerAccount.FixedAssets);
             FinanceRow(
                 "cash.asset-proceeds", "Asset sale proceeds", total.AssetSaleProceeds,
                 LedgerAccount.Cash);
             FinanceRow(
                 "cash.investing-total", "Investing cash flow", total.InvestingCash,
-                emphasize: true);
+                strong: true);
             GUILayout.Label(
                 "Asset purchases reduce cash immediately. Depreciation affects profit over the asset's service life.");
             // Both links land on the balance page (sub-tab 3) and pick the inner tab: 0 is the
@@ -344,7 +344,7 @@ namespace GalviVo.Game.Launch
                 LedgerAccount.LoanPayable);
             FinanceRow(
                 "cash.financing-total", "Financing cash flow", total.FinancingCash,
-                emphasize: true);
+                strong: true);
             if (FinanceButton(
                     "cash.open-loans",
                     "Open loans and repayment schedule →",
@@ -379,25 +379,25 @@ namespace GalviVo.Game.Launch
             DrawModernSectionHeader("Assets");
             FinanceRow(
                 "balance.cash", "Cash", report.Cash, LedgerAccount.Cash,
-                point: 0, pointB: end);
+                from: 0, through: end);
             FinanceRow(
                 "balance.inventory", "Inventory and work in progress",
-                report.Inventory, LedgerAccount.RawInventory,
-                point: 0, pointB: end);
+                report.Inventory, LedgerAccount.Inventory,
+                from: 0, through: end);
             FinanceRow(
                 "balance.asset-cost", "Buildings / equipment at cost",
-                report.FixedAssetsCost, LedgerAccount.FixedAsset,
-                point: 0, pointB: end);
+                report.FixedAssetsCost, LedgerAccount.FixedAssets,
+                from: 0, through: end);
             FinanceRow(
                 "balance.accumulated-depreciation", "Accumulated depreciation",
                 -report.AccumulatedDepreciation, LedgerAccount.AccumulatedDepreciation,
-                point: 0, pointB: end);
+                from: 0, through: end);
             FinanceRow(
                 "balance.net-assets", "Fixed assets after depreciation",
-                report.FixedAssetsNet, emphasize: true, point: 0, pointB: end);
+                report.FixedAssetsNet, strong: true, from: 0, through: end);
             FinanceRow(
                 "balance.total-assets", "Total assets", report.TotalAssets,
-                emphasize: true, point: 0, pointB: end);
+                strong: true, from: 0, through: end);
             EndModernCard();
             GUILayout.EndVertical();
 
@@ -406,42 +406,42 @@ namespace GalviVo.Game.Launch
             DrawModernSectionHeader("Liabilities and equity");
             FinanceRow(
                 "balance.loans", "Loan principal outstanding", report.LoanPayable,
-                LedgerAccount.LoanPayable, point: 0, pointB: end);
+                LedgerAccount.LoanPayable, from: 0, through: end);
             FinanceRow(
                 "balance.tax", "Income tax payable", report.TaxPayable,
-                LedgerAccount.TaxPayable, point: 0, pointB: end);
+                LedgerAccount.TaxPayable, from: 0, through: end);
             // Customer advances and warranty rows appear only when non-zero. They still count in
             // total liabilities either way.
             if (report.CustomerAdvances != 0d)
             {
                 FinanceRow(
                     "balance.advances", "Customer advances", report.CustomerAdvances,
-                    LedgerAccount.CustomerAdvances, point: 0, pointB: end);
+                    LedgerAccount.CustomerAdvances, from: 0, through: end);
             }
             if (report.WarrantyReserve != 0d)
             {
                 FinanceRow(
                     "balance.warranty", "Warranty obligations", report.WarrantyReserve,
-                    LedgerAccount.WarrantyReserve, point: 0, pointB: end);
+                    LedgerAccount.WarrantyReserve, from: 0, through: end);
             }
             FinanceRow(
                 "balance.total-liabilities", "Total liabilities", report.TotalLiabilities,
-                emphasize: true, point: 0, pointB: end);
+                strong: true, from: 0, through: end);
             FinanceRow(
                 "balance.opening-equity", "Opening capital", report.OpeningEquity,
-                LedgerAccount.OpeningEquity, point: 0, pointB: end);
+                LedgerAccount.OpeningEquity, from: 0, through: end);
             FinanceRow(
                 "balance.retained", "Retained earnings, including current result",
-                report.RetainedEarnings, point: 0, pointB: end);
+                report.RetainedEarnings, from: 0, through: end);
             FinanceRow(
                 "balance.total-equity", "Total equity", report.TotalEquity,
-                emphasize: true, point: 0, pointB: end);
+                strong: true, from: 0, through: end);
             // This sum is shown beside total assets so the two sides can be compared by eye. The
             // check below uses the report's own BalanceDifference, not this figure.
             FinanceRow(
                 "balance.total-funding", "Liabilities + equity",
-                report.TotalLiabilities + report.TotalEquity, emphasize: true,
-                point: 0, pointB: end);
+                report.TotalLiabilities + report.TotalEquity, strong: true,
+                from: 0, through: end);
             EndModernCard();
             GUILayout.EndVertical();
 
@@ -544,9 +544,9 @@ namespace GalviVo.Game.Launch
                 if (wide) { GUILayout.BeginHorizontal(); GUILayout.BeginVertical(GUILayout.ExpandWidth(true)); }
                 FinanceRow(
                     "asset:" + asset.AssetId, asset.Name,
-                    asset.BookValue, LedgerAccount.FixedAsset,
-                    point: 0, pointB: end,
-                    description: asset.Name + " · asset " + asset.AssetId +
+                    asset.BookValue, LedgerAccount.FixedAssets,
+                    from: 0, through: end,
+                    note: asset.Name + " · asset " + asset.AssetId +
                         " · paid cost " + FormatCurrency(asset.OriginalCost) +
                         " · accumulated depreciation " + FormatCurrency(asset.AccumulatedDepreciation));
                 if (wide)
