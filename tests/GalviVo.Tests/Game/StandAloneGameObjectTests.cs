@@ -11,6 +11,7 @@ namespace GalviVo.Tests.Game
     /// The game's own behaviours and GUI helpers that stand alone, driven through the Unity stand-in's frame loop.
     /// One class, so they never run at the same time over the stand-in's shared frame state.
     /// </summary>
+    [Collection(UnityStandInCollection.Name)]
     public class StandAloneGameObjectTests
     {
         private sealed class SliderPanel : MonoBehaviour

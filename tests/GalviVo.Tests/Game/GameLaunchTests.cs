@@ -1,0 +1,65 @@
+using System.Linq;
+using System.Reflection;
+using GalviVo.Game.Launch;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace GalviVo.Tests.Game
+{
+    /// <summary>
+    /// Starts the game the way the player does: the launch scene, the bootstrap's AfterSceneLoad method, then
+    /// frames, and reads the screen the runner draws.
+    /// </summary>
+    [Collection(UnityStandInCollection.Name)]
+    public class GameLaunchTests
+    {
+        private static void StartGame()
+        {
+            foreach (MonoBehaviour behaviour in Object.FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+                Object.DestroyImmediate(behaviour.gameObject);
+            SceneManager.SetStartScene("GalviVoLaunch", "Assets/GalviVo/Scenes/GalviVoLaunch.unity");
+            typeof(GalviVoLaunchBootstrap)
+                .GetMethod("EnsureLaunchRunnerExists", BindingFlags.Static | BindingFlags.NonPublic)
+                .Invoke(null, null);
+            Host.RunFrame();
+        }
+
+        private static void Run(bool queued)
+        {
+            Assert.True(queued);
+            while (Host.PendingFrames > 0)
+                Host.RunFrame();
+            Host.RunFrame();
+        }
+
+        private static string[] ScreenLines => Host.Screen.Select(item => item.ToString()).ToArray();
+
+        [Fact]
+        public void TheBootstrapCreatesTheRunnerWhichDrawsTheIntroScreen()
+        {
+            StartGame();
+
+            Assert.Single(Object.FindObjectsByType<GalviVoLaunchRunner>(FindObjectsInactive.Include, FindObjectsSortMode.None));
+            Assert.Contains("MAIN MENU", ScreenLines);
+            Assert.Contains("[Choose campaign]", ScreenLines);
+        }
+
+        [Fact]
+        public void ANewCompanyStartsIn1946AndNextMonthAdvancesTheDate()
+        {
+            StartGame();
+            Run(Host.Click("Choose campaign"));
+            Run(Host.Type("Company Name", "Test Aero"));
+            Run(Host.Click("Start in 1946"));
+
+            Assert.Contains("Date: January 1946", ScreenLines);
+            Assert.Contains("Company: Test Aero", ScreenLines);
+            Assert.Contains(ScreenLines, line => line.Contains("*Engine Designer*"));
+
+            Run(Host.Click("Next Month"));
+
+            Assert.Contains("Date: February 1946", ScreenLines);
+        }
+    }
+}
