@@ -180,8 +180,10 @@ namespace GalviVo.Game.Launch
                 return;
             }
 
+            // Iterates over a copy, because selling a stored set inside the loop changes
+            // Equipment.
             foreach (FactoryEquipmentState equipment in
-                _productionFactory.Equipment)
+                _productionFactory.Equipment.ToArray())
             {
                 GUILayout.BeginVertical(GUI.skin.box);
                 // An installed set whose factory cannot be resolved falls back to the raw factory
