@@ -140,6 +140,7 @@ namespace GalviVo.Game.Launch
             var effects = PrecisionEngineeringBalance.GetEffects(level);
             var providerDeltaPercent = (effects.OutputMultiplier - 1d) * 100d;
             var productionDeltaPercent = (effects.ProductionCostMultiplier - 1d) * 100d;
+            var reliabilityDeltaPercent = (1d - effects.ReliabilityMultiplier) * 100d;
             var developmentDeltaPercent = (effects.DevelopmentCostMultiplier - 1d) * 100d;
             var providerTarget = isEngine
                 ? "output +" + FormatUiNumber(providerDeltaPercent, "0.0") + "% | weight -" + FormatUiNumber(providerDeltaPercent, "0.0") + "%"
@@ -147,7 +148,7 @@ namespace GalviVo.Game.Launch
             GUILayout.Label(
                 "Effects: " + providerTarget +
                 " | production +" + FormatUiNumber(productionDeltaPercent, "0.0") +
-                "% | reliability -" + FormatUiNumber(productionDeltaPercent, "0.0") +
+                "% | reliability -" + FormatUiNumber(reliabilityDeltaPercent, "0.0") +
                 "% | development +" + FormatUiNumber(developmentDeltaPercent, "0.0") + "%");
         }
 
