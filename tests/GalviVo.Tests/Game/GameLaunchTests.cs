@@ -61,5 +61,29 @@ namespace GalviVo.Tests.Game
 
             Assert.Contains("Date: February 1946", ScreenLines);
         }
+
+        [Fact]
+        public void ASavedEngineFamilyAndTypeBecomeProposalsOnTheEngineeringTab()
+        {
+            StartGame();
+            Run(Host.Click("Choose campaign"));
+            Run(Host.Type("Company Name", "Test Aero"));
+            Run(Host.Click("Start in 1946"));
+            Run(Host.Type("Design Name", "Test Vee"));
+            Run(Host.Click("V"));
+            Run(Host.Click("Save Engine"));
+            Run(Host.Click("Airframe + Type"));
+            Run(Host.Type("Family Name", "Test Family"));
+            Run(Host.Click("Save Family"));
+            Run(Host.Click("2  Aircraft Type"));
+            Run(Host.Type("Saved Aircraft Name", "Test Courier"));
+            Run(Host.Click("Save Aircraft Design"));
+            Run(Host.Click("Engineering"));
+            Run(Host.Click("For Approval"));
+
+            Assert.Contains("Engine  •  Test Vee", ScreenLines);
+            Assert.Contains("Family  •  Test Family", ScreenLines);
+            Assert.Contains("Type  •  Test Courier", ScreenLines);
+        }
     }
 }
