@@ -101,11 +101,12 @@ namespace UnityPlayer
         private static string Click(string rest)
         {
             int n = 1;
-            int hash = rest.LastIndexOf(" #", StringComparison.Ordinal);
-            if (hash >= 0 && int.TryParse(rest.Substring(hash + 2), out int parsed))
+            // A leading space is assumed, so "#2" alone picks the second control without text.
+            int hash = (" " + rest).LastIndexOf(" #", StringComparison.Ordinal) - 1;
+            if (hash >= -1 && int.TryParse(rest.Substring(hash + 2), out int parsed))
             {
                 n = parsed;
-                rest = rest.Substring(0, hash);
+                rest = rest.Substring(0, Math.Max(0, hash));
             }
 
             return Host.Click(rest, n) ? Frames(Host.PendingFrames) : $"Nothing enabled on the screen reads '{rest}'" + (n > 1 ? $" #{n}." : ".");

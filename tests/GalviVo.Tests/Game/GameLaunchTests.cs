@@ -85,5 +85,44 @@ namespace GalviVo.Tests.Game
             Assert.Contains("Family  •  Test Family", ScreenLines);
             Assert.Contains("Type  •  Test Courier", ScreenLines);
         }
+
+        [Fact]
+        public void AircraftBuiltInTheFactoryAreDeliveredToACommercialContractAndJoinTheFleet()
+        {
+            StartGame();
+            foreach (string button in new[]
+            {
+                "Choose campaign", "Start in 1946", "Save Engine", "Airframe + Type", "Save Family", "2  Aircraft Type",
+                "Save Aircraft Design", "Engineering", "For Approval", "Approve", "Approve", "Approve", "Factory",
+                "+ Build Factory", "Build Small — $80 000 000", "Engine Factories", "+ Build Factory", "Build Small — $40 000 000",
+            })
+                Run(Host.Click(button));
+            NextMonths(18);
+            foreach (string button in new[] { "Aircraft Factories", "Approve and Install Equipment", "Engine Factories", "Approve Equipment and Stock Targets" })
+                Run(Host.Click(button));
+            NextMonths(4);
+            Run(Host.Click("Contracts"));
+            Run(Host.Click("Ready"));
+            Run(Host.Click("Deliver 34 Units"));
+
+            Assert.Contains(ScreenLines, line => line.StartsWith("Delivered 34 units to Capital Airways. Delivered from: 34x Prototype Aircraft."));
+            Assert.Contains("Warehouse Units: 6", ScreenLines);
+
+            Run(Host.Click("My Machines"));
+            Run(Host.Click("Operating Fleet"));
+
+            Assert.Contains("[Prototype Aircraft · 34 active / 34 delivered]", ScreenLines);
+        }
+
+        /// <summary>Closes the monthly completions popup, which holds the screen until Continue.</summary>
+        private static void NextMonths(int months)
+        {
+            for (int i = 0; i < months; i++)
+            {
+                Run(Host.Click("Next Month"));
+                if (ScreenLines.Contains("[Continue]"))
+                    Run(Host.Click("Continue"));
+            }
+        }
     }
 }
