@@ -45,6 +45,30 @@ namespace GalviVo.Tests.Core
         }
 
         [Fact]
+        public void PrepaymentShortensTheTermOrLowersThePaymentAsChosen()
+        {
+            LoanState Prepay(LoanPrepaymentStrategy strategy)
+            {
+                var loans = new LoanPortfolio();
+                Assert.True(loans.TryBuildStandardOffer(12000000.0, 24, LoanRepaymentMode.Amortized, Assess(loans), out var offer, out _));
+                var loan = loans.AcceptStandardOffer(offer, 0);
+                Assert.True(loans.TryBuildPrepaymentQuote(loan.LoanId, 6000000.0, out var quote, out var message), message);
+                Assert.Equal(60000.0, quote.Fee);
+                Assert.True(loans.ApplyPrepayment(quote, strategy, 0, out message), message);
+                Assert.Equal(6000000.0, loan.OutstandingPrincipal);
+                return loan;
+            }
+
+            var shortened = Prepay(LoanPrepaymentStrategy.ShortenTerm);
+            var reduced = Prepay(LoanPrepaymentStrategy.ReducePayment);
+
+            Assert.Equal(12, shortened.RemainingMonths);
+            Assert.Equal(LoanBalance.RoundMoney(LoanBalance.CalculateAmortizedPayment(12000000.0, shortened.AnnualInterestRate, 24)), shortened.ScheduledPayment);
+            Assert.Equal(24, reduced.RemainingMonths);
+            Assert.Equal(LoanBalance.RoundMoney(LoanBalance.CalculateAmortizedPayment(6000000.0, reduced.AnnualInterestRate, 24)), reduced.ScheduledPayment);
+        }
+
+        [Fact]
         public void OfferWithUnknownRepaymentModeIsRefused()
         {
             var loans = new LoanPortfolio();

@@ -114,6 +114,33 @@ namespace GalviVo.Tests.Game
             Assert.Contains("[Prototype Aircraft · 34 active / 34 delivered]", ScreenLines);
         }
 
+        [Fact]
+        public void ALoanAndTheMonthsAfterItComeBackWhenTheSavedCompanyIsContinued()
+        {
+            StartGame();
+            Run(Host.Click("Choose campaign"));
+            Run(Host.Type("Company Name", "Test Aero"));
+            Run(Host.Click("Start in 1946"));
+            Run(Host.Click("Finance"));
+            Run(Host.Click("Loan schedule / borrowing →"));
+            Run(Host.Type("Amount", "20 000 000"));
+            Run(Host.Click("Take Loan"));
+            NextMonths(3);
+            string cash = ScreenLines.Single(line => line.StartsWith("Cash: $"));
+            string loan = ScreenLines.Single(line => line.StartsWith("Outstanding $"));
+            Run(Host.Click("Save and Exit"));
+
+            StartGame();
+            Run(Host.Click("Continue"));
+
+            Assert.Contains("Date: April 1946", ScreenLines);
+            Assert.Contains("Company: Test Aero", ScreenLines);
+            Assert.Contains(cash, ScreenLines);
+            Assert.Contains(loan, ScreenLines);
+            Run(Host.Click("Historical Archive"));
+            Assert.Contains("March 1946 - Air Forces Demobilise", ScreenLines);
+        }
+
         /// <summary>Closes the monthly completions popup, which holds the screen until Continue.</summary>
         private static void NextMonths(int months)
         {
