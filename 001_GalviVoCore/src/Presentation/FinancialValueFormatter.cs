@@ -32,8 +32,9 @@ namespace GalviVo.Core.Presentation
         public static string FormatCurrency(double value)
         {
             // Rounding happens here, away from zero, so 2.5 becomes 3 and -2.5 becomes -3, rather
-            // than being left to the format string.
-            double wholeDollars = Math.Round(value, 0, MidpointRounding.AwayFromZero);
+            // than being left to the format string. Adding 0 turns a negative zero into zero, which
+            // .NET would otherwise print as "$-0".
+            double wholeDollars = Math.Round(value, 0, MidpointRounding.AwayFromZero) + 0d;
             return $"${FormatNumber(wholeDollars, "0")}";
         }
 
