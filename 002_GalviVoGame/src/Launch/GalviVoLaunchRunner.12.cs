@@ -599,7 +599,8 @@ namespace GalviVo.Game.Launch
                 }
 
                 GUILayout.FlexibleSpace();
-                bool available = GalviVo.Core.Balance.ContractBalance.IsCategoryAvailableForYear(category, currentYear);
+                bool available = GalviVo.Core.Balance.ContractBalance.IsCategoryAvailableForYear(category, currentYear)
+                    && IsAircraftCategoryUnlockedForCurrentState(category);
                 DrawModernBadge(available ? "Available" : "Not yet available", available ? ModernUiTone.Success : ModernUiTone.Warning);
                 DrawModernBadge(FormatUiInteger(demand.Length) + " open contracts", demand.Length > 0 ? ModernUiTone.Accent : ModernUiTone.Neutral);
                 if (DrawModernSecondaryButton(pinned ? "Unpin" : "Pin", GUILayout.Width(80f)))

@@ -555,10 +555,15 @@ namespace GalviVo.Game.Launch
 
         /// <summary>
         /// Worded for ResolveModernStatusTone: ready reads as success, in progress and pending as
-        /// waiting.
+        /// waiting. A decommissioned type reads only as decommissioned, whatever its engineering.
         /// </summary>
         private string GetAircraftDesignResearchStatus(SavedAircraftDesign design)
         {
+            if (design.IsDecommissioned)
+            {
+                return "DECOMMISSIONED";
+            }
+
             if (IsAircraftDesignReadyForProduction(design))
             {
                 return "Ready for production";

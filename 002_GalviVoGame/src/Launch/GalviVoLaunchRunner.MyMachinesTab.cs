@@ -291,11 +291,7 @@ namespace GalviVo.Game.Launch
             var qualifiedCategorySummary = FormatQualifiedCategorySummary(savedDesign.CatalogItem.Aircraft);
             var designStatus = GetAircraftDesignResearchStatus(savedDesign);
             GUILayout.BeginVertical();
-            if (savedDesign.IsDecommissioned)
-            {
-                DrawModernBadge("DECOMMISSIONED", ModernUiTone.Warning);
-            }
-            DrawModernBadge(designStatus, ResolveModernStatusTone(designStatus));
+            DrawModernBadge(designStatus, savedDesign.IsDecommissioned ? ModernUiTone.Warning : ResolveModernStatusTone(designStatus));
             GUILayout.Label("Approved: " + FormatApprovedYear(savedDesign.ApprovedYear));
             GUILayout.Label("Qualified Categories: " + qualifiedCategorySummary);
             GUILayout.EndVertical();

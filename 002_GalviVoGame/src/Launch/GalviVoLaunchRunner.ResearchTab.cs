@@ -40,6 +40,7 @@ namespace GalviVo.Game.Launch
                 {
                     _engineVersionDevelopment = null;
                     _typeVersionDevelopment = null;
+                    _researchActionMessage = string.Empty;
                 }
 
                 EndModernCard();
