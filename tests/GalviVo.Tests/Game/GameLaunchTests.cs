@@ -141,6 +141,24 @@ namespace GalviVo.Tests.Game
             Assert.Contains("March 1946 - Air Forces Demobilise", ScreenLines);
         }
 
+        [Fact]
+        public void AMarketLockedAtTheHistoricalStartIsNotAvailableInTheDemandReportUntilItsEventFires()
+        {
+            StartGame();
+            Run(Host.Click("Choose campaign"));
+            Run(Host.Click("Start in 1946"));
+            Run(Host.Click("Demand"));
+            NextMonths(86);
+
+            Assert.Contains("Date: March 1953", ScreenLines);
+            Assert.Equal("Not yet available", ScreenLines.SkipWhile(line => line != "[Turboprop Regional]").ElementAt(1));
+
+            NextMonths(1);
+
+            Assert.Contains("Date: April 1953", ScreenLines);
+            Assert.Equal("Available", ScreenLines.SkipWhile(line => line != "[Turboprop Regional]").ElementAt(1));
+        }
+
         /// <summary>Closes the monthly completions popup, which holds the screen until Continue.</summary>
         private static void NextMonths(int months)
         {
