@@ -145,7 +145,7 @@ namespace GalviVo.Game.Launch
                 GUILayout.Label("Warranty affects reputation; its expiry does not end maintenance support.");
                 // Resume is only offered while some selected cohort still has active aircraft.
                 if (_fleet.IsSupported(_selectedFleetDesignId!)) { if (GUILayout.Button("End maintenance supply")) EndFleetSupport(); }
-                else if (live.Length > 0 && GUILayout.Button("Resume maintenance supply")) { _fleet.ResumeSupport(_selectedFleetDesignId!); _fleetActionMessage = string.Format("Maintenance supply resumed. {0} active aircraft will be serviced again from next month.", live.Sum(c => c.ActiveCount)); _forecastCacheKey = string.Empty; }
+                else if (live.Length > 0 && GUILayout.Button("Resume maintenance supply")) { _fleet.ResumeSupport(_selectedFleetDesignId!); _fleetActionMessage = string.Format("Maintenance supply resumed. {0} aircraft are serviced again each month.", live.Sum(c => c.ActiveCount)); _forecastCacheKey = string.Empty; }
             }
         }
         private void DrawFleetMaintenancePlanningTable(bool engineMode) {
