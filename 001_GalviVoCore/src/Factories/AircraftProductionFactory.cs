@@ -131,17 +131,24 @@ namespace GalviVo.Core.Factories
 
         /// <summary>
         /// Whole aircraft the line could finish in a month from its work in progress and available
-        /// man-days at the equipment's baseline work, capped by the automation tier's output limit.
+        /// man-days at the work production spends per aircraft, capped by the automation tier's
+        /// output limit; before support allocation and engine supply. Zero when the design is not
+        /// in the catalogue.
         /// </summary>
-        public int GetMaximumMonthlyOutput(string factoryId)
+        public int GetMaximumMonthlyOutput(string factoryId, IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> catalog)
         {
             var site = Find(factoryId);
             var equipment = GetEquipmentForFactory(factoryId);
-            if (equipment == null) return 0;
-            double unit = Math.Max(Epsilon, equipment.BaselineProductionManDays * FactoryBalance.GetProductionManDayMultiplier(equipment.AutomationTier));
-            double units = Math.Floor(((site.Line?.CarryOverManDays ?? 0) + site.AvailableManDays) / unit);
+            if (equipment == null || !catalog.TryGetValue(equipment.DesignId, out var item)) return 0;
+            double units = Math.Floor(((site.Line?.CarryOverManDays ?? 0) + site.AvailableManDays + Epsilon) / GetUnitManDays(item, equipment.AutomationTier));
             return (int)Math.Min(FactoryBalance.GetMaximumMonthlyOutput(equipment.AutomationTier), units);
         }
+
+        /// <summary>
+        /// Man-days one aircraft takes on a line of this tier, as production spends them: engine
+        /// work counts only while the lines fabricate their own engines.
+        /// </summary>
+        public double GetUnitManDays(FactoryAircraftTypeCatalogItem item, FactoryAutomationTier tier) => UnitManDays(item, tier, ExternalEngineSupply != null);
 
         /// <summary>
         /// Man-days used at the factory in the current budget month, support and aircraft together.
@@ -557,7 +564,7 @@ namespace GalviVo.Core.Factories
                 if (!AutomaticStockReplenishment) planned = Math.Min(planned, LineTarget(line));
                 int engineCount = external && isReady ? Math.Max(1, item.Aircraft.Airframe.Parameters.EngineCount) : 0;
                 int buildable = external && planned > 0 ? Math.Min(planned, supply.AvailableEngines(item.DesignId) / engineCount) : planned;
-                int capacityUnits = isReady ? Math.Min(FactoryBalance.GetMaximumMonthlyOutput(equipment.AutomationTier), (int)Math.Min(int.MaxValue, Math.Floor((line.CarryOverManDays + available + Epsilon) / unit))) : 0;
+                int capacityUnits = isReady ? GetMaximumMonthlyOutput(site.FactoryId, catalog) : 0;
                 double allowed = buildable > 0 ? Math.Max(0, Math.Min(available, buildable * unit - line.CarryOverManDays)) : 0;
                 line.CarryOverManDays += allowed;
                 int produced = buildable > 0 ? Math.Min(buildable, (int)Math.Floor((line.CarryOverManDays + Epsilon) / unit)) : 0;
@@ -599,7 +606,7 @@ namespace GalviVo.Core.Factories
                     : GetRequestedAircraftUnits(site.FactoryId) == 0 ? "Stock target reached."
                     : "No capacity available.";
                 string designId = line.AssignedDesignId ?? string.Empty;
-                lines.Add(new LineProductionReport(site.FactoryId, site.DisplayName, line.LineId, designId, item?.DisplayName ?? designId, line.Employees, planned, line.TotalProductionTargetUnits, line.LifetimeProducedUnits, produced, available, allowed, line.CarryOverManDays, capacityUnits, produced == 0 && allowed <= 0, status, checked(planned * engineCount), 0, 0, GetWarehouseUnits(designId), baselineLabor, actualLabor, Math.Max(0, baselineLabor - actualLabor), equipmentCost));
+                lines.Add(new LineProductionReport(site.FactoryId, site.DisplayName, line.LineId, designId, catalog.TryGetValue(designId, out var named) ? named.DisplayName : designId, line.Employees, planned, line.TotalProductionTargetUnits, line.LifetimeProducedUnits, produced, available, allowed, line.CarryOverManDays, capacityUnits, produced == 0 && allowed <= 0, status, checked(planned * engineCount), 0, 0, GetWarehouseUnits(designId), baselineLabor, actualLabor, Math.Max(0, baselineLabor - actualLabor), equipmentCost));
                 if (InventoryJournal != null && equipment != null && GetAircraftStockTarget(equipment.DesignId) is int target)
                 {
                     string reason = !isReady ? "site-unavailable" : opening >= target && produced == 0 ? "target-already-covered" : available <= 0 ? "no-capacity" : GetRequestedAircraftUnitsForDesign(equipment.DesignId) > 0 ? "capacity-limited" : "demand-and-target-satisfied";

@@ -660,9 +660,10 @@ namespace GalviVo.Game.Launch
             double grossLaborCostPerAircraft = manDaysPerAircraft * 80.0;
             double cost = FactoryBalance.GetEquipmentPurchaseCost(tier, factory.BuildingSize);
             double multiplier = FactoryBalance.GetProductionManDayMultiplier(tier);
-            // The divisor is at least 1, so a design with zero man-days cannot divide by zero. For
-            // example, 1,200 available man-days at 300 × 0.6 give about 6.7 aircraft per month.
-            double displayedOutputAircraft = factory.AvailableManDays / Math.Max(1.0, manDaysPerAircraft * multiplier);
+            // The divisor is the work production spends per aircraft, at least 1, so a design with
+            // zero man-days cannot divide by zero. For example, 1,200 available man-days at 300 ×
+            // 0.6 give about 6.7 aircraft per month.
+            double displayedOutputAircraft = factory.AvailableManDays / Math.Max(1.0, _productionFactory.GetUnitManDays(selectedDesign.CatalogItem, tier));
             double grossLaborSavingPerAircraft = grossLaborCostPerAircraft * (1.0 - multiplier);
             double maintenance = cost * FactoryBalance.GetMonthlyActiveEquipmentCostShare(tier);
             GUILayout.Label(
@@ -769,7 +770,7 @@ namespace GalviVo.Game.Launch
             }
             else
             {
-                int maximumMonthlyOutput = _productionFactory.GetMaximumMonthlyOutput(factory.FactoryId);
+                int maximumMonthlyOutput = _productionFactory.GetMaximumMonthlyOutput(factory.FactoryId, BuildProductionCatalog(false, true));
                 GUILayout.Label(
                     "Automatic replenishment · capacity up to " + FormatUiInteger(maximumMonthlyOutput)
                     + " aircraft/month before parts allocation and supply limits.",

@@ -338,14 +338,11 @@ namespace GalviVo.Game.Launch
                 DrawWrappedFactoryStatus($"Work per product: {FormatUiNumber(efficiency * 100d, "0")}% of hand-built MD. This improves output within the same building; it does not enlarge its physical capacity.");
                 if (!equipment.IsReady)
                     DrawWrappedFactoryStatus($"Equipment installation: {FormatUiInteger(equipment.InstallationMonthsRemaining)} months remaining. This line cannot use its budget yet.");
-                else if (factory.BaselineAircraftManDays > 0d)
+                else if (BuildProductionCatalog(false, true).TryGetValue(equipment.DesignId, out FactoryAircraftTypeCatalogItem item))
                 {
-                    // Per-aircraft work after automation; the estimate below divides the monthly
-                    // budget by it, and the branch is entered only when the baseline is positive,
-                    // so it is never divided by zero.
-                    double approxProduct = factory.BaselineAircraftManDays * efficiency;
-                    DrawFactoryCapacityInfo("Aircraft + Engines Work", FormatUiNumber(approxProduct, "0.0") + " MD / aircraft");
-                    DrawFactoryCapacityInfo("Before Support Allocation", "~" + FormatUiNumber(factory.AvailableManDays / approxProduct, "0.0") + " aircraft / month");
+                    // Per-aircraft work after automation, as production spends it.
+                    DrawFactoryCapacityInfo("Work per Aircraft", FormatUiNumber(_productionFactory.GetUnitManDays(item, equipment.AutomationTier), "0.0") + " MD / aircraft");
+                    DrawFactoryCapacityInfo("Before Support Allocation", FormatUiInteger(_productionFactory.GetMaximumMonthlyOutput(factory.FactoryId, BuildProductionCatalog(false, true))) + " aircraft / month");
                     DrawWrappedFactoryStatus("Output is a work-budget estimate, not a delivery guarantee. Service priorities, production targets and existing work in progress determine completed units.");
                 }
             }

@@ -58,7 +58,7 @@ namespace GalviVo.Game.Launch
             // Planned output is the requested units capped by the factory's monthly maximum.
             int scheduledUnits = Math.Min(
                 _productionFactory.GetRequestedAircraftUnits(factory.FactoryId),
-                _productionFactory.GetMaximumMonthlyOutput(factory.FactoryId));
+                _productionFactory.GetMaximumMonthlyOutput(factory.FactoryId, BuildProductionCatalog(false, true)));
             double monthlyGrossSaving = grossUnitSaving * scheduledUnits;
             // Upkeep is charged only when something is scheduled. With zero units, net saving
             // equals gross saving, which is zero.

@@ -79,6 +79,21 @@ public sealed class AircraftProductionFactoryTests
         Assert.Equal(saved, JsonConvert.SerializeObject(restored.CreateSnapshot()));
     }
 
+    [Fact]
+    public void CapacityIsWhatTheLineBuildsInAMonth_WhenEnginesComeFromOutside()
+    {
+        var factory = ReadyFactory(out int month);
+        factory.ExternalEngineSupply = new EngineStock();
+        string id = factory.Factories[0].FactoryId;
+        // 40 employees give 840 MD: eight 100 MD airframes, or seven with the 20 MD engine work.
+        factory.SetWorkforceEmployeeLimit(id, 40);
+
+        int capacity = factory.GetMaximumMonthlyOutput(id, Catalog());
+        var line = factory.SimulateMonth(Catalog(), month, s_date).LineReports.Single();
+
+        Assert.Equal((8, 8, 8), (capacity, line.CapacityUnitsAtCurrentStaff, line.ProducedUnits));
+    }
+
     /// <summary>
     /// A small factory, built and equipped with hand-built equipment, which installs at once.
     /// </summary>
@@ -103,5 +118,15 @@ public sealed class AircraftProductionFactoryTests
         var airframe = new Airframe(new AirframeDefinition(), new AirframeParameters(), new AirframePerformanceReport(Mass.Zero, 0, 0, 0, 50_000, 100, 0, default, default));
         var aircraft = new Aircraft(new AircraftFamilyDefinition(), new AircraftTypeDefinition(), engine, airframe, performance, new DevelopmentCostReport(0, 0, 0, 0));
         return new Dictionary<string, FactoryAircraftTypeCatalogItem> { [DesignId] = new FactoryAircraftTypeCatalogItem(DesignId, "Test aircraft", aircraft) };
+    }
+
+    /// <summary>
+    /// An engine factory that always has engines, free of charge.
+    /// </summary>
+    private sealed class EngineStock : IValuedExternalAircraftEngineSupply
+    {
+        public double LastConsumptionCost => 0;
+        public int AvailableEngines(string aircraftDesignId) => int.MaxValue;
+        public bool TryConsumeEngines(string aircraftDesignId, int units) => true;
     }
 }
