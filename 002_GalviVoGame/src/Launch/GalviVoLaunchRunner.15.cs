@@ -747,16 +747,17 @@ namespace GalviVo.Game.Launch
 
         /// <summary>
         /// Every saved field is carried over except the catalog item, the engine id and, when one
-        /// is given, the picture; null keeps the saved picture.
+        /// is given, the picture and the name; null keeps the saved picture or name.
         /// </summary>
         private static SavedAircraftDesign CopySavedAircraftDesign(
             SavedAircraftDesign saved,
             FactoryAircraftTypeCatalogItem catalogItem,
             string engineResearchId,
-            string aircraftPictureId = null)
+            string aircraftPictureId = null,
+            string name = null)
         {
             return new SavedAircraftDesign(
-                saved.Name,
+                name ?? saved.Name,
                 catalogItem,
                 engineResearchId,
                 saved.FamilyResearchId,
@@ -780,9 +781,10 @@ namespace GalviVo.Game.Launch
         /// </summary>
         private void SaveCurrentAircraftDesign()
         {
+            _aircraftSaveError = string.Empty;
             if (_aircraftPreview == null)
             {
-                _aircraftPreviewError = "Current aircraft values are invalid.";
+                _aircraftSaveError = "Current aircraft values are invalid.";
                 return;
             }
 
@@ -790,7 +792,7 @@ namespace GalviVo.Game.Launch
             var editing = TryGetEditingSavedType(out var existingDesign, out var editingIndex);
             if (editing && !CanEditSavedType(existingDesign))
             {
-                _aircraftPreviewError = "This type has already been approved and can no longer be edited.";
+                _aircraftSaveError = "This type has already been approved and can no longer be edited.";
                 _editingTypeResearchId = string.Empty;
                 return;
             }
@@ -798,7 +800,7 @@ namespace GalviVo.Game.Launch
             var typeResearchId = editing ? existingDesign.TypeResearchId : _aircraftPreview.TypeDefinition.Id;
             if (!editing && FindSavedAircraftDesignIndexByTypeResearchId(typeResearchId) >= 0)
             {
-                _aircraftPreviewError = "A saved type already uses the id '" + typeResearchId + "'. Rename the aircraft before saving.";
+                _aircraftSaveError = "A saved type already uses the id '" + typeResearchId + "'. Rename the aircraft before saving.";
                 return;
             }
 
@@ -809,9 +811,10 @@ namespace GalviVo.Game.Launch
             var savedDesign = editing
                 ? CopySavedAircraftDesign(
                     existingDesign,
-                    new FactoryAircraftTypeCatalogItem(existingDesign.CatalogItem.DesignId, existingDesign.CatalogItem.DisplayName, _aircraftPreview),
+                    new FactoryAircraftTypeCatalogItem(existingDesign.CatalogItem.DesignId, name, _aircraftPreview),
                     engineResearchId,
-                    _selectedAircraftPictureId)
+                    _selectedAircraftPictureId,
+                    name)
                 : new SavedAircraftDesign(
                     name,
                     new FactoryAircraftTypeCatalogItem(typeResearchId, name, _aircraftPreview),

@@ -145,6 +145,8 @@ namespace GalviVo.Game.Launch
 
         private string _enginePreviewError = string.Empty;
         private string _aircraftPreviewError = string.Empty;
+        /// <summary>Why the last type save was refused; kept apart from the preview error, which every redraw clears.</summary>
+        private string _aircraftSaveError = string.Empty;
         private string _contractActionMessage = string.Empty;
         private string _governmentContractActionMessage = string.Empty;
         private string _governmentDeliveryActionMessage = string.Empty;

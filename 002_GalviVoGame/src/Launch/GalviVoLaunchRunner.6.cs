@@ -107,12 +107,12 @@ namespace GalviVo.Game.Launch
             if (_engineDesignerFamily == EngineDesignerFamily.Piston)
             {
                 DrawModernSectionHeader("2 — Architecture", "Core geometry establishes the engine's basic output, mass and complexity.");
-                // Radial-inline designs are capped at 8 cylinders, every other piston arrangement
-                // at 48; the lower bound of 2 applies to both.
-                var maximumPistonCylinders = selectedArrangement == EngineType.Radial ? 8 : 48;
+                // Inline designs are capped at 8 cylinders, as Core caps them, every other piston
+                // arrangement at 48; the lower bound of 2 applies to both.
+                var maximumPistonCylinders = selectedArrangement == EngineType.Inline ? 8 : 48;
                 // Clamp before the slider so a value carried over from another arrangement cannot
                 // sit outside the new range, e.g. 24 cylinders becomes 8 after switching to
-                // radial-inline.
+                // inline.
                 _engineParameters.CylinderCount = Mathf.Clamp(
                     _engineParameters.CylinderCount,
                     2,

@@ -353,6 +353,9 @@ namespace GalviVo.Game.Launch
                         GUILayout.Height(34f))) {
                         SaveCurrentAircraftDesign();
                     }
+                    if (!string.IsNullOrWhiteSpace(_aircraftSaveError)) {
+                        DrawError(_aircraftSaveError);
+                    }
                     DrawModernSectionHeader("Available Aircraft Designs", "Only active types can be opened, edited or used as a template here.");
                     var typeSelectorActiveIndices = GetActiveSavedAircraftDesignIndices();
                     if (typeSelectorActiveIndices.Length == 0) {

@@ -92,7 +92,7 @@ namespace GalviVo.Tests.Game
             StartGame();
             foreach (string button in new[]
             {
-                "Choose campaign", "Start in 1946", "Save Engine", "Airframe + Type", "Save Family", "2  Aircraft Type",
+                "Choose campaign", "Start in 1946", "Radial", "Reset Parameters", "Save Engine", "Airframe + Type", "Save Family", "2  Aircraft Type",
                 "Save Aircraft Design", "Engineering", "For Approval", "Approve", "Approve", "Approve", "Factory",
                 "+ Build Factory", "Build Small — $80 000 000", "Engine Factories", "+ Build Factory", "Build Small — $40 000 000",
             })
@@ -139,6 +139,24 @@ namespace GalviVo.Tests.Game
             Assert.Contains(loan, ScreenLines);
             Run(Host.Click("Historical Archive"));
             Assert.Contains("March 1946 - Air Forces Demobilise", ScreenLines);
+        }
+
+        [Fact]
+        public void TheEngineDesignerSavesATwelveCylinderRadialAndRefusesATwelveCylinderInline()
+        {
+            StartGame();
+            Run(Host.Click("Choose campaign"));
+            Run(Host.Click("Start in 1946"));
+            Run(Host.Type("Number Of Cylinders", "12"));
+
+            Assert.Contains("Number Of Cylinders: 4", ScreenLines);
+
+            Run(Host.Click("Radial"));
+            Run(Host.Type("Design Name", "Test Radial"));
+            Run(Host.Type("Number Of Cylinders", "12"));
+            Run(Host.Click("Save Engine"));
+
+            Assert.Contains("Test Radial | Radial 12c", ScreenLines);
         }
 
         /// <summary>Closes the monthly completions popup, which holds the screen until Continue.</summary>
