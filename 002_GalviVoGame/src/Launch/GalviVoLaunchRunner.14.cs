@@ -135,6 +135,8 @@ namespace GalviVo.Game.Launch
             familyParameters.WingProfile = NormalizeFamilyWingProfile(familyParameters.WingProfile);
 
             _selectedAircraftPictureId = ResolveValidAircraftPictureId(savedDesign.AircraftPictureId);
+            // The last save's refusal was about another design, so it is not shown over this one.
+            _aircraftSaveError = string.Empty;
             _selectedSavedAircraftDesignIndex = designIndex;
             _familyName = family.Id;
             _lockedEngineCount = family.LockedEngineCount;
