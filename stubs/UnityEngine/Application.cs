@@ -41,7 +41,8 @@ namespace UnityEngine
 
         public static bool isEditor => true;
 
-        public static bool isBatchMode => true;
+        /// <summary>Unity's player is not in batch mode, so the game's restore of display settings at start runs; tests that need batch mode may set it.</summary>
+        public static bool isBatchMode { get; set; }
 
         public static RuntimePlatform platform => RuntimePlatform.LinuxEditor;
 

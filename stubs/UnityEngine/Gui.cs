@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ScreenItemKind { Label, Button, Toggle, Options, TextField, Window, Image }
+    public enum ScreenItemKind { Label, Button, Toggle, Options, TextField, Window, Image, Slider }
 
     /// <summary>One thing drawn in a Repaint pass: its text form, where it was and whether it was enabled.</summary>
     public sealed class ScreenItem
@@ -23,6 +23,7 @@ namespace UnityEngine
         public int Selected { get; internal set; }
         public string Name { get; internal set; }
         public string Label { get; internal set; }
+        public Rect Thumb { get; internal set; }
 
         public override string ToString()
         {
@@ -34,6 +35,7 @@ namespace UnityEngine
                 ScreenItemKind.TextField => "{" + Name + ": " + Text + "}",
                 ScreenItemKind.Window => $"== {Text} ==",
                 ScreenItemKind.Image => $"(image {Texture?.width ?? 0}x{Texture?.height ?? 0})",
+                ScreenItemKind.Slider => $"(slider {Label} at {Math.Round(100f * (Thumb.center.x - Rect.x - Thumb.width * 0.5f) / Math.Max(1f, Rect.width - Thumb.width))}%)",
                 _ => Text,
             };
             return Enabled ? line : line + " (disabled)";
@@ -351,7 +353,8 @@ namespace UnityEngine
             if (kind == ScreenItemKind.Label && content?.image != null)
                 kind = ScreenItemKind.Image;
             string text = content?.text ?? string.Empty;
-            if (kind == ScreenItemKind.Label && !string.IsNullOrWhiteSpace(text))
+            // A glyph such as the help '?' names nothing; the text the user reads before it stays the label.
+            if (kind == ScreenItemKind.Label && text.Any(char.IsLetterOrDigit))
                 s_lastLabel = text;
             if (Event.current?.type != EventType.Repaint || (kind == ScreenItemKind.Label && string.IsNullOrWhiteSpace(text)))
                 return new ScreenItem();
@@ -363,6 +366,7 @@ namespace UnityEngine
                 Enabled = enabled,
                 Container = GUILayoutUtility.ContainerPath,
                 Texture = content?.image,
+                Label = s_lastLabel,
             };
             Host.Drawn.Add(item);
             return item;

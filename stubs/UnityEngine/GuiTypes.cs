@@ -143,9 +143,17 @@ namespace UnityEngine
             return lines * LineHeight + padding.vertical;
         }
 
-        /// <summary>Drawing records the content's text on the screen, as a label does.</summary>
+        /// <summary>
+        /// Drawing records the content's text on the screen, as a label does; the skin's slider track records a slider
+        /// named by the label before it, and its thumb, drawn next, gives that slider its position.
+        /// </summary>
         public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus)
-            => GUI.Record(ScreenItemKind.Label, position, content);
+        {
+            if (this == GUI.skin.horizontalSliderThumb && Host.Drawn.LastOrDefault() is { Kind: ScreenItemKind.Slider } slider)
+                slider.Thumb = position;
+            else
+                GUI.Record(this == GUI.skin.horizontalSlider ? ScreenItemKind.Slider : ScreenItemKind.Label, position, content);
+        }
 
         public void Draw(Rect position, string text, bool isHover, bool isActive, bool on, bool hasKeyboardFocus)
             => Draw(position, new GUIContent(text), isHover, isActive, on, hasKeyboardFocus);

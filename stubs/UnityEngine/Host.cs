@@ -26,6 +26,8 @@ namespace UnityEngine
         private static readonly Dictionary<(System.Type, string), MethodInfo> s_messages = new Dictionary<(System.Type, string), MethodInfo>();
         private static readonly Queue<Step> s_steps = new Queue<Step>();
         private static TypedText s_typed;
+        private static Vector2 s_mousePosition;
+        private static string s_mouseContainer;
 
         internal static List<ScreenItem> Drawn { get; private set; } = new List<ScreenItem>();
 
@@ -92,14 +94,18 @@ namespace UnityEngine
                 Send(b, "Update");
 
             Drawn = new List<ScreenItem>();
-            GuiPass(new Event { type = EventType.Layout });
+            GuiPass(AtMouse(EventType.Layout));
             if (step?.Input != null)
                 GuiPass(step.Input);
-            GuiPass(new Event { type = EventType.Repaint });
+            GuiPass(AtMouse(EventType.Repaint));
             Screen = Drawn;
             s_typed = null;
             Time.realtimeSinceStartup += Time.FrameStep;
         }
+
+        /// <summary>The mouse stays where the last press left it, as a real one does, so what the game draws on hover shows.</summary>
+        private static Event AtMouse(EventType type)
+            => new Event { type = type, mousePosition = s_mousePosition, TargetContainer = s_mouseContainer };
 
         private static IEnumerable<MonoBehaviour> Live() => s_behaviours.ToArray().Where(b => b.isActiveAndEnabled);
 
@@ -120,8 +126,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Finds the Nth (from 1) enabled button, toggle or option with this text on the screen, else the Nth label
-        /// or box, and queues a mouse down then a mouse up at its centre. False when nothing matches.
+        /// Finds the Nth (from 1) enabled button, toggle or option with this text (or this first line) on the screen,
+        /// else the Nth label or box, and queues a mouse down then a mouse up at its centre. False when nothing matches.
         /// </summary>
         public static bool Click(string text, int n = 1)
         {
@@ -132,14 +138,14 @@ namespace UnityEngine
                 if (item.Kind == ScreenItemKind.Options)
                 {
                     for (int i = 0; i < item.Options.Length; i++)
-                        if (item.Options[i] == text)
+                        if (Reads(item.Options[i], text))
                             controls.Add((item.OptionRects[i], item.Container));
                 }
-                else if (item.Text == text && item.Kind is ScreenItemKind.Button or ScreenItemKind.Toggle)
+                else if (Reads(item.Text, text) && item.Kind is ScreenItemKind.Button or ScreenItemKind.Toggle)
                 {
                     controls.Add((item.Rect, item.Container));
                 }
-                else if (item.Text == text && item.Kind == ScreenItemKind.Label)
+                else if (Reads(item.Text, text) && item.Kind == ScreenItemKind.Label)
                 {
                     labels.Add((item.Rect, item.Container));
                 }
@@ -149,10 +155,31 @@ namespace UnityEngine
             if (n < 1 || n > candidates.Count)
                 return false;
             (Rect rect, string container) = candidates[n - 1];
-            foreach (EventType type in new[] { EventType.MouseDown, EventType.MouseUp })
-                s_steps.Enqueue(new Step { Input = new Event { type = type, mousePosition = rect.center, TargetContainer = container } });
+            Press(rect.center, container);
             return true;
         }
+
+        /// <summary>
+        /// Queues a press at PERCENT of the thumb's travel along the first enabled slider whose label starts with
+        /// NAME, as a mouse clicks a point of its track. False when no slider matches.
+        /// </summary>
+        public static bool Slide(string name, int percent)
+        {
+            ScreenItem slider = Screen.FirstOrDefault(i => i.Kind == ScreenItemKind.Slider && i.Enabled && i.Label.StartsWith(name, StringComparison.OrdinalIgnoreCase));
+            if (slider == null)
+                return false;
+            Press(new Vector2(slider.Rect.x + slider.Thumb.width * 0.5f + percent / 100f * (slider.Rect.width - slider.Thumb.width), slider.Rect.center.y), slider.Container);
+            return true;
+        }
+
+        /// <summary>A mouse down then a mouse up at the point; the mouse moves there first and stays.</summary>
+        private static void Press(Vector2 point, string container)
+        {
+            s_steps.Enqueue(new Step { Before = () => (s_mousePosition, s_mouseContainer) = (point, container), Input = new Event { type = EventType.MouseDown, mousePosition = point, TargetContainer = container } });
+            s_steps.Enqueue(new Step { Input = new Event { type = EventType.MouseUp, mousePosition = point, TargetContainer = container } });
+        }
+
+        private static bool Reads(string shown, string text) => shown == text || shown.Split('\n')[0] == text;
 
         /// <summary>
         /// Gives TEXT to the first text field whose control name contains NAME or whose label starts with it, with

@@ -33,11 +33,12 @@ namespace UnityPlayer
                     "show" => null,
                     "click" => Click(rest),
                     "type" => Type(rest),
+                    "slide" => Slide(rest),
                     "key" => Enum.TryParse(rest, true, out KeyCode key) ? Run(() => Host.Key(key)) : $"Unknown key '{rest}'.",
                     "frames" => int.TryParse(rest, out int n) && n > 0 ? Frames(n) : "frames needs a positive count.",
                     "image" => Image(rest),
                     "quit" => "quit",
-                    _ => $"Unknown command '{words[0]}'. Commands: show, click TEXT [#N], type NAME TEXT, key KEYCODE, frames N, image N FILE.png, quit.",
+                    _ => $"Unknown command '{words[0]}'. Commands: show, click TEXT [#N], type NAME TEXT, slide NAME PERCENT, key KEYCODE, frames N, image N FILE.png, quit.",
                 };
                 if (problem == "quit")
                     break;
@@ -112,11 +113,24 @@ namespace UnityPlayer
             return Host.Click(rest, n) ? Frames(Host.PendingFrames) : $"Nothing enabled on the screen reads '{rest}'" + (n > 1 ? $" #{n}." : ".");
         }
 
+        /// <summary>NAME is the longest start of the line, cut at a space, that names a field on the screen; the rest is the text.</summary>
         private static string Type(string rest)
         {
-            string[] parts = rest.Split(' ', 2);
-            string text = parts.Length > 1 ? parts[1] : string.Empty;
-            return parts[0].Length > 0 && Host.Type(parts[0], text) ? Frames(Host.PendingFrames) : $"No text field on the screen is named '{parts[0]}'.";
+            for (int cut = rest.Length; cut > 0; cut = rest.LastIndexOf(' ', cut - 1))
+            {
+                if (Host.Type(rest.Substring(0, cut), rest.Substring(cut).Trim()))
+                    return Frames(Host.PendingFrames);
+            }
+
+            return $"No text field on the screen has a name or label that '{rest}' starts with.";
+        }
+
+        private static string Slide(string rest)
+        {
+            int space = rest.LastIndexOf(' ');
+            if (space < 1 || !int.TryParse(rest.Substring(space + 1).TrimEnd('%'), out int percent) || percent < 0 || percent > 100)
+                return "slide needs a slider's label and a percent (0-100) of its track.";
+            return Host.Slide(rest.Substring(0, space), percent) ? Frames(Host.PendingFrames) : $"No enabled slider on the screen has a label starting with '{rest.Substring(0, space)}'.";
         }
 
         /// <summary>Writes the Nth texture drawn on the last screen; a texture without pixels here (a render target) is written blank.</summary>
