@@ -14,7 +14,7 @@ namespace GalviVo.Tests.Game
     [Collection(UnityStandInCollection.Name)]
     public class GameLaunchTests
     {
-        private static void StartGame()
+        internal static void StartGame()
         {
             foreach (MonoBehaviour behaviour in Object.FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None))
                 Object.DestroyImmediate(behaviour.gameObject);
@@ -25,7 +25,7 @@ namespace GalviVo.Tests.Game
             Host.RunFrame();
         }
 
-        private static void Run(bool queued)
+        internal static void Run(bool queued)
         {
             Assert.True(queued);
             while (Host.PendingFrames > 0)
@@ -33,7 +33,7 @@ namespace GalviVo.Tests.Game
             Host.RunFrame();
         }
 
-        private static string[] ScreenLines => Host.Screen.Select(item => item.ToString()).ToArray();
+        internal static string[] ScreenLines => Host.Screen.Select(item => item.ToString()).ToArray();
 
         [Fact]
         public void TheBootstrapCreatesTheRunnerWhichDrawsTheIntroScreen()
