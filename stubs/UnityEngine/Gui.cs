@@ -35,7 +35,7 @@ namespace UnityEngine
                 ScreenItemKind.TextField => "{" + Name + ": " + Text + "}",
                 ScreenItemKind.Window => $"== {Text} ==",
                 ScreenItemKind.Image => $"(image {Texture?.width ?? 0}x{Texture?.height ?? 0})",
-                ScreenItemKind.Slider => $"(slider {Label} at {Math.Round(100f * (Thumb.center.x - Rect.x - Thumb.width * 0.5f) / Math.Max(1f, Rect.width - Thumb.width))}%)",
+                ScreenItemKind.Slider => $"(slider {Label} at {(int)Math.Round(100f * (Thumb.center.x - Rect.x - Thumb.width * 0.5f) / Math.Max(1f, Rect.width - Thumb.width))}%)",
                 _ => Text,
             };
             return Enabled ? line : line + " (disabled)";
