@@ -399,12 +399,20 @@ namespace GalviVo.Game.Launch
 
             var offer = _pendingEmergencyLoanOffer;
             var loan = _loanPortfolio.AcceptEmergencyOffer(offer, _elapsedMonths);
+            // The loan is owed at its principal, so the disbursement is booked at the principal and
+            // the capitalized fee as its own entry; cash still rises by the proceeds alone.
             _accountingSystem.RegisterLoanDisbursement(
                 _elapsedMonths,
                 _currentDate,
-                offer.CashProceeds,
+                offer.Principal,
                 loan.LoanId,
                 "Emergency loan proceeds.");
+            _accountingSystem.RegisterLoanFee(
+                _elapsedMonths,
+                _currentDate,
+                offer.CapitalizedFee,
+                loan.LoanId,
+                "Emergency loan fee.");
             _pendingEmergencyLoanOffer = null;
             _loanActionMessage = "Emergency loan " + loan.LoanId + " accepted.";
             // The proceeds may not lift cash out of bankruptcy. In that case the run ends even

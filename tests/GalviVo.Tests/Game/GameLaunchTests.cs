@@ -141,6 +141,32 @@ namespace GalviVo.Tests.Game
             Assert.Contains("March 1946 - Air Forces Demobilise", ScreenLines);
         }
 
+        [Fact]
+        public void AcceptingTheEmergencyLoanBooksTheWholeDebtAndRaisesCashByTheProceeds()
+        {
+            StartGame();
+            foreach (string button in new[]
+            {
+                "Choose campaign", "Start in 1946", "Factory", "+ Build Factory", "Build Large — $720 000 000", "Headquarters",
+                "Intensive", "Build Level 1 | $20 000 000 | 12 months",
+            })
+                Run(Host.Click(button));
+            NextMonths(4);
+            Assert.Contains("Cash: $-2 000 000 (disabled)", ScreenLines);
+            Assert.Contains("Cash received: $11 000 000", ScreenLines);
+
+            Run(Host.Click("Accept Emergency Financing"));
+            Run(Host.Click("Finance"));
+            Run(Host.Click("Assets & Debt"));
+            Run(Host.Click("Loans and repayment"));
+
+            string[] lines = ScreenLines;
+            Assert.Contains("Cash: $9 000 000", lines);
+            Assert.Equal("[11,55 m $]", lines[System.Array.IndexOf(lines, "Loan principal outstanding") + 1]);
+            Assert.Contains(lines, line => line.StartsWith("Outstanding $11 550 000 / $11 550 000"));
+            Assert.Contains("✓ Assets 749,00 m $ = liabilities 11,55 m $ + equity 737,45 m $", lines);
+        }
+
         /// <summary>Closes the monthly completions popup, which holds the screen until Continue.</summary>
         private static void NextMonths(int months)
         {
