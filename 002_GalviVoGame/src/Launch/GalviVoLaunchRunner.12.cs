@@ -239,8 +239,18 @@ namespace GalviVo.Game.Launch
                         ? "Operational Costs ($/flight hour)"
                         : "Legacy Total Cost ($/aircraft)"
                     : parameterBonus.Parameter.ToString();
-                GUILayout.Label(parameterName + ": required " + FormatUiNumber(parameterBonus.RequiredValue, "0.###") +
-                    ", actual " + FormatUiNumber(parameterBonus.ActualValue, "0.###") +
+                double scale = 1.0;
+                string format = "0.###";
+                if (parameterBonus.Parameter == GovernmentContractParameter.MaximumSpeed)
+                {
+                    // The board compares speed in m/s; it is shown in km/h as in the requirements
+                    // panel, e.g. 49.1 m/s shows as 176.8.
+                    parameterName = "Maximum Speed (km/h)";
+                    scale = 3.6;
+                    format = "0.0";
+                }
+                GUILayout.Label(parameterName + ": required " + FormatUiNumber(parameterBonus.RequiredValue * scale, format) +
+                    ", actual " + FormatUiNumber(parameterBonus.ActualValue * scale, format) +
                     ", bonus +" + FormatUiNumber(parameterBonus.BonusValue * 100.0, "0.00") + "%");
             }
             GUILayout.EndVertical();
