@@ -564,7 +564,7 @@ namespace GalviVo.Core.Factories
                 if (!AutomaticStockReplenishment) planned = Math.Min(planned, LineTarget(line));
                 int engineCount = external && isReady ? Math.Max(1, item.Aircraft.Airframe.Parameters.EngineCount) : 0;
                 int buildable = external && planned > 0 ? Math.Min(planned, supply.AvailableEngines(item.DesignId) / engineCount) : planned;
-                int capacityUnits = isReady ? GetMaximumMonthlyOutput(site.FactoryId, catalog) : 0;
+                int capacityUnits = isReady ? Math.Min(FactoryBalance.GetMaximumMonthlyOutput(equipment.AutomationTier), (int)Math.Min(int.MaxValue, Math.Floor((line.CarryOverManDays + available + Epsilon) / unit))) : 0;
                 double allowed = buildable > 0 ? Math.Max(0, Math.Min(available, buildable * unit - line.CarryOverManDays)) : 0;
                 line.CarryOverManDays += allowed;
                 int produced = buildable > 0 ? Math.Min(buildable, (int)Math.Floor((line.CarryOverManDays + Epsilon) / unit)) : 0;
