@@ -140,9 +140,12 @@ namespace GalviVo.Core.Factories
             var site = Find(factoryId);
             var equipment = GetEquipmentForFactory(factoryId);
             if (equipment == null || !catalog.TryGetValue(equipment.DesignId, out var item)) return 0;
-            double units = Math.Floor(((site.Line?.CarryOverManDays ?? 0) + site.AvailableManDays + Epsilon) / GetUnitManDays(item, equipment.AutomationTier));
-            return (int)Math.Min(FactoryBalance.GetMaximumMonthlyOutput(equipment.AutomationTier), units);
+            return MaximumOutput(site.Line?.CarryOverManDays ?? 0, site.AvailableManDays, GetUnitManDays(item, equipment.AutomationTier), equipment.AutomationTier);
         }
+
+        /// <summary>Whole aircraft that work in progress and these man-days finish at this unit work, capped by the tier.</summary>
+        private static int MaximumOutput(double carryOverManDays, double availableManDays, double unitManDays, FactoryAutomationTier tier)
+            => (int)Math.Min(FactoryBalance.GetMaximumMonthlyOutput(tier), Math.Floor((carryOverManDays + availableManDays + Epsilon) / unitManDays));
 
         /// <summary>
         /// Man-days one aircraft takes on a line of this tier, as production spends them: engine
@@ -564,7 +567,7 @@ namespace GalviVo.Core.Factories
                 if (!AutomaticStockReplenishment) planned = Math.Min(planned, LineTarget(line));
                 int engineCount = external && isReady ? Math.Max(1, item.Aircraft.Airframe.Parameters.EngineCount) : 0;
                 int buildable = external && planned > 0 ? Math.Min(planned, supply.AvailableEngines(item.DesignId) / engineCount) : planned;
-                int capacityUnits = isReady ? Math.Min(FactoryBalance.GetMaximumMonthlyOutput(equipment.AutomationTier), (int)Math.Min(int.MaxValue, Math.Floor((line.CarryOverManDays + available + Epsilon) / unit))) : 0;
+                int capacityUnits = isReady ? MaximumOutput(line.CarryOverManDays, available, unit, equipment.AutomationTier) : 0;
                 double allowed = buildable > 0 ? Math.Max(0, Math.Min(available, buildable * unit - line.CarryOverManDays)) : 0;
                 line.CarryOverManDays += allowed;
                 int produced = buildable > 0 ? Math.Min(buildable, (int)Math.Floor((line.CarryOverManDays + Epsilon) / unit)) : 0;

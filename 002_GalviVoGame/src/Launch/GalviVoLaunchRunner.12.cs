@@ -234,21 +234,15 @@ namespace GalviVo.Game.Launch
                 GovernmentContractParameterBonus parameterBonus = evaluation.ParameterBonuses[bonusIndex];
                 // OperationalCosts is labelled per flight hour from lifecycle model version 2 on;
                 // earlier versions compare a total cost per aircraft.
+                // The board compares speed in m/s; it is shown in km/h, as the requirements panel does.
+                bool speed = parameterBonus.Parameter == GovernmentContractParameter.MaximumSpeed;
                 string parameterName = parameterBonus.Parameter == GovernmentContractParameter.WholeLifeCost
                     ? contract.Requirements.LifecycleModelVersion >= 2
                         ? "Operational Costs ($/flight hour)"
                         : "Legacy Total Cost ($/aircraft)"
-                    : parameterBonus.Parameter.ToString();
-                double scale = 1.0;
-                string format = "0.###";
-                if (parameterBonus.Parameter == GovernmentContractParameter.MaximumSpeed)
-                {
-                    // The board compares speed in m/s; it is shown in km/h as in the requirements
-                    // panel, e.g. 49.1 m/s shows as 176.8.
-                    parameterName = "Maximum Speed (km/h)";
-                    scale = 3.6;
-                    format = "0.0";
-                }
+                    : speed ? "Maximum Speed (km/h)" : parameterBonus.Parameter.ToString();
+                double scale = speed ? 3.6 : 1.0;
+                string format = speed ? "0.0" : "0.###";
                 GUILayout.Label(parameterName + ": required " + FormatUiNumber(parameterBonus.RequiredValue * scale, format) +
                     ", actual " + FormatUiNumber(parameterBonus.ActualValue * scale, format) +
                     ", bonus +" + FormatUiNumber(parameterBonus.BonusValue * 100.0, "0.00") + "%");
