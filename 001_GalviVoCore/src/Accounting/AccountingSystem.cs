@@ -404,7 +404,8 @@ namespace GalviVo.Core.Accounting
                 kind == AccountingTransactionKind.SupplierPayment ? LedgerAccount.CostOfSales : LedgerAccount.Revenue);
             // Without a reference, the transaction's own sequence number is used.
             // AppendTransaction has already advanced the counter, hence the minus one.
-            PostSigned(monthIndex, date, LedgerAccount.Cash, counterAccount, amount, description, referenceId ?? "cash:" + (_nextTransactionSequence - 1));
+            PostSigned(monthIndex, date, LedgerAccount.Cash, counterAccount, amount, description,
+                string.IsNullOrWhiteSpace(referenceId) ? "cash:" + (_nextTransactionSequence - 1) : referenceId);
             GetOrCreateAccumulator(monthIndex, date).AccrualEnabled = true;
         }
         private void PostSigned(int monthIndex, SimulationDate date, LedgerAccount debit, LedgerAccount credit,
