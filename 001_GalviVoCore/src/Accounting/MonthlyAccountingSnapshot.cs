@@ -53,11 +53,11 @@ namespace GalviVo.Core.Accounting
         /// </summary>
         public double ProfitBeforeTax => OperatingProfitLoss + GovernmentDevelopmentFunding + AssetDisposalGain - LoanInterestExpenses - LoanFeeExpenses;
         public double MonthlyProfitLoss => ProfitBeforeTax - TaxExpense;
-        public double OperatingCashFlow => Income - Costs.TotalCosts - OtherOperatingExpenses - LoanInterestExpenses - LoanFeeExpenses - TaxPaid;
+        public double OperatingCashFlow => Income - Costs.TotalCosts - OtherOperatingExpenses - (AccrualEnabled ? LoanInterestExpenses + LoanFeeExpenses : 0) - TaxPaid;
         public double InvestingCashFlow => AssetSaleProceeds - CapitalExpenditure;
         /// <summary>
         /// With accrual off, loan interest and fees are treated as financing outflows rather than
-        /// only operating ones.
+        /// operating ones.
         /// </summary>
         public double NetFinancingCashFlow => LoanPrincipalReceived - LoanPrincipalRepaid - (AccrualEnabled ? 0 : LoanInterestExpenses + LoanFeeExpenses);
     }
