@@ -80,9 +80,10 @@ public static class WingAreaPayloadOptimizer
         ref string lastError)
     {
         int guard = 0;
-        // The 1e-9 slack keeps the last point despite accumulated step error. The guard caps a
+        // A point less than one step past the maximum is clamped to it, so the maximum is always
+        // evaluated; the 1e-9 slack absorbs accumulated step error. The guard caps a
         // scan at 20000 evaluations, which is 2000 m² at a 0.1 step.
-        for (double area = minimumWingArea; area <= maximumWingArea + 1e-9 && guard < 20000; area += step, guard++)
+        for (double area = minimumWingArea; area < maximumWingArea + step - 1e-9 && guard < 20000; area += step, guard++)
         {
             // Rounding to 4 decimals removes drift from repeated addition, for example
             // 12.3000000001 becomes 12.3. Clamping keeps the area passed to evaluate within the
