@@ -240,6 +240,7 @@ namespace GalviVo.Core.Fleet
             // Affected units count only cohorts whose guaranteed support runs through or past the
             // given month. Support is then disabled for all of the design's cohorts.
             affectedUnits = CohortsFor(designId).Where(c => c.SupportEnabled && c.SupportEndMonth >= month).Sum(c => c.ActiveCount);
+            if (!allowBreach && affectedUnits > 0) return false;
             bool changed = false;
             for (int ix = 0; ix < cohorts.Count; ix++)
                 if (cohorts[ix].DesignId == designId && cohorts[ix].SupportEnabled)
