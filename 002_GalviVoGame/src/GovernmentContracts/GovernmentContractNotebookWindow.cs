@@ -328,9 +328,9 @@ namespace GalviVo.Game.GovernmentContracts
                 return;
             }
 
-            // A release anywhere inside the window ends the resize. Close also resets the flag, so
-            // a window closed mid-drag does not resume resizing.
-            if (_isResizing && currentEvent.type == EventType.MouseUp)
+            // A release anywhere, inside or outside the window, ends the resize. Close also resets
+            // the flag, so a window closed mid-drag does not resume resizing.
+            if (_isResizing && currentEvent.rawType == EventType.MouseUp)
             {
                 _isResizing = false;
                 currentEvent.Use();
