@@ -416,6 +416,7 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
 
         // A drag or release outside the field selects all of its text. The event is consumed so
         // the field's own selection does not replace the select-all.
+        var eventType = current.type;
         if (!fieldRect.Contains(current.mousePosition) && current.button == 0)
         {
             if (current.type == EventType.MouseDrag || current.type == EventType.MouseUp)
@@ -427,7 +428,7 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
 
         // Ownership is cleared on mouse release, or when the event was turned into Ignore, so a
         // later drag cannot select a stale field.
-        if (current.type == EventType.MouseUp || current.type == EventType.Ignore)
+        if (eventType == EventType.MouseUp || current.type == EventType.Ignore)
         {
             s_dragSelectTextFieldControlName = string.Empty;
             s_dragSelectTextFieldKeyboardControl = 0;
