@@ -144,6 +144,8 @@ namespace UnityEngine
 
         public T GetComponent<T>() where T : Component => Components.OfType<T>().FirstOrDefault(c => c != null);
 
+        public bool TryGetComponent<T>(out T component) where T : Component => (component = GetComponent<T>()) != null;
+
         internal override void OnDestroyed()
         {
             s_all.Remove(this);

@@ -386,7 +386,7 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
     {
         ApplySavedDisplaySettings();
         // Reuses an existing player on this object so a second one is never added.
-        _musicPlaylistPlayer = gameObject.GetComponent<MusicPlaylistPlayer>() ??
+        _musicPlaylistPlayer = gameObject.TryGetComponent(out MusicPlaylistPlayer existingPlayer) ? existingPlayer :
                                gameObject.AddComponent<MusicPlaylistPlayer>();
         InitializeSaveSystem();
         LoadBuildManifest();
