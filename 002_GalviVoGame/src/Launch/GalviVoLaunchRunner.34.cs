@@ -864,7 +864,8 @@ namespace GalviVo.Game.Launch
             if (status.Contains("approved", StringComparison.OrdinalIgnoreCase) ||
                 status.Contains("completed", StringComparison.OrdinalIgnoreCase) ||
                 status.Contains("ready", StringComparison.OrdinalIgnoreCase) ||
-                status.Contains("eligible", StringComparison.OrdinalIgnoreCase))
+                (status.Contains("eligible", StringComparison.OrdinalIgnoreCase) &&
+                 !status.Contains("ineligible", StringComparison.OrdinalIgnoreCase)))
             {
                 return ModernUiTone.Success;
             }
