@@ -112,9 +112,8 @@ namespace GalviVo.Game.Launch
             _selectedAircraftPictureId = ResolveValidAircraftPictureId(data.SelectedAircraftPictureId);
             _typeCrewCount = Mathf.Clamp(data.TypeCrewCount, 1, 20);
             _typeTailType = data.TypeTailType;
-            // Wing shape and profile come from the current _baseAirframeParameters, which are only
-            // replaced from the save further down. At this point they reflect the pre-load base
-            // parameters.
+            // Wing shape and profile start from the current _baseAirframeParameters and are set
+            // again further down once the saved base parameters have been restored.
             _typeWingShape = _baseAirframeParameters.WingShape;
             _typeWingProfile = _baseAirframeParameters.WingProfile;
             // A zero or negative saved area falls back to the base airframe area before clamping,
@@ -266,6 +265,8 @@ namespace GalviVo.Game.Launch
                 // out-of-range profile or aspect ratio cannot enter the designer.
                 _baseAirframeParameters.WingProfile = NormalizeFamilyWingProfile(_baseAirframeParameters.WingProfile);
                 _baseAirframeParameters.WingAspectRatio = ClampWingAspectRatio(_baseAirframeParameters.WingAspectRatio);
+                _typeWingShape = _baseAirframeParameters.WingShape;
+                _typeWingProfile = _baseAirframeParameters.WingProfile;
             }
 
             if (data.ResearchBoardSnapshot is not null)
