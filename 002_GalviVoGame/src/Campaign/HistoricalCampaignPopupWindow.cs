@@ -201,7 +201,7 @@ namespace GalviVo.Game.Campaign
                 _windowRect.height = Mathf.Max(MinimumSize.y, _resizeStartSize.y + delta.y);
                 evt.Use();
             }
-            else if (_isResizing && evt.type == EventType.MouseUp)
+            else if (_isResizing && evt.rawType == EventType.MouseUp)
             {
                 _isResizing = false;
                 evt.Use();

@@ -480,9 +480,9 @@ namespace GalviVo.Game.Launch
                 return;
             }
 
-            // If the MouseUp happens outside the window it may never arrive here, and isResizing
-            // stays true until a later MouseUp; the Close buttons reset it for that reason.
-            if (isResizing && currentEvent.type == EventType.MouseUp)
+            // A release outside the window reaches it as Ignore, so the raw type is tested; the
+            // Close buttons also reset the flag, so a window closed mid-drag does not resume resizing.
+            if (isResizing && currentEvent.rawType == EventType.MouseUp)
             {
                 isResizing = false;
                 currentEvent.Use();
