@@ -45,5 +45,33 @@ namespace GalviVo.Tests.Core
             Assert.Equal(profitBeforeTax * 0.8, sheet.RetainedEarnings, 2);
             Assert.Equal(750000000.0, sheet.OpeningEquity, 2);
         }
+
+        [Fact]
+        public void AnExpenseWithABlankReferenceIsBookedInCashAndJournalAlike()
+        {
+            var january = new SimulationDate(1950, 1);
+            var accounting = new AccountingSystem(1000000.0);
+            accounting.EnableAccrualAccounting(0, january);
+
+            accounting.RegisterOperatingExpense(0, january, 250000.0, "Marketing.", " ");
+
+            Assert.Equal(750000.0, accounting.Cash, 2);
+            Assert.Equal(accounting.Cash, accounting.GetBalanceSheet().Cash, 2);
+        }
+
+        [Fact]
+        public void WithoutAccrualLoanChargesLeaveTheMonthsCashFlowsOnce()
+        {
+            var january = new SimulationDate(1950, 1);
+            var accounting = new AccountingSystem(1000000.0);
+
+            accounting.RegisterLoanDisbursement(0, january, 500000.0, "loan-1");
+            accounting.RegisterLoanFee(0, january, 5000.0, "loan-1");
+            accounting.RegisterLoanDebtService(0, january, 12000.0, 40000.0, "loan-1");
+            accounting.CloseMonth(0, january);
+
+            var month = accounting.TryGetSnapshot(0);
+            Assert.Equal(accounting.Cash - 1000000.0, month.OperatingCashFlow + month.InvestingCashFlow + month.NetFinancingCashFlow, 2);
+        }
     }
 }
