@@ -1257,9 +1257,9 @@ public sealed class AircraftPerformanceCalculator
     {
         return wingPosition switch
         {
-            WingPosition.Low => 1.0,
-            WingPosition.High => 1.10,
-            WingPosition.Biplane => 1.12,
+            WingPosition.Low => PlaneDesignerBalance.Performance.WingPositionSpeedDragFactorLow,
+            WingPosition.High => PlaneDesignerBalance.Performance.WingPositionSpeedDragFactorHigh,
+            WingPosition.Biplane => PlaneDesignerBalance.Performance.WingPositionSpeedDragFactorBiplane,
             _ => 1.0
         };
     }
@@ -1271,10 +1271,10 @@ public sealed class AircraftPerformanceCalculator
     {
         return runwayType switch
         {
-            RunwayType.Short => 500,
-            RunwayType.Medium => 1000,
-            RunwayType.Long => 2000,
-            _ => 1000
+            RunwayType.Short => PlaneDesignerBalance.Airframe.RunwayShortLengthMeters,
+            RunwayType.Medium => PlaneDesignerBalance.Airframe.RunwayMediumLengthMeters,
+            RunwayType.Long => PlaneDesignerBalance.Airframe.RunwayLongLengthMeters,
+            _ => PlaneDesignerBalance.Airframe.RunwayMediumLengthMeters
         };
     }
 

@@ -257,11 +257,11 @@ namespace GalviVo.Core.Airframes
                         : 1.0;
 
             double wingDihedral = parameters.WingPosition == WingPosition.Low
-                ? 0.0
+                ? PlaneDesignerBalance.Airframe.WingPositionDragDeltaLow
                 : parameters.WingPosition == WingPosition.High
-                    ? 0.006
+                    ? PlaneDesignerBalance.Airframe.WingPositionDragDeltaHigh
                     : parameters.WingPosition == WingPosition.Biplane
-                        ? 0.015
+                        ? PlaneDesignerBalance.Airframe.WingPositionDragDeltaBiplane
                         : 0.0;
             double wingSweepDrag = parameters.WingShape == WingShape.Straight
                 ? 0.002
@@ -682,11 +682,11 @@ namespace GalviVo.Core.Airframes
             switch (position)
             {
                 case WingPosition.Low:
-                    return 1.0;
+                    return PlaneDesignerBalance.Airframe.WingPositionMassFactorLow;
                 case WingPosition.High:
-                    return 0.9;
+                    return PlaneDesignerBalance.Airframe.WingPositionMassFactorHigh;
                 case WingPosition.Biplane:
-                    return 0.75;
+                    return PlaneDesignerBalance.Airframe.WingPositionMassFactorBiplane;
                 default:
                     return 1.0;
             }

@@ -292,41 +292,36 @@ namespace GalviVo.Core.Balance
         /// </summary>
         public static double CalculateStructuralIndex(double wingArea, double payload, double fuelLiters)
         {
-            // These divisors repeat PayloadIndexDivisor and FuelIndexDivisor as literals, so both
-            // places must change together.
             return System.Math.Max(1, wingArea)
-                + System.Math.Max(0, payload) / 100.0
-                + System.Math.Max(0, fuelLiters) / 500.0;
+                + System.Math.Max(0, payload) / Airframe.PayloadIndexDivisor
+                + System.Math.Max(0, fuelLiters) / Airframe.FuelIndexDivisor;
         }
 
         public static double CalculateAirframeBaseParts(double structuralIndex)
         {
-            // The literals here repeat the Airframe reference constants; keep them in step.
-            const double referenceStructuralIndex = 15.6;
             // The index is floored at 1, so a tiny or negative index gives about 51500 ×
             // (1/15.6)^1.31 ≈ 1410 parts.
-            return 51500 * System.Math.Pow(System.Math.Max(structuralIndex, 1) / referenceStructuralIndex, 1.31);
+            return Airframe.ReferenceParts * System.Math.Pow(System.Math.Max(structuralIndex, 1) / Airframe.ReferenceStructuralIndex, Airframe.PartsExponent);
         }
 
         public static double CalculateAirframeBaseManDays(double structuralIndex)
         {
-            const double referenceStructuralIndex = 15.6;
             // At index 31.2, twice the reference, this gives 245 × 2^1.18 ≈ 555 man-days.
-            return 245 * System.Math.Pow(System.Math.Max(structuralIndex, 1) / referenceStructuralIndex, 1.18);
+            return Airframe.ReferenceManDays * System.Math.Pow(System.Math.Max(structuralIndex, 1) / Airframe.ReferenceStructuralIndex, Airframe.ManDaysExponent);
         }
 
         /// <summary>
-        /// These values repeat the role rates in Airframe. A role with no cabin or equipment adds
+        /// These are the role rates in Airframe. A role with no cabin or equipment adds
         /// nothing.
         /// </summary>
         public static double GetRolePartsRate(AircraftCategoryRoleRequirement role)
         {
             return role switch
             {
-                AircraftCategoryRoleRequirement.PassengerCabin => 0.12,
-                AircraftCategoryRoleRequirement.CargoSpace => 0.08,
-                AircraftCategoryRoleRequirement.SpecialEquipment => 0.25,
-                AircraftCategoryRoleRequirement.CombatEquipment => 0.35,
+                AircraftCategoryRoleRequirement.PassengerCabin => Airframe.PassengerRolePartsRate,
+                AircraftCategoryRoleRequirement.CargoSpace => Airframe.CargoRolePartsRate,
+                AircraftCategoryRoleRequirement.SpecialEquipment => Airframe.SpecialRolePartsRate,
+                AircraftCategoryRoleRequirement.CombatEquipment => Airframe.CombatRolePartsRate,
                 _ => 0
             };
         }
@@ -335,10 +330,10 @@ namespace GalviVo.Core.Balance
         {
             return role switch
             {
-                AircraftCategoryRoleRequirement.PassengerCabin => 0.12,
-                AircraftCategoryRoleRequirement.CargoSpace => 0.07,
-                AircraftCategoryRoleRequirement.SpecialEquipment => 0.30,
-                AircraftCategoryRoleRequirement.CombatEquipment => 0.45,
+                AircraftCategoryRoleRequirement.PassengerCabin => Airframe.PassengerRoleManDaysRate,
+                AircraftCategoryRoleRequirement.CargoSpace => Airframe.CargoRoleManDaysRate,
+                AircraftCategoryRoleRequirement.SpecialEquipment => Airframe.SpecialRoleManDaysRate,
+                AircraftCategoryRoleRequirement.CombatEquipment => Airframe.CombatRoleManDaysRate,
                 _ => 0
             };
         }

@@ -10,8 +10,7 @@ public sealed class Engine
         Definition = definition ?? throw new ArgumentNullException(nameof(definition));
         // The engine stores the result of Clone rather than the caller's instance. A null
         // parameters value reaches the throw through the `?.` chain.
-        var cloned = parameters?.Clone();
-        Parameters = cloned ?? throw new ArgumentNullException(nameof(parameters));
+        Parameters = parameters?.Clone() ?? throw new ArgumentNullException(nameof(parameters));
         Performance = performance ?? throw new ArgumentNullException(nameof(performance));
     }
 

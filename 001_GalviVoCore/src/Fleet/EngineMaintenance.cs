@@ -44,7 +44,7 @@ public sealed record EngineMaintenanceSpecification(
             throw new ArgumentOutOfRangeException(nameof(ReplacementLifeHours));
         }
 
-        if (PartsPerService is < 1 or > 256)
+        if (PartsPerService is < 1 or > EngineMaintenancePolicy.MaximumPartsPerService)
         {
             throw new ArgumentOutOfRangeException(nameof(PartsPerService));
         }

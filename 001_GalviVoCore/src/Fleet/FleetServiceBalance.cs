@@ -25,8 +25,7 @@ public static class FleetServiceBalance
         // an overhead per man-day.
         double fixedFactory = (monthlyMaintenance + monthlyEquipment) / FactoryBalance.GetBuildingCapacityManDays(FactoryBuildingSize.Small);
         // Each man-day costs 80 in labour plus the spread overhead.
-        double expectedOvertimeAndWarRate = 80d;
-        return materials + manDays * (expectedOvertimeAndWarRate + fixedFactory);
+        return materials + manDays * (ProductionEconomyBalance.LaborCostPerManDay + fixedFactory);
     }
 
     /// <summary>50%売上配分から決まる販売価額。</summary>
