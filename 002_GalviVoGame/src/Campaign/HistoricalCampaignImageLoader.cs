@@ -217,14 +217,12 @@ namespace GalviVo.Game.Campaign
         {
             foreach (string candidatePath in Directory.GetFiles(directory))
             {
-                string extension = Path.GetExtension(candidatePath);
-                if (!IsSupportedExtension(extension))
+                if (!IsSupportedExtension(Path.GetExtension(candidatePath)))
                 {
                     continue;
                 }
 
-                string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(candidatePath);
-                if (MatchesCandidateBaseName(fileNameWithoutExtension, candidateBaseNames))
+                if (MatchesCandidateBaseName(Path.GetFileNameWithoutExtension(candidatePath), candidateBaseNames))
                 {
                     return candidatePath;
                 }
@@ -242,14 +240,12 @@ namespace GalviVo.Game.Campaign
                 "*.*",
                 SearchOption.AllDirectories))
             {
-                string extension = Path.GetExtension(candidatePath);
-                if (!IsSupportedExtension(extension))
+                if (!IsSupportedExtension(Path.GetExtension(candidatePath)))
                 {
                     continue;
                 }
 
-                string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(candidatePath);
-                if (MatchesCandidateBaseName(fileNameWithoutExtension, candidateBaseNames))
+                if (MatchesCandidateBaseName(Path.GetFileNameWithoutExtension(candidatePath), candidateBaseNames))
                 {
                     return candidatePath;
                 }

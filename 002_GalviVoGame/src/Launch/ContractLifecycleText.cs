@@ -59,7 +59,7 @@ namespace GalviVo.Game.Launch
                 + " years from each delivery";
 
         public static IReadOnlyList<string> Comparison(
-            double expectedLife, double requiredLife, LifecycleCostQuote quote, int lifecycleModelVersion = 2)
+            double expectedLife, double requiredLife, LifecycleCostQuote quote, int lifecycleModelVersion = LifecycleContractPolicy.CurrentLifecycleModelVersion)
         {
             // The version parameter does not change the lines produced.
             return new[]

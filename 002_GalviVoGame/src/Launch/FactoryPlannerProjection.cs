@@ -30,7 +30,7 @@ public static class FactoryPlannerProjection
                 // matches the report month; otherwise mixing two months' man-days would give a
                 // meaningless figure, so it stays null.
                 double? defenseLeft=report!=null&&snapshot.ProductionBudgetMonth==airReport.MonthIndex?Math.Max(0d,(budgets.TryGetValue(site.FactoryId,out var used)?used:0d)-report.UsedManDays):null;
-                int? target=equipment!=null?aircraft.GetAircraftStockTarget(equipment.DesignId):(int?)null;
+                int? target=equipment!=null?aircraft.GetAircraftStockTarget(equipment.DesignId):null;
                 bool out1=target.HasValue&&aircraft.GetWarehouseUnits(equipment.DesignId)>=target.Value;
                 int requested=aircraft.GetRequestedAircraftUnits(site.FactoryId);
                 string partsGroup=equipment==null?"":aircraft.ResolveAirframePartsGroup(equipment.DesignId);

@@ -158,8 +158,7 @@ namespace GalviVo.Game.Launch
             _baseAirframeParameters.MaterialType = family.LockedMaterialType;
 
             string[] definitionIds = _airframeDefinitions.Select(definition => definition.Id).ToArray();
-            int familyDefinitionIndex = FindIndexById(definitionIds, family.AirframeDefinitionId);
-            _selectedAirframeDefinitionIndex = familyDefinitionIndex;
+            _selectedAirframeDefinitionIndex = FindIndexById(definitionIds, family.AirframeDefinitionId);
 
             // The type airframe is synced from the base before the type fields are applied, so the
             // delta-based values below are the ones that stay.
@@ -194,7 +193,7 @@ namespace GalviVo.Game.Launch
             // reset to 0.
             _typePayloadLimitEnabled = delta.PayloadLimitKilogramsOverride.HasValue;
             _typePayloadLimitKilograms = _typePayloadLimitEnabled
-                ? Math.Clamp(delta.PayloadLimitKilogramsOverride.Value, 0d, TypePayloadLimitMaxKilograms)
+                ? Math.Clamp(delta.PayloadLimitKilogramsOverride.Value, TypePayloadLimitMinKilograms, TypePayloadLimitMaxKilograms)
                 : 0d;
             // Cowling is kept within 0.1 to 0.9, and aerodynamic cleanliness within 0 to 20
             // percent.
@@ -421,13 +420,13 @@ namespace GalviVo.Game.Launch
             // Version work starts from 10% of the full quote's cost and time. For example, a
             // 50,000 cost and 20 month quote becomes 5,000 and 2 months before any progress
             // speed-up.
-            double costValue = baseQuote.ResearchCost * 0.10d;
-            double timeValue = baseQuote.ResearchTimeMonths * 0.10d;
+            double costValue = baseQuote.ResearchCost * VersionDevelopmentResearchCostMultiplier;
+            double timeValue = baseQuote.ResearchTimeMonths * VersionDevelopmentResearchTimeMultiplier;
             double technologyProgress = CalculateTechnologyProgressSinceYear(baselineYear);
             // Only half of the averaged technology progress speeds version work, and it can never
             // slow it down. For example, a progress of 0.4 gives a divisor of 1.2, so 5,000 and 2
             // months become about 4,166.67 and 1.67 months.
-            double speedMultiplier = Math.Max(0d, technologyProgress * 0.5d);
+            double speedMultiplier = Math.Max(0d, technologyProgress * VersionDevelopmentTechnologyProgressWeight);
 
             if (speedMultiplier > 0d)
             {
@@ -664,7 +663,7 @@ namespace GalviVo.Game.Launch
                 + selectedDesign.CatalogItem.Aircraft.Performance.EnginesProductionManDays;
             // The gross labor cost is a flat 80 per man-day. For example, 300 man-days cost
             // 24,000, and a 0.6 multiplier saves 9,600 per aircraft.
-            double grossLaborCostPerAircraft = manDaysPerAircraft * 80.0;
+            double grossLaborCostPerAircraft = manDaysPerAircraft * ProductionEconomyBalance.LaborCostPerManDay;
             double cost = FactoryBalance.GetEquipmentPurchaseCost(tier, factory.BuildingSize);
             double multiplier = FactoryBalance.GetProductionManDayMultiplier(tier);
             // The divisor is the work production spends per aircraft, at least 1, so a design with

@@ -345,12 +345,12 @@ namespace GalviVo.Game.Launch
         {
             // The type wing area may vary from 80% to 120% of the family base, and stays inside
             // 1..TypeWingAreaMaxSquareMeters. For example, a 20 m² base allows 16..24 m².
-            return Math.Clamp(_baseAirframeParameters.WingAreaSquareMeters * 0.8, 1d, TypeWingAreaMaxSquareMeters);
+            return Math.Clamp(_baseAirframeParameters.WingAreaSquareMeters * 0.8, TypeWingAreaMinSquareMeters, TypeWingAreaMaxSquareMeters);
         }
 
         private double GetTypeWingAreaMaximumSquareMeters()
         {
-            return Math.Clamp(_baseAirframeParameters.WingAreaSquareMeters * 1.2, 1d, TypeWingAreaMaxSquareMeters);
+            return Math.Clamp(_baseAirframeParameters.WingAreaSquareMeters * 1.2, TypeWingAreaMinSquareMeters, TypeWingAreaMaxSquareMeters);
         }
 
         private double ClampTypeWingArea(double wingAreaSquareMeters)
@@ -362,7 +362,7 @@ namespace GalviVo.Game.Launch
         {
             // An out-of-range saved wing area falls back to the default airframe for the
             // normalized engine count instead of being clamped.
-            return state.WingAreaSquareMeters >= 1d && state.WingAreaSquareMeters <= TypeWingAreaMaxSquareMeters
+            return state.WingAreaSquareMeters >= TypeWingAreaMinSquareMeters && state.WingAreaSquareMeters <= TypeWingAreaMaxSquareMeters
                 ? state.WingAreaSquareMeters
                 : CreateDefaultAirframeParameters(NormalizeEngineCount(state.LockedEngineCount)).WingAreaSquareMeters;
         }
@@ -371,14 +371,14 @@ namespace GalviVo.Game.Launch
         {
             // An aspect ratio outside 1..50 falls back to 8 rather than being clamped to the
             // nearest bound.
-            return state.WingAspectRatio >= 1d && state.WingAspectRatio <= 50d
+            return state.WingAspectRatio >= PlaneDesignerBalance.Airframe.WingAspectRatioMin && state.WingAspectRatio <= PlaneDesignerBalance.Airframe.WingAspectRatioMax
                 ? state.WingAspectRatio
-                : 8d;
+                : PlaneDesignerBalance.Airframe.WingAspectRatioDefault;
         }
 
         private static double ClampWingAspectRatio(double wingAspectRatio)
         {
-            return Math.Clamp(wingAspectRatio, 1d, 50d);
+            return Math.Clamp(wingAspectRatio, PlaneDesignerBalance.Airframe.WingAspectRatioMin, PlaneDesignerBalance.Airframe.WingAspectRatioMax);
         }
 
         private static AircraftRoleModuleSelection ResolveRoleModuleSelection(
@@ -482,7 +482,7 @@ namespace GalviVo.Game.Launch
             // The payload limit is rounded to 4 decimals, away from zero, before clamping. For
             // example, 1234.56785 becomes 1234.5679. A disabled limit means no override.
             double? payloadLimitOverride = _typePayloadLimitEnabled
-                ? Math.Clamp(Math.Round(_typePayloadLimitKilograms, 4, MidpointRounding.AwayFromZero), 0d, TypePayloadLimitMaxKilograms)
+                ? Math.Clamp(Math.Round(_typePayloadLimitKilograms, 4, MidpointRounding.AwayFromZero), TypePayloadLimitMinKilograms, TypePayloadLimitMaxKilograms)
                 : null;
 
             return new AirframeParameterDelta

@@ -227,7 +227,7 @@ namespace GalviVo.Game.Launch
             for (int contractIndex = 0; contractIndex < generatedBatch.Count; ++contractIndex)
             {
                 Contract generated = generatedBatch[contractIndex];
-                Contract renamed = new Contract(
+                remapped.Add(new Contract(
                     BuildHistoricalCampaignBonusContractId(
                         request.EventId,
                         monthIndex,
@@ -240,8 +240,7 @@ namespace GalviVo.Game.Launch
                     generated.CreatedMonthIndex,
                     generated.UnitPrice,
                     generated.EstimatedMinimumUnitCost,
-                    generated.AppliedMarkup);
-                remapped.Add(renamed);
+                    generated.AppliedMarkup));
             }
 
             return remapped;
@@ -618,12 +617,12 @@ namespace GalviVo.Game.Launch
             // can unlock composites before that year.
             if (_historicalCampaign == null)
             {
-                return _currentDate.Year >= 1982;
+                return _currentDate.Year >= PlaneDesignerBalance.Airframe.CompositeMaterialFallbackUnlockYear;
             }
 
             bool unlockedByCampaignEvent =
                 _historicalCampaignState.HasFired("evt.advanced_aero_research");
-            bool unlockedByCampaignYear = _currentDate.Year >= 1982;
+            bool unlockedByCampaignYear = _currentDate.Year >= PlaneDesignerBalance.Airframe.CompositeMaterialFallbackUnlockYear;
             return unlockedByCampaignEvent || unlockedByCampaignYear;
         }
 
@@ -675,8 +674,7 @@ namespace GalviVo.Game.Launch
                 return value.ToString(CultureInfo.InvariantCulture);
             }
 
-            string resolvedFormat = BuildGroupedNumericFormat(format);
-            return value.ToString(resolvedFormat, UiNumberCulture);
+            return value.ToString(BuildGroupedNumericFormat(format), UiNumberCulture);
         }
 
         private static string FormatUiInteger(int value)

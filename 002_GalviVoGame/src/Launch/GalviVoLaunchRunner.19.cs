@@ -313,7 +313,7 @@ namespace GalviVo.Game.Launch
             CommitPayloadLimitInputBuffer();
             // The target is clamped to [0, max] and written back, so the field and the search
             // agree.
-            var targetPayload = Math.Clamp(_typePayloadLimitKilograms, 0d, TypePayloadLimitMaxKilograms);
+            var targetPayload = Math.Clamp(_typePayloadLimitKilograms, TypePayloadLimitMinKilograms, TypePayloadLimitMaxKilograms);
             _typePayloadLimitKilograms = targetPayload;
             var result = WingAreaPayloadOptimizer.FindSmallestMeetingPayload(
                 minWingArea,
@@ -360,7 +360,7 @@ namespace GalviVo.Game.Launch
         /// </summary>
         private void CommitPayloadLimitInputBuffer()
         {
-            var fieldKey = BuildNumericFieldKey("double.linear", "Payload Limit (kg)", 0d, TypePayloadLimitMaxKilograms);
+            var fieldKey = BuildNumericFieldKey("double.linear", "Payload Limit (kg)", TypePayloadLimitMinKilograms, TypePayloadLimitMaxKilograms);
             if (_doubleSliderInputBuffer.TryGetValue(fieldKey, out var rawInput) &&
                 TryParseDecimalCandidate(rawInput, out var parsedValue))
             {
@@ -368,7 +368,7 @@ namespace GalviVo.Game.Launch
                 // then rewritten to the formatted stored value.
                 _typePayloadLimitKilograms = Math.Clamp(
                     Math.Round(parsedValue, 4, MidpointRounding.AwayFromZero),
-                    0d,
+                    TypePayloadLimitMinKilograms,
                     TypePayloadLimitMaxKilograms);
             }
 
@@ -578,7 +578,7 @@ namespace GalviVo.Game.Launch
             {
                 _baseAirframeParameters.WingAreaSquareMeters = Math.Clamp(
                     familyWingAreaSquareMeters,
-                    1d,
+                    TypeWingAreaMinSquareMeters,
                     TypeWingAreaMaxSquareMeters);
                 _typeWingAreaSquareMeters = typeWingAreaSquareMeters;
                 return TryBuildAircraftSnapshotForWingArea(
@@ -604,10 +604,10 @@ namespace GalviVo.Game.Launch
         {
             var normalizedFamily = Math.Clamp(
                 familyWingAreaSquareMeters,
-                1d,
+                TypeWingAreaMinSquareMeters,
                 TypeWingAreaMaxSquareMeters);
-            var minType = Math.Clamp(normalizedFamily * 0.8d, 1d, TypeWingAreaMaxSquareMeters);
-            var maxType = Math.Clamp(normalizedFamily * 1.2d, 1d, TypeWingAreaMaxSquareMeters);
+            var minType = Math.Clamp(normalizedFamily * 0.8d, TypeWingAreaMinSquareMeters, TypeWingAreaMaxSquareMeters);
+            var maxType = Math.Clamp(normalizedFamily * 1.2d, TypeWingAreaMinSquareMeters, TypeWingAreaMaxSquareMeters);
             return Math.Clamp(
                 normalizedFamily * typeWingAreaRatio,
                 minType,
@@ -645,7 +645,7 @@ namespace GalviVo.Game.Launch
                 return min;
             }
 
-            var eased = Math.Pow(Math.Clamp((double)sliderPosition, 0d, 1d), 2d);
+            var eased = Math.Pow(Math.Clamp((double)sliderPosition, 0d, 1d), ExponentialSliderPower);
             return min + range * eased;
         }
 
@@ -902,8 +902,7 @@ namespace GalviVo.Game.Launch
                 return false;
             }
 
-            var currentMousePosition = Event.current.mousePosition;
-            distance = Vector2.Distance(currentMousePosition, iconRect.center);
+            distance = Vector2.Distance(Event.current.mousePosition, iconRect.center);
             return distance <= ModifierTooltipHoverRadiusPixels;
         }
 
@@ -930,7 +929,7 @@ namespace GalviVo.Game.Launch
                     _modifierTooltipVisibleId = string.Empty;
                 }
 
-                if (now - _modifierTooltipTrackedSinceTime >= 0.5f)
+                if (now - _modifierTooltipTrackedSinceTime >= ModifierTooltipHoverDelaySeconds)
                 {
                     _modifierTooltipVisibleId = _modifierTooltipHoverCandidateId;
                 }

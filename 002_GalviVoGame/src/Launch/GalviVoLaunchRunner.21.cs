@@ -285,8 +285,7 @@ namespace GalviVo.Game.Launch
             var performance = aircraft.Performance;
             var parameters = aircraft.Airframe.Parameters;
             var runwayLength = ResolveRunwayLengthMeters(parameters.RunwayType);
-            var enginePerformance = aircraft.Engine.Performance.GetThrustNewtonsAtAltitude(0d);
-            var totalThrust = enginePerformance *
+            var totalThrust = aircraft.Engine.Performance.GetThrustNewtonsAtAltitude(0d) *
                 Math.Max(parameters.EngineCount, 1);
             return BuildTechnicalTooltip(
                 "designer.aircraft.mtow",

@@ -22,10 +22,10 @@ namespace GalviVo.Game.Launch
         {
             switch(runwayType)
             {
-                case RunwayType.Short: return 500;
-                case RunwayType.Medium: return 1000;
-                case RunwayType.Long: return 2000;
-                default: return 1000;
+                case RunwayType.Short: return PlaneDesignerBalance.Airframe.RunwayShortLengthMeters;
+                case RunwayType.Medium: return PlaneDesignerBalance.Airframe.RunwayMediumLengthMeters;
+                case RunwayType.Long: return PlaneDesignerBalance.Airframe.RunwayLongLengthMeters;
+                default: return PlaneDesignerBalance.Airframe.RunwayMediumLengthMeters;
             }
         }
 
@@ -170,7 +170,7 @@ namespace GalviVo.Game.Launch
                 " MD. Engines and parts share this budget; automation reduces work, not building size.");
             // One employee is counted as 21 man-days a month, for example 2100 MD gives 100
             // employees. The same 21 is used in GetEnginePlantMonthlyCapacity.
-            int physicalEmployees=(int)(plant.BuildingCapacityManDays/21);
+            int physicalEmployees=(int)(plant.BuildingCapacityManDays/FactoryBalance.EmployeeManDaysPerMonth);
             // The slider starts at the lower of the workforce limit and what the building holds.
             // It is only written back when the user moves it.
             int maximumEmployees=Math.Min(plant.WorkforceEmployeeLimit,physicalEmployees);
@@ -446,7 +446,7 @@ namespace GalviVo.Game.Launch
             // floor(3150/30) = 105 engines.
             double monthlyManDays=Math.Min(
                 plant.BuildingCapacityManDays,
-                plant.WorkforceEmployeeLimit*21d);
+                plant.WorkforceEmployeeLimit*FactoryBalance.EmployeeManDaysPerMonth);
             double manDays=engine.ManDays*FactoryBalance.GetEngineProductionManDayMultiplier(tier);
             // An engine needing no work returns 0 instead of dividing by zero.
             if(manDays<=1e-6)
@@ -520,7 +520,7 @@ namespace GalviVo.Game.Launch
                 {
                     // The label shows 3% of the purchase price. The booked amount is whatever
                     // TryReinstallEquipment reports.
-                    double relocationCost=item.PurchaseCost*0.03;
+                    double relocationCost=item.PurchaseCost*FactoryBalance.EquipmentReinstallationCostShare;
                     if(PlannerPrimaryButton(
                         "depot.motor.install:" + item.EquipmentId + ":" + target.SiteId,
                         string.Format("Install in {0} — {1} / {2} months",target.SiteId,

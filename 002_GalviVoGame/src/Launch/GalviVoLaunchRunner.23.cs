@@ -292,7 +292,7 @@ namespace GalviVo.Game.Launch
                 DrawWrappedFactoryStatus($"Migrated building allowance: {FormatUiNumber(factory.LegacyCapacityMd, "0")} MD / month preserves this factory's previous production setting. Standard {factory.BuildingSize} buildings provide {FormatUiNumber(standardCapacity, "0")} MD / month.");
             // Employee ceiling at 21 working days each, rounded up: 1000 MD gives ceil(47.6) = 48
             // employees.
-            int capacityEmployees = (int)Math.Ceiling(factory.BuildingCapacityManDays / 21d);
+            int capacityEmployees = (int)Math.Ceiling(factory.BuildingCapacityManDays / FactoryBalance.EmployeeManDaysPerMonth);
             int displayLimit = Math.Min(factory.WorkforceEmployeeLimit, capacityEmployees);
             // int.MaxValue marks the automatic limit, meaning staffing follows the building
             // capacity.
@@ -301,7 +301,7 @@ namespace GalviVo.Game.Launch
                 "Workforce Limit",
                 automatic
                     ? $"Automatic · up to {FormatUiInteger(capacityEmployees)} employees"
-                    : $"{FormatUiInteger(displayLimit)} employees · {FormatUiNumber(displayLimit * 21d, "0")} MD / month");
+                    : $"{FormatUiInteger(displayLimit)} employees · {FormatUiNumber(displayLimit * FactoryBalance.EmployeeManDaysPerMonth, "0")} MD / month");
             GUILayout.Label(new GUIContent(
                 "Available MD = the lower of building capacity and employees × 21 days.",
                 "This is a staffing ceiling, not a permanently paid roster. Actual aircraft staffing follows allocated work; support pays for MD actually worked."),

@@ -68,7 +68,7 @@ namespace GalviVo.Game.Launch
             // Saves from navigation model 1 on, or with any tab other than 8, keep their tab,
             // clamped to 0..9; older saves on tab 8 are split by the company sub-tab.
             if(navModelVersion>=1||savedTab!=8)return Mathf.Clamp(savedTab,0,9);
-            return companySubTab==1?8:9;
+            return companySubTab==1?FinanceMainTab:HeadquartersMainTab;
         }
         private static int ResolveSavedFinanceSubTab(int tab)
         {

@@ -88,13 +88,13 @@ namespace GalviVo.Game.Launch
 #pragma warning disable CS0618
             // Both full-screen kinds map to index 1. ResolveFullScreenMode turns index 1 back into
             // FullScreenWindow only.
-            return fullScreenMode == FullScreenMode.FullScreenWindow || fullScreenMode == FullScreenMode.ExclusiveFullScreen ? 1 : 0;
+            return fullScreenMode == FullScreenMode.FullScreenWindow || fullScreenMode == FullScreenMode.ExclusiveFullScreen ? FullScreenDisplayModeIndex : WindowedDisplayModeIndex;
 #pragma warning restore CS0618
         }
 
         private static FullScreenMode ResolveFullScreenMode(int displayModeIndex)
         {
-            return displayModeIndex == 1
+            return displayModeIndex == FullScreenDisplayModeIndex
                 ? FullScreenMode.FullScreenWindow
                 : FullScreenMode.Windowed;
         }
@@ -266,7 +266,7 @@ namespace GalviVo.Game.Launch
                 RunnerGameSavePayload payload = serializeGameState();
                 string payloadJson = JsonConvert.SerializeObject(payload, Formatting.None, _saveJsonSettings);
                 string slotName = BuildSaveSlotName();
-                GameSaveSlotEntry entry = _savePersistence.CreateAutosave(slotName, _elapsedMonths, _playerCompanyName, payloadJson, 4);
+                GameSaveSlotEntry entry = _savePersistence.CreateAutosave(slotName, _elapsedMonths, _playerCompanyName, payloadJson, AutosaveRetentionCount);
                 _saveActionMessage = "Autosave: " + entry.SlotName + " (Created: " + entry.CreatedAtIso + ")";
                 Debug.Log("[Save] Autosave created: " + entry.Id);
             }
@@ -285,7 +285,7 @@ namespace GalviVo.Game.Launch
                 return;
             }
 
-            if ((_elapsedMonths % 6) != 0)
+            if ((_elapsedMonths % AutosaveIntervalMonths) != 0)
             {
                 return;
             }

@@ -121,7 +121,7 @@ namespace GalviVo.Game.Launch
             _typeWingAreaSquareMeters = ClampTypeWingArea(
                 data.TypeWingAreaSquareMeters <= 0d ? _baseAirframeParameters.WingAreaSquareMeters : data.TypeWingAreaSquareMeters);
             _typePayloadLimitEnabled = data.TypePayloadLimitEnabled;
-            _typePayloadLimitKilograms = Math.Clamp(data.TypePayloadLimitKilograms, 0d, TypePayloadLimitMaxKilograms);
+            _typePayloadLimitKilograms = Math.Clamp(data.TypePayloadLimitKilograms, TypePayloadLimitMinKilograms, TypePayloadLimitMaxKilograms);
             _typeFlapType = data.TypeFlapType;
             _typeHasLeadingEdgeFlaps = data.TypeHasLeadingEdgeFlaps;
             _typeHasBackupSystems = data.TypeHasBackupSystems;
@@ -353,7 +353,7 @@ namespace GalviVo.Game.Launch
                         ResolveSavedFamilyWingArea(state),
                         ResolveSavedFamilyWingAspectRatio(state),
                         state.WingPosition,
-                        Enum.IsDefined(typeof(WingShape), state.WingShape) ? (WingShape)state.WingShape : WingShape.Straight,
+                        Enum.IsDefined(typeof(WingShape), state.WingShape) ? state.WingShape : WingShape.Straight,
                         Enum.IsDefined(typeof(WingProfileType), state.WingProfile) ? NormalizeFamilyWingProfile(state.WingProfile) : WingProfileType.Naca4DigitLight,
                         state.AllowedEngineFamily == AircraftAllowedEngineFamily.NotSelected
                             ? AircraftAllowedEngineFamily.Propeller

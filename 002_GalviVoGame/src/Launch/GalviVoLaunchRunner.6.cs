@@ -109,13 +109,13 @@ namespace GalviVo.Game.Launch
                 DrawModernSectionHeader("2 — Architecture", "Core geometry establishes the engine's basic output, mass and complexity.");
                 // Inline designs are capped at 8 cylinders, as Core caps them, every other piston
                 // arrangement at 48; the lower bound of 2 applies to both.
-                var maximumPistonCylinders = selectedArrangement == EngineType.Inline ? 8 : 48;
+                var maximumPistonCylinders = selectedArrangement == EngineType.Inline ? EngineDesignerBalance.Engine.InlineCylinderMax : EngineDesignerBalance.Engine.PistonCylinderMax;
                 // Clamp before the slider so a value carried over from another arrangement cannot
                 // sit outside the new range, e.g. 24 cylinders becomes 8 after switching to
                 // inline.
                 _engineParameters.CylinderCount = Mathf.Clamp(
                     _engineParameters.CylinderCount,
-                    2,
+                    EngineDesignerBalance.Engine.PistonCylinderMin,
                     maximumPistonCylinders);
 
                 if (versionDevelopmentActive)
@@ -124,19 +124,19 @@ namespace GalviVo.Game.Launch
                     // count from the source each frame, still clamped to the arrangement's range.
                     _engineParameters.CylinderCount = Mathf.Clamp(
                         versionDevelopment.LockedCylinderCount,
-                        2,
+                        EngineDesignerBalance.Engine.PistonCylinderMin,
                         maximumPistonCylinders);
                     GUILayout.Label(
                         $"Number Of Cylinders: {FormatUiInteger(_engineParameters.CylinderCount)} (Locked)");
                 }
                 else
                     _engineParameters.CylinderCount =
-                        DrawIntSlider("Number Of Cylinders", _engineParameters.CylinderCount, 2, maximumPistonCylinders);
+                        DrawIntSlider("Number Of Cylinders", _engineParameters.CylinderCount, EngineDesignerBalance.Engine.PistonCylinderMin, maximumPistonCylinders);
                 _engineParameters.CompressionRatio = DrawSlider(
                     "Compression Ratio",
                     _engineParameters.CompressionRatio,
-                    3,
-                    12,
+                    EngineDesignerBalance.Engine.PistonCompressionMin,
+                    EngineDesignerBalance.Engine.PistonCompressionMax,
                     "0.00",
                     PistonCompressionTooltip,
                     false,
@@ -148,20 +148,20 @@ namespace GalviVo.Game.Launch
                 _engineParameters.OptimizationAltitudeMeters = DrawSlider(
                     "Running Optimization Height (m)",
                     _engineParameters.OptimizationAltitudeMeters,
-                    0,
-                    10000,
+                    EngineDesignerBalance.Engine.PistonOptimizationMin,
+                    EngineDesignerBalance.Engine.PistonOptimizationMax,
                     "0");
                 _engineParameters.BoostType = DrawPistonBoostSelector("Boost", _engineParameters.BoostType);
                 _engineParameters.PistonInjectionType = DrawPistonInjectionSelector("Injection Type", _engineParameters.PistonInjectionType);
 
                 DrawModernSectionHeader("4 — Performance Tuning", "Balance peak output against durability, weight and production cost.");
-                _engineParameters.MaximumSpeed = DrawSlider("Maximum Speed (RPM)", _engineParameters.MaximumSpeed, 500, 7000, "0");
+                _engineParameters.MaximumSpeed = DrawSlider("Maximum Speed (RPM)", _engineParameters.MaximumSpeed, EngineDesignerBalance.Engine.PistonSpeedMinRpm, EngineDesignerBalance.Engine.PistonSpeedMaxRpm, "0");
                 _engineParameters.DisplacementLiters = DrawSlider("Displacement (L)", _engineParameters.DisplacementLiters, 1, 80, "0.0");
                 _engineParameters.EfficiencyOptimizationsPercent = DrawSlider(
                     "Efficiency Optimizations (%)",
                     _engineParameters.EfficiencyOptimizationsPercent,
-                    0,
-                    30,
+                    EngineDesignerBalance.Engine.EfficiencyOptimizationMinPercent,
+                    EngineDesignerBalance.Engine.EfficiencyOptimizationMaxPercent,
                     "0.0",
                     null);
                 // Piston engines never carry an afterburner, so the flag is forced off here in
@@ -187,8 +187,8 @@ namespace GalviVo.Game.Launch
                     _engineParameters.BypassRatio = DrawSlider(
                         "Bypass Ratio",
                         _engineParameters.BypassRatio,
-                        0.1,
-                        20,
+                        EngineDesignerBalance.Engine.JetBypassRatioMin,
+                        EngineDesignerBalance.Engine.JetBypassRatioMax,
                         "0.00");
                 }
                 else
@@ -202,13 +202,13 @@ namespace GalviVo.Game.Launch
                 _engineParameters.CompressionRatio = DrawSlider(
                     "Compression Ratio",
                     _engineParameters.CompressionRatio,
-                    5,
-                    50,
+                    EngineDesignerBalance.Engine.JetCompressionMin,
+                    EngineDesignerBalance.Engine.JetCompressionMax,
                     "0.0",
                     JetCompressionTooltip);
 
                 DrawModernSectionHeader("3 — Performance Tuning", "Tune rotational speed and optional reheat while watching live tradeoffs.");
-                _engineParameters.MaximumSpeed = DrawSlider("Maximum Speed (RPM)", _engineParameters.MaximumSpeed, 2_000, 100_000, "0");
+                _engineParameters.MaximumSpeed = DrawSlider("Maximum Speed (RPM)", _engineParameters.MaximumSpeed, EngineDesignerBalance.Engine.JetSpeedMinRpm, EngineDesignerBalance.Engine.JetSpeedMaxRpm, "0");
 
                 var canUseAfterburner = EngineDesignerBalance.Engine.IsAfterburnerAvailable(_currentDate.Year);
 

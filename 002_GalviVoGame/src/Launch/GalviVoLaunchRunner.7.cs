@@ -237,7 +237,7 @@ namespace GalviVo.Game.Launch
                         _typePayloadLimitKilograms = DrawSlider(
                             "Payload Limit (kg)",
                             _typePayloadLimitKilograms,
-                            0d,
+                            TypePayloadLimitMinKilograms,
                             TypePayloadLimitMaxKilograms,
                             "0.0");
                     }

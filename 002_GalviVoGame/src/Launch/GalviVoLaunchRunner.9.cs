@@ -290,7 +290,7 @@ private AirframeParameters BuildCurrentTypeAirframeParametersForComparison()
     // values are clamped into 0..TypePayloadLimitMaxKilograms, so a negative or oversized entry
     // never reaches the parameters.
     parameters.PayloadLimitKilograms = _typePayloadLimitEnabled
-        ? Math.Clamp(_typePayloadLimitKilograms, 0d, TypePayloadLimitMaxKilograms)
+        ? Math.Clamp(_typePayloadLimitKilograms, TypePayloadLimitMinKilograms, TypePayloadLimitMaxKilograms)
         : (double?)null;
     return parameters;
 }

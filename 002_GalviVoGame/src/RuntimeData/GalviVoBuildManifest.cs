@@ -107,8 +107,7 @@ namespace GalviVo.Game.RuntimeData
                 Directory.CreateDirectory(directoryPath);
             }
 
-            string json = JsonConvert.SerializeObject(manifest, Formatting.Indented);
-            File.WriteAllText(path, json);
+            File.WriteAllText(path, JsonConvert.SerializeObject(manifest, Formatting.Indented));
         }
 
         /// <summary>

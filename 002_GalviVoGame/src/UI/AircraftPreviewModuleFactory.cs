@@ -2514,8 +2514,7 @@ namespace GalviVo.Game.UI
             };
             part.transform.SetParent(_root, worldPositionStays: false);
             part.AddComponent<UnityEngine.MeshFilter>().sharedMesh = mesh;
-            var renderer = part.AddComponent<UnityEngine.MeshRenderer>();
-            renderer.sharedMaterial = material;
+            part.AddComponent<UnityEngine.MeshRenderer>().sharedMaterial = material;
             _parts.Add(part);
         }
 
@@ -2542,8 +2541,7 @@ namespace GalviVo.Game.UI
             part.transform.localScale = scale;
             part.transform.localRotation = rotation;
             part.AddComponent<UnityEngine.MeshFilter>().sharedMesh = mesh;
-            var renderer = part.AddComponent<UnityEngine.MeshRenderer>();
-            renderer.sharedMaterial = material;
+            part.AddComponent<UnityEngine.MeshRenderer>().sharedMaterial = material;
             _parts.Add(part);
         }
     }

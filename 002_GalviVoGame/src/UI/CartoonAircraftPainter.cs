@@ -329,8 +329,7 @@ namespace GalviVo.Game.UI
             // RotateAroundPivot multiplies into GUI.matrix, so the previous matrix is saved and
             // restored, or each rotated piece would also rotate everything drawn after it.
             var matrix = GUI.matrix;
-            var pivot = rect.center;
-            GUIUtility.RotateAroundPivot(angleDeg, pivot);
+            GUIUtility.RotateAroundPivot(angleDeg, rect.center);
             DrawRect(rect, color, texture);
             GUI.matrix = matrix;
         }

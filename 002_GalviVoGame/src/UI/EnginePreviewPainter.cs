@@ -70,8 +70,7 @@ namespace GalviVo.Game.UI
                 return cached;
             }
 
-            string resourcePath = GetResourcePath(kind);
-            Texture2D loaded = Resources.Load<Texture2D>(resourcePath);
+            Texture2D loaded = Resources.Load<Texture2D>(GetResourcePath(kind));
             CachedTexturesByKind[kind] = loaded;
             return loaded;
         }
@@ -259,8 +258,7 @@ namespace GalviVo.Game.UI
         private static void DrawRotatedRect(Rect rect, float angleDeg, Color color, Texture2D texture)
         {
             Matrix4x4 previous = GUI.matrix;
-            Vector2 pivot = rect.center;
-            GUIUtility.RotateAroundPivot(angleDeg, pivot);
+            GUIUtility.RotateAroundPivot(angleDeg, rect.center);
             DrawRect(rect, color, texture);
             GUI.matrix = previous;
         }

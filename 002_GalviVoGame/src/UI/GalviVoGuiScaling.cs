@@ -89,8 +89,7 @@ namespace GalviVo.Game.UI
                 return Vector2.zero;
             }
 
-            float normalizedScale = NormalizeScale(scale);
-            return current.mousePosition / normalizedScale;
+            return current.mousePosition / NormalizeScale(scale);
         }
 
         private static float NormalizeScale(float scale)

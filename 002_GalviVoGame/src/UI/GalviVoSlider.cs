@@ -34,10 +34,9 @@ namespace GalviVo.Game.UI
             var layoutOptions = new System.Collections.Generic.List<GUILayoutOption>(options);
             layoutOptions.Add(GUILayout.ExpandWidth(true));
             layoutOptions.Add(GUILayout.MinHeight(ThumbHeight * HitScale));
-            GUILayoutOption[] finalOptions = layoutOptions.ToArray();
             // Height reserves room for the enlarged hit rect so it does not overlap neighbouring
             // controls.
-            return Horizontal(GUILayoutUtility.GetRect(1f, ThumbHeight * HitScale, finalOptions), value, min, max);
+            return Horizontal(GUILayoutUtility.GetRect(1f, ThumbHeight * HitScale, layoutOptions.ToArray()), value, min, max);
         }
 
         public static float Horizontal(Rect rect, float value, float min, float max, float step = 0f)
