@@ -1,18 +1,11 @@
-namespace GalviVo.Core.Headquarters
-{
-    public readonly record struct HeadquartersUpgradeDefinition(
-        HeadquartersFacility Facility,
-        int TargetLevel,
-        double CapitalCost,
-        int ConstructionMonths);
+namespace GalviVo.Core.Headquarters;
 
-    /// <summary>
-    /// Multipliers below 1 reduce research cost or time. Level 0 means the facility is not built.
-    /// </summary>
-    public readonly record struct DevelopmentFacilityEffects(
-        int Level,
-        int ProjectSlots,
-        double ResearchCostMultiplier,
-        double ResearchTimeMultiplier,
-        double MonthlyOperatingCost);
+/// <summary>
+/// CommercialDepartment shifts WindTunnel and EngineTestCell up by one from DevelopmentFacility.
+/// </summary>
+public enum HeadquartersFacility
+{
+    CommercialDepartment = 0,
+    WindTunnel,
+    EngineTestCell
 }

@@ -1,192 +1,464 @@
 using System;
 using System.Collections.Generic;
-using GalviVo.Core.Math;
+using System.Linq;
 
 namespace GalviVo.Core.Headquarters
 {
-    public static class HeadquartersBalance
+    using Math = System.Math;
+
+    /// <summary>
+    /// Mutable headquarters state advanced one month at a time. It allows at most one active
+    /// construction and tracks research ids per test facility, compared ordinally and
+    /// case-sensitively.
+    /// </summary>
+    public sealed class HeadquartersState
     {
-        public const int MaximumCompanyQualityLevel = 20;
-        public const double ReliabilityBonusPerQualityLevel = 0.01;
+        private readonly HashSet<string> _windTunnelResearchIds = new HashSet<string>(StringComparer.Ordinal);
 
-        public static double GetResearchFundingMonthlyCost(CompanyResearchFundingLevel level) => level switch
+        private readonly HashSet<string> _engineTestCellResearchIds = new HashSet<string>(StringComparer.Ordinal);
+
+        public CompanyResearchFundingLevel ResearchFundingLevel { get; private set; }
+
+        public int CompanyResearchPoints { get; private set; }
+
+        public int CompanyQualityLevel =>
+            HeadquartersBalance.GetCompanyQualityLevel(CompanyResearchPoints);
+
+        public int CommercialDepartmentLevel { get; private set; }
+
+        public double CommercialSalesProgress { get; private set; }
+
+        public int CommercialGeneratedSequence { get; private set; }
+
+        public int WindTunnelLevel { get; private set; }
+
+        public int EngineTestCellLevel { get; private set; }
+
+        public HeadquartersConstructionSnapshot ActiveConstruction { get; private set; }
+
+        public IReadOnlyCollection<string> WindTunnelResearchIds =>
+            _windTunnelResearchIds;
+
+        public IReadOnlyCollection<string> EngineTestCellResearchIds =>
+            _engineTestCellResearchIds;
+
+        public void SetResearchFundingLevel(CompanyResearchFundingLevel level)
         {
-            CompanyResearchFundingLevel.Paused => 0.0,
-            CompanyResearchFundingLevel.Conservative => 500_000.0,
-            CompanyResearchFundingLevel.Standard => 1_250_000.0,
-            CompanyResearchFundingLevel.Intensive => 3_000_000.0,
-            _ => throw new ArgumentOutOfRangeException(nameof(level))
-        };
-
-        public static int GetResearchPointsPerMonth(CompanyResearchFundingLevel level) => level switch
-        {
-            CompanyResearchFundingLevel.Paused => 0,
-            CompanyResearchFundingLevel.Conservative => 1,
-            CompanyResearchFundingLevel.Standard => 2,
-            CompanyResearchFundingLevel.Intensive => 3,
-            _ => throw new ArgumentOutOfRangeException(nameof(level))
-        };
-
-        /// <summary>
-        /// Scans from the top level down so the highest reached threshold wins. Negative points
-        /// count as zero.
-        /// </summary>
-        public static int GetCompanyQualityLevel(int researchPoints)
-        {
-            var points = System.Math.Max(researchPoints, 0);
-            for (var level = MaximumCompanyQualityLevel; level >= 1; level--)
-            {
-                if (points >= GetCompanyQualityPointThreshold(level))
-                {
-                    return level;
-                }
-            }
-
-            return 0;
-        }
-
-        /// <summary>
-        /// Threshold = 6·L·(L+3). Example: level 1 needs 24 points, level 20 needs 2760. Checked
-        /// arithmetic turns any overflow into an exception.
-        /// </summary>
-        public static int GetCompanyQualityPointThreshold(int level)
-        {
-            if (level < 0 || level > MaximumCompanyQualityLevel)
+            if (!Enum.IsDefined(typeof(CompanyResearchFundingLevel), level))
             {
                 throw new ArgumentOutOfRangeException(nameof(level));
             }
 
-            return checked(6 * level * (level + 3));
+            // At quality level 20 any requested level is silently replaced with Paused, so the
+            // call never fails but may not apply the requested value.
+            ResearchFundingLevel = CompanyQualityLevel >= 20
+                ? CompanyResearchFundingLevel.Paused
+                : level;
         }
 
         /// <summary>
-        /// Legacy points are doubled in long arithmetic to avoid int overflow, then capped at the
-        /// top threshold of 2760.
+        /// Returns false with a player-facing message instead of throwing. Cash is only checked
+        /// here, never deducted, so the caller must charge upgrade.CapitalCost when this returns
+        /// true.
         /// </summary>
-        public static int MigrateLegacyCompanyResearchPoints(int legacyResearchPoints) =>
-            (int)System.Math.Clamp(
-                System.Math.Max(legacyResearchPoints, 0) * 2L,
-                0L,
-                GetCompanyQualityPointThreshold(MaximumCompanyQualityLevel));
-
-        /// <summary>
-        /// Out-of-range levels are clamped, so the bonus runs from 0 to 0.20.
-        /// </summary>
-        public static double GetCompanyReliabilityBonus(int qualityLevel) =>
-            System.Math.Clamp(qualityLevel, 0, MaximumCompanyQualityLevel) * ReliabilityBonusPerQualityLevel;
-
-        /// <summary>
-        /// The result is not capped, so it can exceed 1.0 when the base is already high.
-        /// </summary>
-        public static double ApplyCompanyReliabilityBonus(double baseReliability, int qualityLevel) =>
-            System.Math.Max(0.0, baseReliability) + GetCompanyReliabilityBonus(qualityLevel);
-
-        /// <summary>
-        /// Throws when the facility is already at its top level. The target levels here must stay
-        /// in step with GetMaximumFacilityLevel.
-        /// </summary>
-        public static HeadquartersUpgradeDefinition GetNextUpgrade(HeadquartersFacility facility, int currentLevel)
+        public bool TryStartNextUpgrade(
+            HeadquartersFacility facility,
+            double availableCash,
+            out HeadquartersUpgradeDefinition upgrade,
+            out string message)
         {
-            var targetLevel = currentLevel + 1;
+            upgrade = default;
+
+            // Only one upgrade may be built at a time, across all facilities.
+            if (ActiveConstruction != null)
+            {
+                message = "Another headquarters upgrade is already under construction.";
+                return false;
+            }
+
+            int currentLevel = GetFacilityLevel(facility);
+            int maximumLevel = HeadquartersBalance.GetMaximumFacilityLevel(facility);
+            if (currentLevel >= maximumLevel)
+            {
+                message = $"{FormatFacilityName(facility)} is already at maximum level.";
+                return false;
+            }
+
+            upgrade = HeadquartersBalance.GetNextUpgrade(facility, currentLevel);
+            if (availableCash < upgrade.CapitalCost)
+            {
+                message = $"Insufficient cash for {FormatFacilityName(facility)} level {upgrade.TargetLevel}.";
+                return false;
+            }
+
+            ActiveConstruction = new HeadquartersConstructionSnapshot
+            {
+                Facility = facility,
+                TargetLevel = upgrade.TargetLevel,
+                RemainingMonths = upgrade.ConstructionMonths
+            };
+
+            message = $"Construction started: {FormatFacilityName(facility)} level {upgrade.TargetLevel}.";
+            return true;
+        }
+
+        public HeadquartersMonthlyUpdate AdvanceMonth(
+            IEnumerable<string> completedResearchIds = null)
+        {
+            // Cost is taken before research, sales and construction change any state, so a
+            // facility finished this month is charged at its new level only from the next month.
+            double operatingCost = GetMonthlyOperatingCost();
+
+            if (completedResearchIds != null)
+            {
+                foreach (string researchId in completedResearchIds)
+                {
+                    if (string.IsNullOrWhiteSpace(researchId))
+                    {
+                        continue;
+                    }
+
+                    _windTunnelResearchIds.Remove(researchId);
+                    _engineTestCellResearchIds.Remove(researchId);
+                }
+            }
+
+            // Captured before points are added so the update can report whether this month crossed
+            // a quality threshold.
+            int qualityLevelBeforeResearch = CompanyQualityLevel;
+            if (qualityLevelBeforeResearch < 20)
+            {
+                CompanyResearchPoints += HeadquartersBalance.GetResearchPointsPerMonth(ResearchFundingLevel);
+                // Points are capped at the level-20 threshold, so no research is banked past the
+                // top level. Reaching the cap forces funding to Paused, and
+                // SetResearchFundingLevel keeps it there.
+                int thresholdAtCap = HeadquartersBalance.GetCompanyQualityPointThreshold(20);
+                CompanyResearchPoints = Math.Min(
+                    CompanyResearchPoints,
+                    thresholdAtCap);
+
+                if (CompanyQualityLevel >= 20)
+                {
+                    ResearchFundingLevel = CompanyResearchFundingLevel.Paused;
+                }
+            }
+
+            CommercialSalesProgress += HeadquartersBalance.GetCommercialSalesProgressPerMonth(
+                CommercialDepartmentLevel);
+            // The tiny epsilon lets progress that should land on a whole number but sums to just
+            // below it (for example 0.999999999 after repeated fractional additions) still yield
+            // the contract. Only the whole part is removed, so the fraction carries into the next
+            // month.
+            int generatedContracts = (int)Math.Floor(CommercialSalesProgress + 0.000000001);
+            CommercialSalesProgress -= generatedContracts;
+
+            HeadquartersFacility? completedFacility = null;
+            int completedFacilityLevel = 0;
+            if (ActiveConstruction != null)
+            {
+                // Clamped at zero so a zero-month construction still completes on the first call.
+                ActiveConstruction.RemainingMonths = Math.Max(0, ActiveConstruction.RemainingMonths - 1);
+                if (ActiveConstruction.RemainingMonths == 0)
+                {
+                    SetFacilityLevel(
+                        ActiveConstruction.Facility,
+                        ActiveConstruction.TargetLevel);
+                    completedFacility = ActiveConstruction.Facility;
+                    completedFacilityLevel = ActiveConstruction.TargetLevel;
+                    ActiveConstruction = null;
+                }
+            }
+
+            return new HeadquartersMonthlyUpdate(
+                operatingCost,
+                generatedContracts,
+                qualityLevelBeforeResearch != CompanyQualityLevel,
+                completedFacility,
+                completedFacilityLevel);
+        }
+
+        /// <summary>
+        /// Returns the current value, then increments. The checked context throws OverflowException
+        /// instead of wrapping to a negative number.
+        /// </summary>
+        public int ConsumeNextCommercialGeneratedSequence()
+        {
+            int sequence = CommercialGeneratedSequence;
+            CommercialGeneratedSequence = checked(CommercialGeneratedSequence + 1);
+            return sequence;
+        }
+
+        public double GetMonthlyOperatingCost()
+        {
+            DevelopmentFacilityEffects wtEffects =
+                HeadquartersBalance.GetDevelopmentFacilityEffects(
+                    DevelopmentFacility.WindTunnel,
+                    WindTunnelLevel);
+            DevelopmentFacilityEffects tcEffects =
+                HeadquartersBalance.GetDevelopmentFacilityEffects(
+                    DevelopmentFacility.EngineTestCell,
+                    EngineTestCellLevel);
+
+            return HeadquartersBalance.GetResearchFundingMonthlyCost(ResearchFundingLevel)
+                   + HeadquartersBalance.GetCommercialMonthlyOperatingCost(CommercialDepartmentLevel)
+                   + wtEffects.MonthlyOperatingCost
+                   + tcEffects.MonthlyOperatingCost;
+        }
+
+        public DevelopmentFacilityEffects GetDevelopmentFacilityEffects(DevelopmentFacility facility)
+        {
+            // Any value other than WindTunnel is treated as EngineTestCell.
+            int level = facility == DevelopmentFacility.WindTunnel
+                ? WindTunnelLevel
+                : EngineTestCellLevel;
+            return HeadquartersBalance.GetDevelopmentFacilityEffects(facility, level);
+        }
+
+        /// <summary>
+        /// excludingResearchId lets a project that already holds a slot count as free, so
+        /// re-checking its own assignment does not fail when the facility is full.
+        /// </summary>
+        public bool CanAssignDevelopmentFacility(DevelopmentFacility facility, string excludingResearchId = null)
+        {
+            DevelopmentFacilityEffects effects = GetDevelopmentFacilityEffects(facility);
+            HashSet<string> assignments = GetAssignments(facility);
+            int assignedCount = assignments.Count;
+            if (!string.IsNullOrWhiteSpace(excludingResearchId)
+                && assignments.Contains(excludingResearchId))
+            {
+                assignedCount--;
+            }
+
+            // For example, two slots with two assigned ids gives false, but if one of them is
+            // excluded the count drops to one and the result is true.
+            return effects.ProjectSlots > assignedCount;
+        }
+
+        public bool TryAssignDevelopmentFacility(
+            DevelopmentFacility facility,
+            string researchId,
+            out string message)
+        {
+            if (string.IsNullOrWhiteSpace(researchId))
+            {
+                throw new ArgumentException("Research id cannot be empty.", nameof(researchId));
+            }
+
+            // Ids are stored trimmed, so " A " and "A" share one slot.
+            string normalizedResearchId = researchId.Trim();
+            HashSet<string> assignments = GetAssignments(facility);
+            if (assignments.Contains(normalizedResearchId))
+            {
+                message = "Research is already assigned to this facility.";
+                return true;
+            }
+
+            if (!CanAssignDevelopmentFacility(facility))
+            {
+                message = $"No free {FormatDevelopmentFacilityName(facility)} slot is available.";
+                return false;
+            }
+
+            assignments.Add(normalizedResearchId);
+            message = $"Assigned to {FormatDevelopmentFacilityName(facility)}.";
+            return true;
+        }
+
+        public void ReleaseDevelopmentFacility(string researchId)
+        {
+            if (string.IsNullOrWhiteSpace(researchId))
+            {
+                return;
+            }
+
+            _windTunnelResearchIds.Remove(researchId);
+            _engineTestCellResearchIds.Remove(researchId);
+        }
+
+        /// <summary>
+        /// Ids are sorted ordinally so the same state always serializes to the same list order.
+        /// </summary>
+        public HeadquartersSnapshot CreateSnapshot()
+        {
+            var snapshot = new HeadquartersSnapshot
+            {
+                ResearchFundingLevel = ResearchFundingLevel,
+                CompanyResearchPoints = CompanyResearchPoints,
+                CommercialDepartmentLevel = CommercialDepartmentLevel,
+                CommercialSalesProgress = CommercialSalesProgress,
+                CommercialGeneratedSequence = CommercialGeneratedSequence,
+                WindTunnelLevel = WindTunnelLevel,
+                EngineTestCellLevel = EngineTestCellLevel,
+                ActiveConstruction = ActiveConstruction == null
+                    ? null
+                    : new HeadquartersConstructionSnapshot
+                    {
+                        Facility = ActiveConstruction.Facility,
+                        TargetLevel = ActiveConstruction.TargetLevel,
+                        RemainingMonths = ActiveConstruction.RemainingMonths
+                    },
+                WindTunnelResearchIds = _windTunnelResearchIds
+                    .OrderBy(id => id, StringComparer.Ordinal)
+                    .ToList(),
+                EngineTestCellResearchIds = _engineTestCellResearchIds
+                    .OrderBy(id => id, StringComparer.Ordinal)
+                    .ToList()
+            };
+
+            return snapshot;
+        }
+
+        /// <summary>
+        /// Each field is clamped or defaulted instead of rejected, so a damaged save loads into a
+        /// valid state. An undefined funding enum becomes Paused.
+        /// </summary>
+        public void RestoreSnapshot(HeadquartersSnapshot snapshot)
+        {
+            if (snapshot == null)
+            {
+                throw new ArgumentNullException(nameof(snapshot));
+            }
+
+            ResearchFundingLevel = Enum.IsDefined(
+                    typeof(CompanyResearchFundingLevel),
+                    snapshot.ResearchFundingLevel)
+                ? snapshot.ResearchFundingLevel
+                : CompanyResearchFundingLevel.Paused;
+            CompanyResearchPoints = Math.Clamp(
+                snapshot.CompanyResearchPoints,
+                0,
+                HeadquartersBalance.GetCompanyQualityPointThreshold(20));
+            CommercialDepartmentLevel = Math.Clamp(snapshot.CommercialDepartmentLevel, 0, 3);
+            // NaN or infinity becomes 0. The upper bound stays below 1, so a restored value never
+            // holds a whole contract on its own.
+            CommercialSalesProgress = double.IsFinite(snapshot.CommercialSalesProgress)
+                ? Math.Clamp(snapshot.CommercialSalesProgress, 0.0, 0.999999)
+                : 0.0;
+            CommercialGeneratedSequence = Math.Max(snapshot.CommercialGeneratedSequence, 0);
+            WindTunnelLevel = Math.Clamp(snapshot.WindTunnelLevel, 0, 2);
+            EngineTestCellLevel = Math.Clamp(snapshot.EngineTestCellLevel, 0, 2);
+            ActiveConstruction = RestoreConstruction(snapshot.ActiveConstruction);
+
+            _windTunnelResearchIds.Clear();
+            RestoreAssignments(snapshot.WindTunnelResearchIds, _windTunnelResearchIds);
+
+            _engineTestCellResearchIds.Clear();
+            RestoreAssignments(snapshot.EngineTestCellResearchIds, _engineTestCellResearchIds);
+
+            // Applied after the points are restored, because the cap rule depends on the restored
+            // quality level.
+            if (CompanyQualityLevel >= 20)
+            {
+                ResearchFundingLevel = CompanyResearchFundingLevel.Paused;
+            }
+        }
+
+        private int GetFacilityLevel(HeadquartersFacility facility)
+        {
             return facility switch
             {
-                HeadquartersFacility.CommercialDepartment => targetLevel switch
-                {
-                    1 => new HeadquartersUpgradeDefinition(facility, 1, 15_000_000.0, 6),
-                    2 => new HeadquartersUpgradeDefinition(facility, 2, 30_000_000.0, 9),
-                    3 => new HeadquartersUpgradeDefinition(facility, 3, 60_000_000.0, 12),
-                    _ => throw new InvalidOperationException("Commercial Department is already at maximum level.")
-                },
-                HeadquartersFacility.WindTunnel => targetLevel switch
-                {
-                    1 => new HeadquartersUpgradeDefinition(facility, 1, 20_000_000.0, 12),
-                    2 => new HeadquartersUpgradeDefinition(facility, 2, 60_000_000.0, 18),
-                    _ => throw new InvalidOperationException("Wind Tunnel is already at maximum level.")
-                },
-                HeadquartersFacility.EngineTestCell => targetLevel switch
-                {
-                    1 => new HeadquartersUpgradeDefinition(facility, 1, 10_000_000.0, 12),
-                    2 => new HeadquartersUpgradeDefinition(facility, 2, 30_000_000.0, 18),
-                    _ => throw new InvalidOperationException("Engine Test Cell is already at maximum level.")
-                },
+                HeadquartersFacility.CommercialDepartment => CommercialDepartmentLevel,
+                HeadquartersFacility.WindTunnel => WindTunnelLevel,
+                HeadquartersFacility.EngineTestCell => EngineTestCellLevel,
                 _ => throw new ArgumentOutOfRangeException(nameof(facility))
             };
         }
 
-        public static int GetMaximumFacilityLevel(HeadquartersFacility facility) =>
-            facility == HeadquartersFacility.CommercialDepartment ? 3 : 2;
+        private void SetFacilityLevel(HeadquartersFacility facility, int level)
+        {
+            switch (facility)
+            {
+                case HeadquartersFacility.CommercialDepartment:
+                    // The clamp ranges match those used in RestoreSnapshot: commercial 0 to 3,
+                    // test facilities 0 to 2.
+                    CommercialDepartmentLevel = Math.Clamp(level, 0, 3);
+                    break;
+                case HeadquartersFacility.WindTunnel:
+                    WindTunnelLevel = Math.Clamp(
+                        level,
+                        0,
+                        2);
+                    break;
+                case HeadquartersFacility.EngineTestCell:
+                    EngineTestCellLevel = Math.Clamp(
+                        level,
+                        0,
+                        2);
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(facility));
+            }
+        }
+
+        private HashSet<string> GetAssignments(DevelopmentFacility facility)
+        {
+            return facility == DevelopmentFacility.WindTunnel
+                ? _windTunnelResearchIds
+                : _engineTestCellResearchIds;
+        }
 
         /// <summary>
-        /// Levels above 2 all cost the same as level 3, and negative levels cost nothing.
+        /// Returns null, meaning no construction, when the facility is undefined, no months remain,
+        /// or the target level is outside 1 to the facility maximum.
         /// </summary>
-        public static double GetCommercialMonthlyOperatingCost(int level) => level switch
+        private static HeadquartersConstructionSnapshot RestoreConstruction(
+            HeadquartersConstructionSnapshot snapshot)
         {
-            <= 0 => 0.0,
-            1 => 500_000.0,
-            2 => 1_250_000.0,
-            _ => 3_000_000.0
-        };
-
-        public static double GetCommercialSalesProgressPerMonth(int level) => level switch
-        {
-            <= 0 => 0.0,
-            1 => 0.25,
-            2 => 0.50,
-            _ => 1.0
-        };
-
-        public static DevelopmentFacilityEffects GetDevelopmentFacilityEffects(
-            DevelopmentFacility facility,
-            int level)
-        {
-            // Levels outside 0..2 are clamped, so callers can pass raw saved values.
-            var clampedLevel = System.Math.Clamp(level, 0, 2);
-            if (clampedLevel == 0)
+            if (snapshot == null
+                || !Enum.IsDefined(typeof(HeadquartersFacility), snapshot.Facility)
+                || snapshot.RemainingMonths <= 0)
             {
-                return new DevelopmentFacilityEffects(0, 0, 1.0, 1.0, 0.0);
+                return null;
             }
 
-            // The engine test cell costs half as much to run as the wind tunnel. It gives the same
-            // research benefits.
-            var facilityCostFactor = facility == DevelopmentFacility.EngineTestCell ? 0.5 : 1.0;
-
-            if (clampedLevel == 1)
+            int maximumLevel = HeadquartersBalance.GetMaximumFacilityLevel(snapshot.Facility);
+            if (snapshot.TargetLevel < 1 || snapshot.TargetLevel > maximumLevel)
             {
-                return new DevelopmentFacilityEffects(
-                    1,
-                    1,
-                    0.92,
-                    0.88,
-                    150_000.0 * facilityCostFactor);
+                return null;
             }
 
-            return new DevelopmentFacilityEffects(
-                2,
-                2,
-                0.85,
-                0.75,
-                450_000.0 * facilityCostFactor);
+            return new HeadquartersConstructionSnapshot
+            {
+                Facility = snapshot.Facility,
+                TargetLevel = snapshot.TargetLevel,
+                RemainingMonths = snapshot.RemainingMonths
+            };
         }
-    }
 
-    public sealed class HeadquartersSnapshot
-    {
-        public CompanyResearchFundingLevel ResearchFundingLevel { get; set; }
-        public int CompanyResearchPoints { get; set; }
-        public int CommercialDepartmentLevel { get; set; }
-        public double CommercialSalesProgress { get; set; }
-        public int CommercialGeneratedSequence { get; set; }
-        public int WindTunnelLevel { get; set; }
-        public int EngineTestCellLevel { get; set; }
-        public List<string> WindTunnelResearchIds { get; set; } = new();
-        public List<string> EngineTestCellResearchIds { get; set; } = new();
-        public HeadquartersConstructionSnapshot? ActiveConstruction { get; set; }
-    }
+        private static void RestoreAssignments(
+            IEnumerable<string> source,
+            HashSet<string> target)
+        {
+            if (source == null)
+            {
+                return;
+            }
 
-    public sealed class HeadquartersConstructionSnapshot
-    {
-        public HeadquartersFacility Facility { get; set; }
-        public int TargetLevel { get; set; }
-        public int RemainingMonths { get; set; }
+            foreach (string researchId in source)
+            {
+                if (!string.IsNullOrWhiteSpace(researchId))
+                {
+                    target.Add(researchId.Trim());
+                }
+            }
+        }
+
+        private static string FormatFacilityName(HeadquartersFacility facility)
+        {
+            return facility switch
+            {
+                HeadquartersFacility.CommercialDepartment => "Commercial Department",
+                HeadquartersFacility.WindTunnel => "Wind Tunnel",
+                HeadquartersFacility.EngineTestCell => "Engine Test Cell",
+                _ => facility.ToString()
+            };
+        }
+
+        private static string FormatDevelopmentFacilityName(DevelopmentFacility facility)
+        {
+            return facility == DevelopmentFacility.WindTunnel
+                ? "Wind Tunnel"
+                : "Engine Test Cell";
+        }
     }
 }
