@@ -27,7 +27,7 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceivedThreaded;
 
-        /// <summary>The game's Assets folder: 002_GalviVoGame/Assets found above the program or the working folder, unless the host set one.</summary>
+        /// <summary>The game's Assets folder: GalviVo.Game/Assets found above the program or the working folder, unless the host set one.</summary>
         public static string dataPath
         {
             get => s_dataPath ??= FindAssetsFolder();
@@ -57,8 +57,8 @@ namespace UnityEngine
             {
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
-                    if (Directory.Exists(Path.Combine(dir.FullName, "002_GalviVoGame")))
-                        return Path.Combine(dir.FullName, "002_GalviVoGame", "Assets");
+                    if (Directory.Exists(Path.Combine(dir.FullName, "GalviVo.Game")))
+                        return Path.Combine(dir.FullName, "GalviVo.Game", "Assets");
                 }
             }
 
