@@ -391,7 +391,7 @@ namespace GalviVo.Game.Launch
             return value is < 1 or > 6 ? 1 : value;
         }
 
-        private static int? NormalizeOptionalBaselineYear(int? value)
+        private static int? NormalizeOptionalYear(int? value)
         {
             // Zero, negative and null years all become null.
             return value is >= 1 ? value.Value : null;
@@ -415,7 +415,7 @@ namespace GalviVo.Game.Launch
         private static bool TryCreateSimulationDate(int? year, int? month, out SimulationDate date)
         {
             date = default;
-            var normalizedYear = NormalizeOptionalBaselineYear(year);
+            var normalizedYear = NormalizeOptionalYear(year);
             var normalizedMonth = NormalizeOptionalMonth(month);
             // Both parts must be valid; a year without a valid month, such as month 13, yields no
             // date and leaves the default.

@@ -92,7 +92,7 @@ namespace GalviVo.Game.Launch
             // bankruptcy handling.
             try
             {
-                var payloadJson = JsonConvert.SerializeObject(serializeGameState(), Formatting.None, _saveJsonSettings);
+                var payloadJson = JsonConvert.SerializeObject(CreateSavePayload(), Formatting.None, _saveJsonSettings);
                 var baseName = BuildSaveSlotName();
                 // The prefix marks the final bankruptcy save so it can be told apart from ordinary
                 // manual saves built from the same base name.

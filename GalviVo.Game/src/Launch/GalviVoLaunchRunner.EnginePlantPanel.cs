@@ -288,7 +288,7 @@ namespace GalviVo.Game.Launch
 
                 string engineText=draft.StockTargetText;
                 string reserveText=draft.PartReserveText;
-                draft.StockTargetText=DrawEngineStockTargetInput(
+                draft.StockTargetText=DrawStockTargetInput(
                     "engine.stock-target",
                     "Shared Engine Stock Target",
                     plant.SiteId,
@@ -297,7 +297,7 @@ namespace GalviVo.Game.Launch
                 // The baseline is what gets written back when the typed text does not parse.
                 int oldEngineTarget=StockTargetEditBaseline("engine.stock-target",plant.SiteId,
                     _engineManufacturing.GetEngineStockTarget(draft.DesignId)).GetValueOrDefault();
-                draft.PartReserveText=DrawEngineStockTargetInput(
+                draft.PartReserveText=DrawStockTargetInput(
                     "engine.parts-target",
                     "Shared Parts Stock Target",
                     plant.SiteId,
@@ -305,10 +305,10 @@ namespace GalviVo.Game.Launch
                 int oldPartsTarget=StockTargetEditBaseline("engine.parts-target",plant.SiteId,
                     _engineManufacturing.GetPartsStockTarget(
                         products[_enginePlantDesignSelection].PartsGroupId)).GetValueOrDefault();
-                bool validEngineTarget=TryParseEngineStockTarget(
+                bool validEngineTarget=TryParseStockTarget(
                     draft.StockTargetText,
                     out int engineTarget);
-                bool validReserveTarget=TryParseEngineStockTarget(
+                bool validReserveTarget=TryParseStockTarget(
                     draft.PartReserveText,
                     out int reserveTarget);
                 if(validEngineTarget)
@@ -454,7 +454,7 @@ namespace GalviVo.Game.Launch
             return Math.Floor(Math.Max(0,monthlyManDays)/manDays);
         }
 
-        string DrawEngineStockTargetInput(
+        string DrawStockTargetInput(
             string id,
             string label,
             string siteId,
@@ -574,7 +574,7 @@ namespace GalviVo.Game.Launch
         /// minus sign is ignored. Empty input and values above int.MaxValue fail to parse and
         /// return false.
         /// </summary>
-        static bool TryParseEngineStockTarget(string text,out int value)
+        static bool TryParseStockTarget(string text,out int value)
         {
             string digits=new string((text??string.Empty).Where(character=>character>='0'&&character<='9').ToArray());
             return int.TryParse(digits,NumberStyles.None,CultureInfo.InvariantCulture,out value);

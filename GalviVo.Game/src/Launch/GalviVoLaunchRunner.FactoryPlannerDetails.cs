@@ -221,8 +221,8 @@ namespace GalviVo.Game.Launch
             {
                 // Both parses succeed here because the button is disabled otherwise, so the
                 // ignored return values cannot leave designLimit or shared at a default.
-                TryParseEngineStockTarget(_aircraftStockLimitDrafts[designId].Text, out var designLimit);
-                TryParseEngineStockTarget(_airframePartsTargetDrafts["airframe:" + group].Text, out var shared);
+                TryParseStockTarget(_aircraftStockLimitDrafts[designId].Text, out var designLimit);
+                TryParseStockTarget(_airframePartsTargetDrafts["airframe:" + group].Text, out var shared);
                 // Apply must not create an aircraft limit that the player removed or never set;
                 // only an existing limit is overwritten, while the parts reserve is always
                 // written.
@@ -280,10 +280,10 @@ namespace GalviVo.Game.Launch
             }
 
             var beforeDraft = draft.Text;
-            draft.Text = DrawEngineStockTargetInput("aircraft.stock-target",
+            draft.Text = DrawStockTargetInput("aircraft.stock-target",
                 "Shared Aircraft Stock Limit", designId, draft.Text);
             var editBaseline = StockTargetEditBaseline("aircraft.stock-target", designId, saved);
-            var valid = TryParseEngineStockTarget(draft.Text, out var parsed);
+            var valid = TryParseStockTarget(draft.Text, out var parsed);
             if (GUI.enabled && valid && beforeDraft != draft.Text)
             {
                 // A valid edit is written through at once, so the stored limit follows each
@@ -324,12 +324,12 @@ namespace GalviVo.Game.Launch
                 _airframePartsTargetDrafts[key] = draft;
             }
             var before = draft.Text;
-            draft.Text = DrawEngineStockTargetInput(inputKey + "-target",
+            draft.Text = DrawStockTargetInput(inputKey + "-target",
                 "Shared Airframe Parts Target", group, draft.Text);
             // A missing baseline falls back to zero, because a parts reserve always has a value
             // and zero is the same as no reserve in the lookup above.
             var editBaseline = StockTargetEditBaseline(inputKey + "-target", group, target) ?? 0;
-            var valid = TryParseEngineStockTarget(draft.Text, out var parsed);
+            var valid = TryParseStockTarget(draft.Text, out var parsed);
             if (GUI.enabled && valid && before != draft.Text)
             {
                 _airframeSparePartStockTargets[group] = parsed;

@@ -214,7 +214,7 @@ namespace GalviVo.Game.Launch
 
             try
             {
-                RunnerGameSavePayload payload = serializeGameState();
+                RunnerGameSavePayload payload = CreateSavePayload();
                 string payloadJson = JsonConvert.SerializeObject(payload, Formatting.None, _saveJsonSettings);
                 string slotName = BuildSaveSlotName();
                 GameSaveSlotEntry entry = _savePersistence.CreateManualSave(slotName, _elapsedMonths, _playerCompanyName, payloadJson);
@@ -263,7 +263,7 @@ namespace GalviVo.Game.Launch
 
             try
             {
-                RunnerGameSavePayload payload = serializeGameState();
+                RunnerGameSavePayload payload = CreateSavePayload();
                 string payloadJson = JsonConvert.SerializeObject(payload, Formatting.None, _saveJsonSettings);
                 string slotName = BuildSaveSlotName();
                 GameSaveSlotEntry entry = _savePersistence.CreateAutosave(slotName, _elapsedMonths, _playerCompanyName, payloadJson, AutosaveRetentionCount);
@@ -337,10 +337,10 @@ namespace GalviVo.Game.Launch
                 ValidateSavePayloadVersion(payload.Version);
                 ValidateTechnologySaveData(payload);
                 ValidateCurrentWorkflowSave(payload);
-                // Clears the runtime state with no start date. loadGameState then fills the date
+                // Clears the runtime state with no start date. LoadGameState then fills the date
                 // and every other value from the payload.
                 ResetRuntimeStateForNewGame(null);
-                loadGameState(payload);
+                LoadGameState(payload);
                 // Marked as last played only after a successful load, so Continue never points at
                 // a save that failed to load.
                 _savePersistence?.MarkAsLastPlayed(entry.Id);
@@ -362,7 +362,7 @@ namespace GalviVo.Game.Launch
             }
         }
 
-        private RunnerGameSavePayload serializeGameState()
+        private RunnerGameSavePayload CreateSavePayload()
         {
             RunnerGameSavePayload payload = new RunnerGameSavePayload
             {
@@ -431,7 +431,7 @@ namespace GalviVo.Game.Launch
                 ContractQuantityFilterMin = _contractQuantityFilterMin,
                 ContractQuantityFilterMax = _contractQuantityFilterMax,
                 DisablePendingProposalAdvancePrompt = _disablePendingProposalAdvancePrompt,
-                GovernmentContractNotebookState = CreateNotebookWindowSaveState(_governmentContractNotebookState),
+                GovernmentContractNotebookState = CreateGovernmentNotebookWindowSaveState(_governmentContractNotebookState),
                 DemandNotebookStates = CreateDemandNotebookSaveStates(),
                 PastOrdersWindowState = CreatePopupWindowSaveState(_showPastOrdersWindow, _pastOrdersWindowRect),
                 PendingProposalDialogState = CreatePopupWindowSaveState(false, _pendingProposalAdvanceDialogRect),

@@ -30,7 +30,7 @@ namespace GalviVo.Game.Launch
         /// refills it from the payload, so nothing from the previous session leaks into the loaded
         /// one.
         /// </summary>
-        private void loadGameState(RunnerGameSavePayload data)
+        private void LoadGameState(RunnerGameSavePayload data)
         {
             if (data == null)
             {
@@ -222,7 +222,7 @@ namespace GalviVo.Game.Launch
             _showPendingProposalAdvanceDialog = false;
             _showFirstDesignApprovalDialog = false;
             _governmentContractNotebookState =
-                ReadNotebookWindowSaveState(data.GovernmentContractNotebookState);
+                ReadGovernmentNotebookWindowSaveState(data.GovernmentContractNotebookState);
             RestoreDemandNotebookStates(data.DemandNotebookStates);
             var pastOrdersWindowState = ReadPopupWindowSaveState(
                 data.PastOrdersWindowState,
@@ -301,7 +301,7 @@ namespace GalviVo.Game.Launch
                     {
                         var engineParameters = state.Parameters?.Clone() ?? CreateDefaultEngineParameters(definition);
                         var variantDevelopmentBaselineYear =
-                            NormalizeOptionalBaselineYear(
+                            NormalizeOptionalYear(
                                 state.VersionDevelopmentBaselineYear);
                         // Years fall back in a chain. Development start uses the variant baseline
                         // year, then the current year. Variant start falls back to the resolved
@@ -415,7 +415,7 @@ namespace GalviVo.Game.Launch
                             ? state.Name
                             : state.DisplayName;
                         var catalogItem = new FactoryAircraftTypeCatalogItem(designId, displayName, aircraft);
-                        var typeBaselineYear = NormalizeOptionalBaselineYear(
+                        var typeBaselineYear = NormalizeOptionalYear(
                             state.TypeVersionDevelopmentBaselineYear);
                         var developmentStartedYear = NormalizeRequiredYear(
                             state.DevelopmentStartedYear,

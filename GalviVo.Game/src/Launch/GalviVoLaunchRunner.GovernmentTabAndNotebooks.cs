@@ -67,7 +67,7 @@ namespace GalviVo.Game.Launch
             };
         }
 
-        private static NotebookWindowSaveState CreateNotebookWindowSaveState(ContractUIState state)
+        private static NotebookWindowSaveState CreateGovernmentNotebookWindowSaveState(ContractUIState state)
         {
             // The state is cleaned before it is saved, so a save file never holds a null state or
             // a size that is not positive.
@@ -99,7 +99,7 @@ namespace GalviVo.Game.Launch
         /// A null save entry means the notebook was never saved, and the default government
         /// notebook state is used.
         /// </summary>
-        private static ContractUIState ReadNotebookWindowSaveState(NotebookWindowSaveState state)
+        private static ContractUIState ReadGovernmentNotebookWindowSaveState(NotebookWindowSaveState state)
         {
             if (state == null)
             {

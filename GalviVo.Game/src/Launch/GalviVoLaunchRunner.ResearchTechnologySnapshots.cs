@@ -594,8 +594,8 @@ namespace GalviVo.Game.Launch
             _warehouseHistoryScroll = Vector2.zero;
             // The default range is the last twelve months up to the current one, clamped at month
             // 0 early in a campaign; at month 5 it runs from 0 to 5.
-            _warehouseHistoryFrom = WarehouseInputMonth(Math.Max(0, _elapsedMonths - 11));
-            _warehouseHistoryTo = WarehouseInputMonth(_elapsedMonths);
+            _warehouseHistoryFrom = FormatWarehouseInputMonth(Math.Max(0, _elapsedMonths - 11));
+            _warehouseHistoryTo = FormatWarehouseInputMonth(_elapsedMonths);
             _showWarehouseHistory = true;
         }
 

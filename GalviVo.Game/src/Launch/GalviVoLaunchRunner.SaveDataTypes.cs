@@ -170,15 +170,15 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
             // With no valid development start year, falls back to the type-version baseline year
             // and then to the campaign start year, so a saved design always ends up with a
             // required year.
-            DevelopmentStartedYear = NormalizeRequiredYear(developmentStartedYear, NormalizeOptionalBaselineYear(typeVersionDevelopmentBaselineYear) ?? SimulationDate.GalviVoStart.Year);
+            DevelopmentStartedYear = NormalizeRequiredYear(developmentStartedYear, NormalizeOptionalYear(typeVersionDevelopmentBaselineYear) ?? SimulationDate.GalviVoStart.Year);
             // The variant start year falls back to the design's development start year, which is
             // why DevelopmentStartedYear must be set first.
             VariantDevelopmentStartedYear = NormalizeRequiredYear(variantDevelopmentStartedYear, DevelopmentStartedYear);
             // With no valid baseline year, the development start year becomes the baseline, so
             // this property is non-null after construction even though it is declared nullable.
-            TypeVersionDevelopmentBaselineYear = NormalizeOptionalBaselineYear(typeVersionDevelopmentBaselineYear) ?? DevelopmentStartedYear;
+            TypeVersionDevelopmentBaselineYear = NormalizeOptionalYear(typeVersionDevelopmentBaselineYear) ?? DevelopmentStartedYear;
             SourceTypeResearchId = sourceTypeResearchId ?? string.Empty;
-            ApprovedYear = NormalizeOptionalBaselineYear(approvedYear);
+            ApprovedYear = NormalizeOptionalYear(approvedYear);
             // Goes through the year/month overload, so a frozen date is kept only when both parts
             // form a valid simulation date; otherwise both parts are cleared together.
             SetFrozenDate(frozenYear, frozenMonth);
@@ -218,7 +218,7 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
 
         public void SetApprovedYear(int? approvedYear)
         {
-            ApprovedYear = NormalizeOptionalBaselineYear(approvedYear);
+            ApprovedYear = NormalizeOptionalYear(approvedYear);
         }
 
         /// <summary>
@@ -234,7 +234,7 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
                 return;
             }
 
-            FrozenYear = NormalizeOptionalBaselineYear(date.Value.Year);
+            FrozenYear = NormalizeOptionalYear(date.Value.Year);
             FrozenMonth = NormalizeOptionalMonth(date.Value.Month);
         }
 

@@ -186,7 +186,7 @@ namespace GalviVo.Game.Launch
             /// after construction. Parameters are cloned, and null definition or parameters throw.
             /// The frozen date is set last, through SetFrozenDate.
             /// </summary>
-            public SavedEngineDesign(string name, string researchId, EngineDefinition definition, EngineParameters parameters, int developmentStartedYear, int variantDevelopmentStartedYear, int? versionDevelopmentBaselineYear = null, string sourceResearchId = "", int? approvedYear = null, int? frozenYear = null, int? frozenMonth = null) { Name = name; ResearchId = researchId; Definition = definition ?? throw new ArgumentNullException(nameof(definition)); Parameters = parameters?.Clone() ?? throw new ArgumentNullException(nameof(parameters)); DevelopmentStartedYear = NormalizeRequiredYear(developmentStartedYear, NormalizeOptionalBaselineYear(versionDevelopmentBaselineYear) ?? SimulationDate.GalviVoStart.Year); VariantDevelopmentStartedYear = NormalizeRequiredYear(variantDevelopmentStartedYear, DevelopmentStartedYear); VersionDevelopmentBaselineYear = NormalizeOptionalBaselineYear(versionDevelopmentBaselineYear) ?? DevelopmentStartedYear; SourceResearchId = sourceResearchId ?? string.Empty; ApprovedYear = NormalizeOptionalBaselineYear(approvedYear); SetFrozenDate(frozenYear, frozenMonth); }
+            public SavedEngineDesign(string name, string researchId, EngineDefinition definition, EngineParameters parameters, int developmentStartedYear, int variantDevelopmentStartedYear, int? versionDevelopmentBaselineYear = null, string sourceResearchId = "", int? approvedYear = null, int? frozenYear = null, int? frozenMonth = null) { Name = name; ResearchId = researchId; Definition = definition ?? throw new ArgumentNullException(nameof(definition)); Parameters = parameters?.Clone() ?? throw new ArgumentNullException(nameof(parameters)); DevelopmentStartedYear = NormalizeRequiredYear(developmentStartedYear, NormalizeOptionalYear(versionDevelopmentBaselineYear) ?? SimulationDate.GalviVoStart.Year); VariantDevelopmentStartedYear = NormalizeRequiredYear(variantDevelopmentStartedYear, DevelopmentStartedYear); VersionDevelopmentBaselineYear = NormalizeOptionalYear(versionDevelopmentBaselineYear) ?? DevelopmentStartedYear; SourceResearchId = sourceResearchId ?? string.Empty; ApprovedYear = NormalizeOptionalYear(approvedYear); SetFrozenDate(frozenYear, frozenMonth); }
             public string Name { get; }
             public string ResearchId { get; }
             public EngineDefinition Definition { get; }
@@ -208,11 +208,11 @@ namespace GalviVo.Game.Launch
             /// not a version development.
             /// </summary>
             public bool IsVersionDevelopment { get { return !string.IsNullOrWhiteSpace(SourceResearchId); } }
-            public void SetApprovedYear(int? approvedYear) { ApprovedYear = NormalizeOptionalBaselineYear(approvedYear); }
+            public void SetApprovedYear(int? approvedYear) { ApprovedYear = NormalizeOptionalYear(approvedYear); }
             /// <summary>
             /// Passing null clears both parts, so year and month are always cleared together.
             /// </summary>
-            public void SetFrozenDate(SimulationDate? date) { if (!date.HasValue) { FrozenYear = null; FrozenMonth = null; return; } FrozenYear = NormalizeOptionalBaselineYear(date.Value.Year); FrozenMonth = NormalizeOptionalMonth(date.Value.Month); }
+            public void SetFrozenDate(SimulationDate? date) { if (!date.HasValue) { FrozenYear = null; FrozenMonth = null; return; } FrozenYear = NormalizeOptionalYear(date.Value.Year); FrozenMonth = NormalizeOptionalMonth(date.Value.Month); }
             /// <summary>
             /// A year/month pair that does not form a valid SimulationDate clears both fields. A
             /// partial or invalid date is never kept.

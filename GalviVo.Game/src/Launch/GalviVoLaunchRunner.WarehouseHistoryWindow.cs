@@ -54,8 +54,8 @@ namespace GalviVo.Game.Launch
                 // Both months must parse, run forward and stay inside 0.._elapsedMonths. A range
                 // ending in the future, or one starting before the game began, is treated as
                 // invalid rather than clamped.
-                valid = TryWarehouseInputMonth(from, out start)
-                    && TryWarehouseInputMonth(to, out end)
+                valid = TryParseWarehouseInputMonth(from, out start)
+                    && TryParseWarehouseInputMonth(to, out end)
                     && start >= First
                     && end >= start
                     && end <= _elapsedMonths;
@@ -74,7 +74,7 @@ namespace GalviVo.Game.Launch
             {
                 GUILayout.Label(
                     "Enter an inclusive chronological range within " +
-                    WarehouseInputMonth(First) + " – " + WarehouseInputMonth(_elapsedMonths) + " (MM/YYYY).");
+                    FormatWarehouseInputMonth(First) + " – " + FormatWarehouseInputMonth(_elapsedMonths) + " (MM/YYYY).");
                 GUILayout.EndScrollView();
                 var invalidRangeResizeHandle = new Rect(_warehouseHistoryRect.width - ModifierTooltipIconSize, _warehouseHistoryRect.height - ModifierTooltipIconSize, 14f, 14f);
                 GUI.Box(invalidRangeResizeHandle, "=");
@@ -301,7 +301,7 @@ namespace GalviVo.Game.Launch
             }
         }
 
-        private string WarehouseInputMonth(int month)
+        private string FormatWarehouseInputMonth(int month)
         {
             // Simulation month indices count from the start of the game. The current date
             // corresponds to _elapsedMonths, so month m is _currentDate shifted by m -
@@ -315,7 +315,7 @@ namespace GalviVo.Game.Launch
         /// relative to month 0 and may be negative or beyond the current month; the caller checks
         /// the range.
         /// </summary>
-        private bool TryWarehouseInputMonth(string input, out int month)
+        private bool TryParseWarehouseInputMonth(string input, out int month)
         {
             month = -1;
             DateTime value;
