@@ -982,11 +982,11 @@ public sealed class AircraftPerformanceCalculator
         double wingAreaSquareMeters,
         double liftCoefficient)
     {
-        var lift2Denominator = Math.Max(
+        var liftDenominator = Math.Max(
             densityKilogramsPerCubicMeter * wingAreaSquareMeters * liftCoefficient,
             0.000000001);
-        var speed2MetersPerSecond = 2 * weightNewtons / lift2Denominator;
-        return Math.Sqrt(Math.Max(0, speed2MetersPerSecond));
+        var speedSquared = 2 * weightNewtons / liftDenominator;
+        return Math.Sqrt(Math.Max(0, speedSquared));
     }
 
     /// <summary>

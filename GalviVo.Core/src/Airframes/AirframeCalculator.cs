@@ -240,8 +240,8 @@ namespace GalviVo.Core.Airframes
                 0.6,
                 140);
 
-            // Despite its name, this value is added to the lift coefficient below, not to drag.
-            double wingDrag = parameters.WingPosition == WingPosition.High
+            // Lift bonus from the wing position, added to the lift coefficient below.
+            double wingPositionLiftBonus = parameters.WingPosition == WingPosition.High
                 ? 0.08
                 : parameters.WingPosition == WingPosition.Low
                     ? 0.03
@@ -256,7 +256,7 @@ namespace GalviVo.Core.Airframes
                         ? 1.0
                         : 1.0;
 
-            double wingDihedral = parameters.WingPosition == WingPosition.Low
+            double wingPositionDragDelta = parameters.WingPosition == WingPosition.Low
                 ? PlaneDesignerBalance.Airframe.WingPositionDragDeltaLow
                 : parameters.WingPosition == WingPosition.High
                     ? PlaneDesignerBalance.Airframe.WingPositionDragDeltaHigh
@@ -336,7 +336,7 @@ namespace GalviVo.Core.Airframes
             // Wing area has a small square-root effect on drag, floored at 0.1 of the reference
             // area. Twice the reference area adds about 0.0005.
             double zeroDragCoefficient = definition.BaseDragCoefficient + wingSweepDrag +
-                wingDihedral + flapsDragBoost +
+                wingPositionDragDelta + flapsDragBoost +
                 tailDragAdjust +
                 (System.Math.Sqrt(System.Math.Max(wingAreaFactor, 0.1)) - 1.0) * 0.0012;
             zeroDragCoefficient *= aspectRatioEffect.DragMultiplier;
@@ -389,7 +389,7 @@ namespace GalviVo.Core.Airframes
             // Legacy profiles are clamped to a lift coefficient between 0.5 and 1.8 below. Modular
             // profiles only get a floor of 0.1.
             double liftCoefficient = (modularWingProfile?.MaximumLiftCoefficient ??
-                    definition.BaseLiftCoefficient) * wingSweepAdjust + wingDrag +
+                    definition.BaseLiftCoefficient) * wingSweepAdjust + wingPositionLiftBonus +
                 flapsLiftBoost + (wingAreaFactor - 1.0) * 0.012;
             if (parameters.WingShape == WingShape.Delta)
             {

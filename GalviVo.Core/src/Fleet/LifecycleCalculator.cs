@@ -11,8 +11,8 @@ namespace GalviVo.Core.Fleet
     public static class LifecycleCalculator
     {
         /// <summary>
-        /// CelsEv ≈ 30,000 × ReliabilityFactor(Reliability)
-        ///               × ℓ_Rel(IntervalHours) × (1 + 0.08 × Durability)
+        /// ExpectedLifeHours ≈ 30,000 × ReliabilityFactor(Reliability)
+        ///               × MaintenanceEffect(IntervalHours) × (1 + 0.08 × Durability)
         /// </summary>
         public static double CalculateExpectedLifeHours(
             AircraftCategory category,

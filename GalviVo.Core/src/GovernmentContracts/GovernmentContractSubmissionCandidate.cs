@@ -126,9 +126,9 @@ public static class GovernmentContractSubmissionCandidateFactory
     {
         // Speeds are sampled at 0, 5,000 and 10,000 m, the same heights the speed altitude bands
         // map to.
-        var v10 = GetSpeedAtAltitude(aircraft.Performance, 0);
-        var v5 = GetSpeedAtAltitude(aircraft.Performance, 5000);
-        var v10k = GetSpeedAtAltitude(aircraft.Performance, 10000);
+        var lowAltitudeSpeed = GetSpeedAtAltitude(aircraft.Performance, 0);
+        var mediumAltitudeSpeed = GetSpeedAtAltitude(aircraft.Performance, 5000);
+        var highAltitudeSpeed = GetSpeedAtAltitude(aircraft.Performance, 10000);
         var runwayLengthMeters = ResolveRunwayLengthMeters(aircraft.Airframe.Parameters.RunwayType);
 
         var certifiedRangeKilometers = AircraftNavigationRangePolicy.GetCertifiedRangeKilometers(
@@ -147,9 +147,9 @@ public static class GovernmentContractSubmissionCandidateFactory
                     companyQualityLevel));
         return new GovernmentContractAircraftMetrics(
             AircraftType: aircraftType,
-            MaximumSpeedLowAltitudeMetersPerSecond: v10,
-            MaximumSpeedMediumAltitudeMetersPerSecond: v5,
-            MaximumSpeedHighAltitudeMetersPerSecond: v10k,
+            MaximumSpeedLowAltitudeMetersPerSecond: lowAltitudeSpeed,
+            MaximumSpeedMediumAltitudeMetersPerSecond: mediumAltitudeSpeed,
+            MaximumSpeedHighAltitudeMetersPerSecond: highAltitudeSpeed,
             RangeKilometers: certifiedRangeKilometers,
             PayloadKilograms: aircraft.Performance.PayloadCapacity.Kilograms,
             Reliability: HeadquartersBalance.ApplyCompanyReliabilityBonus(
