@@ -29,21 +29,21 @@ public static class FactoryPlannerProjection
                 // The remaining support work is only derived when the snapshot budget month
                 // matches the report month; otherwise mixing two months' man-days would give a
                 // meaningless figure, so it stays null.
-                double? defenseLeft=report!=null&&snapshot.ProductionBudgetMonth==airReport.MonthIndex?Math.Max(0d,(budgets.TryGetValue(site.FactoryId,out var used)?used:0d)-report.UsedManDays):null;
+                double? supportManDays=report!=null&&snapshot.ProductionBudgetMonth==airReport.MonthIndex?Math.Max(0d,(budgets.TryGetValue(site.FactoryId,out var used)?used:0d)-report.UsedManDays):null;
                 int? target=equipment!=null?aircraft.GetAircraftStockTarget(equipment.DesignId):null;
-                bool out1=target.HasValue&&aircraft.GetWarehouseUnits(equipment.DesignId)>=target.Value;
+                bool stockTargetReached=target.HasValue&&aircraft.GetWarehouseUnits(equipment.DesignId)>=target.Value;
                 int requested=aircraft.GetRequestedAircraftUnits(site.FactoryId);
                 string partsGroup=equipment==null?"":aircraft.ResolveAirframePartsGroup(equipment.DesignId);
                 int partsTarget=airframePartsTargets!=null&&airframePartsTargets.TryGetValue(partsGroup,out var at)?at:0;
-                bool out2=aircraft.GetAirframeSparePartUnits(partsGroup)<partsTarget;
+                bool sparePartsBelowTarget=aircraft.GetAirframeSparePartUnits(partsGroup)<partsTarget;
                 // Any unfinished support order for the same parts group counts as a spare deficit
                 // even when stock meets the target.
-                bool spareDeficit=out2|snapshot.SupportWorkOrders.Any(order=>order.RemainingUnits>0&&aircraft.ResolveAirframePartsGroup(order.DesignId)==partsGroup);
+                bool spareDeficit=sparePartsBelowTarget|snapshot.SupportWorkOrders.Any(order=>order.RemainingUnits>0&&aircraft.ResolveAirframePartsGroup(order.DesignId)==partsGroup);
                 // With automatic replenishment a site is idle only when nothing is requested and
                 // no spares are short; in manual mode it is idle with a zero monthly target or
                 // once the stock target is reached.
-                string status=Status(site.IsUnderConstruction,site.ExpansionMonthsRemaining>0,equipment!=null&&equipment.IsInstalled&&!equipment.IsReady,equipment!=null,site.WorkforceEmployeeLimit==0&&requested>0|spareDeficit,aircraft.AutomaticStockReplenishment?requested==0&&!spareDeficit:(site.Line?.MonthlyProductionTargetUnits??0)==0|out1);
-                rows.Add(new(site.FactoryId,false,site.DisplayName,equipment==null?"No product":ResolveName(equipment.DesignId,aircraftName),site.BuildingSize,equipment?.AutomationTier,SafeCapacity(site.BuildingCapacityManDays),SafeCapacity(site.AvailableManDays),report?.UsedManDays,defenseLeft,aircraft.AutomaticStockReplenishment?$"Shared target stock {(target.HasValue?target.Value.ToString():"unlimited")} · parts {partsTarget}":$"{site.Line?.MonthlyProductionTargetUnits??0} aircraft/month{(target.HasValue?$" · stock limit {target.Value}":"")} · parts {partsTarget}",target.HasValue?$"Stock {aircraft.GetWarehouseUnits(equipment.DesignId)} / {target.Value}":report==null?"—":$"{report.ProducedUnits} aircraft",status,status=="No equipment"||status=="No workforce")
+                string status=Status(site.IsUnderConstruction,site.ExpansionMonthsRemaining>0,equipment!=null&&equipment.IsInstalled&&!equipment.IsReady,equipment!=null,site.WorkforceEmployeeLimit==0&&requested>0|spareDeficit,aircraft.AutomaticStockReplenishment?requested==0&&!spareDeficit:(site.Line?.MonthlyProductionTargetUnits??0)==0|stockTargetReached);
+                rows.Add(new(site.FactoryId,false,site.DisplayName,equipment==null?"No product":ResolveName(equipment.DesignId,aircraftName),site.BuildingSize,equipment?.AutomationTier,SafeCapacity(site.BuildingCapacityManDays),SafeCapacity(site.AvailableManDays),report?.UsedManDays,supportManDays,aircraft.AutomaticStockReplenishment?$"Shared target stock {(target.HasValue?target.Value.ToString():"unlimited")} · parts {partsTarget}":$"{site.Line?.MonthlyProductionTargetUnits??0} aircraft/month{(target.HasValue?$" · stock limit {target.Value}":"")} · parts {partsTarget}",target.HasValue?$"Stock {aircraft.GetWarehouseUnits(equipment.DesignId)} / {target.Value}":report==null?"—":$"{report.ProducedUnits} aircraft",status,status=="No equipment"||status=="No workforce")
                 {IsBuilding=site.IsUnderConstruction,IsExpanding=site.ExpansionMonthsRemaining>0,IsInstalling=equipment!=null&&equipment.IsInstalled&&!equipment.IsReady,MeasuredMonth=report!=null?airReport.MonthIndex:null});}}
         if(engines!=null){var equipmentWork=engines.CreateSnapshot().WorkOrders;
             foreach(var site in engines.Sites){bool designed=!string.IsNullOrWhiteSpace(site.EngineDesignId); string partsGroup=designed?enginePartsGroup?.Invoke(site.EngineDesignId):null;
@@ -51,8 +51,8 @@ public static class FactoryPlannerProjection
                 // An engine site counts as idle only when engine stock meets its target, parts are
                 // either untargeted or stocked, and no open work order is tied to this site or to
                 // an unassigned order for its design or parts group.
-                bool out1=engines.GetEngineUnits(site.EngineDesignId)>=stockTarget&&(partTarget==0||(partsGroup!=null&&engines.GetPartUnits(partsGroup)>=partTarget))&&!equipmentWork.Any(w=>w.RemainingUnits>0&&(w.SiteId==site.SiteId||(w.SiteId.Length==0&&(w.IsParts?w.PartsGroupId==partsGroup:w.EngineDesignId==site.EngineDesignId))));
-                string status=Status(!site.IsOperational,site.ExpansionMonthsRemaining>0,site.InstallationMonthsRemaining>0,designed,site.WorkforceEmployeeLimit==0&&(site.MonthlyEngineTarget>0||site.PartReserve>0),out1);
+                bool siteIdle=engines.GetEngineUnits(site.EngineDesignId)>=stockTarget&&(partTarget==0||(partsGroup!=null&&engines.GetPartUnits(partsGroup)>=partTarget))&&!equipmentWork.Any(w=>w.RemainingUnits>0&&(w.SiteId==site.SiteId||(w.SiteId.Length==0&&(w.IsParts?w.PartsGroupId==partsGroup:w.EngineDesignId==site.EngineDesignId))));
+                string status=Status(!site.IsOperational,site.ExpansionMonthsRemaining>0,site.InstallationMonthsRemaining>0,designed,site.WorkforceEmployeeLimit==0&&(site.MonthlyEngineTarget>0||site.PartReserve>0),siteIdle);
                 // Demand stays null when no report exists or the site has no entry, which keeps
                 // the measured month unset below.
                 double? engineDemand=engineReport!=null&&engineReport.ProductionManDaysBySite.TryGetValue(site.SiteId,out var production)?production:(double?)null;

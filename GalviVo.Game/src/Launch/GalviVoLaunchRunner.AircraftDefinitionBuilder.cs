@@ -609,7 +609,7 @@ namespace GalviVo.Game.Launch
             // With a contract board, batches are generated for the month after the board's current
             // one. Without a board, the elapsed month count is used.
             int generationMonthIndex = _contractBoard is null ? _elapsedMonths : _contractBoard.CurrentMonthIndex + 1;
-            double sizeWeightChangeByBalance = ResolveHistoricalCampaignMilitaryWeightMultiplier();
+            double militaryWeightMultiplier = ResolveHistoricalCampaignMilitaryWeightMultiplier();
             for (int effectIndex = 0; effectIndex < triggeredEvent.Effects.Count; effectIndex++)
             {
                 HistoricalCampaignEffectDefinition effect = triggeredEvent.Effects[effectIndex];
@@ -655,7 +655,7 @@ namespace GalviVo.Game.Launch
                     effectIndex,
                     generationMonthIndex,
                     requestedContracts,
-                    sizeWeightChangeByBalance));
+                    militaryWeightMultiplier));
             }
 
             return requests;

@@ -254,13 +254,13 @@ public sealed partial class GalviVoLaunchRunner : MonoBehaviour
     private IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem> BuildProductionCatalog(
         bool activeDevelopedOnly = false, bool includeDrafts = false)
     {
-        (bool Full, bool IncludeReference) key = (!activeDevelopedOnly, includeDrafts && !activeDevelopedOnly);
+        (bool Full, bool IncludeDrafts) key = (!activeDevelopedOnly, includeDrafts && !activeDevelopedOnly);
         if (_calculationScopeDepth > 0 && _scopeAircraftCatalogs.TryGetValue(key, out var cached)) return cached;
         Dictionary<string, FactoryAircraftTypeCatalogItem> result = new(StringComparer.Ordinal);
         foreach (SavedAircraftDesign saved in _savedAircraftDesigns)
         {
             bool ready = IsAircraftDesignReadyForProduction(saved);
-            if (key.Full ? ready || key.IncludeReference : ready && !saved.IsDecommissioned)
+            if (key.Full ? ready || key.IncludeDrafts : ready && !saved.IsDecommissioned)
                 result[saved.CatalogItem.DesignId] = saved.CatalogItem;
         }
 

@@ -278,7 +278,7 @@ namespace GalviVo.Game.Launch
                     Contract contractToDeliver = null;
                     IReadOnlyList<ContractDeliveryAllocation> selectedPlan = null;
                     double grossRevenue = 0d;
-                    double deliveryCost = 0d;
+                    double expectedGrossProfit = 0d;
                     string deliveredLabel = string.Empty;
 
                     for (int i = 0; i < filteredContractSnapshots.Count; i++)
@@ -461,9 +461,8 @@ namespace GalviVo.Game.Launch
                                 contractToDeliver = contract;
                                 selectedPlan = plan;
                                 grossRevenue = totalPrice;
-                                // This variable carries the expected gross profit, not the cost.
-                                // It is recorded per contract only if delivery succeeds.
-                                deliveryCost = grossProfit;
+                                // The expected gross profit is recorded per contract only if delivery succeeds.
+                                expectedGrossProfit = grossProfit;
                                 deliveredLabel = BuildContractDeliveryPlanSummary(plan);
                             }
                         }
@@ -558,7 +557,7 @@ namespace GalviVo.Game.Launch
                                 // This stores the expected gross profit that was computed when the
                                 // button was drawn: contract total price minus the summed unit
                                 // fulfillment cost of the plan.
-                                _deliveredContractProfitById[contractToDeliver.Id] = deliveryCost;
+                                _deliveredContractProfitById[contractToDeliver.Id] = expectedGrossProfit;
                                 double allocatedGross = 0d;
                                 for (int allocationIndex = 0; allocationIndex < selectedPlan.Count; allocationIndex++)
                                 {

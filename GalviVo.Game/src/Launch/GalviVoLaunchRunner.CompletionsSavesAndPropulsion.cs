@@ -546,11 +546,11 @@ namespace GalviVo.Game.Launch
 
         private void DrawResearchApprovalTimeRow(ResearchProject project)
         {
-            int displayedQuarters = project.ResearchTimeMonths;
+            int displayedMonths = project.ResearchTimeMonths;
             TypeResearchModifierPoints modifierPoints = GetResearchModifierPoints(project.SubjectType, project.SubjectId);
             // If a quote can be built, its modified time replaces the project's base time.
-            if (TryBuildResearchQuote(project, modifierPoints, null, out _, out ResearchQuote quote)) displayedQuarters = quote.ResearchTimeMonths;
-            DrawResearchApprovalTimeRow(displayedQuarters, "Engineering Time (months)");
+            if (TryBuildResearchQuote(project, modifierPoints, null, out _, out ResearchQuote quote)) displayedMonths = quote.ResearchTimeMonths;
+            DrawResearchApprovalTimeRow(displayedMonths, "Engineering Time (months)");
         }
     }
 }

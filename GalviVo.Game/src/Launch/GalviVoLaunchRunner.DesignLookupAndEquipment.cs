@@ -16,7 +16,7 @@ using GalviVo.Core.Fleet;
 using GalviVo.Core.Headquarters;
 using GalviVo.Core.Research;
 using GalviVo.Core.Simulation;
-using AircraftCatalog = GalviVo.Core.Aircraft.Aircraft;
+using CoreAircraft = GalviVo.Core.Aircraft.Aircraft;
 
 namespace GalviVo.Game.Launch
 {
@@ -126,7 +126,7 @@ namespace GalviVo.Game.Launch
                 return false;
             }
 
-            AircraftCatalog sourceAircraft = savedDesign.CatalogItem.Aircraft;
+            CoreAircraft sourceAircraft = savedDesign.CatalogItem.Aircraft;
             AircraftFamilyDefinition family = sourceAircraft.FamilyDefinition;
             AircraftTypeDefinition type = sourceAircraft.TypeDefinition;
             // The family parameters are cloned, so the normalization and the locked overrides

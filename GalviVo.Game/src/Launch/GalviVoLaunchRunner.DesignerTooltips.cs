@@ -88,7 +88,7 @@ namespace GalviVo.Game.Launch
 
         private static ModifierTooltipDefinition BuildAircraftSpeedTooltip(Aircraft aircraft)
         {
-            var p = aircraft.Airframe.Parameters;
+            var parameters = aircraft.Airframe.Parameters;
             var performance = aircraft.Performance;
             var category = AircraftCategoryCatalog
                 .GetProfile(aircraft.FamilyDefinition.Category);
@@ -96,13 +96,13 @@ namespace GalviVo.Game.Launch
                 .GetEffects(aircraft.TypeDefinition.NavigationEquipment);
             var lines = new List<string>
             {
-                "Wing area: " + FormatUiNumber(p.WingAreaSquareMeters, "0.0") + " m2.",
+                "Wing area: " + FormatUiNumber(parameters.WingAreaSquareMeters, "0.0") + " m2.",
                 "Airframe drag coefficient: " +
                     FormatUiNumber(aircraft.Airframe.Performance.DragCoefficient, "0.0000") +
                     ".",
-                "Wing: " + HumanizeUiToken(p.WingPosition.ToString()) + ", " +
-                    HumanizeUiToken(p.WingShape.ToString()) + ", " +
-                    GetWingProfileDisplayName(p) + ".",
+                "Wing: " + HumanizeUiToken(parameters.WingPosition.ToString()) + ", " +
+                    HumanizeUiToken(parameters.WingShape.ToString()) + ", " +
+                    GetWingProfileDisplayName(parameters) + ".",
                 "Navigation drag change: " +
                     FormatSignedNumber(effects.DragCoefficientDelta, "0.0000") + " Cd.",
                 "Category speed change: " +
@@ -121,7 +121,7 @@ namespace GalviVo.Game.Launch
                 // comes from the stored performance points.
                 var totalThrust = aircraft.Engine.Performance
                     .GetThrustNewtonsAtAltitude(point.AltitudeMeters) *
-                    Math.Max(p.EngineCount, 1);
+                    Math.Max(parameters.EngineCount, 1);
                 lines.Add(
                     FormatUiNumber(point.AltitudeMeters, "0") +
                     " m: " + FormatUiNumber(totalThrust, "0") +
@@ -189,7 +189,7 @@ namespace GalviVo.Game.Launch
         private static ModifierTooltipDefinition BuildAircraftCruiseFuelTooltip(Aircraft aircraft)
         {
             var performance = aircraft.Performance;
-            var p = aircraft.Airframe.Parameters;
+            var parameters = aircraft.Airframe.Parameters;
             var category = AircraftCategoryCatalog
                 .GetProfile(aircraft.FamilyDefinition.Category);
             var cruisePerformance = aircraft.Engine.Performance
@@ -197,7 +197,7 @@ namespace GalviVo.Game.Launch
             // This is the theoretical full-throttle figure. The final cruise burn shown below is
             // the stored value, which the load fraction and the baseline split reduce.
             var fullThrottleBurn = cruisePerformance.FuelConsumptionKilogramsPerHour *
-                Math.Max(p.EngineCount, 1) *
+                Math.Max(parameters.EngineCount, 1) *
                 category.FuelConsumptionMultiplier;
 
             return BuildTechnicalTooltip(
@@ -211,7 +211,7 @@ namespace GalviVo.Game.Launch
                     "Per-engine full-throttle burn there: " +
                         FormatUiNumber(cruisePerformance.FuelConsumptionKilogramsPerHour, "0.0") +
                         " kg/h.",
-                    "Engine count: " + FormatUiInteger(Math.Max(p.EngineCount, 1)) +
+                    "Engine count: " + FormatUiInteger(Math.Max(parameters.EngineCount, 1)) +
                         "; category fuel multiplier: x" +
                         FormatUiNumber(category.FuelConsumptionMultiplier, "0.000") + ".",
                     "Full-throttle installed burn: " +
@@ -521,14 +521,14 @@ namespace GalviVo.Game.Launch
             };
             // A version discount line is added only when an active version baseline year exists.
             // Without one, the line is omitted.
-            var durationStateYear = ResolveActiveTypeVersionDiscountBaselineYear();
-            if (durationStateYear.HasValue)
+            var versionDiscountBaselineYear = ResolveActiveTypeVersionDiscountBaselineYear();
+            if (versionDiscountBaselineYear.HasValue)
             {
                 lines.Add(
                     "Version development starts at " +
                     FormatUiNumber(10d, "0") +
                     "% of full development time, then benefits from technology progress since " +
-                    durationStateYear.Value +
+                    versionDiscountBaselineYear.Value +
                     ".");
             }
             lines.Add("Final engineering time: " + FormatUiInteger(resultMonths) + " months.");
@@ -581,7 +581,7 @@ namespace GalviVo.Game.Launch
 
         private static List<string> BuildEngineParameterSummary(Engine engine)
         {
-            var p = engine.Parameters;
+            var parameters = engine.Parameters;
             var lines = new List<string>
             {
                 "Engine type: " + HumanizeUiToken(engine.Definition.EngineType.ToString()) + "."
@@ -591,32 +591,32 @@ namespace GalviVo.Game.Launch
             if (engine.Performance.OutputKind == EngineOutputKind.ThrustNewtons)
             {
                 lines.Add(
-                    "Diameter " + FormatUiNumber(p.TurbineDiameterMeters * 100d, "0") +
-                    " cm; bypass " + FormatUiNumber(p.BypassRatio, "0.00") +
-                    "; compression " + FormatUiNumber(p.CompressionRatio, "0.00") + ".");
+                    "Diameter " + FormatUiNumber(parameters.TurbineDiameterMeters * 100d, "0") +
+                    " cm; bypass " + FormatUiNumber(parameters.BypassRatio, "0.00") +
+                    "; compression " + FormatUiNumber(parameters.CompressionRatio, "0.00") + ".");
                 lines.Add(
-                    "Afterburner " + (p.HasAfterburner ? "enabled" : "disabled") +
-                    "; boost " + HumanizeUiToken(p.BoostType.ToString()) + ".");
+                    "Afterburner " + (parameters.HasAfterburner ? "enabled" : "disabled") +
+                    "; boost " + HumanizeUiToken(parameters.BoostType.ToString()) + ".");
             }
             else
             {
                 lines.Add(
-                    FormatUiInteger(p.CylinderCount) + " cylinders; " +
-                    FormatUiNumber(p.DisplacementLiters, "0.0") +
-                    " L; compression " + FormatUiNumber(p.CompressionRatio, "0.00") + ".");
+                    FormatUiInteger(parameters.CylinderCount) + " cylinders; " +
+                    FormatUiNumber(parameters.DisplacementLiters, "0.0") +
+                    " L; compression " + FormatUiNumber(parameters.CompressionRatio, "0.00") + ".");
                 lines.Add(
-                    "Boost " + HumanizeUiToken(p.BoostType.ToString()) +
-                    "; injection " + HumanizeUiToken(p.PistonInjectionType.ToString()) +
+                    "Boost " + HumanizeUiToken(parameters.BoostType.ToString()) +
+                    "; injection " + HumanizeUiToken(parameters.PistonInjectionType.ToString()) +
                     "; optimization height " +
-                    FormatUiNumber(p.OptimizationAltitudeMeters, "0") + " m.");
+                    FormatUiNumber(parameters.OptimizationAltitudeMeters, "0") + " m.");
             }
 
             lines.Add(
-                "RPM " + FormatUiNumber(p.MaximumSpeed, "0") +
-                "; cooling " + FormatUiNumber(p.CoolingEfficiency * 100d, "0.0") +
+                "RPM " + FormatUiNumber(parameters.MaximumSpeed, "0") +
+                "; cooling " + FormatUiNumber(parameters.CoolingEfficiency * 100d, "0.0") +
                 "% ; efficiency optimization " +
-                FormatUiNumber(p.EfficiencyOptimizationsPercent, "0.0") +
-                "% ; precision level " + FormatUiInteger(p.PrecisionEngineeringLevel) + ".");
+                FormatUiNumber(parameters.EfficiencyOptimizationsPercent, "0.0") +
+                "% ; precision level " + FormatUiInteger(parameters.PrecisionEngineeringLevel) + ".");
             return lines;
         }
 

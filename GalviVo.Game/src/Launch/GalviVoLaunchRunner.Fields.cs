@@ -393,7 +393,7 @@ namespace GalviVo.Game.Launch
         /// The catalog cache is keyed on two flags, the scope and whether reference designs are
         /// included, so at most four catalogs are held.
         /// </summary>
-        private readonly Dictionary<(bool Full, bool IncludeReference), IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem>> _scopeAircraftCatalogs = new Dictionary<(bool Full, bool IncludeReference), IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem>>();
+        private readonly Dictionary<(bool Full, bool IncludeDrafts), IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem>> _scopeAircraftCatalogs = new Dictionary<(bool Full, bool IncludeDrafts), IReadOnlyDictionary<string, FactoryAircraftTypeCatalogItem>>();
         /// <summary>
         /// Engines are cached per saved design object. A design edited in place keeps its cached
         /// engine until this cache is cleared.

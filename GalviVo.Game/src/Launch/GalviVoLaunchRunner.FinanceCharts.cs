@@ -156,10 +156,10 @@ namespace GalviVo.Game.Launch
         DrawRect(new Rect(plot.x,PointY(0d),plot.width,1f),new Color(.6f,.72f,.8f,.65f));
         DrawSeries(_financeReportRevenueLine,b=>b.Revenue,new Color(.25f,.75f,1f));
         DrawSeries(_financeReportNetLine,b=>b.NetProfit,new Color(.37f,.87f,.55f));
-        // labelPhase labels every Nth bucket so about labelStep labels fit at roughly 80 px each.
+        // labelStride labels every Nth bucket so about maxLabelCount labels fit at roughly 80 px each.
         // The last bucket is always labelled as well.
-        int labelStep=Math.Max(2,(int)(plot.width/80f)), labelPhase=Math.Max(1,(buckets.Length+labelStep-1)/labelStep);
-        for(int i=0;i<buckets.Length;i++) if(i%labelPhase==0||i==buckets.Length-1)
+        int maxLabelCount=Math.Max(2,(int)(plot.width/80f)), labelStride=Math.Max(1,(buckets.Length+maxLabelCount-1)/maxLabelCount);
+        for(int i=0;i<buckets.Length;i++) if(i%labelStride==0||i==buckets.Length-1)
         GUI.Label(new Rect(Mathf.Clamp(PointX(i)-45f,plot.x,Math.Max(plot.x,plot.xMax-90f)),plot.yMax+7f,90f,35f),buckets[i].Period.Label,date);
         // Maps the mouse to the nearest bucket by horizontal position, matching PointX's spacing.
         int hovered=plot.Contains(Event.current.mousePosition)

@@ -28,25 +28,25 @@ namespace GalviVo.Game.Launch
             GUILayout.Label("Tax year "+_financeTaxSelectedYear,GUILayout.Width(180f));
             if(FinanceButton("tax.year.next","Next year →",GUILayout.Width(150f))&&selected>0)_financeTaxSelectedYear=years[selected-1].Year;
             GUILayout.EndHorizontal();
-            var y=years.First(t=>t.Year==_financeTaxSelectedYear);
+            var selectedTaxYear=years.First(t=>t.Year==_financeTaxSelectedYear);
             DrawModernKpiRow(
-                new ModernKpiItem("Tax assessed · "+y.Year,FinanceMoney(y.TaxAssessed),y.Finalized?"Finalized":"Provisional",ModernUiTone.Warning,ModernKpiIcon.None),
-                new ModernKpiItem("Settlement",y.PaymentMonthIndex.HasValue?FinanceInputMonth(y.PaymentMonthIndex.Value):"01/"+(y.Year+1),y.PaymentMonthIndex.HasValue?"Recorded":"Automatic in January",ModernUiTone.Accent,ModernKpiIcon.None),
-                new ModernKpiItem("Tax loss carried forward",FinanceMoney(y.ClosingLossCarryforward),"After "+y.Year,ModernUiTone.Neutral,ModernKpiIcon.None));
+                new ModernKpiItem("Tax assessed · "+selectedTaxYear.Year,FinanceMoney(selectedTaxYear.TaxAssessed),selectedTaxYear.Finalized?"Finalized":"Provisional",ModernUiTone.Warning,ModernKpiIcon.None),
+                new ModernKpiItem("Settlement",selectedTaxYear.PaymentMonthIndex.HasValue?FinanceInputMonth(selectedTaxYear.PaymentMonthIndex.Value):"01/"+(selectedTaxYear.Year+1),selectedTaxYear.PaymentMonthIndex.HasValue?"Recorded":"Automatic in January",ModernUiTone.Accent,ModernKpiIcon.None),
+                new ModernKpiItem("Tax loss carried forward",FinanceMoney(selectedTaxYear.ClosingLossCarryforward),"After "+selectedTaxYear.Year,ModernUiTone.Neutral,ModernKpiIcon.None));
             // Month indexes of the assessment year, counted from the game start, clamped to what
             // has elapsed; with a May 2030 start, 2031 maps to 8..19, and 2030 to 0..7.
-            var startDate=_currentDate.AddMonths(-_elapsedMonths);int first=Math.Max(0,(y.Year-startDate.Year)*12+1-startDate.Month),last=Math.Min(_elapsedMonths,(y.Year-startDate.Year)*12+12-startDate.Month);
+            var startDate=_currentDate.AddMonths(-_elapsedMonths);int first=Math.Max(0,(selectedTaxYear.Year-startDate.Year)*12+1-startDate.Month),last=Math.Min(_elapsedMonths,(selectedTaxYear.Year-startDate.Year)*12+12-startDate.Month);
             bool wideTax=_financeWorkspaceWidth>=1100f; if(wideTax)GUILayout.BeginHorizontal();
             GUILayout.BeginVertical(GUILayout.ExpandWidth(true));BeginModernCard(false);
-            DrawModernSectionHeader("Tax calculation · "+y.Year,y.Finalized?"Finalized annual assessment":"Provisional annual assessment — later losses can reduce it");
-            FinanceRow("tax.pretax","Profit before tax, after depreciation",y.ProfitBeforeTax,from:first,through:last);FinanceRow("tax.opening-loss","Loss brought forward",y.OpeningLossCarryforward,from:first,through:last);FinanceRow("tax.loss-used","Prior losses used",-y.LossUsed,from:first,through:last);FinanceRow("tax.base","Taxable profit",y.TaxableProfit,from:first,through:last,strong:true);
+            DrawModernSectionHeader("Tax calculation · "+selectedTaxYear.Year,selectedTaxYear.Finalized?"Finalized annual assessment":"Provisional annual assessment — later losses can reduce it");
+            FinanceRow("tax.pretax","Profit before tax, after depreciation",selectedTaxYear.ProfitBeforeTax,from:first,through:last);FinanceRow("tax.opening-loss","Loss brought forward",selectedTaxYear.OpeningLossCarryforward,from:first,through:last);FinanceRow("tax.loss-used","Prior losses used",-selectedTaxYear.LossUsed,from:first,through:last);FinanceRow("tax.base","Taxable profit",selectedTaxYear.TaxableProfit,from:first,through:last,strong:true);
             // Payments are searched through the latest elapsed month because January settlement
             // falls in the following year.
-            DrawModernInfoRow("Tax rate","20%",210f);FinanceRow("tax.assessed","Income tax assessed",y.TaxAssessed,LedgerAccount.TaxPayable,true,first,last);FinanceRow("tax.paid","Already paid",y.TaxPaid,LedgerAccount.Cash,false,first,_elapsedMonths,"Payments may occur in January of the following year, outside the assessment year.");
+            DrawModernInfoRow("Tax rate","20%",210f);FinanceRow("tax.assessed","Income tax assessed",selectedTaxYear.TaxAssessed,LedgerAccount.TaxPayable,true,first,last);FinanceRow("tax.paid","Already paid",selectedTaxYear.TaxPaid,LedgerAccount.Cash,false,first,_elapsedMonths,"Payments may occur in January of the following year, outside the assessment year.");
             // Outstanding tax also reaches to the latest month so a later settlement is reflected.
-            FinanceRow("tax.outstanding","Outstanding tax",y.OutstandingTax,from:first,through:_elapsedMonths,strong:true);FinanceRow("tax.closing-loss","Loss available for future years",y.ClosingLossCarryforward,from:first,through:last);
+            FinanceRow("tax.outstanding","Outstanding tax",selectedTaxYear.OutstandingTax,from:first,through:_elapsedMonths,strong:true);FinanceRow("tax.closing-loss","Loss available for future years",selectedTaxYear.ClosingLossCarryforward,from:first,through:last);
             EndModernCard();GUILayout.EndVertical();
-            GUILayout.BeginVertical(GUILayout.ExpandWidth(true));BeginModernCard(false);DrawModernSectionHeader("When tax affects the company",null);GUILayout.Label("During "+y.Year+": the assessment affects profit and the tax liability.");GUILayout.Space(10f);GUILayout.Label(y.PaymentMonthIndex.HasValue?"Payment recorded: "+FinanceInputMonth(y.PaymentMonthIndex.Value):"Automatic settlement: 01/"+(y.Year+1));GUILayout.Label("Payment reduces cash and the liability. It does not reduce profit a second time.");
+            GUILayout.BeginVertical(GUILayout.ExpandWidth(true));BeginModernCard(false);DrawModernSectionHeader("When tax affects the company",null);GUILayout.Label("During "+selectedTaxYear.Year+": the assessment affects profit and the tax liability.");GUILayout.Space(10f);GUILayout.Label(selectedTaxYear.PaymentMonthIndex.HasValue?"Payment recorded: "+FinanceInputMonth(selectedTaxYear.PaymentMonthIndex.Value):"Automatic settlement: 01/"+(selectedTaxYear.Year+1));GUILayout.Label("Payment reduces cash and the liability. It does not reduce profit a second time.");
             GUILayout.Space(10f);GUILayout.Label("Losses carry forward as a deduction from future taxable profit. They do not produce a cash refund.");if(FinanceButton("tax.open-cash","Open cash flow →",GUILayout.Height(28f)))_financeSubTab=2;EndModernCard();GUILayout.EndVertical();
             if(wideTax)GUILayout.EndHorizontal();
             DrawModernSectionHeader("All tax years","Annual history is independent of the report's period filter. Select a year to inspect its calculation.");
@@ -54,12 +54,12 @@ namespace GalviVo.Game.Launch
             // is short.
             int taxPages=Math.Max(1,(years.Length+8-1)/8);_financeTaxHistoryPage=Mathf.Clamp(_financeTaxHistoryPage,0,taxPages-1);
             // History is ordered newest first, so the first page shows the most recent years.
-            foreach(var v in years.Skip(_financeTaxHistoryPage*8).Take(8))
+            foreach(var taxYear in years.Skip(_financeTaxHistoryPage*8).Take(8))
             {
                 // A year with nothing assessed and nothing paid is shown as no tax payable,
                 // overriding the due or paid text.
-                string status=v.PaymentMonthIndex.HasValue?FinanceInputMonth(v.PaymentMonthIndex.Value)+" · paid":"01/"+(v.Year+1)+" · due";if(v.TaxAssessed==0d&&v.TaxPaid==0d)status="No tax payable";
-                if(FinanceButton("tax.history:"+v.Year,v.Year+" · pre-tax "+FinanceMoney(v.ProfitBeforeTax)+" · loss used "+FinanceMoney(v.LossUsed)+" · tax "+FinanceMoney(v.TaxAssessed)+" · "+status+" · loss carried "+FinanceMoney(v.ClosingLossCarryforward),GUILayout.Height(30f)))_financeTaxSelectedYear=v.Year;
+                string status=taxYear.PaymentMonthIndex.HasValue?FinanceInputMonth(taxYear.PaymentMonthIndex.Value)+" · paid":"01/"+(taxYear.Year+1)+" · due";if(taxYear.TaxAssessed==0d&&taxYear.TaxPaid==0d)status="No tax payable";
+                if(FinanceButton("tax.history:"+taxYear.Year,taxYear.Year+" · pre-tax "+FinanceMoney(taxYear.ProfitBeforeTax)+" · loss used "+FinanceMoney(taxYear.LossUsed)+" · tax "+FinanceMoney(taxYear.TaxAssessed)+" · "+status+" · loss carried "+FinanceMoney(taxYear.ClosingLossCarryforward),GUILayout.Height(30f)))_financeTaxSelectedYear=taxYear.Year;
             }
             GUILayout.BeginHorizontal();if(FinanceButton("tax.history.previous","Previous years",GUILayout.Width(140f)))_financeTaxHistoryPage=Math.Max(0,_financeTaxHistoryPage-1);GUILayout.Label($"Page {_financeTaxHistoryPage+1} / {taxPages}",GUILayout.Width(130f));if(FinanceButton("tax.history.next","Next years",GUILayout.Width(140f)))_financeTaxHistoryPage=Math.Min(taxPages-1,_financeTaxHistoryPage+1);GUILayout.EndHorizontal();
         }

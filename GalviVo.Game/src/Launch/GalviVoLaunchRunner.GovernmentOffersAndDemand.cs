@@ -397,7 +397,7 @@ namespace GalviVo.Game.Launch
             }
 
             using var scope = BeginRuntimeCalculationScope();
-            List<GovernmentContractSubmissionCandidate> eligibleCandidates = new List<GovernmentContractSubmissionCandidate>(_savedAircraftDesigns.Count);
+            List<GovernmentContractSubmissionCandidate> submissionCandidates = new List<GovernmentContractSubmissionCandidate>(_savedAircraftDesigns.Count);
             for (int i = 0; i < _savedAircraftDesigns.Count; i++)
             {
                 SavedAircraftDesign savedDesign = _savedAircraftDesigns[i];
@@ -423,10 +423,10 @@ namespace GalviVo.Game.Launch
                     continue;
                 }
 
-                eligibleCandidates.Add(candidate);
+                submissionCandidates.Add(candidate);
             }
 
-            _governmentAssessments = _governmentContractBoard.GetSubmissionAssessments(eligibleCandidates);
+            _governmentAssessments = _governmentContractBoard.GetSubmissionAssessments(submissionCandidates);
             // The input snapshot is taken again after building rather than reusing the earlier
             // one.
             _governmentAssessmentInputs = GovernmentAssessmentInputs();

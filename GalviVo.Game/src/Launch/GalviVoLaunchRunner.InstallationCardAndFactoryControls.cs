@@ -393,10 +393,10 @@ namespace GalviVo.Game.Launch
             bool enabled = GUI.enabled;
             // Any installed equipment blocks expansion, since it fits only its original building
             // size.
-            bool transportLocked = _productionFactory.GetEquipmentForFactory(factory.FactoryId) != null;
-            if (transportLocked)
+            bool hasInstalledEquipment = _productionFactory.GetEquipmentForFactory(factory.FactoryId) != null;
+            if (hasInstalledEquipment)
                 GUILayout.Label("Move equipment to the depot before expansion. Equipment only fits its original building size.");
-            GUI.enabled = enabled && factory.IsOperational && !transportLocked && _accountingSystem != null && _accountingSystem.Cash >= expansionCost;
+            GUI.enabled = enabled && factory.IsOperational && !hasInstalledEquipment && _accountingSystem != null && _accountingSystem.Cash >= expansionCost;
             // Cash is checked again here and the charged amount comes back from the call; the
             // booking uses the months remaining after the expansion starts.
             if (PlannerPrimaryButton("aircraft.expand", $"Expand to {next} — {FormatCurrency(expansionCost)}", GUILayout.Height(30f)) && _accountingSystem != null)

@@ -136,12 +136,12 @@ public sealed partial class GalviVoLaunchRunner
         };
         // Month index 0 falls on the date _elapsedMonths months before today, so a development
         // year converts into a month index relative to that date.
-        var elapsed = _currentDate.AddMonths(-_elapsedMonths);
+        var monthZeroDate = _currentDate.AddMonths(-_elapsedMonths);
         // Worked example: index 0 is March 1930 and development started in 1932. (1932 - 1930) *
         // 12 - 3 + 1 = 22, which is January 1932. Years before the start clamp to 0. With no known
         // year, only the current month is used.
         var designFirstMonth = publicDevelopmentYear.HasValue
-            ? Math.Max(0, (publicDevelopmentYear.Value - elapsed.Year) * 12 - elapsed.Month + 1)
+            ? Math.Max(0, (publicDevelopmentYear.Value - monthZeroDate.Year) * 12 - monthZeroDate.Month + 1)
             : _elapsedMonths;
         // DefaultIfEmpty keeps Min from throwing when the item has no movements.
         var firstActivity = _inventoryJournal.Movements

@@ -290,8 +290,8 @@ namespace GalviVo.Game.Launch
                 return;
             }
 
-            int rowCount = Mathf.Clamp(columns, 1, items.Length);
-            for (int offset = 0; offset < items.Length; offset += rowCount)
+            int itemsPerRow = Mathf.Clamp(columns, 1, items.Length);
+            for (int offset = 0; offset < items.Length; offset += itemsPerRow)
             {
                 // The gap goes only between rows, never above the first one.
                 if (offset > 0)
@@ -299,7 +299,7 @@ namespace GalviVo.Game.Launch
                     GUILayout.Space(6f);
                 }
 
-                DrawModernKpiRow(items.Skip(offset).Take(rowCount).ToArray());
+                DrawModernKpiRow(items.Skip(offset).Take(itemsPerRow).ToArray());
             }
         }
 

@@ -117,20 +117,20 @@ namespace GalviVo.Game.Launch
                 }
                 _maintenanceChartCacheKey = chartKey;
             }
-            int[] guaranteed = _maintenanceGuaranteedUnits, active2 = _maintenanceActiveUnits;
+            int[] guaranteed = _maintenanceGuaranteedUnits, forecastActiveUnits = _maintenanceActiveUnits;
             Rect chart = GUILayoutUtility.GetRect(100, 100, GUILayout.ExpandWidth(true));
             DrawRect(chart, new Color(0.035f,0.07f,0.105f));
             // Floor of 1 keeps the vertical scale divisor non-zero when every month forecasts zero
             // aircraft.
-            int maximum = System.Math.Max(1, System.Math.Max(guaranteed.Max(), active2.Max()));
+            int maximum = System.Math.Max(1, System.Math.Max(guaranteed.Max(), forecastActiveUnits.Max()));
             // Maps month index and aircraft count to chart pixels inside an 18-pixel margin;
             // Max(1, months-1) guards the x divisor. Integer division here truncates before the
             // float multiply for v/maximum? No: the products are float because chart sizes are
             // float.
-            Vector2 P(int i, int v) => new Vector2(chart.x+18+(chart.width-36)*i/System.Math.Max(1,months-1), chart.yMax-18-(chart.height-36)*v/maximum);
+            Vector2 ChartPoint(int i, int v) => new Vector2(chart.x+18+(chart.width-36)*i/System.Math.Max(1,months-1), chart.yMax-18-(chart.height-36)*v/maximum);
             for (int i=1;i<months;i++) {
-                DrawLine(P(i-1,guaranteed[i-1]), P(i,guaranteed[i]), new Color(.4f,.7f,1f), 2);
-                DrawLine(P(i-1,active2[i-1]), P(i,active2[i]), new Color(.5f,.85f,.6f), 2);
+                DrawLine(ChartPoint(i-1,guaranteed[i-1]), ChartPoint(i,guaranteed[i]), new Color(.4f,.7f,1f), 2);
+                DrawLine(ChartPoint(i-1,forecastActiveUnits[i-1]), ChartPoint(i,forecastActiveUnits[i]), new Color(.5f,.85f,.6f), 2);
             }
             GUILayout.Label($"{FormatFleetMonth(current)} → {FormatFleetMonth(current+months-1)} • Blue: guaranteed aircraft; green: forecast before accidents. Scale 0–{maximum} aircraft.");
         }

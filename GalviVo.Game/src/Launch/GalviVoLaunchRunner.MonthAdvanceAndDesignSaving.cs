@@ -32,10 +32,10 @@ namespace GalviVo.Game.Launch
             // forward. Entries already booked are closed under the old date, and nothing from the
             // new month mixes into them.
             CloseAccountingMonth();
-            // Despite the name, this list gathers every completion notice for the month: research,
+            // This list gathers every completion notice for the month: research,
             // headquarters facilities and finished factory construction. Publish sends it out as a
             // single batch.
-            var completedFactoryNames = new List<string>();
+            var completionNotices = new List<string>();
             // Construction states are captured before any month processing runs.
             // CollectCompletedFactoryConstruction can then compare them afterwards and report only
             // the factories that finished during this advance.
@@ -71,12 +71,12 @@ namespace GalviVo.Game.Launch
                         // When two projects have the same subject label and display name, the
                         // second notice gets its SubjectId appended so the two notices stay
                         // distinct.
-                        if (completedFactoryNames.Contains(message))
+                        if (completionNotices.Contains(message))
                         {
                             message = message + " (" + project.SubjectId + ")";
                         }
 
-                        completedFactoryNames.Add(message);
+                        completionNotices.Add(message);
                     }
 
                     _researchActionMessage = FormatUiInteger(completedResearchCount) +
@@ -95,7 +95,7 @@ namespace GalviVo.Game.Launch
                                          " level " +
                                          FormatUiInteger(headquartersUpdate.CompletedFacilityLevel) +
                                          " construction completed.";
-                completedFactoryNames.Add(_researchActionMessage);
+                completionNotices.Add(_researchActionMessage);
             }
             if (_contractBoard != null)
             {
@@ -274,8 +274,8 @@ namespace GalviVo.Game.Launch
             // This second close covers everything booked for the new month, before the bankruptcy
             // check reads cash.
             CloseAccountingMonth();
-            CollectCompletedFactoryConstruction(factoryConstructionStates, completedFactoryNames);
-            _monthlyCompletions.Publish(_elapsedMonths, completedFactoryNames);
+            CollectCompletedFactoryConstruction(factoryConstructionStates, completionNotices);
+            _monthlyCompletions.Publish(_elapsedMonths, completionNotices);
             if (_accountingSystem != null && BankruptcyPolicy.IsBankrupt(_accountingSystem.Cash))
             {
                 // This estimates next month's unavoidable outflow. It adds factory and operational

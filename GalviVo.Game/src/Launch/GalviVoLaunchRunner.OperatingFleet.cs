@@ -134,12 +134,12 @@ namespace GalviVo.Game.Launch
             DrawRect(rect, new Color(0.035f, 0.070f, 0.105f));
             // Scale every requested month together. A rolling 12-month window hides long service tails.
             int maximum = Math.Max(1, _supportForecast.Select(p => Math.Max(p.GuaranteedUnits, p.ActiveUnits)).DefaultIfEmpty(1).Max());
-            for (int i = 1; i < _supportForecast.Length; i++) { DrawLine(Vector2Between(rect, i - 1, _supportForecast[i - 1].GuaranteedUnits), Vector2Between(rect, i, _supportForecast[i].GuaranteedUnits), new Color(0.40f, 0.70f, 1.00f), 2f); DrawLine(Vector2Between(rect, i - 1, _supportForecast[i - 1].ActiveUnits), Vector2Between(rect, i, _supportForecast[i].ActiveUnits), new Color(0.50f, 0.85f, 0.60f), 2f); }
+            for (int i = 1; i < _supportForecast.Length; i++) { DrawLine(ForecastChartPoint(rect, i - 1, _supportForecast[i - 1].GuaranteedUnits), ForecastChartPoint(rect, i, _supportForecast[i].GuaranteedUnits), new Color(0.40f, 0.70f, 1.00f), 2f); DrawLine(ForecastChartPoint(rect, i - 1, _supportForecast[i - 1].ActiveUnits), ForecastChartPoint(rect, i, _supportForecast[i].ActiveUnits), new Color(0.50f, 0.85f, 0.60f), 2f); }
             GUILayout.Label(FormatFleetMonth(month) + " → " + FormatFleetMonth(month + count - 1) + " · 0–" + FormatFleetQuantity(maximum) + " aircraft · chart follows the selected aircraft type or engine");
             // X spreads points evenly across the width, with the divisor held at one or more so a
             // single point does not divide by zero. Y is scaled against the shared maximum, so a
             // value equal to it touches the top edge and zero sits on the bottom edge.
-            Vector2 Vector2Between(Rect r, int i, int q) => new(r.xMin + r.width * i / Math.Max(1, _supportForecast.Length - 1), r.yMax - r.height * q / maximum);
+            Vector2 ForecastChartPoint(Rect r, int i, int q) => new(r.xMin + r.width * i / Math.Max(1, _supportForecast.Length - 1), r.yMax - r.height * q / maximum);
 
             if (!engineMode) {
                 GUILayout.Label("Warranty affects reputation; its expiry does not end maintenance support.");

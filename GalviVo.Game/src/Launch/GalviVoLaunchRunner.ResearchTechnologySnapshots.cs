@@ -561,21 +561,21 @@ namespace GalviVo.Game.Launch
                 family,
                 type.TechnologySnapshot);
             var tooltip = new System.Text.StringBuilder("Technology indices (not percentage savings):\n");
-            double f0 = family.AirframeEfficiencyMultiplier;
-            double t0 = type.TechnologySnapshot.AirframeEfficiencyMultiplier;
-            double f1 = family.AerodynamicsEfficiencyMultiplier;
-            double t1 = type.TechnologySnapshot.AerodynamicsEfficiencyMultiplier;
+            double familyAirframeIndex = family.AirframeEfficiencyMultiplier;
+            double typeAirframeIndex = type.TechnologySnapshot.AirframeEfficiencyMultiplier;
+            double familyAerodynamicsIndex = family.AerodynamicsEfficiencyMultiplier;
+            double typeAerodynamicsIndex = type.TechnologySnapshot.AerodynamicsEfficiencyMultiplier;
             // The constant is the weight shown next to each effect; mass, material and work lines
             // use the airframe indices, drag and lift the aerodynamics indices, and only lift is
             // flagged differently by the last argument.
-            AppendModifierIndexLine(tooltip, "Fuselage mass", 0.7, f0, t0, effects.FuselageMass, false);
-            AppendModifierIndexLine(tooltip, "Wing mass", 0.6, f0, t0, effects.WingMass, false);
-            AppendModifierIndexLine(tooltip, "Systems mass", 0.2, f0, t0, effects.SystemsMass, false);
-            AppendModifierIndexLine(tooltip, "Body drag", 0.5, f1, t1, effects.BodyDrag, false);
-            AppendModifierIndexLine(tooltip, "Profile drag", 0.75, f1, t1, effects.ProfileDrag, false);
-            AppendModifierIndexLine(tooltip, "Lift", 0.6, f1, t1, effects.Lift, true);
-            AppendModifierIndexLine(tooltip, "Materials", 0.6, f0, t0, effects.Materials, false);
-            AppendModifierIndexLine(tooltip, "Work", 0.5, f0, t0, effects.Work, false);
+            AppendModifierIndexLine(tooltip, "Fuselage mass", 0.7, familyAirframeIndex, typeAirframeIndex, effects.FuselageMass, false);
+            AppendModifierIndexLine(tooltip, "Wing mass", 0.6, familyAirframeIndex, typeAirframeIndex, effects.WingMass, false);
+            AppendModifierIndexLine(tooltip, "Systems mass", 0.2, familyAirframeIndex, typeAirframeIndex, effects.SystemsMass, false);
+            AppendModifierIndexLine(tooltip, "Body drag", 0.5, familyAerodynamicsIndex, typeAerodynamicsIndex, effects.BodyDrag, false);
+            AppendModifierIndexLine(tooltip, "Profile drag", 0.75, familyAerodynamicsIndex, typeAerodynamicsIndex, effects.ProfileDrag, false);
+            AppendModifierIndexLine(tooltip, "Lift", 0.6, familyAerodynamicsIndex, typeAerodynamicsIndex, effects.Lift, true);
+            AppendModifierIndexLine(tooltip, "Materials", 0.6, familyAirframeIndex, typeAirframeIndex, effects.Materials, false);
+            AppendModifierIndexLine(tooltip, "Work", 0.5, familyAirframeIndex, typeAirframeIndex, effects.Work, false);
             DrawModifierLabelWithTooltip(summary, new ModifierTooltipDefinition(
                 "technology.freeze",
                 "Frozen family / type technology",

@@ -127,7 +127,7 @@ namespace GalviVo.Game.Launch
         /// the effect is 1/result − 1. For example, 1.25 gives +25.0% when multiplying and −20.0%
         /// when dividing. The format has three sections: positive, negative and exact zero.
         /// </summary>
-        private static void AppendModifierIndexLine(StringBuilder tooltip, string label, double weight, double f, double t, double result, bool multiply = false) { tooltip.AppendLine(string.Format("{0}: family {1:P0} / type {2:P0}; F {3:0.000}; T {4:0.000}; index {5:0.000}; effect {6:+0.0%;-0.0%;0.0%}", label, weight, 1d - weight, f, t, result, multiply ? result - 1d : 1d / result - 1d)); }
+        private static void AppendModifierIndexLine(StringBuilder tooltip, string label, double weight, double familyMultiplier, double typeMultiplier, double result, bool multiply = false) { tooltip.AppendLine(string.Format("{0}: family {1:P0} / type {2:P0}; F {3:0.000}; T {4:0.000}; index {5:0.000}; effect {6:+0.0%;-0.0%;0.0%}", label, weight, 1d - weight, familyMultiplier, typeMultiplier, result, multiply ? result - 1d : 1d / result - 1d)); }
 
         /// <summary>
         /// Dispose only clears _contractUiCacheActive. The constructor never sets the flag, so it

@@ -211,19 +211,19 @@ namespace GalviVo.Game.Launch
                 // report.StartMonth..EndMonth. So a partial first quarter still sits at its true
                 // position. A single period is centred instead, because with one month the span
                 // would be zero.
-                float Px(int month) => periods.Count == 1 ? _warehouseChartRect.center.x :
-                    _warehouseChartRect.x + (float)(periods[index].Period.StartMonth - report.StartMonth) / (report.EndMonth - report.StartMonth) * _warehouseChartRect.width;
+                float PeriodX(int periodIndex) => periods.Count == 1 ? _warehouseChartRect.center.x :
+                    _warehouseChartRect.x + (float)(periods[periodIndex].Period.StartMonth - report.StartMonth) / (report.EndMonth - report.StartMonth) * _warehouseChartRect.width;
                 float Py(double value) => _warehouseChartRect.yMax - (float)(value / max * _warehouseChartRect.height);
                 // The vertical marker is drawn before the evidence check, so a hovered or selected
                 // period with no evidence is still highlighted.
                 if (periods[index].Period.StartMonth <= displayedMonth && periods[index].Period.EndMonth >= displayedMonth)
-                    DrawRect(new Rect(Px(index)-1f, _warehouseChartRect.y, 2f, _warehouseChartRect.height), new Color(0.75f, 0.8f, 0.85f, 0.4f));
+                    DrawRect(new Rect(PeriodX(index)-1f, _warehouseChartRect.y, 2f, _warehouseChartRect.height), new Color(0.75f, 0.8f, 0.85f, 0.4f));
                 // Periods without evidence are left as gaps rather than drawn as zero, which
                 // matches the legend text about unknown months.
                 if (!point.HasEvidence) continue;
                 void DrawSeries(Func<WarehouseHistoryPoint, long> selector, Color color)
                 {
-                    float x = Px(index), y = Py(selector(point));
+                    float x = PeriodX(index), y = Py(selector(point));
                     DrawRect(new Rect(x, y, 3f, _warehouseChartRect.yMax - y), color);
                 }
                 if (_warehouseHistoryProduced) DrawSeries(p => p.Produced, new Color(.4f,.75f,1f));

@@ -138,15 +138,15 @@ namespace GalviVo.Game.Launch
         private static void DrawPrecisionEngineeringEffects(int level, bool isEngine)
         {
             var effects = PrecisionEngineeringBalance.GetEffects(level);
-            var providerDeltaPercent = (effects.OutputMultiplier - 1d) * 100d;
+            var outputDeltaPercent = (effects.OutputMultiplier - 1d) * 100d;
             var productionDeltaPercent = (effects.ProductionCostMultiplier - 1d) * 100d;
             var reliabilityDeltaPercent = (1d - effects.ReliabilityMultiplier) * 100d;
             var developmentDeltaPercent = (effects.DevelopmentCostMultiplier - 1d) * 100d;
-            var providerTarget = isEngine
-                ? "output +" + FormatUiNumber(providerDeltaPercent, "0.0") + "% | weight -" + FormatUiNumber(providerDeltaPercent, "0.0") + "%"
-                : "structural weight/drag -" + FormatUiNumber(providerDeltaPercent, "0.0") + "%";
+            var outputEffectText = isEngine
+                ? "output +" + FormatUiNumber(outputDeltaPercent, "0.0") + "% | weight -" + FormatUiNumber(outputDeltaPercent, "0.0") + "%"
+                : "structural weight/drag -" + FormatUiNumber(outputDeltaPercent, "0.0") + "%";
             GUILayout.Label(
-                "Effects: " + providerTarget +
+                "Effects: " + outputEffectText +
                 " | production +" + FormatUiNumber(productionDeltaPercent, "0.0") +
                 "% | reliability -" + FormatUiNumber(reliabilityDeltaPercent, "0.0") +
                 "% | development +" + FormatUiNumber(developmentDeltaPercent, "0.0") + "%");

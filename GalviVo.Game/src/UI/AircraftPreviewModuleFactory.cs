@@ -739,9 +739,9 @@ namespace GalviVo.Game.UI
             AircraftPreviewLayout layout,
             AircraftPreviewArchetype archetype)
         {
-            // Despite its name, this is the vertical root height. It is passed as the Y argument
+            // This is the vertical wing-root height. It is passed as the Y argument
             // of BuildWingPair, and the same switch is duplicated in CalculateWingBottomY.
-            var rootX = parameters.WingPosition switch
+            var rootY = parameters.WingPosition switch
             {
                 GalviVo.Core.Airframes.WingPosition.High => layout.FuselageRadius * 0.54f,
                 GalviVo.Core.Airframes.WingPosition.Low => -layout.FuselageRadius * 0.50f,
@@ -768,7 +768,7 @@ namespace GalviVo.Game.UI
             BuildWingPair(
                 "MainWing",
                 chordCenterX,
-                rootX,
+                rootY,
                 rootOffset,
                 layout.Span * 0.5f,
                 rootChord,
@@ -777,14 +777,14 @@ namespace GalviVo.Game.UI
                 thickness,
                 dihedral,
                 _wingMaterial);
-            BuildWingRootFairing("MainWingRootFairing", chordCenterX, rootX, rootChord, thickness, layout.FuselageRadius);
+            BuildWingRootFairing("MainWingRootFairing", chordCenterX, rootY, rootChord, thickness, layout.FuselageRadius);
 
             if (parameters.WingPosition == GalviVo.Core.Airframes.WingPosition.Biplane)
             {
                 BuildWingPair(
                     "UpperWing",
                     chordCenterX - rootChord * 0.04f,
-                    rootX + (layout.FuselageRadius * 1.5f),
+                    rootY + (layout.FuselageRadius * 1.5f),
                     ResolveUpperWingRootOffset(layout),
                     layout.Span * 0.47f,
                     rootChord * 0.90f,
@@ -793,7 +793,7 @@ namespace GalviVo.Game.UI
                     thickness * 0.88f,
                     0.055f,
                     _wingMaterial);
-                BuildBiplaneStruts(layout, rootX);
+                BuildBiplaneStruts(layout, rootY);
             }
 
             if (parameters.HasLeadingEdgeFlaps
@@ -801,7 +801,7 @@ namespace GalviVo.Game.UI
             {
                 CreateBoxPart(
                     "LeadingEdgeAccent",
-                    new UnityEngine.Vector3(chordCenterX + rootChord * 0.43f, rootX + thickness * 0.55f, 0f),
+                    new UnityEngine.Vector3(chordCenterX + rootChord * 0.43f, rootY + thickness * 0.55f, 0f),
                     new UnityEngine.Vector3(0.055f, 0.025f, layout.Span * 0.64f),
                     UnityEngine.Quaternion.identity,
                     _accentMaterial);
@@ -839,9 +839,9 @@ namespace GalviVo.Game.UI
         private static float ResolveUpperWingTipChordRatio(GalviVo.Core.Airframes.WingShape wingShape)
         {
             const float UpperWingTipChordRatio = 0.46f;
-            const float SmallSwingWingTipChordRatio = 0.035f;
+            const float DeltaUpperWingTipChordRatio = 0.035f;
             return wingShape == GalviVo.Core.Airframes.WingShape.Delta
-                ? SmallSwingWingTipChordRatio
+                ? DeltaUpperWingTipChordRatio
                 : UnityEngine.Mathf.Max(UpperWingTipChordRatio, AircraftPreviewLayout.ResolveTipChordRatio(wingShape));
         }
 
@@ -883,17 +883,17 @@ namespace GalviVo.Game.UI
         private void BuildBiplaneStruts(AircraftPreviewLayout layout, float lowerWingY)
         {
             var height = layout.FuselageRadius * 1.5f;
-            var root = layout.Span * 0.27f;
+            var strutZ = layout.Span * 0.27f;
             CreateCylinderBetween(
                 "BiplaneStrutLeft",
-                new UnityEngine.Vector3(0f, lowerWingY, -root),
-                new UnityEngine.Vector3(-0.08f, lowerWingY + height, -root),
+                new UnityEngine.Vector3(0f, lowerWingY, -strutZ),
+                new UnityEngine.Vector3(-0.08f, lowerWingY + height, -strutZ),
                 0.022f,
                 _darkMaterial);
             CreateCylinderBetween(
                 "BiplaneStrutRight",
-                new UnityEngine.Vector3(0f, lowerWingY, root),
-                new UnityEngine.Vector3(-0.08f, lowerWingY + height, root),
+                new UnityEngine.Vector3(0f, lowerWingY, strutZ),
+                new UnityEngine.Vector3(-0.08f, lowerWingY + height, strutZ),
                 0.022f,
                 _darkMaterial);
         }
@@ -1133,13 +1133,13 @@ namespace GalviVo.Game.UI
                 var sideSign = side == 0 ? -1f : 1f;
                 var root = new UnityEngine.Vector3(rootX, rootY, sideSign * 0.04f);
                 var tip = new UnityEngine.Vector3(rootX - chord * 0.2f, rootY + halfSpan * 0.72f, sideSign * halfSpan);
-                var vertical = UnityEngine.Vector3.right * (chord * 0.5f);
+                var halfChordOffset = UnityEngine.Vector3.right * (chord * 0.5f);
                 var polygon = new[]
                 {
-                    root + vertical,
-                    tip + vertical * 0.4f,
-                    tip - vertical * 0.4f,
-                    root - vertical
+                    root + halfChordOffset,
+                    tip + halfChordOffset * 0.4f,
+                    tip - halfChordOffset * 0.4f,
+                    root - halfChordOffset
                 };
                 CreateExtrudedPolygonPart(
                     sideSign < 0f ? "VTailLeft" : "VTailRight",
@@ -1270,9 +1270,9 @@ namespace GalviVo.Game.UI
             // The square root of wing area serves as a span proxy for propeller size. The radius
             // is at least 92% of the fuselage radius and at most 1.28. For example, an area of 16
             // gives 0.24 + 0.76 = 1.0.
-            var wingSpan = UnityEngine.Mathf.Sqrt(layout.WingArea);
+            var spanProxy = UnityEngine.Mathf.Sqrt(layout.WingArea);
             var propRadius = UnityEngine.Mathf.Clamp(
-                0.24f + (wingSpan * 0.19f),
+                0.24f + (spanProxy * 0.19f),
                 layout.FuselageRadius * 0.92f,
                 1.28f);
             BuildPropeller(
@@ -1383,9 +1383,9 @@ namespace GalviVo.Game.UI
                     10);
             }
 
-            var wingSpan = UnityEngine.Mathf.Sqrt(layout.WingArea);
+            var spanProxy = UnityEngine.Mathf.Sqrt(layout.WingArea);
             var propRadius = UnityEngine.Mathf.Clamp(
-                0.24f + (wingSpan * 0.19f),
+                0.24f + (spanProxy * 0.19f),
                 fuselageRadius * 0.92f,
                 1.28f);
             BuildPropeller(
@@ -2218,10 +2218,10 @@ namespace GalviVo.Game.UI
             {
                 var angle = 2f * UnityEngine.Mathf.PI * segment / segments;
                 var alongWidth = UnityEngine.Mathf.Cos(angle) * width * 0.5f;
-                var third = UnityEngine.Mathf.Sin(angle) * height * 0.5f;
+                var alongHeight = UnityEngine.Mathf.Sin(angle) * height * 0.5f;
                 polygon[segment] = panelInHorizontalPlane
-                    ? center + new UnityEngine.Vector3(alongWidth, 0f, third)
-                    : center + new UnityEngine.Vector3(alongWidth, third, 0f);
+                    ? center + new UnityEngine.Vector3(alongWidth, 0f, alongHeight)
+                    : center + new UnityEngine.Vector3(alongWidth, alongHeight, 0f);
             }
 
             CreateExtrudedPolygonPart(
