@@ -7,6 +7,7 @@ using UnityEngine;
 using GalviVo.Core;
 using GalviVo.Core.Accounting;
 using GalviVo.Core.Airframes;
+using GalviVo.Core.Balance;
 using GalviVo.Core.Aircraft;
 using GalviVo.Core.Engines;
 using GalviVo.Core.Factories;
@@ -536,9 +537,9 @@ namespace GalviVo.Game.Launch
 
         private static int CalculateResearchApprovalMonths(int quotedMonths, int bookingMonthIndex)
         {
-            // Any booking index up to InventoryPageSize is credited a flat 20 months, and later
+            // A booking within the first-year window is credited a flat 20 months, and later
             // indices get no credit.
-            int creditedMonths = bookingMonthIndex <= InventoryPageSize ? Math.Max(0, 20) : 0;
+            int creditedMonths = bookingMonthIndex <= ResearchBalance.FirstYearApprovalSpeedBonusWindowMonths ? ResearchBalance.FirstYearApprovalSpeedBonusMonths : 0;
             // The result is never below one month. For example, quoting 12 months inside the
             // credited range gives 1, and quoting 30 gives 10.
             return Math.Max(1, quotedMonths - creditedMonths);

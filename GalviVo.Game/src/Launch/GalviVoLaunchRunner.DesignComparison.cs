@@ -288,7 +288,7 @@ namespace GalviVo.Game.Launch
             _typeCompareTarget = (TypeCompareTarget)GUILayout.Toolbar(
                 (int)_typeCompareTarget,
                 compareTargetLabels,
-                GUILayout.Height(ModifierTooltipHoverRadiusPixels));
+                GUILayout.Height(26f));
 
             if (_typeCompareTarget == TypeCompareTarget.SavedType)
             {

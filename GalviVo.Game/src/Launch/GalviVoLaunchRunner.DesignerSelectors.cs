@@ -33,7 +33,7 @@ namespace GalviVo.Game.Launch
                 fontStyle = FontStyle.Bold,
                 wordWrap = false,
                 clipping = TextClipping.Clip,
-                fontSize = Mathf.Max(InventoryPageSize, GUI.skin.label.fontSize),
+                fontSize = Mathf.Max(12, GUI.skin.label.fontSize),
                 margin = new RectOffset(0, 0, 0, 0),
                 padding = new RectOffset(0, 0, 0, 0)
             };

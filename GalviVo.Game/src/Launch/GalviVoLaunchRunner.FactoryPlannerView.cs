@@ -126,7 +126,7 @@ namespace GalviVo.Game.Launch
                     // counterSorts having an even length.
                     if(i%2==0)GUILayout.BeginHorizontal();
                     var sort=counterSorts[i];
-                    if(PlannerButton("sort:"+sort,sort+(_factoryPlannerSort==sort?(_factoryPlannerDescending?" ▼":" ▲"):""),GUILayout.Height(ModifierTooltipHoverRadiusPixels))){
+                    if(PlannerButton("sort:"+sort,sort+(_factoryPlannerSort==sort?(_factoryPlannerDescending?" ▼":" ▲"):""),GUILayout.Height(26f))){
                         // Clicking the active sort flips direction; clicking a different sort
                         // always starts ascending.
                         _factoryPlannerDescending=_factoryPlannerSort==sort&&!_factoryPlannerDescending;_factoryPlannerSort=sort;

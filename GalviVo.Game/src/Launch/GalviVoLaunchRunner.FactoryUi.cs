@@ -276,7 +276,7 @@ namespace GalviVo.Game.Launch
                                                     .AutomationTier)) +
                                     " months",
                                 GUILayout.Height(
-                                    ModifierTooltipHoverRadiusPixels)) &&
+                                    26f)) &&
                                 _accountingSystem is not null &&
                                 _productionFactory
                                     .TryReinstallEquipment(

@@ -98,7 +98,7 @@ namespace GalviVo.Game.Launch
             EndModernCard(); GUILayout.EndVertical();
             GUILayout.EndHorizontal();
 
-            if (FinanceButton("finance.overview.periods", _financeShowPeriods ? "Hide period table" : "Show period table", GUILayout.Height(ModifierTooltipHoverRadiusPixels))) _financeShowPeriods = !_financeShowPeriods;
+            if (FinanceButton("finance.overview.periods", _financeShowPeriods ? "Hide period table" : "Show period table", GUILayout.Height(26f))) _financeShowPeriods = !_financeShowPeriods;
             if (_financeShowPeriods) DrawAccrualFinancePeriodTable(buckets);
         }
 
@@ -130,7 +130,7 @@ namespace GalviVo.Game.Launch
         private void DrawFinanceKpi(string key, string label, double? value, string caption, LedgerAccount? account, int start, int end)
         {
             // Headers occupy the full column width and wrap before truncation.
-            GUILayout.Label(label, new GUIStyle(GUI.skin.label) { wordWrap = true, fontSize = InventoryPageSize }, GUILayout.MinHeight(32f));
+            GUILayout.Label(label, new GUIStyle(GUI.skin.label) { wordWrap = true, fontSize = 12 }, GUILayout.MinHeight(32f));
             var style = new GUIStyle(GUI.skin.label) { fontSize = 25, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft };
             // The tax KPI is always amber, even when its value is negative. The other KPIs turn
             // red when negative, and otherwise cash is blue and the rest green.

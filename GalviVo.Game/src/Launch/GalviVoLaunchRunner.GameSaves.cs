@@ -162,7 +162,7 @@ namespace GalviVo.Game.Launch
             }
             GUILayout.FlexibleSpace();
             if (GUILayout.Button("Return to Main Menu", GUILayout.Height(38f))) { _runtimeScreen = RuntimeScreen.Intro; }
-            GUILayout.Space(ModifierTooltipIconSize);
+            GUILayout.Space(18f);
             GUILayout.EndArea();
         }
 
@@ -170,8 +170,8 @@ namespace GalviVo.Game.Launch
         {
             // Negative month counts are shown as zero.
             int safeMonths = Math.Max(elapsedMonths, 0);
-            int years = safeMonths / InventoryPageSize;
-            int months = safeMonths % InventoryPageSize;
+            int years = safeMonths / 12;
+            int months = safeMonths % 12;
             return FormatUiInteger(years) + " year(s), " + FormatUiInteger(months) + " month(s) (" + FormatUiInteger(safeMonths) + " months total)";
         }
 

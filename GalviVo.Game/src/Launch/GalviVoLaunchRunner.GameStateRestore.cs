@@ -45,13 +45,12 @@ namespace GalviVo.Game.Launch
 
             _playerCompanyName = data.PlayerCompanyName?.Trim() ?? string.Empty;
             var restoredYear = data.CurrentYear > 0 ? data.CurrentYear : SimulationDate.GalviVoStart.Year;
-            // The month upper bound is InventoryPageSize, not a calendar constant. Month values
-            // above it are reduced to it, and values below 1 become 1. For example, a saved 0
-            // becomes 1 and a saved 15 becomes InventoryPageSize.
+            // Month values above 12 are reduced to 12, and values below 1 become 1. For example,
+            // a saved 0 becomes 1 and a saved 15 becomes 12.
             var restoredMonth = data.CurrentMonth < 1
                 ? 1
-                : data.CurrentMonth > InventoryPageSize
-                    ? InventoryPageSize
+                : data.CurrentMonth > 12
+                    ? 12
                     : data.CurrentMonth;
             _currentDate = new SimulationDate(restoredYear, restoredMonth);
             // Negative elapsed months from a damaged save are read as zero.
@@ -662,7 +661,7 @@ namespace GalviVo.Game.Launch
             _fleetRecordStartDate = data.FleetRecordStartYear > 0
                 ? new SimulationDate(
                     data.FleetRecordStartYear,
-                    Mathf.Clamp(data.FleetRecordStartMonth, 1, InventoryPageSize))
+                    Mathf.Clamp(data.FleetRecordStartMonth, 1, 12))
                 : _currentDate;
 
             RefreshDevelopedAircraftTypeStatistics();

@@ -59,7 +59,7 @@ namespace GalviVo.Game.Launch
                 BeginModernCard();
                 var familyCollapsed = _collapsedMyMachinesFamilyIds.Contains(familyId);
                 GUILayout.BeginHorizontal();
-                if (GUILayout.Button(familyCollapsed ? "▶" : "▼", GUILayout.Width(ModifierTooltipHoverRadiusPixels), GUILayout.Height(22f)))
+                if (GUILayout.Button(familyCollapsed ? "▶" : "▼", GUILayout.Width(26f), GUILayout.Height(22f)))
                 {
                     if (familyCollapsed)
                     {
@@ -260,7 +260,7 @@ namespace GalviVo.Game.Launch
             GUILayout.BeginVertical(ModernStyle(_selectedSavedAircraftDesignIndex == typeIndex ? "WT Selected Card" : "WT Card"));
             var typeCollapsed = _collapsedMyMachinesTypeIds.Contains(savedDesign.TypeResearchId);
             GUILayout.BeginHorizontal();
-            if (GUILayout.Button(typeCollapsed ? "▶" : "▼", GUILayout.Width(ModifierTooltipHoverRadiusPixels), GUILayout.Height(22f)))
+            if (GUILayout.Button(typeCollapsed ? "▶" : "▼", GUILayout.Width(26f), GUILayout.Height(22f)))
             {
                 if (typeCollapsed)
                 {

@@ -705,7 +705,7 @@ namespace GalviVo.Game.Launch
                     "Build Level " + FormatUiInteger(upgrade.TargetLevel)
                     + " | " + FormatCurrency(upgrade.CapitalCost)
                     + " | " + FormatUiInteger(upgrade.ConstructionMonths) + " months",
-                    GUILayout.Height(ModifierTooltipHoverRadiusPixels)))
+                    GUILayout.Height(26f)))
                 {
                     TryStartHeadquartersUpgrade(facility);
                 }

@@ -30,7 +30,7 @@ namespace GalviVo.Game.Launch
                         : 14;
             GUIStyle valueStyle = new GUIStyle(labelStyle)
             {
-                fontSize = Math.Max(InventoryPageSize, baseFontSize) * 2,
+                fontSize = Math.Max(12, baseFontSize) * 2,
                 fontStyle = FontStyle.Bold,
                 alignment = TextAnchor.MiddleLeft,
                 wordWrap = false

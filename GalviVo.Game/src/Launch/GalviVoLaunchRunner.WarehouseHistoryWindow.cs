@@ -21,7 +21,7 @@ namespace GalviVo.Game.Launch
                 _warehouseHistoryResizing = false;
             }
             GUILayout.EndHorizontal();
-            _warehouseHistoryScroll = GUILayout.BeginScrollView(_warehouseHistoryScroll, GUILayout.Height(Mathf.Max(ReportLabelColumnWidth, _warehouseHistoryRect.height - 72f)));
+            _warehouseHistoryScroll = GUILayout.BeginScrollView(_warehouseHistoryScroll, GUILayout.Height(Mathf.Max(240f, _warehouseHistoryRect.height - 72f)));
             var previousRange = _warehouseHistoryRange;
             _warehouseHistoryRange = GUILayout.Toolbar(_warehouseHistoryRange, new[] { "Lifetime", "Last 12 months", "Last 60 months", "Custom" });
             GUILayout.BeginHorizontal();
@@ -76,7 +76,7 @@ namespace GalviVo.Game.Launch
                     "Enter an inclusive chronological range within " +
                     FormatWarehouseInputMonth(First) + " – " + FormatWarehouseInputMonth(_elapsedMonths) + " (MM/YYYY).");
                 GUILayout.EndScrollView();
-                var invalidRangeResizeHandle = new Rect(_warehouseHistoryRect.width - ModifierTooltipIconSize, _warehouseHistoryRect.height - ModifierTooltipIconSize, 14f, 14f);
+                var invalidRangeResizeHandle = new Rect(_warehouseHistoryRect.width - 18f, _warehouseHistoryRect.height - 18f, 14f, 14f);
                 GUI.Box(invalidRangeResizeHandle, "=");
                 HandlePopupWindowResize(ref _warehouseHistoryRect, invalidRangeResizeHandle, new Vector2(680f, 460f), ref _warehouseHistoryResizing, ref _warehouseHistoryResizeMouse, ref _warehouseHistoryResizeSize);
                 if (!_warehouseHistoryResizing)
@@ -129,7 +129,7 @@ namespace GalviVo.Game.Launch
             EndModernCard();
             DrawWarehouseHistoryMonthlyTable(report);
             GUILayout.EndScrollView();
-            var warehouseHistoryResizeHandle = new Rect(_warehouseHistoryRect.width - ModifierTooltipIconSize, _warehouseHistoryRect.height - ModifierTooltipIconSize, 14f, 14f);
+            var warehouseHistoryResizeHandle = new Rect(_warehouseHistoryRect.width - 18f, _warehouseHistoryRect.height - 18f, 14f, 14f);
             GUI.Box(warehouseHistoryResizeHandle, "=");
             HandlePopupWindowResize(ref _warehouseHistoryRect, warehouseHistoryResizeHandle, new Vector2(680f, 460f), ref _warehouseHistoryResizing, ref _warehouseHistoryResizeMouse, ref _warehouseHistoryResizeSize);
             if (!_warehouseHistoryResizing)
@@ -194,7 +194,7 @@ namespace GalviVo.Game.Launch
                     max = Math.Max(max, point.ServiceConsumed);
             }
             GUI.Label(new Rect(outer.x + 3f, outer.y + 4f, 46f, 22f), max.ToString("N0"));
-            GUI.Label(new Rect(outer.x + ModifierTooltipIconSize, _warehouseChartRect.yMax - 15f, 30f, 22f), "0");
+            GUI.Label(new Rect(outer.x + 18f, _warehouseChartRect.yMax - 15f, 30f, 22f), "0");
             // The hover test runs after this frame's _warehouseChartRect has been assigned. The
             // click is consumed so that nothing else in the window handles the same MouseDown.
             int hoveredMonth = WarehouseChartHoveredMonth(report);
