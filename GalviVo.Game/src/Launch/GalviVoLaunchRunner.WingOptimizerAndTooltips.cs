@@ -355,12 +355,12 @@ namespace GalviVo.Game.Launch
         }
 
         /// <summary>
-        /// Must use the same key that the payload limit slider builds ("double.linear", same label
-        /// and range). Otherwise the pending buffer is never found and the typed text is lost.
+        /// Must use the same key that the payload limit slider builds ("double", same label and
+        /// range). Otherwise the pending buffer is never found and the typed text is lost.
         /// </summary>
         private void CommitPayloadLimitInputBuffer()
         {
-            var fieldKey = BuildNumericFieldKey("double.linear", "Payload Limit (kg)", TypePayloadLimitMinKilograms, TypePayloadLimitMaxKilograms);
+            var fieldKey = BuildNumericFieldKey("double", "Payload Limit (kg)", TypePayloadLimitMinKilograms, TypePayloadLimitMaxKilograms);
             if (_doubleSliderInputBuffer.TryGetValue(fieldKey, out var rawInput) &&
                 TryParseDecimalCandidate(rawInput, out var parsedValue))
             {
