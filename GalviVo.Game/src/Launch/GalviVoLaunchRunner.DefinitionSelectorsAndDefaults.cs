@@ -620,7 +620,6 @@ namespace GalviVo.Game.Launch
 
         private static ModifierTooltipDefinition BuildEngineReliabilityTooltip(Engine engine)
         {
-            _ = engine.Parameters;
             var lines = BuildEngineParameterSummary(engine);
             lines.Add("Cooling and precision engineering improve reliability.");
             lines.Add("Compression, boost, high RPM and extra complexity reduce reliability. Bonuses can raise the effective rating above 100%.");

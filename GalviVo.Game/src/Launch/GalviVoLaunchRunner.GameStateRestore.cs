@@ -87,7 +87,7 @@ namespace GalviVo.Game.Launch
             _selectedAirframeDefinitionIndex = Mathf.Clamp(data.SelectedAirframeDefinitionIndex, 0, Math.Max(_airframeDefinitions.Count - 1, 0));
             _lockedEngineCount = NormalizeEngineCount(data.LockedEngineCount);
             _engineDesignerFamily = data.EngineDesignerFamily;
-            // NotSelected from a save is replaced with ReciprocatingOnly, so the designer always
+            // NotSelected from a save is replaced with Propeller, so the designer always
             // has a concrete engine family.
             _familyAllowedEngineFamily = data.FamilyAllowedEngineFamily == AircraftAllowedEngineFamily.NotSelected
                 ? AircraftAllowedEngineFamily.Propeller
