@@ -78,16 +78,5 @@ namespace GalviVo.Tests.Core
         {
             Assert.Throws<InvalidOperationException>(() => Build(6.0));
         }
-
-        [Fact]
-        public void TheWingAreaSearchReachesAreasAboveItsLastCoarseStep()
-        {
-            // 10 to 22 m2 in 5 m2 steps stops at 20; only 21.5 m2 and up carry the payload.
-            var result = WingAreaPayloadOptimizer.FindSmallestMeetingPayload(
-                10.0, 22.0, 2150.0, area => new WingAreaPayloadEvaluation(true, area * 100.0));
-
-            Assert.True(result.Success);
-            Assert.Equal(21.5, result.WingAreaSquareMeters, 6);
-        }
     }
 }

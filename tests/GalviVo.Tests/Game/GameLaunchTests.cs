@@ -87,6 +87,20 @@ namespace GalviVo.Tests.Game
         }
 
         [Fact]
+        public void TheWingAreaSearchFindsTheSmallestAreaThatCarriesThePayloadLimit()
+        {
+            StartGame();
+            foreach (string button in new[] { "Choose campaign", "Start in 1946", "Save Engine", "Airframe + Type", "Save Family", "2  Aircraft Type", "Use Payload Limit" })
+                Run(Host.Click(button));
+            Run(Host.Type("Payload Limit (kg)", "5"));
+            Run(Host.Click("Set Smallest Wing Area for Payload Limit"));
+
+            // The type's range runs from 7,8 to 11,8 m2, so a 5 m2 step from 7,8 passes its end,
+            // and 7,8 m2 carries no payload.
+            Assert.Contains("Type Wing Area (m2): 8,8", ScreenLines);
+        }
+
+        [Fact]
         public void AircraftBuiltInTheFactoryAreDeliveredToACommercialContractAndJoinTheFleet()
         {
             StartGame();
