@@ -659,8 +659,7 @@ namespace GalviVo.Game.Launch
             _factoryAutomationTierSelection = DrawFactoryAutomationChoice("aircraft.automation", _factoryAutomationTierSelection, false);
             FactoryAutomationTier tier = (FactoryAutomationTier)_factoryAutomationTierSelection;
 
-            double manDaysPerAircraft = selectedDesign.CatalogItem.Aircraft.Performance.AirframeProductionManDays
-                + selectedDesign.CatalogItem.Aircraft.Performance.EnginesProductionManDays;
+            double manDaysPerAircraft = _productionFactory.GetUnitManDays(selectedDesign.CatalogItem, FactoryAutomationTier.HandBuilt);
             // The gross labor cost is a flat 80 per man-day. For example, 300 man-days cost
             // 24,000, and a 0.6 multiplier saves 9,600 per aircraft.
             double grossLaborCostPerAircraft = manDaysPerAircraft * ProductionEconomyBalance.LaborCostPerManDay;

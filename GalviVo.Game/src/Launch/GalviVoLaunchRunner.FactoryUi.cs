@@ -35,12 +35,13 @@ namespace GalviVo.Game.Launch
                 return;
             }
 
-            double handBuiltLabor =
-                catalogItem.Aircraft.Performance.AirframeProductionManDays
-                + catalogItem.Aircraft.Performance.EnginesProductionManDays;
-            // Labor man-days are costed at 80 each. For example, 100 airframe plus 20 engine MD
-            // gives 120 MD, a cost of 9,600. A tier multiplier of 0.5 gives an actual cost of
-            // 4,800 and a gross saving of 4,800 per aircraft.
+            // The line's own hand-built work: engine work counts only when the line builds its
+            // engines, as in production.
+            double handBuiltLabor = _productionFactory.GetUnitManDays(
+                catalogItem, FactoryAutomationTier.HandBuilt);
+            // Labor man-days are costed at 80 each. For example, 120 MD cost 9,600. A tier
+            // multiplier of 0.5 gives an actual cost of 4,800 and a gross saving of 4,800 per
+            // aircraft.
             double handBuiltUnitCost = handBuiltLabor * 80.0;
             double actualUnitCost =
                 handBuiltUnitCost *

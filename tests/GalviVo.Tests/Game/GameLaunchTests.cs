@@ -126,6 +126,11 @@ namespace GalviVo.Tests.Game
             Run(Host.Click("Operating Fleet"));
 
             Assert.Contains("[Prototype Aircraft · 34 active / 34 delivered]", ScreenLines);
+
+            // The line's engines come from the motor plants, so its labor is the airframe work alone.
+            foreach (string button in new[] { "Factory", "Aircraft Factories", "Show Production Economics" })
+                Run(Host.Click(button));
+            Assert.Contains("Labor per aircraft: 262,8 MD → 262,8 MD", ScreenLines);
         }
 
         [Fact]
